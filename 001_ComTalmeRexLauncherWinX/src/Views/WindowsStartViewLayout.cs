@@ -1,0 +1,360 @@
+using Android.Content;
+using Android.Media.Tv;
+using Android.Provider;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Com.TalmeRex.Launcher.WinX;
+using Com.TalmeRex.Launcher.WinX.Data.App;
+using Com.TalmeRex.Launcher.WinX.Data.Settings;
+using Com.TalmeRex.Launcher.WinX.Services;
+using Com.TalmeRex.Launcher.WinX.Utility;
+using Com.TalmeRex.Launcher.WinX.Views.Adapters;
+using Com.TalmeRex.Launcher.WinX.Views.Controls;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using static Com.TalmeRex.Launcher.WinX.MainActivity;
+
+namespace Com.TalmeRex.Launcher.WinX.Views
+{
+
+    /// <summary>
+    /// Start panel with a left column and pinned tiles. The left column holds a hamburger, about,
+    /// help, personalize and settings buttons, plus an expandable all/recent/new app list. Packages
+    /// that appService reports as secured are left out of every list and tile set.
+    /// </summary>
+    public class WindowsStartViewLayout : DynamicViewLayoutBase
+    {
+        AppService appService;
+        RelativeLayout leftLayout;
+        LinearLayout appListLayout;
+        LinearLayout applistVerticalDivider;
+
+        ExpandableListView expandableListView;
+        AppExpandableListAdapter expandableListViewAdapter;
+
+        LinearLayout tilesLayout;
+        LinearLayout tilesRootContainer;
+
+        /// <summary>
+        /// Both maps are keyed by package name, so there is at most one tile and one fresh-app
+        /// control per package. Badge and colour updates reach controls only through these maps.
+        /// </summary>
+        Dictionary<string, PinnedAppControl> packageNameToTilesDictionary;
+        Dictionary<string, StartViewAppControl> packageNameToFreshAppsDictionary;
+
+        private DesktopView desktopView;
+
+        public WindowsStartViewLayout(Context context) : base(context)
+        {
+        }
+
+        public WindowsStartViewLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public WindowsStartViewLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        public override void Initialize()
+        {
+            // Guards against subscribing the service and settings events a second time, which
+            // would make every event add tiles or rebuild lists twice.
+            if (initialized)
+            {
+                return;
+            }
+
+            base.Initialize();
+
+            packageNameToTilesDictionary = new Dictionary<string, PinnedAppControl>();
+            packageNameToFreshAppsDictionary = new Dictionary<string, StartViewAppControl>();
+            appService = mainActivity.AppService;
+            leftLayout = FindViewById<RelativeLayout>(Resource.Id.layout_leftPanel);
+            appListLayout = FindViewById<LinearLayout>(Resource.Id.layout_appsStatCountContainer);
+            applistVerticalDivider = FindViewById<LinearLayout>(Resource.Id.layout_appsListDivider);
+
+            tilesLayout = FindViewById<LinearLayout>(Resource.Id.layout_pinnedAppsAndTilesContainer);
+            tilesRootContainer = FindViewById<LinearLayout>(Resource.Id.layout_pinnedAppsContainer);
+
+            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherAbout), (MainActivity)Context, null, OnAboutButtonClick);
+            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHelp), (MainActivity)Context, null, OnHelpButtonClick);
+            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherPersonalize), (MainActivity)Context, null, OnPersonalizeButtonClick);
+            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherSettings), (MainActivity)Context, null, OnSettingsButtonClick);
+            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHamburger), (MainActivity)Context, null, OnHamburgerButtonClick);
+
+            desktopView = ((Android.App.Activity)mainActivity).FindViewById<DesktopView>(Resource.Id.DesktopWhiteness);
+
+            InitializePinnedAppsView();
+            mainActivity.LauncherSettings.TilesColorChanged += LauncherSettings_TilesColorChanged;
+            appService.AppPinned += (object sender, AppEventArgs e) =>
+            {
+                InflateNewPinnedApp(e.App);
+            };
+            appService.BadgeInfoUpdated += (object sender, AppEventArgs e) =>
+            {
+                UpdateTiledAppBadge(e.App);
+                // Nonzero counts only touch existing controls. A count falling to zero also
+                // rebuilds the whole list.
+                if (e.App.BadgeCount == 0)
+                {
+                    UpdateExpandableListViewData();
+                }
+            };
+            appService.AppsRemovedOrAdded += AppService_AppsRemovedOrAdded;
+            appService.PinnedAppsChanged += AppService_TiledAppsChanged;
+            mainActivity.LauncherSettings.PinnedAppsColumnsCountChanged += LauncherSettings_PinnedAppsSettingsChanged;
+            mainActivity.LauncherSettings.PinnedAppsLabelHideSettingChanged += LauncherSettings_PinnedAppsSettingsChanged;
+
+            InitializeExpandableListView();
+            UpdateExpandableListViewData();
+        }
+
+        private async Task LauncherSettings_PinnedAppsSettingsChanged(object sender, EventArgs e)
+        {
+            await Task.Delay(0);
+            InitializePinnedAppsView();
+        }
+
+        void InitializePinnedAppsView()
+        {
+            // Views and map are cleared together. A package left in the map would make
+            // InflateNewPinnedApp skip it, so its tile would never be redrawn.
+            tilesRootContainer.RemoveAllViews();
+            packageNameToTilesDictionary.Clear();
+
+            var securedAppPackages = appService.GetSecuredAppPackages();
+            var pinnedAppsToDisplay = appService.GetPinnedApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
+
+            // Empty tile set hides the tile area. InflateNewPinnedApp shows it again when the
+            // first tile is added.
+            if (pinnedAppsToDisplay.Count == 0)
+            {
+                tilesLayout.Visibility = ViewStates.Gone;
+            }
+
+            // Create the pinned apps tiles.
+            foreach (App app in pinnedAppsToDisplay)
+            {
+                InflateNewPinnedApp(app);
+            }
+        }
+
+        private void AppService_TiledAppsChanged(object sender, EventArgs e)
+        {
+            InitializePinnedAppsView();
+        }
+
+        private void AppService_AppsRemovedOrAdded(object sender, EventArgs e)
+        {
+            UpdateExpandableListViewData();
+        }
+
+        private async Task LauncherSettings_TilesColorChanged(object sender, EventArgs e)
+        {
+            await Task.Delay(0);
+            foreach (PinnedAppControl control in packageNameToTilesDictionary.Values)
+            {
+                control.SetTileBackgroundColor();
+            }
+        }
+
+        public static async Task OnAboutButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        {
+            await Task.Delay(0);
+            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, Resource.Id.window_AboutView, ViewVisibilityEnum.Toggle);
+        }
+
+        public static async Task OnHelpButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        {
+            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, ViewToOpen, ViewVisibilityEnum.Toggle);
+            await mainActivity.WindowsManager.CreateNewWindowAsync("WinXLauncher.HelpPage.Window", WindowLocation.FullScreen, "WinXLauncher.HelpPage.Window");
+        }
+
+        public static async Task OnPersonalizeButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        {
+            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, ViewToOpen, ViewVisibilityEnum.Toggle);
+            await mainActivity.WindowsManager.CreateNewWindowAsync("WinXLauncher.Personalize.Window", WindowLocation.FullScreen, "WinXLauncher.HelpPage.Window");
+        }
+
+        public async Task OnHamburgerButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        {
+            await Task.Delay(0);
+            // True when the list is currently shown, so each press flips the list between shown
+            // and hidden.
+            var visibilityChange = appListLayout.Visibility == ViewStates.Visible;
+            ExpandOrContractLeftPanel(visibilityChange);
+        }
+
+        public void ExpandOrContractLeftPanel(bool expand)
+        {
+            // expand = true hides the list and divider and makes the panel buttonSize +
+            // appListWidth wide; false shows them at buttonSize width. With buttonSize 48 and
+            // appListWidth 200 that gives 248 or 48.
+            appListLayout.Visibility = expand ? ViewStates.Gone : ViewStates.Visible;
+            applistVerticalDivider.Visibility = expand ? ViewStates.Gone : ViewStates.Visible;
+            var layoutPram = leftLayout.LayoutParameters;
+            int buttonSize = mainActivity.DeviceConstants.ButtonSize;
+            int appListWidth = mainActivity.DeviceConstants.StartViewAppListWidth;
+            layoutPram.Width = expand ? (buttonSize + appListWidth) : buttonSize;
+
+            // Reassigning LayoutParameters makes Android lay the view out again. Changing Width on
+            // the existing object alone does not.
+            leftLayout.LayoutParameters = layoutPram;
+        }
+
+        public static async Task OnSettingsButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        {
+            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, ViewToOpen, ViewVisibilityEnum.Toggle);
+            await Task.Delay(0);
+            mainActivity.StartActivityForResult(new Intent(Android.Provider.Settings.ActionSettings), 0);
+        }
+
+        private void UpdateTiledAppBadge(App app)
+        {
+            // A null app is ignored. The tile and the fresh-app entry are updated independently,
+            // and both change if both exist.
+            if (app != null && packageNameToTilesDictionary.ContainsKey(app.PackageName))
+            {
+                packageNameToTilesDictionary[app.PackageName].BadgeCount = app.BadgeCount;
+            }
+            if (app != null && packageNameToFreshAppsDictionary.ContainsKey(app.PackageName))
+            {
+                packageNameToFreshAppsDictionary[app.PackageName].BadgeCount = app.BadgeCount;
+            }
+        }
+
+        private void InflateNewPinnedApp(App app)
+        {
+            // A package that already has a tile is ignored, so repeated pin events add nothing.
+            if (packageNameToTilesDictionary.ContainsKey(app.PackageName))
+            {
+                return;
+            }
+
+            // Secured packages are refused with a toast instead of getting a tile.
+            if (appService.GetSecuredAppPackages().Contains(app.PackageName))
+            {
+                Utilities.ShowToast(mainActivity, mainActivity.GetString(Resource.String.AppInfo_SecuredAppPinError));
+                return;
+            }
+
+            PinnedAppControl control = new PinnedAppControl(mainActivity)
+            {
+                WindowsStartViewReference = this,
+                DesktopViewReference = desktopView
+            };
+            control.Initialize(app);
+
+            this.GetOrCreateLayoutToDrawNewTile().AddView(control);
+            packageNameToTilesDictionary.Add(app.PackageName, control);
+
+            tilesLayout.Visibility = ViewStates.Visible;
+        }
+
+        /// <summary>
+        /// Returns the first row with fewer children than the column setting, or appends a new
+        /// horizontal row. With 4 columns and rows holding 4, 4 and 2 tiles, the third row is used.
+        /// Existing rows are only reflowed when a settings change rebuilds all tiles. The cast
+        /// holds because only this method adds children to tilesRootContainer.
+        /// </summary>
+        private LinearLayout GetOrCreateLayoutToDrawNewTile()
+        {
+            int childCount = tilesRootContainer.ChildCount;
+            for (int i = 0; i < childCount; i++)
+            {
+                LinearLayout childLayout = (LinearLayout)tilesRootContainer.GetChildAt(i);
+                if (childLayout.ChildCount < mainActivity.LauncherSettings.PinnedAppsColumnsCount)
+                {
+                    return childLayout;
+                }
+            }
+
+            // If all the existing child layout where filled, create a new one.
+            LinearLayout layout = new LinearLayout(mainActivity)
+            {
+                Orientation = Orientation.Horizontal
+            };
+            tilesRootContainer.AddView(layout);
+            return layout;
+        }
+
+        #region Expandable ListView.
+
+        void InitializeExpandableListView()
+        {
+            expandableListView = FindViewById<ExpandableListView>(Resource.Id.layout_appsStatCollectionView);
+            expandableListViewAdapter = new AppExpandableListAdapter(mainActivity);
+            expandableListView.SetAdapter(expandableListViewAdapter);
+            expandableListView.SetOnGroupClickListener(expandableListViewAdapter);
+            expandableListView.SetOnChildClickListener(expandableListViewAdapter);
+
+            expandableListViewAdapter.OnFreshAppsClearButtonPressed += Adapter_OnFreshAppsClearButtonPressed;
+        }
+
+        void UpdateExpandableListViewData()
+        {
+            var securedAppPackages = appService.GetSecuredAppPackages();
+            var allInstalledApps = appService.GetAllInstalledApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
+            // Secured apps are filtered before Take. With a count of 5 and 2 secured apps among
+            // the first 7 recent ones, 5 apps are still shown.
+            var recentlyUsedApps = appService.GetRecentlyUsedApps().FindAll(t => !securedAppPackages.Contains(t.PackageName)).Take(mainActivity.LauncherSettings.RecentViewAppsCount).ToList();
+            var freshlyInstalledApps = appService.GetFreshlyInstalledApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
+
+            expandableListViewAdapter.UpdateData(allInstalledApps, recentlyUsedApps, freshlyInstalledApps);
+            expandableListViewAdapter.NotifyDataSetChanged();
+
+            int groupCount = expandableListViewAdapter.GroupCount;
+            // Every group is re-expanded after each update, so all sections always open fully.
+            for (int i = 0; i < groupCount; i++)
+            {
+                expandableListView.ExpandGroup(i);
+            }
+        }
+
+        public override ViewStates Visibility
+        {
+            get
+            {
+                return base.Visibility;
+            }
+            set
+            {
+                if (value == ViewStates.Gone)
+                {
+                    //Scroll to top of the list so that windows is in a good state everytime it is opened.
+                    expandableListView.SmoothScrollToPosition(0);
+                }
+                base.Visibility = value;
+            }
+        }
+
+        private void Adapter_OnFreshAppsClearButtonPressed(object sender, EventArgs e)
+        {
+            appService.ClearFreshlyInstalledApps();
+            // Rebuilds the list at once so the cleared new-apps section disappears.
+            UpdateExpandableListViewData();
+        }
+        #endregion
+
+        protected override int RecurringIntervalInMilliSeconds => 0;
+
+        protected override async Task OneTimePopulationWorkAsync()
+        {
+            await Task.Delay(0);
+            // Starts in the expand = false state: list and divider shown, panel width equal to the
+            // button size.
+            ExpandOrContractLeftPanel(false);
+        }
+
+        protected override async Task<bool> RecurringPopulationWorkAsync()
+        {
+            await Task.Delay(0);
+            return false;
+        }
+    }
+}

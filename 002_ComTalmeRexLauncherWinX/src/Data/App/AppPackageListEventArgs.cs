@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Com.TalmeRex.Launcher.WinX.Data.App
+{
+
+    /// <summary>
+    /// Carries several package names in one event.
+    /// </summary>
+    public class AppPackageListEventArgs : EventArgs
+    {
+        public List<string> PackageNames { get; private set; }
+
+        public AppPackageListEventArgs(List<string> packageNames)
+        {
+            PackageNames = packageNames;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Android.Graphics;
+using System;
+using System.Collections.Generic;
+
+namespace Com.TalmeRex.Launcher.WinX.Data.App
+{
+    /// <summary>
+    /// Carries several desktop items in one event.
+    /// </summary>
+    public class DesktopAppListEventArgs : EventArgs
+    {
+        public IList<DesktopApp> Apps { get; private set; }
+
+        public DesktopAppListEventArgs(IList<DesktopApp> apps)
+        {
+            Apps = apps;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Android.Graphics;
+using Com.TalmeRex.Launcher.WinX.Utility;
+
+namespace Com.TalmeRex.Launcher.WinX.Data.App
+{
+    /// <summary>
+    /// Read-only view of the display data for an app.
+    /// </summary>
+    public interface IAppInfo : IAppUniqueInfo
+    {
+        AppType AppType { get; }
+
+        string Label { get; }
+
+        Bitmap ShortcutBitmap { get; }
+
+        int IconResource { get; }
+    }
+}

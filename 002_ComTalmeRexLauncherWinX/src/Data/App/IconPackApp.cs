@@ -1,0 +1,16 @@
+using Android.Graphics.Drawables;
+
+namespace Com.TalmeRex.Launcher.WinX.Data.App
+{
+    /// <summary>
+    /// Describes an installed icon pack, not an app to launch.
+    /// </summary>
+    public class IconPackApp
+    {
+        public Drawable Icon { get; set; }
+
+        public string Label { get; set; }
+
+        public string PackageName { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Com.TalmeRex.Launcher.WinX.Utility;
+using System;
+
+namespace Com.TalmeRex.Launcher.WinX.Data.App
+{
+    /// <summary>
+    /// Reports which swipe gesture was recognised.
+    /// </summary>
+    public class SwipeEventArgs : EventArgs
+    {
+        public GestureMotion GestureMotion { get; private set; }
+
+        public SwipeEventArgs(GestureMotion gestureMotion)
+        {
+            GestureMotion = gestureMotion;
+        }
+    }
+}
