@@ -14,6 +14,15 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         SystemFile,
         SystemFileShortcut,
         SystemFolderShortcut,
-        RecycleBinFolder
+        RecycleBinFolder,
+        AppsFolder,
+        EXE,
+        NetworkLocationShortcut,
+        Special,
+        UWP,
+        Web,
+        WebLink,
+        WebShortcut,
+        Window
     }
 }

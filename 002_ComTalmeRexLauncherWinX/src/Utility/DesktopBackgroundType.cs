@@ -8,6 +8,9 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         WinXWallpaper,
         SystemWallpaper,
         Color,
-        BingWallPaper
+        BingWallPaper,
+        Theme,
+        WinX = WinXWallpaper,
+        Bing = BingWallPaper
     }
 }

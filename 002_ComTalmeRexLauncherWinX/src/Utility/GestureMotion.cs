@@ -5,6 +5,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     /// </summary>
     public enum GestureMotion
     {
-        SwipeUpFromLeft, SwipeUpFromRight, SwipeDownFromLeft, SwipeDownFromRight
+        SwipeUpFromLeft, SwipeUpFromRight, SwipeDownFromLeft, SwipeDownFromRight, Up, Down,
+        UpFromLeft = SwipeUpFromLeft, UpFromRight = SwipeUpFromRight, DownFromLeft = SwipeDownFromLeft, DownFromRight = SwipeDownFromRight
     }
 }

@@ -7,6 +7,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     {
         Win10Legacy,
         Win10Modern,
-        Win11
+        Win11,
+        Modern = Win10Modern
     }
 }

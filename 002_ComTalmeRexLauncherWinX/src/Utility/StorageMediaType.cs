@@ -11,6 +11,13 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         Audio,
         Files,
         FolderAppControl,
-        OneDrive
+        OneDrive,
+        Apk,
+        Desktop,
+        Folder,
+        Local,
+        Media,
+        StandardView,
+        VirtualDevice
     }
 }

@@ -5,6 +5,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     /// </summary>
     public enum WindowLocation
     {
-        FreeFlow, Top, Left, Right, Bottom, Center, TopLeft, TopRight, BottomLeft, BottomRight, FullScreen
+        FreeFlow, Top, Left, Right, Bottom, Center, TopLeft, TopRight, BottomLeft, BottomRight, FullScreen, None
     }
 }

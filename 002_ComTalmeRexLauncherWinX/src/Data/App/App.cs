@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.OS;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using Newtonsoft.Json;
@@ -23,6 +24,15 @@ namespace Com.TalmeRex.Launcher.WinX.Data.App
 
         [JsonProperty("label")]
         public string Label { get; set; }
+
+        [JsonProperty("BadgeCount")]
+        public int BadgeCount { get; set; }
+
+        /// <summary>
+        /// Not serialised, so it is null after loading until it is set again.
+        /// </summary>
+        [JsonIgnore]
+        public Drawable Icon { get; set; }
 
         [JsonProperty("type")]
         public AppType AppType { get; set; }

@@ -19,6 +19,9 @@ namespace Com.TalmeRex.Launcher.WinX.Data.App
         [JsonProperty("spanY")]
         public int SpanY { get; set; }
 
+        /// <summary>
+        /// Used to tell apart which desktop the entry belongs to.
+        /// </summary>
         [JsonProperty("desktopId")]
         public int DesktopId { get; set; }
 

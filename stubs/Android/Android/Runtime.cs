@@ -1,0 +1,15 @@
+// Stand-in for Android.Runtime of .NET for Android: the marker types that bound code names.
+using System;
+
+namespace Android.Runtime
+{
+    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+
+    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
+}
