@@ -1,10 +1,663 @@
-// Stand-in for Android.Views of .NET for Android: views are plain objects in a tree.
+// Stand-in for Android.Views of .NET for Android: views are plain objects in a tree, with a plain
+// measure/layout pass, listeners and C# events, and touch delivered by Android.Runtime.Screen.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+using Android.Util;
+
 namespace Android.Views
 {
-    public class View : Java.Lang.Object { }
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+    public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
+    public enum LayoutDirection { Ltr = 0, Rtl = 1, Inherit = 2, Locale = 3 }
+
+    [Flags]
+    public enum GravityFlags
+    {
+        NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterVertical = 16, CenterHorizontal = 1,
+        Center = 17, FillVertical = 112, FillHorizontal = 7, Fill = 119, Start = 8388611, End = 8388613,
+    }
+
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4, HoverMove = 7, Scroll = 8, HoverEnter = 9, HoverExit = 10 }
+    public enum DragAction { Started = 1, Location = 2, Drop = 3, Ended = 4, Entered = 5, Exited = 6 }
+    public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
+    public enum InputSourceType { Unknown = 0, Keyboard = 257, Touchscreen = 4098, Mouse = 8194 }
+    public enum SoundEffects { Click = 0 }
+
+    public enum Keycode
+    {
+        Unknown = 0, Home = 3, Back = 4, Num0 = 7, Num1 = 8, Num2 = 9, Num3 = 10, Num4 = 11, Num5 = 12, Num6 = 13,
+        Num7 = 14, Num8 = 15, Num9 = 16, DpadUp = 19, DpadDown = 20, DpadLeft = 21, DpadRight = 22, DpadCenter = 23,
+        VolumeUp = 24, VolumeDown = 25, A = 29, B = 30, C = 31, D = 32, E = 33, F = 34, G = 35, H = 36, I = 37, J = 38,
+        K = 39, L = 40, M = 41, N = 42, O = 43, P = 44, Q = 45, R = 46, S = 47, T = 48, U = 49, V = 50, W = 51, X = 52,
+        Y = 53, Z = 54, Tab = 61, Space = 62, Enter = 66, Del = 67, Menu = 82, Search = 84, Escape = 111,
+        CtrlLeft = 113, CtrlRight = 114, MetaLeft = 117, MetaRight = 118,
+    }
+
+    /// <summary>A touch at a screen point; X/Y are local to the view it is delivered to.</summary>
+    public partial class MotionEvent : InputEvent
+    {
+        public MotionEvent(MotionEventActions action, float rawX, float rawY) { Action = action; RawX = rawX; RawY = rawY; X = rawX; Y = rawY; }
+        public MotionEventActions Action { get; internal set; }
+        public MotionEventActions ActionMasked => Action;
+        public float RawX { get; }
+        public float RawY { get; }
+        public float X { get; internal set; }
+        public float Y { get; internal set; }
+        public float GetX() => X;
+        public float GetY() => Y;
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+        public void Recycle() { }
+    }
+
+    public partial class InputEvent : Java.Lang.Object { }
+
+    public partial class KeyEvent : InputEvent
+    {
+        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
+        public KeyEventActions Action { get; }
+        public Keycode KeyCode { get; }
+        public bool IsCtrlPressed { get; set; }
+        public int RepeatCount { get; set; }
+        public InputSourceType Source { get; set; } = InputSourceType.Keyboard;
+        public bool IsShiftPressed { get; set; }
+        public bool IsAltPressed { get; set; }
+    }
+
+    public partial class DragEvent : Java.Lang.Object
+    {
+        public DragEvent(DragAction action, float x, float y, Java.Lang.Object localState) { Action = action; X = x; Y = y; LocalState = localState; }
+        public DragAction Action { get; }
+        public float X { get; internal set; }
+        public float Y { get; internal set; }
+        public float GetX() => X;
+        public float GetY() => Y;
+        public Java.Lang.Object LocalState { get; }
+        public bool Result { get; internal set; }
+    }
+
+    public partial class View : Java.Lang.Object
+    {
+        public View(Context context) { Context = context; }
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
+        public View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public Context Context { get; private set; }
+        public virtual int Id { get; set; } = -1;
+        public Java.Lang.Object Tag { get; set; }
+        public virtual ViewStates Visibility { get; set; }
+        public virtual bool Enabled { get; set; } = true;
+        public bool Clickable { get; set; }
+        public bool LongClickable { get; set; }
+        public bool Focusable { get; set; }
+        public bool FocusableInTouchMode { get; set; }
+        public bool Selected { get; set; }
+        public bool Activated { get; set; }
+        public bool HapticFeedbackEnabled { get; set; }
+        public bool IsFocused { get; private set; }
+        public bool HasFocus => IsFocused;
+        public bool IsShown { get { for (View v = this; v != null; v = v.Parent as View) if (v.Visibility != ViewStates.Visible) return false; return IsAttachedToWindow; } }
+        public bool IsAttachedToWindow => Root is View root && Runtime.Screen.Windows.Any(w => w.DecorView == root);
+        public string ContentDescription { get; set; }
+        public float Alpha { get; set; } = 1;
+        public float Rotation { get; set; }
+        public float ScaleX { get; set; } = 1;
+        public float ScaleY { get; set; } = 1;
+        public float Elevation { get; set; }
+        public float TranslationX { get; set; }
+        public float TranslationY { get; set; }
+        public float TranslationZ { get; set; }
+        public float X { get => Left + TranslationX; set => TranslationX = value - Left; }
+        public float Y { get => Top + TranslationY; set => TranslationY = value - Top; }
+        public float GetX() => X;
+        public float GetY() => Y;
+        public void SetX(float x) => X = x;
+        public void SetY(float y) => Y = y;
+        public LayoutDirection LayoutDirection { get; set; }
+        public TextAlignment TextAlignment { get; set; }
+        public virtual Drawable Background { get; set; }
+        public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
+        public ViewGroup.LayoutParams LayoutParameters { get => layoutParameters; set { layoutParameters = value; RequestLayout(); } }
+        private ViewGroup.LayoutParams layoutParameters;
+        public IViewParent Parent { get; internal set; }
+        public View RootView => Root as View;
+        internal object Root { get { View v = this; while (v.Parent is View p) v = p; return v; } }
+
+        #region Geometry
+        public int Left { get; private set; }
+        public int Top { get; private set; }
+        public int Right { get; private set; }
+        public int Bottom { get; private set; }
+        public int Width => Right - Left;
+        public int Height => Bottom - Top;
+        public int MeasuredWidth { get; private set; }
+        public int MeasuredHeight { get; private set; }
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public int PaddingStart => PaddingLeft;
+        public int PaddingEnd => PaddingRight;
+        public int MinimumWidth { get; set; }
+        public int MinimumHeight { get; set; }
+        public int ScrollX { get; set; }
+        public int ScrollY { get; set; }
+
+        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public void SetPaddingRelative(int start, int top, int end, int bottom) => SetPadding(start, top, end, bottom);
+        public void SetMinimumWidth(int width) => MinimumWidth = width;
+        public void SetMinimumHeight(int height) => MinimumHeight = height;
+        public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
+
+        /// <summary>Left/top of this view on the screen (window origin plus parents' positions).</summary>
+        public void GetLocationOnScreen(int[] location)
+        {
+            float x = 0, y = 0;
+            for (View v = this; v != null; v = v.Parent as View) { x += v.X; y += v.Y; if (v.Parent == null) { var w = Runtime.Screen.WindowOf(v); if (w != null) { x += w.Left; y += w.Top; } } }
+            location[0] = (int)x; location[1] = (int)y;
+        }
+        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
+        public bool GetGlobalVisibleRect(Rect rect) { var at = new int[2]; GetLocationOnScreen(at); rect.Set(at[0], at[1], at[0] + Width, at[1] + Height); return IsShown; }
+        public void GetHitRect(Rect rect) => rect.Set((int)X, (int)Y, (int)X + Width, (int)Y + Height);
+        public void GetDrawingRect(Rect rect) => rect.Set(ScrollX, ScrollY, ScrollX + Width, ScrollY + Height);
+
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
+            public static int GetSize(int spec) => spec & 0x3FFFFFFF;
+            public static MeasureSpecMode GetMode(int spec) => (MeasureSpecMode)(spec & unchecked((int)0xC0000000));
+        }
+
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
+
+        /// <summary>Exactly: that size; otherwise what the content needs, capped by AtMost.</summary>
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            var (contentWidth, contentHeight) = MeasureContent(widthMeasureSpec, heightMeasureSpec);
+            SetMeasuredDimension(Resolve(Math.Max(MinimumWidth, contentWidth + PaddingLeft + PaddingRight), widthMeasureSpec),
+                Resolve(Math.Max(MinimumHeight, contentHeight + PaddingTop + PaddingBottom), heightMeasureSpec));
+        }
+
+        /// <summary>The size the content needs without padding; leaves have none but text.</summary>
+        internal virtual (int, int) MeasureContent(int widthMeasureSpec, int heightMeasureSpec) => (0, 0);
+
+        private static int Resolve(int wanted, int spec)
+        {
+            int size = MeasureSpec.GetSize(spec);
+            return spec < 0 && spec > -3 ? wanted : MeasureSpec.GetMode(spec) switch { MeasureSpecMode.Exactly => size, MeasureSpecMode.AtMost => Math.Min(wanted, size), _ => wanted };
+        }
+
+        protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
+
+        public void Layout(int l, int t, int r, int b)
+        {
+            bool changed = l != Left || t != Top || r != Right || b != Bottom;
+            Left = l; Top = t; Right = r; Bottom = b;
+            OnLayout(changed, l, t, r, b);
+            if (changed) LayoutChange?.Invoke(this, new LayoutChangeEventArgs());
+        }
+
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
+        public virtual void RequestLayout() { }
+        public void Invalidate() { }
+        public void PostInvalidate() { }
+        public void ForceLayout() { }
+        protected virtual void DispatchDraw(Canvas canvas) { }
+        protected virtual void OnDraw(Canvas canvas) { }
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+        #endregion
+
+        #region Tree
+        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public View FindViewById(int id) => Find(v => v.Id == id);
+        public T FindViewWithTag<T>(Java.Lang.Object tag) where T : View => FindViewWithTag(tag) as T;
+        public View FindViewWithTag(Java.Lang.Object tag) => Find(v => Equals(v.Tag, tag));
+        internal virtual View Find(Func<View, bool> match) => match(this) ? this : null;
+        internal virtual IEnumerable<View> Children => Enumerable.Empty<View>();
+        internal virtual IEnumerable<View> ShownChildren => Children;
+
+        protected virtual void OnFinishInflate() { }
+        internal void FinishInflate() => OnFinishInflate();
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+
+        /// <summary>Raises OnAttachedToWindow/OnDetachedFromWindow over a subtree put on or taken off a shown window.</summary>
+        internal void Attach(bool attached)
+        {
+            if (attached) { OnAttachedToWindow(); ViewAttachedToWindow?.Invoke(this, new ViewAttachedToWindowEventArgs()); }
+            else { OnDetachedFromWindow(); ViewDetachedFromWindow?.Invoke(this, new ViewDetachedFromWindowEventArgs()); }
+            foreach (var child in Children.ToList()) child.Attach(attached);
+        }
+
+        public void BringToFront() { if (Parent is ViewGroup parent) parent.MoveToFront(this); }
+        public bool Post(Action action) => new OS.Handler(OS.Looper.MainLooper).Post(action);
+        public bool PostDelayed(Action action, long delayMillis) => new OS.Handler(OS.Looper.MainLooper).PostDelayed(action, delayMillis);
+        #endregion
+
+        #region Appearance that draws nothing
+        public virtual void SetBackgroundColor(Color color) { }
+        public void SetBackgroundResource(int resid) { }
+        public void SetBackgroundDrawable(Drawable d) => Background = d;
+        public void SetBackground(Drawable d) => Background = d;
+        public void SetLayerType(LayerType layerType, Paint paint) { }
+        #endregion
+
+        #region Input
+        public event EventHandler Click { add { click += value; Clickable = true; } remove => click -= value; }
+        private EventHandler click;
+        public event EventHandler<LongClickEventArgs> LongClick { add { longClick += value; LongClickable = true; } remove => longClick -= value; }
+        private EventHandler<LongClickEventArgs> longClick;
+        public event EventHandler<TouchEventArgs> Touch;
+        public event EventHandler<DragEventArgs> Drag;
+        public event EventHandler<KeyEventArgs> KeyPress;
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+        public event EventHandler<HoverEventArgs> Hover;
+        public event EventHandler<GenericMotionEventArgs> GenericMotion;
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
+        public event EventHandler<ViewAttachedToWindowEventArgs> ViewAttachedToWindow;
+        public event EventHandler<ViewDetachedFromWindowEventArgs> ViewDetachedFromWindow;
+
+        /// <summary>Set on an adapter view's rows: a tap there is an item click.</summary>
+        internal Action ItemClick;
+        private IOnClickListener onClickListener;
+        private IOnLongClickListener onLongClickListener;
+        private IOnTouchListener onTouchListener;
+        public void SetOnClickListener(IOnClickListener l) { onClickListener = l; Clickable = true; }
+        public void SetOnLongClickListener(IOnLongClickListener l) { onLongClickListener = l; LongClickable = true; }
+        public void SetOnTouchListener(IOnTouchListener l) => onTouchListener = l;
+
+        public virtual bool PerformClick()
+        {
+            if (!Enabled) return false;
+            onClickListener?.OnClick(this);
+            click?.Invoke(this, EventArgs.Empty);
+            return onClickListener != null || click != null;
+        }
+
+        public virtual bool PerformLongClick()
+        {
+            if (!Enabled) return false;
+            if (onLongClickListener != null && onLongClickListener.OnLongClick(this)) return true;
+            var args = new LongClickEventArgs(true);
+            if (longClick == null) return false;
+            longClick(this, args);
+            return args.Handled;
+        }
+
+        /// <summary>The touch listener or Touch event first, then OnTouchEvent.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (!Enabled) return false;
+            if (onTouchListener != null && onTouchListener.OnTouch(this, e)) return true;
+            if (Touch != null) { var args = new TouchEventArgs(true, e); Touch(this, args); if (args.Handled) return true; }
+            return OnTouchEvent(e);
+        }
+
+        /// <summary>A clickable view takes the gesture and clicks on Up.</summary>
+        public virtual bool OnTouchEvent(MotionEvent e)
+        {
+            if (ItemClick != null && !Clickable) { if (e.Action == MotionEventActions.Up) ItemClick(); return true; }
+            if (!Clickable && !LongClickable) return false;
+            if (e.Action == MotionEventActions.Up) PerformClick();
+            return true;
+        }
+
+        public virtual bool DispatchDragEvent(DragEvent e)
+        {
+            if (Drag != null) { var args = new DragEventArgs(true, e); Drag(this, args); if (args.Handled) return true; }
+            return OnDragEvent(e);
+        }
+
+        public virtual bool OnDragEvent(DragEvent e) => false;
+
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (KeyPress != null) { var args = new KeyEventArgs(true, e.KeyCode, e); KeyPress(this, args); if (args.Handled) return true; }
+            return e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
+        }
+
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
+        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e) => false;
+
+        public bool StartDragAndDrop(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
+        {
+            Runtime.Screen.StartDrag(this, myLocalState);
+            return true;
+        }
+
+        public bool RequestFocus() => RequestFocus(FocusSearchDirection.Down);
+        public bool RequestFocus(FocusSearchDirection direction)
+        {
+            if (IsFocused) return true;
+            if (Root is View root) foreach (var other in Runtime.Screen.Descendants(root).Where(v => v.IsFocused && v != this)) other.SetFocus(false);
+            SetFocus(true);
+            return true;
+        }
+        public void ClearFocus() => SetFocus(false);
+        private void SetFocus(bool focused)
+        {
+            if (IsFocused == focused) return;
+            IsFocused = focused;
+            FocusChange?.Invoke(this, new FocusChangeEventArgs(focused));
+        }
+        public View FocusSearch(FocusSearchDirection direction) => null;
+        public void PerformHapticFeedback(FeedbackConstants feedbackConstant) { }
+        public void PlaySoundEffect(SoundEffects soundConstant) { }
+        public void RefreshDrawableState() { }
+
+        public void StartAnimation(Animations.Animation animation) => animation?.RunAt(this);
+        public void ClearAnimation() { }
+        public Animations.Animation Animation { get; set; }
+        public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
+        #endregion
+
+        public interface IOnClickListener : IJavaObject { void OnClick(View v); }
+        public interface IOnLongClickListener : IJavaObject { bool OnLongClick(View v); }
+        public interface IOnTouchListener : IJavaObject { bool OnTouch(View v, MotionEvent e); }
+
+        public partial class DragShadowBuilder : Java.Lang.Object { public DragShadowBuilder(View view) { } }
+
+        public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
+        public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
+        public class DragEventArgs : EventArgs { public DragEventArgs(bool handled, DragEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public DragEvent Event { get; } }
+        public class KeyEventArgs : EventArgs { public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e) { Handled = handled; KeyCode = keyCode; Event = e; } public bool Handled { get; set; } public Keycode KeyCode { get; } public KeyEvent Event { get; } }
+        public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; } public bool HasFocus { get; } }
+        public class HoverEventArgs : EventArgs { public bool Handled { get; set; } public MotionEvent Event { get; set; } }
+        public class GenericMotionEventArgs : EventArgs { public bool Handled { get; set; } public MotionEvent Event { get; set; } }
+        public class LayoutChangeEventArgs : EventArgs { }
+        public class ViewAttachedToWindowEventArgs : EventArgs { }
+        public class ViewDetachedFromWindowEventArgs : EventArgs { }
+    }
+
+    public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
+    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
+    public enum FeedbackConstants { LongPress = 0, VirtualKey = 1, KeyboardTap = 3 }
+
+    public interface IViewParent : IJavaObject { }
+
+    /// <summary>Animate(): the end values are set at once.</summary>
+    public partial class ViewPropertyAnimator : Java.Lang.Object
+    {
+        private readonly View view;
+        private Action endAction;
+        internal ViewPropertyAnimator(View view) { this.view = view; }
+        public ViewPropertyAnimator Alpha(float value) { view.Alpha = value; return this; }
+        public ViewPropertyAnimator TranslationX(float value) { view.TranslationX = value; return this; }
+        public ViewPropertyAnimator TranslationY(float value) { view.TranslationY = value; return this; }
+        public ViewPropertyAnimator X(float value) { view.X = value; return this; }
+        public ViewPropertyAnimator Y(float value) { view.Y = value; return this; }
+        public ViewPropertyAnimator ScaleX(float value) { view.ScaleX = value; return this; }
+        public ViewPropertyAnimator ScaleY(float value) { view.ScaleY = value; return this; }
+        public ViewPropertyAnimator Rotation(float value) { view.Rotation = value; return this; }
+        public ViewPropertyAnimator SetDuration(long duration) => this;
+        public ViewPropertyAnimator WithEndAction(Action action) { endAction = action; return this; }
+        public void Start() => view.Post(() => endAction?.Invoke());
+    }
+
+    public partial class ViewGroup : View, IViewParent
+    {
+        private readonly List<View> children = new List<View>();
+        public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public int ChildCount => children.Count;
+        public bool ClipChildren { get; set; }
+        public bool ClipToPadding { get; set; }
+        public DescendantFocusability DescendantFocusability { get; set; }
+        internal override IEnumerable<View> Children => children;
+        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        public int IndexOfChild(View child) => children.IndexOf(child);
+
+        public virtual void AddView(View child) => AddView(child, -1);
+        public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
+        public virtual void AddView(View child, ViewGroup.LayoutParams @params) => AddView(child, -1, @params);
+        public virtual void AddView(View child, int width, int height) => AddView(child, -1, GenerateLayoutParams(new LayoutParams(width, height)));
+        public virtual void AddView(View child, int index, ViewGroup.LayoutParams @params)
+        {
+            if (child.Parent != null) throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            child.LayoutParameters = @params is LayoutParams ? GenerateLayoutParams(@params) : @params;
+            children.Insert(index < 0 || index > children.Count ? children.Count : index, child);
+            child.Parent = this;
+            if (IsAttachedToWindow) child.Attach(true);
+        }
+
+        protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+
+        /// <summary>Turns plain params into the margin params this group's children carry.</summary>
+        internal virtual LayoutParams GenerateLayoutParams(LayoutParams p) => p;
+
+        public virtual void RemoveView(View view) => RemoveViewAt(children.IndexOf(view));
+        public void RemoveViewAt(int index)
+        {
+            if (index < 0 || index >= children.Count) return;
+            var child = children[index];
+            bool attached = child.IsAttachedToWindow;
+            children.RemoveAt(index);
+            if (attached) child.Attach(false);
+            child.Parent = null;
+        }
+        public void RemoveViewInLayout(View view) => RemoveView(view);
+        public virtual void RemoveAllViews() { while (children.Count > 0) RemoveViewAt(children.Count - 1); }
+        public void RemoveAllViewsInLayout() => RemoveAllViews();
+        internal void MoveToFront(View child) { children.Remove(child); children.Add(child); }
+
+        internal override View Find(Func<View, bool> match)
+        {
+            if (match(this)) return this;
+            foreach (var child in children) { var found = child.Find(match); if (found != null) return found; }
+            return null;
+        }
+
+        public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
+        public bool DispatchKeyEventToFocus(KeyEvent e) => false;
+
+        internal override (int, int) MeasureContent(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            int width = 0, height = 0;
+            foreach (var child in children.Where(c => c.Visibility != ViewStates.Gone))
+            {
+                var m = MeasureChild(child, widthMeasureSpec, heightMeasureSpec, 0, 0);
+                width = Math.Max(width, child.MeasuredWidth + m.LeftMargin + m.RightMargin);
+                height = Math.Max(height, child.MeasuredHeight + m.TopMargin + m.BottomMargin);
+            }
+            return (width, height);
+        }
+
+        /// <summary>Measures a child against this group's size less padding, margins and what is used.</summary>
+        internal MarginLayoutParams MeasureChild(View child, int widthSpec, int heightSpec, int usedWidth, int usedHeight)
+        {
+            var p = child.LayoutParameters ?? GenerateDefaultLayoutParams();
+            var m = p as MarginLayoutParams ?? new MarginLayoutParams(p.Width, p.Height);
+            child.Measure(ChildSpec(widthSpec, PaddingLeft + PaddingRight + m.LeftMargin + m.RightMargin + usedWidth, p.Width),
+                ChildSpec(heightSpec, PaddingTop + PaddingBottom + m.TopMargin + m.BottomMargin + usedHeight, p.Height));
+            return m;
+        }
+
+        private static int ChildSpec(int spec, int used, int childSize)
+        {
+            int size = Math.Max(0, MeasureSpec.GetSize(spec) - used);
+            bool bounded = spec >= 0 || spec < -2 ? MeasureSpec.GetMode(spec) != MeasureSpecMode.Unspecified : false;
+            if (childSize >= 0) return MeasureSpec.MakeMeasureSpec(childSize, MeasureSpecMode.Exactly);
+            if (!bounded) return MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
+            return MeasureSpec.MakeMeasureSpec(size, childSize == LayoutParams.MatchParent && MeasureSpec.GetMode(spec) == MeasureSpecMode.Exactly ? MeasureSpecMode.Exactly : MeasureSpecMode.AtMost);
+        }
+
+        /// <summary>Children at their margins inside the padding (FrameLayout-like, gravity right/bottom/center kept).</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            foreach (var child in children.Where(c => c.Visibility != ViewStates.Gone))
+            {
+                var m = child.LayoutParameters as MarginLayoutParams ?? new MarginLayoutParams(0, 0);
+                var gravity = ChildGravity(child);
+                int x = PaddingLeft + m.LeftMargin, y = PaddingTop + m.TopMargin;
+                int spaceX = r - l - PaddingLeft - PaddingRight - m.LeftMargin - m.RightMargin - child.MeasuredWidth;
+                int spaceY = b - t - PaddingTop - PaddingBottom - m.TopMargin - m.BottomMargin - child.MeasuredHeight;
+                int horizontal = (int)gravity & 7, vertical = (int)gravity >> 4 & 7;
+                x += horizontal == 5 ? spaceX : horizontal == 1 ? spaceX / 2 : 0;
+                y += vertical == 5 ? spaceY : vertical == 1 ? spaceY / 2 : 0;
+                child.Layout(x, y, x + child.MeasuredWidth, y + child.MeasuredHeight);
+            }
+        }
+
+        internal virtual GravityFlags ChildGravity(View child) => (child.LayoutParameters as Widget.FrameLayout.LayoutParams)?.Gravity ?? GravityFlags.NoGravity;
+
+        public partial class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int FillParent = -1;
+            public const int WrapContent = -2;
+            public LayoutParams(int width, int height) { Width = width; Height = height; }
+            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
+            public LayoutParams(Context c, IAttributeSet attrs) { }
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        public partial class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public MarginLayoutParams(LayoutParams source) : base(source)
+            {
+                if (source is MarginLayoutParams m) SetMargins(m.LeftMargin, m.TopMargin, m.RightMargin, m.BottomMargin);
+            }
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public int MarginStart { get => LeftMargin; set => LeftMargin = value; }
+            public int MarginEnd { get => RightMargin; set => RightMargin = value; }
+            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+        }
+    }
+
+    public enum DescendantFocusability { BeforeDescendants = 131072, AfterDescendants = 262144, BlockDescendants = 393216 }
+
+    [Flags] public enum WindowManagerFlags { Fullscreen = 1024, LayoutNoLimits = 512, TranslucentStatus = 67108864, TranslucentNavigation = 134217728, DrawsSystemBarBackgrounds = -2147483648, KeepScreenOn = 128, ShowWallpaper = 1048576 }
+    [Flags] public enum SystemUiFlags { Visible = 0, LowProfile = 1, HideNavigation = 2, Fullscreen = 4, LayoutStable = 256, LayoutHideNavigation = 512, LayoutFullscreen = 1024, Immersive = 2048, ImmersiveSticky = 4096, LightStatusBar = 8192 }
+    [Flags] public enum SoftInput { StateUnspecified = 0, AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
+
+    /// <summary>A window: a FrameLayout root (DecorView), placed on the screen at Left/Top.</summary>
+    public partial class Window : Java.Lang.Object
+    {
+        public Window(Context context) { Context = context; DecorView = new Widget.FrameLayout(context) { LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) }; }
+        public Context Context { get; }
+        public View DecorView { get; }
+        internal ViewGroup Decor => (ViewGroup)DecorView;
+        internal int Left, Top;
+        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
+        public Color StatusBarColor { get; set; }
+        public Color NavigationBarColor { get; set; }
+
+        /// <summary>The content replaces what was there; the window shows on the screen from then on.</summary>
+        public void SetContentView(View view)
+        {
+            Decor.RemoveAllViews();
+            Decor.AddView(view, view.LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+            Runtime.Screen.Show(this);
+        }
+        public T FindViewById<T>(int id) where T : View => DecorView.FindViewById<T>(id);
+        public View FindViewById(int id) => DecorView.FindViewById(id);
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
+        public void SetSoftInputMode(SoftInput mode) { }
+        public void SetLayout(int width, int height) { Attributes.Width = width; Attributes.Height = height; }
+        public void SetBackgroundDrawable(Drawable drawable) { }
+        public void SetBackgroundDrawableResource(int resid) { }
+        public void SetGravity(GravityFlags gravity) => Attributes.Gravity = gravity;
+    }
+
+    public partial class WindowManagerLayoutParams : ViewGroup.LayoutParams
+    {
+        public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
+        public GravityFlags Gravity { get; set; }
+        public int X { get; set; }
+        public int Y { get; set; }
+        public float DimAmount { get; set; }
+        public WindowManagerFlags Flags { get; set; }
+    }
+
+    /// <summary>Builds views from the layout XML of the app's resources.</summary>
+    public partial class LayoutInflater : Java.Lang.Object
+    {
+        private LayoutInflater(Context context) { Context = context; }
+        public Context Context { get; }
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => Inflater.Inflate(Context, resource, root, attachToRoot);
+    }
+
+    public interface IMenu : IJavaObject { }
+    public interface IMenuItem : IJavaObject { }
 }
 
 namespace Android.Views.Animations
 {
-    public class Animation : Java.Lang.Object { }
+    /// <summary>An animation ends as soon as it starts: Start and End are raised on the UI thread.</summary>
+    public partial class Animation : Java.Lang.Object
+    {
+        public long Duration { get; set; }
+        public bool FillAfter { get; set; }
+        public long StartOffset { get; set; }
+        public int RepeatCount { get; set; }
+        public IInterpolator Interpolator { get; set; }
+        public event EventHandler<AnimationStartEventArgs> AnimationStart;
+        public event EventHandler<AnimationEndEventArgs> AnimationEnd;
+        public event EventHandler<AnimationRepeatEventArgs> AnimationRepeat;
+        private IAnimationListener listener;
+        public void SetAnimationListener(IAnimationListener l) => listener = l;
+        public void Cancel() { }
+        public void Reset() { }
+
+        internal void RunAt(View view)
+        {
+            view.Animation = this;
+            listener?.OnAnimationStart(this);
+            AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
+            view.Post(() => { listener?.OnAnimationEnd(this); AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this)); view.Animation = null; });
+        }
+
+        public interface IAnimationListener : IJavaObject
+        {
+            void OnAnimationStart(Animation animation);
+            void OnAnimationEnd(Animation animation);
+            void OnAnimationRepeat(Animation animation);
+        }
+        public class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+        public class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+        public class AnimationRepeatEventArgs : EventArgs { public AnimationRepeatEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+    }
+
+    public interface IInterpolator : IJavaObject { }
+
+    public static partial class AnimationUtils
+    {
+        /// <summary>The anim resource must exist; what it animates does not matter here.</summary>
+        public static Animation LoadAnimation(Context context, int id) { context.Resources.LoadXmlResource(id); return new Animation(); }
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
+    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    [Flags] public enum ShowFlags { None = 0, Implicit = 1, Forced = 2 }
+    [Flags] public enum ShowSoftInputFlags { None = 0, Implicit = 1, Forced = 2 }
+
+    /// <summary>There is no keyboard to show or hide.</summary>
+    public partial class InputMethodManager : Java.Lang.Object
+    {
+        public bool ShowSoftInput(View view, ShowFlags flags) => true;
+        public bool HideSoftInputFromWindow(OS.IBinder windowToken, HideSoftInputFlags flags) => true;
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
+    }
 }

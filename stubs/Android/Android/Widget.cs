@@ -1,13 +1,617 @@
-// Stand-in for Android.Widget of .NET for Android.
+// Stand-in for Android.Widget of .NET for Android: widgets keep their state (text, checked,
+// progress, selection), raise their events, and adapters are asked for their item views.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+using Android.Text;
+using Android.Util;
+using Android.Views;
+using Android.Views.InputMethods;
+
 namespace Android.Widget
 {
-    public class VideoView : Android.Views.View
+    public enum Orientation { Horizontal = 0, Vertical = 1 }
+    public enum LayoutRules
     {
-        public int CurrentPosition { get; }
-        public int Duration { get; }
-        public bool IsPlaying { get; }
-        public void Start() { }
-        public void Pause() { }
-        public void SeekTo(int msec) { }
+        LeftOf = 0, RightOf = 1, Above = 2, Below = 3, AlignBaseline = 4, AlignLeft = 5, AlignTop = 6, AlignRight = 7,
+        AlignBottom = 8, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12,
+        CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15, StartOf = 16, EndOf = 17, AlignStart = 18,
+        AlignEnd = 19, AlignParentStart = 20, AlignParentEnd = 21,
+    }
+    public enum ToastLength { Short = 0, Long = 1 }
+
+    public partial class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+
+        public new partial class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { if (source is LayoutParams f) Gravity = f.Gravity; }
+            public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    public partial class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public virtual Orientation Orientation { get; set; }
+        public GravityFlags Gravity { get; private set; }
+        public float WeightSum { get; set; }
+        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+        bool Vertical => Orientation == Orientation.Vertical;
+
+        /// <summary>Children one after another; weighted ones share what is left.</summary>
+        internal override (int, int) MeasureContent(int widthSpec, int heightSpec)
+        {
+            int along = 0, across = 0;
+            var shown = Children.Where(c => c.Visibility != ViewStates.Gone).ToList();
+            foreach (var child in shown.Where(c => Weight(c) == 0))
+            {
+                var m = Vertical ? MeasureChild(child, widthSpec, heightSpec, 0, along) : MeasureChild(child, widthSpec, heightSpec, along, 0);
+                along += Vertical ? child.MeasuredHeight + m.TopMargin + m.BottomMargin : child.MeasuredWidth + m.LeftMargin + m.RightMargin;
+                across = Math.Max(across, Vertical ? child.MeasuredWidth + m.LeftMargin + m.RightMargin : child.MeasuredHeight + m.TopMargin + m.BottomMargin);
+            }
+            float weights = shown.Sum(Weight);
+            int spec = Vertical ? heightSpec : widthSpec;
+            int left = Math.Max(0, MeasureSpec.GetSize(spec) - along - (Vertical ? PaddingTop + PaddingBottom : PaddingLeft + PaddingRight));
+            foreach (var child in shown.Where(c => Weight(c) > 0))
+            {
+                int share = MeasureSpec.GetMode(spec) == MeasureSpecMode.Unspecified ? 0 : (int)(left * Weight(child) / (WeightSum > 0 ? WeightSum : weights));
+                var exact = MeasureSpec.MakeMeasureSpec(share, MeasureSpecMode.Exactly);
+                var p = child.LayoutParameters as MarginLayoutParams;
+                int keep = Vertical ? p.Height : p.Width;
+                if (Vertical) p.Height = share; else p.Width = share;
+                var m = MeasureChild(child, Vertical ? widthSpec : exact, Vertical ? exact : heightSpec, 0, 0);
+                if (Vertical) p.Height = keep; else p.Width = keep;
+                along += Vertical ? child.MeasuredHeight + m.TopMargin + m.BottomMargin : child.MeasuredWidth + m.LeftMargin + m.RightMargin;
+                across = Math.Max(across, Vertical ? child.MeasuredWidth + m.LeftMargin + m.RightMargin : child.MeasuredHeight + m.TopMargin + m.BottomMargin);
+            }
+            return Vertical ? (across, along) : (along, across);
+        }
+
+        private static float Weight(View child) => (child.LayoutParameters as LayoutParams)?.Weight ?? 0;
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            int at = Vertical ? PaddingTop : PaddingLeft;
+            foreach (var child in Children.Where(c => c.Visibility != ViewStates.Gone))
+            {
+                var m = child.LayoutParameters as MarginLayoutParams ?? new MarginLayoutParams(0, 0);
+                if (Vertical)
+                {
+                    int x = PaddingLeft + m.LeftMargin, space = r - l - PaddingLeft - PaddingRight - m.LeftMargin - m.RightMargin - child.MeasuredWidth;
+                    int h = (int)(ChildGravity(child) != 0 ? ChildGravity(child) : Gravity) & 7;
+                    x += h == 5 ? space : h == 1 ? space / 2 : 0;
+                    at += m.TopMargin;
+                    child.Layout(x, at, x + child.MeasuredWidth, at + child.MeasuredHeight);
+                    at += child.MeasuredHeight + m.BottomMargin;
+                }
+                else
+                {
+                    int y = PaddingTop + m.TopMargin, space = b - t - PaddingTop - PaddingBottom - m.TopMargin - m.BottomMargin - child.MeasuredHeight;
+                    int v = (int)(ChildGravity(child) != 0 ? ChildGravity(child) : Gravity) >> 4 & 7;
+                    y += v == 5 ? space : v == 1 ? space / 2 : 0;
+                    at += m.LeftMargin;
+                    child.Layout(at, y, at + child.MeasuredWidth, y + child.MeasuredHeight);
+                    at += child.MeasuredWidth + m.RightMargin;
+                }
+            }
+        }
+
+        internal override GravityFlags ChildGravity(View child) => (child.LayoutParameters as LayoutParams)?.Gravity ?? GravityFlags.NoGravity;
+
+        public new partial class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { if (source is LayoutParams l) { Weight = l.Weight; Gravity = l.Gravity; } }
+            public float Weight { get; set; }
+            public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    public partial class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context) { }
+        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+
+        /// <summary>Parent alignment and centring of the rules; sibling rules are not placed.</summary>
+        internal override GravityFlags ChildGravity(View child)
+        {
+            var rules = (child.LayoutParameters as LayoutParams)?.Rules;
+            if (rules == null) return GravityFlags.NoGravity;
+            GravityFlags g = 0;
+            if (rules.ContainsKey(LayoutRules.AlignParentRight) || rules.ContainsKey(LayoutRules.AlignParentEnd)) g |= GravityFlags.Right;
+            if (rules.ContainsKey(LayoutRules.AlignParentBottom)) g |= GravityFlags.Bottom;
+            if (rules.ContainsKey(LayoutRules.CenterInParent) || rules.ContainsKey(LayoutRules.CenterHorizontal)) g |= GravityFlags.CenterHorizontal;
+            if (rules.ContainsKey(LayoutRules.CenterInParent) || rules.ContainsKey(LayoutRules.CenterVertical)) g |= GravityFlags.CenterVertical;
+            return g;
+        }
+
+        public new partial class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { if (source is LayoutParams r) foreach (var rule in r.Rules) Rules[rule.Key] = rule.Value; }
+            internal readonly Dictionary<LayoutRules, int> Rules = new Dictionary<LayoutRules, int>();
+            public void AddRule(LayoutRules verb) => Rules[verb] = -1;
+            public void AddRule(LayoutRules verb, int subject) => Rules[verb] = subject;
+            public void RemoveRule(LayoutRules verb) => Rules.Remove(verb);
+        }
+    }
+
+    public partial class GridLayout : ViewGroup
+    {
+        public GridLayout(Context context) : base(context) { }
+        public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public GridLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public GridLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public int ColumnCount { get; set; } = 1;
+        public int RowCount { get; set; }
+        public Orientation Orientation { get; set; }
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+
+        /// <summary>Children row by row, ColumnCount to a row; a column is as wide as its widest cell.</summary>
+        private (int[] widths, int[] heights) Cells(bool measure, int widthSpec = 0, int heightSpec = 0)
+        {
+            var shown = Children.Where(c => c.Visibility != ViewStates.Gone).ToList();
+            int columns = Math.Max(1, ColumnCount);
+            var widths = new int[columns];
+            var heights = new int[(shown.Count + columns - 1) / columns];
+            for (int i = 0; i < shown.Count; i++)
+            {
+                var m = measure ? MeasureChild(shown[i], widthSpec, heightSpec, 0, 0) : (MarginLayoutParams)shown[i].LayoutParameters;
+                widths[i % columns] = Math.Max(widths[i % columns], shown[i].MeasuredWidth + m.LeftMargin + m.RightMargin);
+                heights[i / columns] = Math.Max(heights[i / columns], shown[i].MeasuredHeight + m.TopMargin + m.BottomMargin);
+            }
+            return (widths, heights);
+        }
+
+        internal override (int, int) MeasureContent(int widthSpec, int heightSpec)
+        {
+            var (widths, heights) = Cells(true, widthSpec, heightSpec);
+            return (widths.Sum(), heights.Sum());
+        }
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            var (widths, heights) = Cells(false);
+            var shown = Children.Where(c => c.Visibility != ViewStates.Gone).ToList();
+            int columns = widths.Length;
+            for (int i = 0; i < shown.Count; i++)
+            {
+                var m = (MarginLayoutParams)shown[i].LayoutParameters;
+                int x = PaddingLeft + widths.Take(i % columns).Sum() + m.LeftMargin, y = PaddingTop + heights.Take(i / columns).Sum() + m.TopMargin;
+                shown[i].Layout(x, y, x + shown[i].MeasuredWidth, y + shown[i].MeasuredHeight);
+            }
+        }
+
+        public new partial class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams() : base(WrapContent, WrapContent) { }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+        }
+    }
+
+    public partial class ScrollView : FrameLayout
+    {
+        public ScrollView(Context context) : base(context) { }
+        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public ScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public bool FullScroll(FocusSearchDirection direction) => true;
+        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
+    }
+
+    public partial class HorizontalScrollView : FrameLayout
+    {
+        public HorizontalScrollView(Context context) : base(context) { }
+        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public HorizontalScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public HorizontalScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public bool FullScroll(FocusSearchDirection direction) => true;
+        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
+    }
+
+    public partial class TextView : View
+    {
+        public TextView(Context context) : base(context) { }
+        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        private string text = "";
+        public virtual string Text
+        {
+            get => text;
+            set
+            {
+                var before = text;
+                text = value ?? "";
+                if (before == text) return;
+                foreach (var watcher in watchers.ToList()) watcher.AfterTextChanged(null);
+                TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
+                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(null));
+            }
+        }
+        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
+        public string Hint { get; set; }
+        public float TextSize { get; set; } = 14;
+        public Typeface Typeface { get; set; }
+        public GravityFlags Gravity { get; set; }
+        public int MaxLines { get; set; }
+        public InputTypes InputType { get; set; }
+        public ImeAction ImeOptions { get; set; }
+        public TextUtils.TruncateAt Ellipsize { get; set; }
+        public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
+        public int CompoundDrawablePadding { get; set; }
+        public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
+        public int SelectionStart => Text.Length;
+        public int SelectionEnd => Text.Length;
+        public void SetText(string value, BufferType type) => Text = value;
+        public void SetText(int resid) => Text = Context.Resources.GetString(resid);
+        public void SetTextColor(Color color) { }
+        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
+        public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
+        public void SetMaxLines(int maxLines) => MaxLines = maxLines;
+        public void SetLines(int lines) => MaxLines = lines;
+        public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : 0;
+        public void SetMaxWidth(int maxPixels) { }
+        public void SetHorizontallyScrolling(bool whether) { }
+        public void SetShadowLayer(float radius, float dx, float dy, Color color) { }
+        public void SetCompoundDrawablesRelative(Drawable start, Drawable top, Drawable end, Drawable bottom) { }
+        public void SetHintTextColor(Color color) { }
+        public void SetLinkTextColor(Color color) { }
+        public void Append(string value) => Text += value;
+
+        /// <summary>Text takes about half its size a character and one line; enough for taps to land.</summary>
+        internal override (int, int) MeasureContent(int w, int h)
+        {
+            var shown = string.IsNullOrEmpty(Text) ? Hint ?? "" : Text;
+            return ((int)(shown.Length * TextSize * 0.6f), (int)(TextSize * 1.3f));
+        }
+
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
+        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
+        public event EventHandler<EditorActionEventArgs> EditorAction;
+        private readonly List<ITextWatcher> watchers = new List<ITextWatcher>();
+        private IOnEditorActionListener editorActionListener;
+        public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
+        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
+        public void SetOnEditorActionListener(IOnEditorActionListener l) => editorActionListener = l;
+
+        /// <summary>The IME action key: the listener, then the EditorAction event.</summary>
+        public void OnEditorAction(ImeAction actionCode)
+        {
+            var key = new KeyEvent(KeyEventActions.Down, Keycode.Enter);
+            if (editorActionListener != null && editorActionListener.OnEditorAction(this, actionCode, key)) return;
+            EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode, key));
+        }
+
+        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
+        public interface IOnEditorActionListener : IJavaObject { bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e); }
+        public class EditorActionEventArgs : EventArgs
+        {
+            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e) { Handled = handled; ActionId = actionId; Event = e; }
+            public bool Handled { get; set; }
+            public ImeAction ActionId { get; }
+            public KeyEvent Event { get; }
+        }
+    }
+
+    public partial class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { Clickable = true; }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
+        public EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public void SetSelection(int index) { }
+        public void SelectAll() { }
+    }
+
+    public partial class Button : TextView
+    {
+        public Button(Context context) : base(context) { Clickable = true; }
+        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
+        public Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public partial class CompoundButton : Button
+    {
+        public CompoundButton(Context context) : base(context) { }
+        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        private bool isChecked;
+        public virtual bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                checkedChangeListener?.OnCheckedChanged(this, value);
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                (Parent as RadioGroup)?.ChildChecked(this);
+            }
+        }
+        public void Toggle() => Checked = !Checked;
+        public override bool PerformClick() { Toggle(); base.PerformClick(); return true; }
+        public void SetButtonDrawable(Drawable drawable) { }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+        private IOnCheckedChangeListener checkedChangeListener;
+        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => checkedChangeListener = l;
+        public interface IOnCheckedChangeListener : IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
+        public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; } public bool IsChecked { get; } }
+    }
+
+    public partial class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public CheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public CheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public partial class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RadioButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public RadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public override bool PerformClick() { if (!Checked) Checked = true; return true; }
+    }
+
+    public partial class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    /// <summary>One checked RadioButton among its children.</summary>
+    public partial class RadioGroup : LinearLayout
+    {
+        public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
+        public RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public int CheckedRadioButtonId { get; private set; } = -1;
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+        public void Check(int id) { if (FindViewById(id) is RadioButton button) button.Checked = true; }
+        public void ClearCheck() { foreach (var button in Children.OfType<RadioButton>()) button.Checked = false; CheckedRadioButtonId = -1; }
+
+        internal void ChildChecked(CompoundButton button)
+        {
+            if (!button.Checked) return;
+            foreach (var other in Children.OfType<RadioButton>().Where(b => b != button)) other.Checked = false;
+            CheckedRadioButtonId = button.Id;
+            CheckedChange?.Invoke(this, new CheckedChangeEventArgs(button.Id));
+        }
+
+        public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(int checkedId) { CheckedId = checkedId; } public int CheckedId { get; } }
+    }
+
+    public partial class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public Drawable Drawable { get; private set; }
+        internal Bitmap Bitmap { get; private set; }
+        public void SetImageBitmap(Bitmap bm) { Bitmap = bm; Drawable = null; }
+        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; Bitmap = null; }
+        public void SetImageResource(int resId) { Drawable = null; Bitmap = null; }
+        public void SetScaleType(ScaleType scaleType) { }
+        public void SetColorFilter(Color color) { }
+        public void ClearColorFilter() { }
+
+        public sealed partial class ScaleType : Java.Lang.Object
+        {
+            public static readonly ScaleType Center = new ScaleType(), CenterCrop = new ScaleType(), CenterInside = new ScaleType(),
+                FitCenter = new ScaleType(), FitEnd = new ScaleType(), FitStart = new ScaleType(), FitXy = new ScaleType(), Matrix = new ScaleType();
+        }
+    }
+
+    public partial class ImageButton : ImageView
+    {
+        public ImageButton(Context context) : base(context) { Clickable = true; }
+        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+        public ImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
+        public ImageButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public partial class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context) { }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public ProgressBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        private int progress;
+        public int Max { get; set; } = 100;
+        public int Min { get; set; }
+        public bool Indeterminate { get; set; }
+        public virtual int Progress { get => progress; set => SetProgress(value, false); }
+        internal virtual void SetProgress(int value, bool fromUser) => progress = Math.Clamp(value, Min, Max);
+    }
+
+    public partial class SeekBar : ProgressBar
+    {
+        public SeekBar(Context context) : base(context) { }
+        public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public SeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public SeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+        public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
+        public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
+        private IOnSeekBarChangeListener listener;
+        public void SetOnSeekBarChangeListener(IOnSeekBarChangeListener l) => listener = l;
+
+        internal override void SetProgress(int value, bool fromUser)
+        {
+            int before = Progress;
+            base.SetProgress(value, fromUser);
+            if (before == Progress) return;
+            listener?.OnProgressChanged(this, Progress, fromUser);
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, fromUser));
+        }
+
+        /// <summary>A user's drag to a value: start, change, stop.</summary>
+        internal void Seek(int value)
+        {
+            listener?.OnStartTrackingTouch(this);
+            StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
+            SetProgress(value, true);
+            listener?.OnStopTrackingTouch(this);
+            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
+        }
+
+        public interface IOnSeekBarChangeListener : IJavaObject
+        {
+            void OnProgressChanged(SeekBar seekBar, int progress, bool fromUser);
+            void OnStartTrackingTouch(SeekBar seekBar);
+            void OnStopTrackingTouch(SeekBar seekBar);
+        }
+        public class ProgressChangedEventArgs : EventArgs
+        {
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { SeekBar = seekBar; Progress = progress; FromUser = fromUser; }
+            public SeekBar SeekBar { get; }
+            public int Progress { get; }
+            public bool FromUser { get; }
+        }
+        public class StartTrackingTouchEventArgs : EventArgs { public StartTrackingTouchEventArgs(SeekBar s) { SeekBar = s; } public SeekBar SeekBar { get; } }
+        public class StopTrackingTouchEventArgs : EventArgs { public StopTrackingTouchEventArgs(SeekBar s) { SeekBar = s; } public SeekBar SeekBar { get; } }
+    }
+
+    /// <summary>Plays nothing; the position advances with the clock while playing.</summary>
+    public partial class VideoView : SurfaceView
+    {
+        public VideoView(Context context) : base(context) { }
+        public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public VideoView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        private int position;
+        private DateTime startedAt;
+        public int CurrentPosition => Math.Min(Duration > 0 ? Duration : int.MaxValue, position + (IsPlaying ? (int)(DateTime.UtcNow - startedAt).TotalMilliseconds : 0));
+        public int Duration { get; private set; }
+        public bool IsPlaying { get; private set; }
+        private Android.Media.MediaPlayer.IOnCompletionListener completionListener;
+        public void SetOnCompletionListener(Android.Media.MediaPlayer.IOnCompletionListener l) => completionListener = l;
+        public void SetVideoPath(string path) { position = 0; Duration = WavDuration(path); }
+
+        /// <summary>Plays from the position; at the end (when the duration is known) the completion listener hears of it.</summary>
+        public void Start()
+        {
+            if (IsPlaying) return;
+            startedAt = DateTime.UtcNow;
+            IsPlaying = true;
+            int run = ++runs;
+            if (Duration > 0) PostDelayed(() => { if (run == runs && IsPlaying) { Pause(); completionListener?.OnCompletion(null); } }, Duration - position);
+        }
+        private int runs;
+        public void Pause() { position = CurrentPosition; IsPlaying = false; runs++; }
+        public void StopPlayback() { Pause(); position = 0; }
+        public void SeekTo(int msec) { bool playing = IsPlaying; Pause(); position = msec; if (playing) Start(); }
+
+        /// <summary>Milliseconds of a WAV file from its header (byte rate and data size), else 0.</summary>
+        internal static int WavDuration(string path)
+        {
+            try
+            {
+                var head = new byte[44];
+                using (var file = System.IO.File.OpenRead(path)) if (file.Read(head, 0, 44) < 44) return 0;
+                if (System.Text.Encoding.ASCII.GetString(head, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(head, 8, 4) != "WAVE") return 0;
+                int byteRate = BitConverter.ToInt32(head, 28), size = BitConverter.ToInt32(head, 40);
+                return byteRate > 0 ? (int)(size * 1000L / byteRate) : 0;
+            }
+            catch (Exception) { return 0; }
+        }
+    }
+
+    public partial class SurfaceView : View
+    {
+        public SurfaceView(Context context) : base(context) { }
+        public SurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public SurfaceView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    /// <summary>Prints "[toast] text" when shown.</summary>
+    public partial class Toast : Java.Lang.Object
+    {
+        private string text;
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
+        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = context.Resources.GetString(resId) };
+        public void Show() => Console.WriteLine($"[toast] {text}");
+        public void Cancel() { }
+    }
+
+    /// <summary>Shows its content view as an extra window at the spot asked.</summary>
+    public partial class PopupWindow : Java.Lang.Object
+    {
+        private Window window;
+        public PopupWindow(View contentView) { ContentView = contentView; }
+        public PopupWindow(View contentView, int width, int height) : this(contentView) { Width = width; Height = height; }
+        public PopupWindow(View contentView, int width, int height, bool focusable) : this(contentView, width, height) { Focusable = focusable; }
+        public View ContentView { get; set; }
+        public int Width { get; set; } = ViewGroup.LayoutParams.WrapContent;
+        public int Height { get; set; } = ViewGroup.LayoutParams.WrapContent;
+        public bool Focusable { get; set; }
+        public bool OutsideTouchable { get; set; }
+        public bool Touchable { get; set; } = true;
+        public float Elevation { get; set; }
+        public int AnimationStyle { get; set; }
+        public bool IsShowing => window != null;
+        public event EventHandler DismissEvent;
+        public void SetBackgroundDrawable(Drawable background) { }
+
+        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) => Show(x, y, gravity);
+        public void ShowAsDropDown(View anchor) => ShowAsDropDown(anchor, 0, 0);
+        public void ShowAsDropDown(View anchor, int xoff, int yoff)
+        {
+            var at = new int[2];
+            anchor.GetLocationOnScreen(at);
+            Show(at[0] + xoff, at[1] + anchor.Height + yoff, GravityFlags.NoGravity);
+        }
+        public void Update(int x, int y, int width, int height) { if (window != null) { window.Left = x; window.Top = y; } }
+
+        private void Show(int x, int y, GravityFlags gravity)
+        {
+            Dismiss();
+            window = new Window(ContentView.Context) { Left = x, Top = y };
+            window.Attributes.Width = Width; window.Attributes.Height = Height; window.Attributes.Gravity = gravity;
+            ContentView.LayoutParameters = new ViewGroup.LayoutParams(Width, Height);
+            window.SetContentView(ContentView);
+        }
+
+        public void Dismiss()
+        {
+            if (window == null) return;
+            Runtime.Screen.Close(window);
+            ((ViewGroup)window.DecorView).RemoveAllViews();
+            window = null;
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+        }
     }
 }

@@ -5,7 +5,7 @@ using Android.Runtime;
 namespace Java.Lang
 {
     /// <summary>Base of every bound Java type; Handle is only a number here.</summary>
-    public class Object : IDisposable, IJavaObject
+    public partial class Object : IDisposable, IJavaObject
     {
         public Object() { }
         public Object(IntPtr handle, JniHandleOwnership transfer) { Handle = handle; }
