@@ -10,6 +10,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         public static List<string> ThemeColors { get; set; } = new List<string>() { "#1F1F1F", "#270001", "#002D4F", "#4C4A48", "#744DA9", "#363242", "#084234", "#2D0842", "#43003B" };
         public static List<string> TileColors { get; } = new List<string> { "#0056A3", "#1C87DB", "#BE0050", "#0097B9", "#677588", "#8764B8", "#1CBAA0" };
         public static List<string> DesktopColors { get; set; } = new List<string> { "#1C87DB", "#6DBCFF", "#DD3468", "#486860", "#7E735F", "#018574", "#CA5010", "#002D4F", "#9897D9", "#515C6B", "#314221" };
+        public static List<string> BadgeColors { get; set; } = new List<string> { "#E81123", "#0078D7", "#107C10", "#FFB900", "#8764B8", "#FFFFFF" };
 
         /// <summary>
         /// Index-aligned with WallPaperThumbnails: position n of each list must be the same
