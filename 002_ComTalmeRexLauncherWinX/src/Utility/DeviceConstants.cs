@@ -1,6 +1,5 @@
 using Android.Graphics;
 using Android.Util;
-using Com.TalmeRex.Launcher.WinX.Api;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Utility
