@@ -1,5 +1,7 @@
 using Android;
 using Android.App;
+using Android.Appwidget;
+using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Com.TalmeRex.Launcher.WinX.Utility;
@@ -13,9 +15,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
     /// Wraps runtime permission checks and requests for the launcher, routing each request through
     /// MainActivity so results come back to OnRequestPermissionsResult.
     /// </summary>
-    public class PermissionsManager
+    public class PermissionsManager : IDisposable
     {
-        private readonly MainActivity mainActivity;
+        private static readonly string TAG = "TalmeRexWinX_" + typeof(PermissionsManager).Name;
+
+        private MainActivityBase mainActivity;
         /// <summary>
         /// Request codes are matched in OnRequestPermissionsResult and
         /// GetJustificationMessageResourceId, so each value must stay unique across both switches.
@@ -45,7 +49,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage,
             Manifest.Permission.MediaContentControl, Manifest.Permission.ManageDocuments, Manifest.Permission.AccessNotificationPolicy };
 
-        public PermissionsManager(MainActivity mainActivity)
+        public PermissionsManager(MainActivityBase mainActivity)
         {
             this.mainActivity = mainActivity;
         }
@@ -70,14 +74,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                         viewId = Resource.Id.wifiView;
                         break;
                     case LocationPermissionRequestIdFromQuickActionView:
-                        viewId = Resource.Id.QuickActionView;
+                        viewId = Resource.Id.quickActionOptionsView;
                         break;
                     case LocationPermissionRequestIdFromCellInfoView:
-                        viewId = Resource.Id.CellInfoView;
+                        viewId = Resource.Id.cellSignalView;
                         break;
                     case LocationPermissionRequestIdFromVolumeView:
                     case DoNotDisturbPermissionRequestIdFromVolumeView:
-                        viewId = Resource.Id.StatusViewLayout;
+                        viewId = Resource.Id.volumeView;
                         break;
                     case CallPermissionRequestIdFromQuickActionView:
                         // This case opens settings directly and leaves viewId at 0, so no view is
@@ -89,8 +93,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 if (viewId != 0)
                 {
                     // Reopens the view that asked for the permission so it can load now that
-                    // access is granted; the null sender stands in for a real click.
-                    await WindowsTaskBarLayout.OnButtonClick(mainActivity, null, viewId);
+                    // access is granted, as a tap on its taskbar button would.
+                    await WindowsTaskBarLayout.OnButtonClickAsync(viewId);
                 }
             }
         }
@@ -214,8 +218,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             catch (Exception ex)
             {
                 string method = "PermissionsManager.RequestPermissionFromMainActivity";
-                string msg = $"Method: {method}, Error: {ex}";
-                ExceptionHandler.SendEmailForBenignExceptions(mainActivity, msg);
+                BaseUtilities.SendEmailForBenignException(mainActivity, ex, method);
             }
         }
 
@@ -234,6 +237,111 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             // A substring match on the class name, so any enabled listener whose name contains it
             // also counts.
             return enabledListeners != null && enabledListeners.Contains(service);
+        }
+
+        /// <summary>
+        /// Storage access for backups and the file explorer. Below Android 11 it is the read and
+        /// write storage permission pair; from Android 11 on it is all-files access, which only
+        /// the system settings screen can grant, so that screen is opened for a result under the
+        /// request code.
+        /// </summary>
+        public bool CheckWriteStoragePermission(int permisisonRequestId)
+        {
+            if (Build.VERSION.SdkInt < BuildVersionCodes.R)
+            {
+                return CheckStoragePermission(permisisonRequestId);
+            }
+
+            if (Android.OS.Environment.IsExternalStorageManager)
+            {
+                return true;
+            }
+
+            try
+            {
+                Intent intent = new Intent(Android.Provider.Settings.ActionManageAppAllFilesAccessPermission, Android.Net.Uri.Parse("package:" + mainActivity.PackageName));
+                mainActivity.StartActivityForResult(intent, permisisonRequestId);
+            }
+            catch (Exception ex)
+            {
+                BaseUtilities.SendEmailForBenignException(mainActivity, ex, "PermissionsManager.CheckWriteStoragePermission");
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Whether the launcher may change system settings (needed to switch Wi-Fi on old
+        /// Android). When it may not, the system screen that grants it is opened and false is
+        /// returned.
+        /// </summary>
+        public bool CheckSystemWritePermission()
+        {
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M || Android.Provider.Settings.System.CanWrite(mainActivity))
+            {
+                return true;
+            }
+
+            try
+            {
+                Intent intent = new Intent(Android.Provider.Settings.ActionManageWriteSettings, Android.Net.Uri.Parse("package:" + mainActivity.PackageName));
+                mainActivity.StartActivity(intent);
+            }
+            catch (Exception ex)
+            {
+                BaseUtilities.SendEmailForBenignException(mainActivity, ex, "PermissionsManager.CheckSystemWritePermission");
+            }
+
+            return false;
+        }
+
+        public bool IsBluetoothFeatureAvailable()
+        {
+            return mainActivity.PackageManager.HasSystemFeature(PackageManager.FeatureBluetooth);
+        }
+
+        public bool IsTelephonyFeatureAvailable()
+        {
+            return mainActivity.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony);
+        }
+
+        /// <summary>
+        /// True when some app on the device offers shortcuts to add.
+        /// </summary>
+        public bool DoesPickShortcutIntentExistOnDevice()
+        {
+            return DoesIntentExistOnDevice(new Intent(Intent.ActionCreateShortcut));
+        }
+
+        public bool DoesPickWidgetIntentExistOnDevice()
+        {
+            return DoesIntentExistOnDevice(new Intent(AppWidgetManager.ActionAppwidgetPick));
+        }
+
+        public bool DoesLanguageSettingsIntentExistOnDevice()
+        {
+            return DoesIntentExistOnDevice(new Intent(Android.Provider.Settings.ActionLocaleSettings));
+        }
+
+        private bool DoesIntentExistOnDevice(Intent intent)
+        {
+            try
+            {
+                return intent.ResolveActivity(mainActivity.PackageManager) != null;
+            }
+            catch (Exception ex)
+            {
+                Android.Util.Log.Error(TAG, $"DoesIntentExistOnDevice. Exception: {ex}");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Drops the activity, so a manager kept after the activity's teardown does not hold it.
+        /// </summary>
+        public void Dispose()
+        {
+            mainActivity = null;
         }
     }
 }
