@@ -327,7 +327,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         {
             try
             {
-                return intent.ResolveActivity(mainActivity.PackageManager) != null;
+                return mainActivity.PackageManager.ResolveActivity(intent, (PackageInfoFlags)0) != null;
             }
             catch (Exception ex)
             {
