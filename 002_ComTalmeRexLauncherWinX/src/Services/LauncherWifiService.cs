@@ -30,6 +30,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         private WifiManager wifiManager;
         private NfcManager nfcManager;
 
+        public WifiManager WifiManager => wifiManager;
+
         public LauncherWifiService(MainActivityBase mainActivity)
         {
             try
@@ -125,6 +127,32 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             { }
         }
 
+        /// <summary>
+        /// Sets Wi-Fi to the given state. Apps can only do that below API 29; from 29 on the
+        /// system Wi-Fi panel is opened, as in WifiSettingsToggle.
+        /// </summary>
+        public void SetWifiSettings(bool turnOn)
+        {
+            try
+            {
+                if ((int)Build.VERSION.SdkInt < 29)
+                {
+                    if (wifiManager != null && this.mainActivity.PermissionsManager.CheckSystemWritePermission())
+                    {
+                        wifiManager.SetWifiEnabled(turnOn);
+                    }
+                }
+                else if (IsWifiOn() != turnOn)
+                {
+                    this.mainActivity.TryStartActivity(new Intent(Settings.Panel.ActionWifi), null, null, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                Android.Util.Log.Error("TalmeRexWinX_" + typeof(LauncherWifiService).Name, $"SetWifiSettings. Exception: {ex}");
+            }
+        }
+
         public WifiNetwork GetCurrentNetWork()
         {
             // On API 23 and above the transport is read from NetworkCapabilities, while older
@@ -185,6 +213,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 mainActivity.UnregisterReceiver(wifiReceiver);
             }
             catch { }
+        }
+
+        public void OnDestroy()
+        {
+            Unregister();
         }
 
         public void SetWifiNetworks(List<WifiNetwork> wiFiNetworks)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Timers;
 
@@ -14,6 +15,16 @@ using Debug = System.Diagnostics.Debug;
 namespace Com.TalmeRex.Launcher.WinX.Services
 {
     /// <summary>
+    /// Signal reading of one registered cell: AsuLevel and Dbm are copied unchanged from the
+    /// platform.
+    /// </summary>
+    internal class CellStrength
+    {
+        public int AsuLevel { get; set; }
+        public int Dbm { get; set; }
+    }
+
+    /// <summary>
     /// Listens for signal, service and call-state updates and turns the cached values into icon
     /// glyph text and readable labels. Callbacks only overwrite the cached properties; only the
     /// call-state change raises an event.
@@ -28,6 +39,19 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         MainActivityBase MainActivity => MainActivityBase.MainActivityInstance;
 
         public string CarrierName => telephonyManager.NetworkOperatorName;
+
+        /// <summary>
+        /// Sampled once when the listener subscribes; it is not refreshed later.
+        /// </summary>
+        public bool HasCellService { get; private set; }
+
+        public string DataNetworkType
+        {
+            get
+            {
+                return telephonyManager.NetworkType.ToString();
+            }
+        }
 
         /// <summary>
         /// JNI activation constructor used by the Android runtime when it wraps an existing Java
@@ -56,6 +80,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 telephonyManager = (TelephonyManager)MainActivity.GetSystemService(Context.TelephonyService);
                 // Data-connection changes are requested, but no override here handles them.
                 telephonyManager.Listen(this, PhoneStateListenerFlags.SignalStrengths | PhoneStateListenerFlags.DataConnectionState | PhoneStateListenerFlags.ServiceState | PhoneStateListenerFlags.CallState);
+
+                // HasCellService is sampled once here and is not refreshed later.
+                GetSignalStrength(out bool registeredWithSim);
+                HasCellService = registeredWithSim;
             }
             catch (Exception exception)
             {
@@ -260,6 +288,50 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
 
             return MainActivity.GetString(callStateLabel);
+        }
+
+        /// <summary>
+        /// Returns one entry per registered cell; an entry is null when the cell type is none of
+        /// WCDMA, GSM, LTE or CDMA, and the list is empty when cell info is unavailable.
+        /// </summary>
+        internal List<CellStrength> GetSignalStrength(out bool hasRegiseredSim)
+        {
+            hasRegiseredSim = false;
+            var cellInfoList = telephonyManager.AllCellInfo;
+            var strengthList = new List<CellStrength>();
+            if (cellInfoList != null)
+            {
+                foreach (var cell in cellInfoList)
+                {
+                    if (cell.IsRegistered)
+                    {
+                        hasRegiseredSim = true;
+                        CellStrength cellStrengthEntity = null;
+                        if (cell is CellInfoWcdma w )
+                        {
+                            var ss = w.CellSignalStrength;
+                            cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
+                        }
+                        else if (cell is CellInfoGsm g )
+                        {
+                            var ss = g.CellSignalStrength;
+                            cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
+                        }
+                        else if (cell is CellInfoLte l )
+                        {
+                            var ss = l.CellSignalStrength;
+                            cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
+                        }
+                        else if (cell is CellInfoCdma c1 )
+                        {
+                            var ss = c1.CellSignalStrength;
+                            cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
+                        }
+                        strengthList.Add(cellStrengthEntity);
+                    }
+                }
+            }
+            return strengthList;
         }
 
         protected override void Dispose(bool disposing)
