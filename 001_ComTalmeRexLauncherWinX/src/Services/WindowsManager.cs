@@ -33,14 +33,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         #endregion Constructors
 
-        public override int DesktopWidth => ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.desktopLayout).Width;
+        public override int DesktopWidth => ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop).Width;
 
         public override int DesktopHeight
         {
             get
             {
-                var desktopView = ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.desktopLayout);
-                var windowsTaskBarLayout = ((Activity)this.MainActivity).FindViewById<WindowsTaskBarLayout>(Resource.Id.windowsTaskBarLayout);
+                var desktopView = ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
+                var windowsTaskBarLayout = ((Activity)this.MainActivity).FindViewById<WindowsTaskBarLayout>(Resource.Id.wintaskbar_layout);
                 // A hidden task bar takes no room, so its height is only subtracted while it is
                 // shown.
                 var taskBarHeight = this.MainActivity.LauncherSettings.HideTaskBar ? 0 : windowsTaskBarLayout.Height;
@@ -77,7 +77,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 windowView.Initialize(this.MainActivity, windowType, desktopAffiliation);
                 windowView.SetLocation(windowViewLocation, false);
 
-                ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.desktopLayout).AddView(windowView);
+                ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop).AddView(windowView);
 
                 // The scenario view is awaited before the peg is built, because the peg takes the
                 // window's Icon and Name, which may depend on the loaded scenario.
@@ -123,7 +123,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 var windowView = (WindowsViewLayout)windowsView;
                 this.windowsList[windowView.WindowType].Remove(windowView);
 
-                var desktopView = ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.desktopLayout);
+                var desktopView = ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
                 desktopView?.RemoveView(windowView);
 
                 var windowPegControl = windowView.PegView;
