@@ -34,7 +34,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// A fault that was handled but is worth a look: it is logged with where it happened.
         /// </summary>
-        public static void SendEmailForBenignExceptions(MainActivity mainActivity, string message)
+        public static void SendEmailForBenignExceptions(MainActivityBase mainActivity, string message)
         {
             Log.Error(TAG, $"SendEmailForBenignExceptions. {message}");
         }
