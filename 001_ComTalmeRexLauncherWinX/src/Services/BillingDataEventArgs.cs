@@ -2,7 +2,7 @@ using Android.BillingClient.Api;
 using System;
 using System.Collections.Generic;
 
-namespace Com.TalmeRex.Launcher.WinX.Data.App
+namespace Com.TalmeRex.Launcher.WinX.Services
 {
     /// <summary>
     /// Result of one billing fetch: the products (only when they were asked for) and the user's
