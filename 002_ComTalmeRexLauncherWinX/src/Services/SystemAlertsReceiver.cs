@@ -14,9 +14,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
     {
         private static readonly string TAG = "TalmeRexWinX_" + typeof(SystemAlertsReceiver).Name;
 
-        public delegate void SystemAlertsEventHandler(object sender, SystemAlertsEventArgs e);
-
-        public event SystemAlertsEventHandler SystemAlertsReceived;
+        public event MainActivity.SystemAlertsEventHandler SystemAlertsReceived;
 
         public IntentFilter IntentFilter
         {
