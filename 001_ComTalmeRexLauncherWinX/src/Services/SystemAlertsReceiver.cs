@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Util;
-using Com.TalmeRex.Launcher.WinX.Data.App;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Services

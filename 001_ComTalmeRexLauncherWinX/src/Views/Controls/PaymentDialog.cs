@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.Services;
 using System;
 using System.Linq;

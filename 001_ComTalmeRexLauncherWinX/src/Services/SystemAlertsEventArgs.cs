@@ -1,6 +1,6 @@
 using System;
 
-namespace Com.TalmeRex.Launcher.WinX.Data.App
+namespace Com.TalmeRex.Launcher.WinX.Services
 {
     /// <summary>
     /// A system alert broadcast: its intent action (for example
