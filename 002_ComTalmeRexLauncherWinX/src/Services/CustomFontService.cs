@@ -27,38 +27,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Public methods
-        /// <summary>
-        /// The typeface of a font file in the assets (for example "fonts/x.ttf"); the default
-        /// typeface when the file cannot be loaded.
-        /// </summary>
-        public Typeface GetTypeface(string assetPath)
-        {
-            if (string.IsNullOrEmpty(assetPath))
-            {
-                return Typeface.Default;
-            }
-
-            lock (typefacesLock)
-            {
-                if (typefaces.TryGetValue(assetPath, out Typeface typeface))
-                {
-                    return typeface;
-                }
-
-                try
-                {
-                    typeface = Typeface.CreateFromAsset(mainActivity.Assets, assetPath);
-                }
-                catch (Exception exception)
-                {
-                    Log.Error(TAG, $"GetTypeface. Exception: {exception}");
-                    typeface = Typeface.Default;
-                }
-
-                typefaces[assetPath] = typeface;
-                return typeface;
-            }
-        }
         #endregion
 
         #region Dispose

@@ -27,7 +27,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Getters / Setters
-        public RingerMode RingerMode => audioManager?.RingerMode ?? RingerMode.Normal;
         #endregion
 
         #region Constructors
@@ -48,48 +47,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Public methods
-        public int GetVolume(AudioType audioType)
-        {
-            try
-            {
-                return audioManager?.GetStreamVolume(GetStream(audioType)) ?? 0;
-            }
-            catch (Exception exception)
-            {
-                Log.Error(TAG, $"GetVolume. Exception: {exception}");
-                return 0;
-            }
-        }
 
-        public int GetMaxVolume(AudioType audioType)
-        {
-            try
-            {
-                return audioManager?.GetStreamMaxVolume(GetStream(audioType)) ?? 0;
-            }
-            catch (Exception exception)
-            {
-                Log.Error(TAG, $"GetMaxVolume. Exception: {exception}");
-                return 0;
-            }
-        }
-
-        /// <summary>
-        /// Sets a stream's volume (0 to GetMaxVolume). Changing the ringer stream can change the
-        /// ringer mode, which then raises RingerChanged.
-        /// </summary>
-        public void SetVolume(AudioType audioType, int volume)
-        {
-            try
-            {
-                audioManager?.SetStreamVolume(GetStream(audioType), volume, VolumeNotificationFlags.ShowUi);
-            }
-            catch (Exception exception)
-            {
-                // Changing the ringer while Do Not Disturb is on needs notification policy access.
-                Log.Error(TAG, $"SetVolume. Exception: {exception}");
-            }
-        }
         #endregion
 
         #region Private methods
