@@ -218,7 +218,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             catch (Exception ex)
             {
                 string method = "PermissionsManager.RequestPermissionFromMainActivity";
-                BaseUtilities.SendEmailForBenignException(mainActivity, ex, method);
+                string msg = $"Method: {method}, Error: {ex}";
+                ExceptionHandler.SendEmailForBenignExceptions(mainActivity, msg);
             }
         }
 
@@ -264,7 +265,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
             catch (Exception ex)
             {
-                BaseUtilities.SendEmailForBenignException(mainActivity, ex, "PermissionsManager.CheckWriteStoragePermission");
+                Android.Util.Log.Error(TAG, $"CheckWriteStoragePermission. Exception: {ex}");
             }
 
             return false;
@@ -289,7 +290,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
             catch (Exception ex)
             {
-                BaseUtilities.SendEmailForBenignException(mainActivity, ex, "PermissionsManager.CheckSystemWritePermission");
+                Android.Util.Log.Error(TAG, $"CheckSystemWritePermission. Exception: {ex}");
             }
 
             return false;
