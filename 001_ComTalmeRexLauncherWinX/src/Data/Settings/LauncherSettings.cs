@@ -787,56 +787,6 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
             }
         }
 
-        public void UpdateShowAndroidNavigationBarSetting(bool newSetting)
-        {
-            if (ShowAndroidNavigationBar != newSetting)
-            {
-                ShowAndroidNavigationBar = newSetting;
-                localStorageService.SaveSettings(this);
-                ShowAndroidNavigationBarSettingChanged?.Invoke(this, new EventArgs());
-            }
-        }
-
-        public void UpdateHideDesktopAppsLabelSetting(bool newSetting)
-        {
-            if (HideDesktopAppsLabel != newSetting)
-            {
-                HideDesktopAppsLabel = newSetting;
-                localStorageService.SaveSettings(this);
-                HideDesktopAppsLabelSettingChanged?.Invoke(this, new EventArgs());
-            }
-        }
-
-        public void UpdateHideDesktopFoldersLabelSetting(bool newSetting)
-        {
-            if (HideDesktopFoldersLabel != newSetting)
-            {
-                HideDesktopFoldersLabel = newSetting;
-                localStorageService.SaveSettings(this);
-                HideDesktopFoldersLabelSettingChanged?.Invoke(this, new EventArgs());
-            }
-        }
-
-        public void UpdateHidePageMarkerSetting(bool newSetting)
-        {
-            if (HidePageMarker != newSetting)
-            {
-                HidePageMarker = newSetting;
-                localStorageService.SaveSettings(this);
-                HidePageMarkerSettingChanged?.Invoke(this, new EventArgs());
-            }
-        }
-
-        public void UpdateKeepLabelAlwaysBelowIconSetting(bool newSetting)
-        {
-            if (KeepLabelAlwaysBelowIcon != newSetting)
-            {
-                KeepLabelAlwaysBelowIcon = newSetting;
-                localStorageService.SaveSettings(this);
-                KeepLabelAlwaysBelowIconSettingChanged?.Invoke(this, new EventArgs());
-            }
-        }
-
         public void UpdateCurrentTaskbarPosition(TaskbarPosition newSetting)
         {
             if (CurrentTaskbarPosition != newSetting)
@@ -1021,27 +971,6 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
             TaskbarThickness = value;
             localStorageService.SaveSettings(this);
             TaskbarThicknessChanged?.Invoke(this, new EventArgs());
-        }
-
-        public void SetDesktopAppLabelSize(int value)
-        {
-            DesktopAppLabelSize = value;
-            localStorageService.SaveSettings(this);
-            DesktopAppLabelSizeChanged?.Invoke(this, new EventArgs());
-        }
-
-        public void SetScreenInitialMargin(int value)
-        {
-            ScreenInitialMargin = value;
-            localStorageService.SaveSettings(this);
-            ScreenInitialMarginChanged?.Invoke(this, new EventArgs());
-        }
-
-        public void SetWindowsStartButtonIcon(Bitmap value)
-        {
-            WindowsStartButtonIcon = value;
-            localStorageService.SaveSettings(this);
-            WindowsStartButtonIconChanged?.Invoke(this, new EventArgs());
         }
 
         public void SetStartPanelAppSize(int value)
