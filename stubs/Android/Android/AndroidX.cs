@@ -22,7 +22,7 @@ namespace Android.App
     /// <summary>A dialog is a window of its own while shown.</summary>
     public partial class Dialog : Java.Lang.Object, IDialogInterface
     {
-        public Dialog(Context context) { Context = context; Window = new Window(context); }
+        public Dialog(Context context) { Context = context; Window = new Window(context) { Name = "dialog" }; }
         public Dialog(Context context, int themeResId) : this(context) { }
         public Context Context { get; }
         public Window Window { get; }
@@ -213,6 +213,8 @@ namespace AndroidX.Fragment.App
 
     public partial class FragmentActivity : Android.App.Activity
     {
+        public FragmentActivity() { }
+        protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) { }
         private FragmentManager fragmentManager;
         public FragmentManager SupportFragmentManager => fragmentManager ??= new FragmentManager(this);
     }
@@ -220,7 +222,11 @@ namespace AndroidX.Fragment.App
 
 namespace AndroidX.AppCompat.App
 {
-    public partial class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity { }
+    public partial class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
+    {
+        public AppCompatActivity() { }
+        protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
 
     public partial class AppCompatDialogFragment : AndroidX.Fragment.App.DialogFragment
     {
@@ -475,4 +481,9 @@ namespace Google.Android.Material.AppBar
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public new partial class LayoutParams : LinearLayout.LayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
     }
+}
+
+namespace AndroidX.Core.View
+{
+    public static partial class ViewCompat { }
 }

@@ -67,8 +67,8 @@ namespace Android.Runtime
             var text = new StringBuilder();
             foreach (var window in Windows)
             {
-                text.AppendLine($"window {window.Context?.GetType().Name}");
-                foreach (var (view, depth) in Shown(window.DecorView, 1).Skip(1)) text.AppendLine(new string(' ', 2 * depth) + Describe(view));
+                text.AppendLine($"window {window.Name ?? window.Context?.GetType().Name}");
+                foreach (var (view, depth) in Shown(window.DecorView, 0).Skip(1)) text.AppendLine(new string(' ', 2 * depth) + Describe(view));
             }
             return text.ToString();
         });

@@ -552,6 +552,8 @@ namespace Android.Views
         public View DecorView { get; }
         internal ViewGroup Decor => (ViewGroup)DecorView;
         internal int Left, Top;
+        /// <summary>How the dump names the window: "dialog", "popup", else the activity's type.</summary>
+        internal string Name;
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
         public Color StatusBarColor { get; set; }
         public Color NavigationBarColor { get; set; }

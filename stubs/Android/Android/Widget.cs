@@ -599,7 +599,7 @@ namespace Android.Widget
         private void Show(int x, int y, GravityFlags gravity)
         {
             Dismiss();
-            window = new Window(ContentView.Context) { Left = x, Top = y };
+            window = new Window(ContentView.Context) { Left = x, Top = y, Name = "popup" };
             window.Attributes.Width = Width; window.Attributes.Height = Height; window.Attributes.Gravity = gravity;
             ContentView.LayoutParameters = new ViewGroup.LayoutParams(Width, Height);
             window.SetContentView(ContentView);
