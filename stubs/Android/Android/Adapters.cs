@@ -37,14 +37,6 @@ namespace Android.Widget
         public virtual void NotifyDataSetInvalidated() => Changed?.Invoke();
     }
 
-    public abstract partial class BaseAdapter<T> : BaseAdapter
-    {
-        protected BaseAdapter() { }
-        protected BaseAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => null;
-    }
-
     /// <summary>Rows are TextViews (framework item layouts) or the given layout with its text view.</summary>
     public partial class ArrayAdapter : BaseAdapter, IFilterable
     {
@@ -66,11 +58,6 @@ namespace Android.Widget
             if (text != null) text.Text = items[position]?.ToString();
             return view;
         }
-    }
-
-    public partial class ArrayAdapter<T> : ArrayAdapter
-    {
-        public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, (System.Collections.IList)objects) { }
     }
 
     public abstract partial class BaseExpandableListAdapter : Java.Lang.Object, IExpandableListAdapter
@@ -101,9 +88,9 @@ namespace Android.Widget
         protected Filter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
         protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
-        public void InvokeFilter(string constraint) => InvokeFilter(constraint == null ? null : new Java.Lang.String(constraint));
-        public void InvokeFilter(Java.Lang.ICharSequence constraint)
+        public void InvokeFilter(string text)
         {
+            var constraint = text == null ? null : new Java.Lang.String(text);
             var handler = new OS.Handler(OS.Looper.MainLooper);
             Task.Run(() => { var results = PerformFiltering(constraint); handler.Post(() => PublishResults(constraint, results)); });
         }
@@ -138,12 +125,8 @@ namespace Android.Widget
         public int Count => adapter?.Count ?? 0;
         public IOnItemClickListener OnItemClickListener { get; set; }
         public event EventHandler<ItemClickEventArgs> ItemClick;
-        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
         public int SelectedItemPosition { get; protected set; } = -1;
-        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? adapter.GetItem(SelectedItemPosition) : null;
-        public Java.Lang.Object GetItemAtPosition(int position) => adapter?.GetItem(position);
 
         protected virtual void Populate()
         {
@@ -167,11 +150,7 @@ namespace Android.Widget
             return OnItemClickListener != null || ItemClick != null;
         }
 
-        protected void RaiseItemSelected(int position)
-        {
-            if (position < 0) NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
-            else ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, position));
-        }
+        protected void RaiseItemSelected(int position) => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, position));
 
         internal override (int, int) MeasureContent(int widthSpec, int heightSpec)
         {
@@ -204,9 +183,7 @@ namespace Android.Widget
             public int Position { get; }
             public long Id { get; }
         }
-        public class ItemLongClickEventArgs : ItemClickEventArgs { public ItemLongClickEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { } public bool Handled { get; set; } }
         public class ItemSelectedEventArgs : ItemClickEventArgs { public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { } }
-        public class NothingSelectedEventArgs : EventArgs { public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; } public AdapterView Parent { get; } }
     }
 
     public partial class ListView : AdapterView
@@ -218,15 +195,6 @@ namespace Android.Widget
         public virtual IListAdapter Adapter { get => (IListAdapter)RawAdapter; set => RawAdapter = value; }
         public void SmoothScrollToPosition(int position) { }
         public void SetSelection(int position) => SelectedItemPosition = position;
-    }
-
-    public partial class GridView : AdapterView
-    {
-        public GridView(Context context) : base(context) { }
-        public GridView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public GridView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public IListAdapter Adapter { get => (IListAdapter)RawAdapter; set => RawAdapter = value; }
-        public int NumColumns { get; set; } = 1;
     }
 
     /// <summary>Only the selected item's view is in the tree; Select(N) picks another.</summary>
@@ -266,8 +234,6 @@ namespace Android.Widget
         private readonly HashSet<int> expanded = new HashSet<int>();
         private IOnGroupClickListener groupClickListener;
         private IOnChildClickListener childClickListener;
-        public event EventHandler<GroupClickEventArgs> GroupClick;
-        public event EventHandler<ChildClickEventArgs> ChildClick;
 
         public void SetAdapter(IExpandableListAdapter adapter)
         {
@@ -276,10 +242,8 @@ namespace Android.Widget
             if (this.adapter != null) this.adapter.Changed += Populate;
             Populate();
         }
-        public IExpandableListAdapter ExpandableListAdapter => adapter;
         public void SetOnGroupClickListener(IOnGroupClickListener l) => groupClickListener = l;
         public void SetOnChildClickListener(IOnChildClickListener l) => childClickListener = l;
-        public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
         public bool ExpandGroup(int groupPosition) { bool added = expanded.Add(groupPosition); if (added) Populate(); return added; }
         public bool CollapseGroup(int groupPosition) { bool removed = expanded.Remove(groupPosition); if (removed) Populate(); return removed; }
 
@@ -313,43 +277,19 @@ namespace Android.Widget
         {
             long id = adapter.GetGroupId(group);
             if (groupClickListener != null && groupClickListener.OnGroupClick(this, view, group, id)) return;
-            var args = new GroupClickEventArgs(this, view, group, id);
-            GroupClick?.Invoke(this, args);
-            if (args.Handled) return;
             if (!ExpandGroup(group)) CollapseGroup(group);
         }
 
         private void OnChildClicked(View view, int group, int child)
         {
-            long id = adapter.GetChildId(group, child);
-            if (childClickListener != null && childClickListener.OnChildClick(this, view, group, child, id)) return;
-            ChildClick?.Invoke(this, new ChildClickEventArgs(this, view, group, child, id));
+            childClickListener?.OnChildClick(this, view, group, child, adapter.GetChildId(group, child));
         }
 
         public interface IOnGroupClickListener : IJavaObject { bool OnGroupClick(ExpandableListView parent, View v, int groupPosition, long id); }
         public interface IOnChildClickListener : IJavaObject { bool OnChildClick(ExpandableListView parent, View v, int groupPosition, int childPosition, long id); }
-        public class GroupClickEventArgs : EventArgs
-        {
-            public GroupClickEventArgs(ExpandableListView parent, View v, int groupPosition, long id) { Parent = parent; ClickedView = v; GroupPosition = groupPosition; Id = id; }
-            public ExpandableListView Parent { get; }
-            public View ClickedView { get; }
-            public int GroupPosition { get; }
-            public long Id { get; }
-            public bool Handled { get; set; }
-        }
-        public class ChildClickEventArgs : EventArgs
-        {
-            public ChildClickEventArgs(ExpandableListView parent, View v, int groupPosition, int childPosition, long id) { Parent = parent; ClickedView = v; GroupPosition = groupPosition; ChildPosition = childPosition; Id = id; }
-            public ExpandableListView Parent { get; }
-            public View ClickedView { get; }
-            public int GroupPosition { get; }
-            public int ChildPosition { get; }
-            public long Id { get; }
-            public bool Handled { get; set; }
-        }
     }
 
-    /// <summary>A query text box: typing into it raises QueryTextChange, Enter QueryTextSubmit.</summary>
+    /// <summary>A query text box: typing into it is a query text change, Enter submits.</summary>
     public partial class SearchView : LinearLayout
     {
         public SearchView(Context context) : base(context) { }
@@ -360,12 +300,7 @@ namespace Android.Widget
         private string query = "";
         private IOnQueryTextListener listener;
         public string Query => query;
-        public string QueryHint { get; set; }
-        public bool Iconified { get; set; }
-        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
-        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
         public void SetOnQueryTextListener(IOnQueryTextListener l) => listener = l;
-        public void SetIconifiedByDefault(bool iconified) => Iconified = iconified;
 
         public void SetQuery(string text, bool submit)
         {
@@ -373,14 +308,12 @@ namespace Android.Widget
             if (text != query)
             {
                 query = text;
-                if (listener == null || !listener.OnQueryTextChange(text)) QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, text));
+                listener?.OnQueryTextChange(text);
             }
-            if (submit && (listener == null || !listener.OnQueryTextSubmit(text))) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, text));
+            if (submit) listener?.OnQueryTextSubmit(text);
         }
 
         public interface IOnQueryTextListener : IJavaObject { bool OnQueryTextChange(string newText); bool OnQueryTextSubmit(string query); }
-        public class QueryTextChangeEventArgs : EventArgs { public QueryTextChangeEventArgs(bool handled, string newText) { Handled = handled; NewText = newText; } public bool Handled { get; set; } public string NewText { get; } }
-        public class QueryTextSubmitEventArgs : EventArgs { public QueryTextSubmitEventArgs(bool handled, string query) { Handled = handled; Query = query; } public bool Handled { get; set; } public string Query { get; } }
     }
 }
 

@@ -13,7 +13,7 @@ using Android.Widget;
 
 namespace Android.Content
 {
-    public interface IDialogInterface : IJavaObject { void Dismiss(); void Cancel(); }
+    public interface IDialogInterface : IJavaObject { void Dismiss(); }
     public class DialogClickEventArgs : EventArgs { public DialogClickEventArgs(int which) { Which = which; } public int Which { get; } }
 }
 
@@ -27,14 +27,10 @@ namespace Android.App
         public Context Context { get; }
         public Window Window { get; }
         public bool IsShowing { get; private set; }
-        public bool Cancelable { get; set; } = true;
         public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
         internal Action Dismissed;
         public void SetContentView(View view) => content = view;
         public void SetContentView(int layoutResID) => content = LayoutInflater.From(Context).Inflate(layoutResID, null);
-        public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public void SetDismissMessage(Message msg) { }
         public T FindViewById<T>(int id) where T : View => Window.FindViewById<T>(id);
         private View content;
@@ -57,7 +53,6 @@ namespace Android.App
             DismissEvent?.Invoke(this, EventArgs.Empty);
             Dismissed?.Invoke();
         }
-        public void Cancel() { CancelEvent?.Invoke(this, EventArgs.Empty); Dismiss(); }
     }
 
     /// <summary>Title, message and the buttons as views that can be tapped.</summary>
@@ -89,7 +84,6 @@ namespace Android.App
             public Builder SetTitle(int titleId) => SetTitle(dialog.Context.Resources.GetString(titleId));
             public Builder SetMessage(string message) { dialog.message = message; return this; }
             public Builder SetMessage(int messageId) => SetMessage(dialog.Context.Resources.GetString(messageId));
-            public Builder SetCancelable(bool cancelable) { dialog.Cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(-1, text, handler);
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Add(-1, dialog.Context.Resources.GetString(textId), handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(-2, text, handler);
@@ -113,14 +107,8 @@ namespace AndroidX.Fragment.App
         public View View { get; private set; }
         public string Tag { get; internal set; }
         public bool RetainInstance { get; set; }
-        public bool IsAdded => Activity != null;
-        public bool IsVisible => View?.IsShown ?? false;
-        public Bundle Arguments { get; set; }
         public FragmentManager ParentFragmentManager => Activity?.SupportFragmentManager;
-        public FragmentManager ChildFragmentManager => Activity?.SupportFragmentManager;
         public Android.Content.Res.Resources Resources => Activity.Resources;
-        public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not attached to an activity.");
-        public Context RequireContext() => RequireActivity();
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -152,12 +140,9 @@ namespace AndroidX.Fragment.App
         public DialogFragment() { }
         protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Android.App.Dialog Dialog { get; private set; }
-        public bool Cancelable { get; set; } = true;
-        public bool ShowsDialog { get; set; } = true;
         public void SetStyle(int style, int theme) { }
         public virtual Android.App.Dialog OnCreateDialog(Bundle savedInstanceState) => new Android.App.Dialog(Activity);
         public virtual void OnDismiss(IDialogInterface dialog) { }
-        public virtual void OnCancel(IDialogInterface dialog) { }
 
         public virtual void Show(FragmentManager manager, string tag)
         {
@@ -171,8 +156,6 @@ namespace AndroidX.Fragment.App
         }
 
         public virtual void Dismiss() => Dialog?.Dismiss();
-        public void DismissAllowingStateLoss() => Dismiss();
-        void IDialogInterface.Cancel() => Dismiss();
 
         private void Dismissed()
         {
@@ -190,25 +173,8 @@ namespace AndroidX.Fragment.App
         internal FragmentManager(FragmentActivity activity) { Activity = activity; }
         internal FragmentActivity Activity { get; }
         private readonly List<Fragment> fragments = new List<Fragment>();
-        public IList<Fragment> Fragments => fragments.ToList();
-        public Fragment FindFragmentByTag(string tag) => fragments.FirstOrDefault(f => f.Tag == tag);
-        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public bool ExecutePendingTransactions() => true;
         internal void Added(Fragment fragment, string tag) { fragment.Tag = tag; if (!fragments.Contains(fragment)) fragments.Add(fragment); }
         internal void Removed(Fragment fragment) => fragments.Remove(fragment);
-    }
-
-    /// <summary>Runs at once on Commit.</summary>
-    public partial class FragmentTransaction : Java.Lang.Object
-    {
-        private readonly FragmentManager manager;
-        private readonly List<Action> steps = new List<Action>();
-        internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
-        public FragmentTransaction Add(Fragment fragment, string tag) { steps.Add(() => { if (fragment is DialogFragment d) d.Show(manager, tag); else manager.Added(fragment, tag); }); return this; }
-        public FragmentTransaction Remove(Fragment fragment) { steps.Add(() => { if (fragment is DialogFragment d) d.Dismiss(); else { fragment.Destroy(); manager.Removed(fragment); } }); return this; }
-        public int Commit() { foreach (var step in steps) step(); return 0; }
-        public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => Commit();
     }
 
     public partial class FragmentActivity : Android.App.Activity
@@ -304,7 +270,6 @@ namespace AndroidX.ViewPager.Widget
         private float downX;
         public int OffscreenPageLimit { get; set; } = 1;
         public int CurrentItem { get; private set; }
-        public event EventHandler<PageSelectedEventArgs> PageSelected;
 
         public PagerAdapter Adapter
         {
@@ -328,13 +293,11 @@ namespace AndroidX.ViewPager.Widget
         }
 
         public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
-        public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
         public void SetCurrentItem(int item, bool smoothScroll)
         {
             if (adapter == null || item < 0 || item >= adapter.Count || item == CurrentItem) return;
             CurrentItem = item;
             foreach (var l in listeners.ToList()) { l.OnPageScrolled(item, 0, 0); l.OnPageSelected(item); l.OnPageScrollStateChanged(0); }
-            PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
         }
 
         /// <summary>Only the current page's views are on the screen.</summary>
@@ -369,7 +332,6 @@ namespace AndroidX.ViewPager.Widget
             void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels);
             void OnPageSelected(int position);
         }
-        public class PageSelectedEventArgs : EventArgs { public PageSelectedEventArgs(int position) { Position = position; } public int Position { get; } }
     }
 }
 
@@ -417,7 +379,6 @@ namespace AndroidX.ViewPager2.Widget
         public int CurrentItem { get; private set; }
         public int OffscreenPageLimit { get; set; }
         public bool UserInputEnabled { get; set; } = true;
-        public int Orientation { get; set; }
 
         public AndroidX.RecyclerView.Widget.RecyclerView.Adapter Adapter
         {
@@ -433,7 +394,6 @@ namespace AndroidX.ViewPager2.Widget
         }
 
         public void RegisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Add(callback);
-        public void UnregisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Remove(callback);
         public void SetCurrentItem(int item, bool smoothScroll)
         {
             if (adapter == null || item < 0 || item >= adapter.ItemCount || item == CurrentItem) return;

@@ -200,8 +200,6 @@ namespace Android.Views
         public Context Context { get; }
         public XElement Element { get; }
         public string Android(string name) => (string)Element.Attribute(Inflater.AndroidNs + name);
-        public int AttributeCount => Element.Attributes().Count();
-        public string GetAttributeValue(string namespaceUri, string name) => (string)Element.Attribute(XName.Get(name, namespaceUri ?? ""));
         /// <summary>An attribute of the app's own namespace (res-auto or the package's).</summary>
         public string Custom(string name) => Element.Attributes().FirstOrDefault(a => a.Name.LocalName == name && a.Name.Namespace != Inflater.AndroidNs && a.Name.Namespace != XNamespace.None)?.Value;
     }

@@ -96,23 +96,16 @@ namespace Android.Views
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
-        public bool FocusableInTouchMode { get; set; }
         public bool Selected { get; set; }
-        public bool Activated { get; set; }
-        public bool HapticFeedbackEnabled { get; set; }
         public bool IsFocused { get; private set; }
         public bool HasFocus => IsFocused;
-        public bool IsShown { get { for (View v = this; v != null; v = v.Parent as View) if (v.Visibility != ViewStates.Visible) return false; return IsAttachedToWindow; } }
         public bool IsAttachedToWindow => Root is View root && Runtime.Screen.Windows.Any(w => w.DecorView == root);
         public string ContentDescription { get; set; }
         public float Alpha { get; set; } = 1;
         public float Rotation { get; set; }
-        public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
         public float Elevation { get; set; }
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public float TranslationZ { get; set; }
         public float X { get => Left + TranslationX; set => TranslationX = value - Left; }
         public float Y { get => Top + TranslationY; set => TranslationY = value - Top; }
         public float GetX() => X;
@@ -122,11 +115,9 @@ namespace Android.Views
         public LayoutDirection LayoutDirection { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public virtual Drawable Background { get; set; }
-        public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get => layoutParameters; set { layoutParameters = value; RequestLayout(); } }
         private ViewGroup.LayoutParams layoutParameters;
         public IViewParent Parent { get; internal set; }
-        public View RootView => Root as View;
         internal object Root { get { View v = this; while (v.Parent is View p) v = p; return v; } }
 
         #region Geometry
@@ -142,18 +133,10 @@ namespace Android.Views
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
-        public int PaddingStart => PaddingLeft;
-        public int PaddingEnd => PaddingRight;
-        public int MinimumWidth { get; set; }
-        public int MinimumHeight { get; set; }
-        public int ScrollX { get; set; }
-        public int ScrollY { get; set; }
 
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void SetPaddingRelative(int start, int top, int end, int bottom) => SetPadding(start, top, end, bottom);
-        public void SetMinimumWidth(int width) => MinimumWidth = width;
-        public void SetMinimumHeight(int height) => MinimumHeight = height;
-        public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
+        public void ScrollTo(int x, int y) { }
 
         /// <summary>Left/top of this view on the screen (window origin plus parents' positions).</summary>
         public void GetLocationOnScreen(int[] location)
@@ -162,10 +145,6 @@ namespace Android.Views
             for (View v = this; v != null; v = v.Parent as View) { x += v.X; y += v.Y; if (v.Parent == null) { var w = Runtime.Screen.WindowOf(v); if (w != null) { x += w.Left; y += w.Top; } } }
             location[0] = (int)x; location[1] = (int)y;
         }
-        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
-        public bool GetGlobalVisibleRect(Rect rect) { var at = new int[2]; GetLocationOnScreen(at); rect.Set(at[0], at[1], at[0] + Width, at[1] + Height); return IsShown; }
-        public void GetHitRect(Rect rect) => rect.Set((int)X, (int)Y, (int)X + Width, (int)Y + Height);
-        public void GetDrawingRect(Rect rect) => rect.Set(ScrollX, ScrollY, ScrollX + Width, ScrollY + Height);
 
         public static class MeasureSpec
         {
@@ -180,8 +159,7 @@ namespace Android.Views
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             var (contentWidth, contentHeight) = MeasureContent(widthMeasureSpec, heightMeasureSpec);
-            SetMeasuredDimension(Resolve(Math.Max(MinimumWidth, contentWidth + PaddingLeft + PaddingRight), widthMeasureSpec),
-                Resolve(Math.Max(MinimumHeight, contentHeight + PaddingTop + PaddingBottom), heightMeasureSpec));
+            SetMeasuredDimension(Resolve(contentWidth + PaddingLeft + PaddingRight, widthMeasureSpec), Resolve(contentHeight + PaddingTop + PaddingBottom, heightMeasureSpec));
         }
 
         /// <summary>The size the content needs without padding; leaves have none but text.</summary>
@@ -206,18 +184,12 @@ namespace Android.Views
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         public virtual void RequestLayout() { }
         public void Invalidate() { }
-        public void PostInvalidate() { }
-        public void ForceLayout() { }
         protected virtual void DispatchDraw(Canvas canvas) { }
-        protected virtual void OnDraw(Canvas canvas) { }
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         #endregion
 
         #region Tree
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
         public View FindViewById(int id) => Find(v => v.Id == id);
-        public T FindViewWithTag<T>(Java.Lang.Object tag) where T : View => FindViewWithTag(tag) as T;
-        public View FindViewWithTag(Java.Lang.Object tag) => Find(v => Equals(v.Tag, tag));
         internal virtual View Find(Func<View, bool> match) => match(this) ? this : null;
         internal virtual IEnumerable<View> Children => Enumerable.Empty<View>();
         internal virtual IEnumerable<View> ShownChildren => Children;
@@ -230,8 +202,7 @@ namespace Android.Views
         /// <summary>Raises OnAttachedToWindow/OnDetachedFromWindow over a subtree put on or taken off a shown window.</summary>
         internal void Attach(bool attached)
         {
-            if (attached) { OnAttachedToWindow(); ViewAttachedToWindow?.Invoke(this, new ViewAttachedToWindowEventArgs()); }
-            else { OnDetachedFromWindow(); ViewDetachedFromWindow?.Invoke(this, new ViewDetachedFromWindowEventArgs()); }
+            if (attached) OnAttachedToWindow(); else OnDetachedFromWindow();
             foreach (var child in Children.ToList()) child.Attach(attached);
         }
 
@@ -244,8 +215,6 @@ namespace Android.Views
         public virtual void SetBackgroundColor(Color color) { }
         public void SetBackgroundResource(int resid) { }
         public void SetBackgroundDrawable(Drawable d) => Background = d;
-        public void SetBackground(Drawable d) => Background = d;
-        public void SetLayerType(LayerType layerType, Paint paint) { }
         #endregion
 
         #region Input
@@ -255,13 +224,8 @@ namespace Android.Views
         private EventHandler<LongClickEventArgs> longClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<DragEventArgs> Drag;
-        public event EventHandler<KeyEventArgs> KeyPress;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-        public event EventHandler<HoverEventArgs> Hover;
-        public event EventHandler<GenericMotionEventArgs> GenericMotion;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-        public event EventHandler<ViewAttachedToWindowEventArgs> ViewAttachedToWindow;
-        public event EventHandler<ViewDetachedFromWindowEventArgs> ViewDetachedFromWindow;
 
         /// <summary>Set on an adapter view's rows: a tap there is an item click.</summary>
         internal Action ItemClick;
@@ -316,15 +280,6 @@ namespace Android.Views
 
         public virtual bool OnDragEvent(DragEvent e) => false;
 
-        public virtual bool DispatchKeyEvent(KeyEvent e)
-        {
-            if (KeyPress != null) { var args = new KeyEventArgs(true, e.KeyCode, e); KeyPress(this, args); if (args.Handled) return true; }
-            return e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
-        }
-
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
-        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e) => false;
-
         public bool StartDragAndDrop(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
         {
             Runtime.Screen.StartDrag(this, myLocalState);
@@ -346,15 +301,11 @@ namespace Android.Views
             IsFocused = focused;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(focused));
         }
-        public View FocusSearch(FocusSearchDirection direction) => null;
-        public void PerformHapticFeedback(FeedbackConstants feedbackConstant) { }
         public void PlaySoundEffect(SoundEffects soundConstant) { }
         public void RefreshDrawableState() { }
 
-        public void StartAnimation(Animations.Animation animation) => animation?.RunAt(this);
-        public void ClearAnimation() { }
-        public Animations.Animation Animation { get; set; }
-        public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
+        /// <summary>Nothing moves: an animation is over as soon as it starts.</summary>
+        public void StartAnimation(Animations.Animation animation) { }
         #endregion
 
         public interface IOnClickListener : IJavaObject { void OnClick(View v); }
@@ -366,39 +317,13 @@ namespace Android.Views
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
         public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class DragEventArgs : EventArgs { public DragEventArgs(bool handled, DragEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public DragEvent Event { get; } }
-        public class KeyEventArgs : EventArgs { public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e) { Handled = handled; KeyCode = keyCode; Event = e; } public bool Handled { get; set; } public Keycode KeyCode { get; } public KeyEvent Event { get; } }
         public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; } public bool HasFocus { get; } }
-        public class HoverEventArgs : EventArgs { public bool Handled { get; set; } public MotionEvent Event { get; set; } }
-        public class GenericMotionEventArgs : EventArgs { public bool Handled { get; set; } public MotionEvent Event { get; set; } }
         public class LayoutChangeEventArgs : EventArgs { }
-        public class ViewAttachedToWindowEventArgs : EventArgs { }
-        public class ViewDetachedFromWindowEventArgs : EventArgs { }
     }
 
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
-    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
-    public enum FeedbackConstants { LongPress = 0, VirtualKey = 1, KeyboardTap = 3 }
 
     public interface IViewParent : IJavaObject { }
-
-    /// <summary>Animate(): the end values are set at once.</summary>
-    public partial class ViewPropertyAnimator : Java.Lang.Object
-    {
-        private readonly View view;
-        private Action endAction;
-        internal ViewPropertyAnimator(View view) { this.view = view; }
-        public ViewPropertyAnimator Alpha(float value) { view.Alpha = value; return this; }
-        public ViewPropertyAnimator TranslationX(float value) { view.TranslationX = value; return this; }
-        public ViewPropertyAnimator TranslationY(float value) { view.TranslationY = value; return this; }
-        public ViewPropertyAnimator X(float value) { view.X = value; return this; }
-        public ViewPropertyAnimator Y(float value) { view.Y = value; return this; }
-        public ViewPropertyAnimator ScaleX(float value) { view.ScaleX = value; return this; }
-        public ViewPropertyAnimator ScaleY(float value) { view.ScaleY = value; return this; }
-        public ViewPropertyAnimator Rotation(float value) { view.Rotation = value; return this; }
-        public ViewPropertyAnimator SetDuration(long duration) => this;
-        public ViewPropertyAnimator WithEndAction(Action action) { endAction = action; return this; }
-        public void Start() => view.Post(() => endAction?.Invoke());
-    }
 
     public partial class ViewGroup : View, IViewParent
     {
@@ -409,12 +334,8 @@ namespace Android.Views
         public ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int ChildCount => children.Count;
-        public bool ClipChildren { get; set; }
-        public bool ClipToPadding { get; set; }
-        public DescendantFocusability DescendantFocusability { get; set; }
         internal override IEnumerable<View> Children => children;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public int IndexOfChild(View child) => children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
@@ -444,9 +365,7 @@ namespace Android.Views
             if (attached) child.Attach(false);
             child.Parent = null;
         }
-        public void RemoveViewInLayout(View view) => RemoveView(view);
         public virtual void RemoveAllViews() { while (children.Count > 0) RemoveViewAt(children.Count - 1); }
-        public void RemoveAllViewsInLayout() => RemoveAllViews();
         internal void MoveToFront(View child) { children.Remove(child); children.Add(child); }
 
         internal override View Find(Func<View, bool> match)
@@ -457,7 +376,6 @@ namespace Android.Views
         }
 
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
-        public bool DispatchKeyEventToFocus(KeyEvent e) => false;
 
         internal override (int, int) MeasureContent(int widthMeasureSpec, int heightMeasureSpec)
         {
@@ -538,10 +456,8 @@ namespace Android.Views
         }
     }
 
-    public enum DescendantFocusability { BeforeDescendants = 131072, AfterDescendants = 262144, BlockDescendants = 393216 }
 
     [Flags] public enum WindowManagerFlags { Fullscreen = 1024, LayoutNoLimits = 512, TranslucentStatus = 67108864, TranslucentNavigation = 134217728, DrawsSystemBarBackgrounds = -2147483648, KeepScreenOn = 128, ShowWallpaper = 1048576 }
-    [Flags] public enum SystemUiFlags { Visible = 0, LowProfile = 1, HideNavigation = 2, Fullscreen = 4, LayoutStable = 256, LayoutHideNavigation = 512, LayoutFullscreen = 1024, Immersive = 2048, ImmersiveSticky = 4096, LightStatusBar = 8192 }
     [Flags] public enum SoftInput { StateUnspecified = 0, AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
 
     /// <summary>A window: a FrameLayout root (DecorView), placed on the screen at Left/Top.</summary>
@@ -555,8 +471,6 @@ namespace Android.Views
         /// <summary>How the dump names the window: "dialog", "popup", else the activity's type.</summary>
         internal string Name;
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public Color StatusBarColor { get; set; }
-        public Color NavigationBarColor { get; set; }
 
         /// <summary>The content replaces what was there; the window shows on the screen from then on.</summary>
         public void SetContentView(View view)
@@ -569,22 +483,13 @@ namespace Android.Views
         public View FindViewById(int id) => DecorView.FindViewById(id);
         public void AddFlags(WindowManagerFlags flags) { }
         public void ClearFlags(WindowManagerFlags flags) { }
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void SetLayout(int width, int height) { Attributes.Width = width; Attributes.Height = height; }
         public void SetBackgroundDrawable(Drawable drawable) { }
-        public void SetBackgroundDrawableResource(int resid) { }
-        public void SetGravity(GravityFlags gravity) => Attributes.Gravity = gravity;
     }
 
     public partial class WindowManagerLayoutParams : ViewGroup.LayoutParams
     {
         public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
         public GravityFlags Gravity { get; set; }
-        public int X { get; set; }
-        public int Y { get; set; }
-        public float DimAmount { get; set; }
-        public WindowManagerFlags Flags { get; set; }
     }
 
     /// <summary>Builds views from the layout XML of the app's resources.</summary>
@@ -604,42 +509,7 @@ namespace Android.Views
 
 namespace Android.Views.Animations
 {
-    /// <summary>An animation ends as soon as it starts: Start and End are raised on the UI thread.</summary>
-    public partial class Animation : Java.Lang.Object
-    {
-        public long Duration { get; set; }
-        public bool FillAfter { get; set; }
-        public long StartOffset { get; set; }
-        public int RepeatCount { get; set; }
-        public IInterpolator Interpolator { get; set; }
-        public event EventHandler<AnimationStartEventArgs> AnimationStart;
-        public event EventHandler<AnimationEndEventArgs> AnimationEnd;
-        public event EventHandler<AnimationRepeatEventArgs> AnimationRepeat;
-        private IAnimationListener listener;
-        public void SetAnimationListener(IAnimationListener l) => listener = l;
-        public void Cancel() { }
-        public void Reset() { }
-
-        internal void RunAt(View view)
-        {
-            view.Animation = this;
-            listener?.OnAnimationStart(this);
-            AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
-            view.Post(() => { listener?.OnAnimationEnd(this); AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this)); view.Animation = null; });
-        }
-
-        public interface IAnimationListener : IJavaObject
-        {
-            void OnAnimationStart(Animation animation);
-            void OnAnimationEnd(Animation animation);
-            void OnAnimationRepeat(Animation animation);
-        }
-        public class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
-        public class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
-        public class AnimationRepeatEventArgs : EventArgs { public AnimationRepeatEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
-    }
-
-    public interface IInterpolator : IJavaObject { }
+    public partial class Animation : Java.Lang.Object { }
 
     public static partial class AnimationUtils
     {
@@ -653,13 +523,11 @@ namespace Android.Views.InputMethods
     public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
     [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
     [Flags] public enum ShowFlags { None = 0, Implicit = 1, Forced = 2 }
-    [Flags] public enum ShowSoftInputFlags { None = 0, Implicit = 1, Forced = 2 }
 
     /// <summary>There is no keyboard to show or hide.</summary>
     public partial class InputMethodManager : Java.Lang.Object
     {
         public bool ShowSoftInput(View view, ShowFlags flags) => true;
         public bool HideSoftInputFromWindow(OS.IBinder windowToken, HideSoftInputFlags flags) => true;
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
     }
 }

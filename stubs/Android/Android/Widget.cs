@@ -164,7 +164,6 @@ namespace Android.Widget
         public GridLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public GridLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int ColumnCount { get; set; } = 1;
-        public int RowCount { get; set; }
         public Orientation Orientation { get; set; }
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
@@ -246,40 +245,25 @@ namespace Android.Widget
                 var before = text;
                 text = value ?? "";
                 if (before == text) return;
-                foreach (var watcher in watchers.ToList()) watcher.AfterTextChanged(null);
                 TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
-                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(null));
             }
         }
-        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
         public string Hint { get; set; }
         public float TextSize { get; set; } = 14;
         public Typeface Typeface { get; set; }
         public GravityFlags Gravity { get; set; }
-        public int MaxLines { get; set; }
-        public InputTypes InputType { get; set; }
         public ImeAction ImeOptions { get; set; }
         public TextUtils.TruncateAt Ellipsize { get; set; }
         public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
         public int CompoundDrawablePadding { get; set; }
-        public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
-        public int SelectionStart => Text.Length;
         public int SelectionEnd => Text.Length;
         public void SetText(string value, BufferType type) => Text = value;
         public void SetText(int resid) => Text = Context.Resources.GetString(resid);
         public void SetTextColor(Color color) { }
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
-        public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
-        public void SetMaxLines(int maxLines) => MaxLines = maxLines;
-        public void SetLines(int lines) => MaxLines = lines;
-        public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : 0;
         public void SetMaxWidth(int maxPixels) { }
         public void SetHorizontallyScrolling(bool whether) { }
-        public void SetShadowLayer(float radius, float dx, float dy, Color color) { }
         public void SetCompoundDrawablesRelative(Drawable start, Drawable top, Drawable end, Drawable bottom) { }
-        public void SetHintTextColor(Color color) { }
-        public void SetLinkTextColor(Color color) { }
-        public void Append(string value) => Text += value;
 
         /// <summary>Text takes about half its size a character and one line; enough for taps to land.</summary>
         internal override (int, int) MeasureContent(int w, int h)
@@ -289,32 +273,14 @@ namespace Android.Widget
         }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
-        private readonly List<ITextWatcher> watchers = new List<ITextWatcher>();
         private IOnEditorActionListener editorActionListener;
-        public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
-        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
         public void SetOnEditorActionListener(IOnEditorActionListener l) => editorActionListener = l;
 
-        /// <summary>The IME action key: the listener, then the EditorAction event.</summary>
-        public void OnEditorAction(ImeAction actionCode)
-        {
-            var key = new KeyEvent(KeyEventActions.Down, Keycode.Enter);
-            if (editorActionListener != null && editorActionListener.OnEditorAction(this, actionCode, key)) return;
-            EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode, key));
-        }
+        /// <summary>The IME action key, as the keyboard sends it.</summary>
+        public void OnEditorAction(ImeAction actionCode) => editorActionListener?.OnEditorAction(this, actionCode, new KeyEvent(KeyEventActions.Down, Keycode.Enter));
 
         public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
         public interface IOnEditorActionListener : IJavaObject { bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e); }
-        public class EditorActionEventArgs : EventArgs
-        {
-            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e) { Handled = handled; ActionId = actionId; Event = e; }
-            public bool Handled { get; set; }
-            public ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
-        }
     }
 
     public partial class EditText : TextView
@@ -324,7 +290,6 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
         public EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public void SetSelection(int index) { }
-        public void SelectAll() { }
     }
 
     public partial class Button : TextView
@@ -357,7 +322,6 @@ namespace Android.Widget
         }
         public void Toggle() => Checked = !Checked;
         public override bool PerformClick() { Toggle(); base.PerformClick(); return true; }
-        public void SetButtonDrawable(Drawable drawable) { }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
         private IOnCheckedChangeListener checkedChangeListener;
@@ -400,7 +364,6 @@ namespace Android.Widget
         public int CheckedRadioButtonId { get; private set; } = -1;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
         public void Check(int id) { if (FindViewById(id) is RadioButton button) button.Checked = true; }
-        public void ClearCheck() { foreach (var button in Children.OfType<RadioButton>()) button.Checked = false; CheckedRadioButtonId = -1; }
 
         internal void ChildChecked(CompoundButton button)
         {
@@ -425,8 +388,6 @@ namespace Android.Widget
         public void SetImageDrawable(Drawable drawable) { Drawable = drawable; Bitmap = null; }
         public void SetImageResource(int resId) { Drawable = null; Bitmap = null; }
         public void SetScaleType(ScaleType scaleType) { }
-        public void SetColorFilter(Color color) { }
-        public void ClearColorFilter() { }
 
         public sealed partial class ScaleType : Java.Lang.Object
         {
@@ -452,7 +413,6 @@ namespace Android.Widget
         private int progress;
         public int Max { get; set; } = 100;
         public int Min { get; set; }
-        public bool Indeterminate { get; set; }
         public virtual int Progress { get => progress; set => SetProgress(value, false); }
         internal virtual void SetProgress(int value, bool fromUser) => progress = Math.Clamp(value, Min, Max);
     }
@@ -464,9 +424,6 @@ namespace Android.Widget
         public SeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public SeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
-        public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
-        public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
         private IOnSeekBarChangeListener listener;
         public void SetOnSeekBarChangeListener(IOnSeekBarChangeListener l) => listener = l;
 
@@ -476,17 +433,14 @@ namespace Android.Widget
             base.SetProgress(value, fromUser);
             if (before == Progress) return;
             listener?.OnProgressChanged(this, Progress, fromUser);
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, fromUser));
         }
 
         /// <summary>A user's drag to a value: start, change, stop.</summary>
         internal void Seek(int value)
         {
             listener?.OnStartTrackingTouch(this);
-            StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
             SetProgress(value, true);
             listener?.OnStopTrackingTouch(this);
-            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
         }
 
         public interface IOnSeekBarChangeListener : IJavaObject
@@ -495,15 +449,6 @@ namespace Android.Widget
             void OnStartTrackingTouch(SeekBar seekBar);
             void OnStopTrackingTouch(SeekBar seekBar);
         }
-        public class ProgressChangedEventArgs : EventArgs
-        {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { SeekBar = seekBar; Progress = progress; FromUser = fromUser; }
-            public SeekBar SeekBar { get; }
-            public int Progress { get; }
-            public bool FromUser { get; }
-        }
-        public class StartTrackingTouchEventArgs : EventArgs { public StartTrackingTouchEventArgs(SeekBar s) { SeekBar = s; } public SeekBar SeekBar { get; } }
-        public class StopTrackingTouchEventArgs : EventArgs { public StopTrackingTouchEventArgs(SeekBar s) { SeekBar = s; } public SeekBar SeekBar { get; } }
     }
 
     /// <summary>Plays nothing; the position advances with the clock while playing.</summary>
@@ -564,7 +509,6 @@ namespace Android.Widget
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = context.Resources.GetString(resId) };
         public void Show() => Console.WriteLine($"[toast] {text}");
-        public void Cancel() { }
     }
 
     /// <summary>Shows its content view as an extra window at the spot asked.</summary>
@@ -580,13 +524,11 @@ namespace Android.Widget
         public bool Focusable { get; set; }
         public bool OutsideTouchable { get; set; }
         public bool Touchable { get; set; } = true;
-        public float Elevation { get; set; }
         public int AnimationStyle { get; set; }
         public bool IsShowing => window != null;
         public event EventHandler DismissEvent;
         public void SetBackgroundDrawable(Drawable background) { }
 
-        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) => Show(x, y, gravity);
         public void ShowAsDropDown(View anchor) => ShowAsDropDown(anchor, 0, 0);
         public void ShowAsDropDown(View anchor, int xoff, int yoff)
         {
@@ -594,7 +536,6 @@ namespace Android.Widget
             anchor.GetLocationOnScreen(at);
             Show(at[0] + xoff, at[1] + anchor.Height + yoff, GravityFlags.NoGravity);
         }
-        public void Update(int x, int y, int width, int height) { if (window != null) { window.Left = x; window.Top = y; } }
 
         private void Show(int x, int y, GravityFlags gravity)
         {
