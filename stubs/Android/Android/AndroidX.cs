@@ -22,7 +22,7 @@ namespace Android.App
     /// <summary>A dialog is a window of its own while shown.</summary>
     public partial class Dialog : Java.Lang.Object, IDialogInterface
     {
-        public Dialog(Context context) { Context = context; Window = new Window(context) { Name = "dialog" }; }
+        public Dialog(Context context) { Context = context; Window = new Window(context) { Name = "dialog", Outside = () => { Dismiss(); return true; } }; }
         public Dialog(Context context, int themeResId) : this(context) { }
         public Context Context { get; }
         public Window Window { get; }

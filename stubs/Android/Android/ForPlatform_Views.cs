@@ -76,6 +76,7 @@ namespace Android.Runtime
     {
         public static void Run(Action action) => action();
         public static T Run<T>(Func<T> func) => func();
+        public static void Print(string line) => Console.WriteLine(line);
     }
     public static partial class Device
     {

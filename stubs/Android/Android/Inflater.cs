@@ -108,7 +108,8 @@ namespace Android.Views
             {
                 foreach (var rule in Enum.GetValues<LayoutRules>())
                 {
-                    var name = "layout_" + char.ToLowerInvariant(rule.ToString()[0]) + rule.ToString().Substring(1);
+                    var verb = rule.ToString();
+                    var name = "layout_" + (verb.EndsWith("Of") ? "to" + verb : char.ToLowerInvariant(verb[0]) + verb.Substring(1));
                     var value = (string)element.Attribute(AndroidNs + name);
                     if (value == "true") rp.AddRule(rule);
                     else if (value != null && value.StartsWith("@")) rp.AddRule(rule, Resolve(context, value, "id"));

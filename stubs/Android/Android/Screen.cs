@@ -127,14 +127,25 @@ namespace Android.Runtime
 
         private static void Act(string target, Action<View> action) => Phone.Run(() => { Layout(); action(FindShown(target)); });
 
-        public static void Tap(string target) => Act(target, view =>
+        /// <summary>Popups and dialogs above the touched view's window close first; a modal one takes the touch.</summary>
+        private static bool TakenOutside(View view)
+        {
+            var window = WindowOf(view.Root as View);
+            bool taken = false;
+            foreach (var above in Windows.SkipWhile(w => w != window).Skip(1).Reverse().Where(w => w.Outside != null)) taken |= above.Outside();
+            return taken;
+        }
+
+        private static void Touch(string target, Action<View> action) => Act(target, view => { if (!TakenOutside(view)) action(view); });
+
+        public static void Tap(string target) => Touch(target, view =>
         {
             var (x, y) = Center(view);
             Gesture(view, (MotionEventActions.Down, x, y), (MotionEventActions.Up, x, y));
         });
 
         /// <summary>Down, then the long click up the tree; the gesture ends cancelled, as Android does after a long press.</summary>
-        public static void LongPress(string target) => Act(target, LongPress);
+        public static void LongPress(string target) => Touch(target, LongPress);
 
         private static void LongPress(View view)
         {
@@ -182,6 +193,7 @@ namespace Android.Runtime
             Layout();
             var source = FindShown(from);
             var target = FindShown(to);
+            if (TakenOutside(source)) return;
             var (x, y) = Center(target);
             LongPress(source);
             if (dragging == null)
@@ -209,7 +221,7 @@ namespace Android.Runtime
             dragging = new DragEvent(DragAction.Started, 0, 0, localState);
         }
 
-        public static void Swipe(string target, string direction) => Act(target, view =>
+        public static void Swipe(string target, string direction) => Touch(target, view =>
         {
             var (x, y) = Center(view);
             int distance = 400;

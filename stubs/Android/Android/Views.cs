@@ -470,6 +470,8 @@ namespace Android.Views
         internal int Left, Top;
         /// <summary>How the dump names the window: "dialog", "popup", else the activity's type.</summary>
         internal string Name;
+        /// <summary>A touch on a window below: a popup or dialog closes; true when it takes that touch.</summary>
+        internal Func<bool> Outside;
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
 
         /// <summary>The content replaces what was there; the window shows on the screen from then on.</summary>

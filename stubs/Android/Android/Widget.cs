@@ -133,7 +133,24 @@ namespace Android.Widget
         public RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
-        /// <summary>Parent alignment and centring of the rules; sibling rules are not placed.</summary>
+        /// <summary>Parent alignment and centring first, then the sibling rules against the siblings' places.</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            base.OnLayout(changed, l, t, r, b);
+            foreach (var child in Children.Where(c => c.Visibility != ViewStates.Gone && c.LayoutParameters is LayoutParams))
+            {
+                var p = (LayoutParams)child.LayoutParameters;
+                View Sibling(LayoutRules a, LayoutRules b) => Children.FirstOrDefault(c => c != child && (p.Rules.TryGetValue(a, out var id) || p.Rules.TryGetValue(b, out id)) && c.Id == id);
+                MarginLayoutParams M(View v) => v.LayoutParameters as MarginLayoutParams ?? new MarginLayoutParams(0, 0);
+                int x = child.Left, y = child.Top;
+                if (Sibling(LayoutRules.RightOf, LayoutRules.EndOf) is View right) x = right.Right + M(right).RightMargin + p.LeftMargin;
+                else if (Sibling(LayoutRules.LeftOf, LayoutRules.StartOf) is View left) x = left.Left - M(left).LeftMargin - p.RightMargin - child.MeasuredWidth;
+                if (Sibling(LayoutRules.Below, LayoutRules.Below) is View below) y = below.Bottom + M(below).BottomMargin + p.TopMargin;
+                else if (Sibling(LayoutRules.Above, LayoutRules.Above) is View above) y = above.Top - M(above).TopMargin - p.BottomMargin - child.MeasuredHeight;
+                child.Layout(x, y, x + child.MeasuredWidth, y + child.MeasuredHeight);
+            }
+        }
+
         internal override GravityFlags ChildGravity(View child)
         {
             var rules = (child.LayoutParameters as LayoutParams)?.Rules;
@@ -508,7 +525,7 @@ namespace Android.Widget
         private string text;
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = context.Resources.GetString(resId) };
-        public void Show() => Console.WriteLine($"[toast] {text}");
+        public void Show() => Phone.Print($"[toast] {text}");
     }
 
     /// <summary>Shows its content view as an extra window at the spot asked.</summary>
@@ -541,6 +558,7 @@ namespace Android.Widget
         {
             Dismiss();
             window = new Window(ContentView.Context) { Left = x, Top = y, Name = "popup" };
+            window.Outside = () => { if (!Focusable && !OutsideTouchable) return false; Dismiss(); return Focusable; };
             window.Attributes.Width = Width; window.Attributes.Height = Height; window.Attributes.Gravity = gravity;
             ContentView.LayoutParameters = new ViewGroup.LayoutParams(Width, Height);
             window.SetContentView(ContentView);
