@@ -86,8 +86,6 @@ namespace Android.App
             public Builder SetMessage(int messageId) => SetMessage(dialog.Context.Resources.GetString(messageId));
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(-1, text, handler);
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Add(-1, dialog.Context.Resources.GetString(textId), handler);
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(-2, text, handler);
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Add(-2, dialog.Context.Resources.GetString(textId), handler);
             private Builder Add(int which, string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons.Add((which, text, handler)); return this; }
             public AlertDialog Create() => dialog;
             public AlertDialog Show() { dialog.Show(); return dialog; }
@@ -107,7 +105,6 @@ namespace AndroidX.Fragment.App
         public View View { get; private set; }
         public string Tag { get; internal set; }
         public bool RetainInstance { get; set; }
-        public FragmentManager ParentFragmentManager => Activity?.SupportFragmentManager;
         public Android.Content.Res.Resources Resources => Activity.Resources;
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -136,7 +133,7 @@ namespace AndroidX.Fragment.App
     /// <summary>Shown: its view in a Dialog, an extra window.</summary>
     public partial class DialogFragment : Fragment, IDialogInterface
     {
-        public const int StyleNormal = 0, StyleNoTitle = 1, StyleNoFrame = 2, StyleNoInput = 3;
+        public const int StyleNoFrame = 2;
         public DialogFragment() { }
         protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Android.App.Dialog Dialog { get; private set; }
@@ -159,7 +156,7 @@ namespace AndroidX.Fragment.App
 
         private void Dismissed()
         {
-            var manager = ParentFragmentManager;
+            var manager = Activity?.SupportFragmentManager;
             var dialog = Dialog;
             Destroy();
             manager?.Removed(this);
@@ -268,7 +265,6 @@ namespace AndroidX.ViewPager.Widget
         private readonly List<Java.Lang.Object> pages = new List<Java.Lang.Object>();
         private readonly List<IOnPageChangeListener> listeners = new List<IOnPageChangeListener>();
         private float downX;
-        public int OffscreenPageLimit { get; set; } = 1;
         public int CurrentItem { get; private set; }
 
         public PagerAdapter Adapter
@@ -359,6 +355,7 @@ namespace AndroidX.ViewPager2.Adapter
     public abstract partial class FragmentStateAdapter : AndroidX.RecyclerView.Widget.RecyclerView.Adapter
     {
         protected FragmentStateAdapter(AndroidX.Fragment.App.FragmentActivity fragmentActivity) { Activity = fragmentActivity; }
+        protected FragmentStateAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         internal AndroidX.Fragment.App.FragmentActivity Activity { get; }
         public abstract AndroidX.Fragment.App.Fragment CreateFragment(int position);
     }
@@ -377,7 +374,6 @@ namespace AndroidX.ViewPager2.Widget
         private AndroidX.Fragment.App.Fragment shown;
         private readonly List<OnPageChangeCallback> callbacks = new List<OnPageChangeCallback>();
         public int CurrentItem { get; private set; }
-        public int OffscreenPageLimit { get; set; }
         public bool UserInputEnabled { get; set; } = true;
 
         public AndroidX.RecyclerView.Widget.RecyclerView.Adapter Adapter
@@ -394,6 +390,7 @@ namespace AndroidX.ViewPager2.Widget
         }
 
         public void RegisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Add(callback);
+        public void UnregisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Remove(callback);
         public void SetCurrentItem(int item, bool smoothScroll)
         {
             if (adapter == null || item < 0 || item >= adapter.ItemCount || item == CurrentItem) return;

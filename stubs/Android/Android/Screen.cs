@@ -21,14 +21,12 @@ namespace Android.Runtime
         internal static void Show(Window window)
         {
             lock (windows) { if (windows.Contains(window)) return; windows.Add(window); }
-            window.DecorView.Attach(true);
+            window.DecorView.Attach();
         }
 
         internal static void Close(Window window)
         {
-            bool removed;
-            lock (windows) removed = windows.Remove(window);
-            if (removed) window.DecorView.Attach(false);
+            lock (windows) windows.Remove(window);
         }
 
         internal static Window WindowOf(View root) => Windows.FirstOrDefault(w => w.DecorView == root);

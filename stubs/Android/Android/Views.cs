@@ -44,15 +44,12 @@ namespace Android.Views
     {
         public MotionEvent(MotionEventActions action, float rawX, float rawY) { Action = action; RawX = rawX; RawY = rawY; X = rawX; Y = rawY; }
         public MotionEventActions Action { get; internal set; }
-        public MotionEventActions ActionMasked => Action;
         public float RawX { get; }
         public float RawY { get; }
         public float X { get; internal set; }
         public float Y { get; internal set; }
         public float GetX() => X;
         public float GetY() => Y;
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
-        public void Recycle() { }
     }
 
     public partial class InputEvent : Java.Lang.Object { }
@@ -62,11 +59,8 @@ namespace Android.Views
         public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
-        public bool IsCtrlPressed { get; set; }
         public int RepeatCount { get; set; }
         public InputSourceType Source { get; set; } = InputSourceType.Keyboard;
-        public bool IsShiftPressed { get; set; }
-        public bool IsAltPressed { get; set; }
     }
 
     public partial class DragEvent : Java.Lang.Object
@@ -75,10 +69,7 @@ namespace Android.Views
         public DragAction Action { get; }
         public float X { get; internal set; }
         public float Y { get; internal set; }
-        public float GetX() => X;
-        public float GetY() => Y;
         public Java.Lang.Object LocalState { get; }
-        public bool Result { get; internal set; }
     }
 
     public partial class View : Java.Lang.Object
@@ -98,12 +89,13 @@ namespace Android.Views
         public bool Focusable { get; set; }
         public bool Selected { get; set; }
         public bool IsFocused { get; private set; }
-        public bool HasFocus => IsFocused;
         public bool IsAttachedToWindow => Root is View root && Runtime.Screen.Windows.Any(w => w.DecorView == root);
         public string ContentDescription { get; set; }
         public float Alpha { get; set; } = 1;
         public float Rotation { get; set; }
-        public float Elevation { get; set; }
+        public float ScaleX { get; set; } = 1;
+        public float ScaleY { get; set; } = 1;
+        public Drawable Background { get; set; }
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
         public float X { get => Left + TranslationX; set => TranslationX = value - Left; }
@@ -114,10 +106,11 @@ namespace Android.Views
         public void SetY(float y) => Y = y;
         public LayoutDirection LayoutDirection { get; set; }
         public TextAlignment TextAlignment { get; set; }
-        public virtual Drawable Background { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get => layoutParameters; set { layoutParameters = value; RequestLayout(); } }
         private ViewGroup.LayoutParams layoutParameters;
         public IViewParent Parent { get; internal set; }
+        /// <summary>No window manager here: there is no token to give the keyboard.</summary>
+        public OS.IBinder WindowToken => null;
         internal object Root { get { View v = this; while (v.Parent is View p) v = p; return v; } }
 
         #region Geometry
@@ -178,7 +171,6 @@ namespace Android.Views
             bool changed = l != Left || t != Top || r != Right || b != Bottom;
             Left = l; Top = t; Right = r; Bottom = b;
             OnLayout(changed, l, t, r, b);
-            if (changed) LayoutChange?.Invoke(this, new LayoutChangeEventArgs());
         }
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
@@ -197,13 +189,12 @@ namespace Android.Views
         protected virtual void OnFinishInflate() { }
         internal void FinishInflate() => OnFinishInflate();
         protected virtual void OnAttachedToWindow() { }
-        protected virtual void OnDetachedFromWindow() { }
 
-        /// <summary>Raises OnAttachedToWindow/OnDetachedFromWindow over a subtree put on or taken off a shown window.</summary>
-        internal void Attach(bool attached)
+        /// <summary>Raises OnAttachedToWindow over a subtree put on a shown window.</summary>
+        internal void Attach()
         {
-            if (attached) OnAttachedToWindow(); else OnDetachedFromWindow();
-            foreach (var child in Children.ToList()) child.Attach(attached);
+            OnAttachedToWindow();
+            foreach (var child in Children.ToList()) child.Attach();
         }
 
         public void BringToFront() { if (Parent is ViewGroup parent) parent.MoveToFront(this); }
@@ -225,7 +216,7 @@ namespace Android.Views
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<DragEventArgs> Drag;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
+        public event EventHandler<HoverEventArgs> Hover;
 
         /// <summary>Set on an adapter view's rows: a tap there is an item click.</summary>
         internal Action ItemClick;
@@ -294,7 +285,6 @@ namespace Android.Views
             SetFocus(true);
             return true;
         }
-        public void ClearFocus() => SetFocus(false);
         private void SetFocus(bool focused)
         {
             if (IsFocused == focused) return;
@@ -314,11 +304,11 @@ namespace Android.Views
 
         public partial class DragShadowBuilder : Java.Lang.Object { public DragShadowBuilder(View view) { } }
 
+        public class HoverEventArgs : EventArgs { public HoverEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
         public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class DragEventArgs : EventArgs { public DragEventArgs(bool handled, DragEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public DragEvent Event { get; } }
         public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; } public bool HasFocus { get; } }
-        public class LayoutChangeEventArgs : EventArgs { }
     }
 
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
@@ -336,6 +326,7 @@ namespace Android.Views
         public int ChildCount => children.Count;
         internal override IEnumerable<View> Children => children;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        public int IndexOfChild(View child) => children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
@@ -347,7 +338,7 @@ namespace Android.Views
             child.LayoutParameters = @params is LayoutParams ? GenerateLayoutParams(@params) : @params;
             children.Insert(index < 0 || index > children.Count ? children.Count : index, child);
             child.Parent = this;
-            if (IsAttachedToWindow) child.Attach(true);
+            if (IsAttachedToWindow) child.Attach();
         }
 
         protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
@@ -359,11 +350,8 @@ namespace Android.Views
         public void RemoveViewAt(int index)
         {
             if (index < 0 || index >= children.Count) return;
-            var child = children[index];
-            bool attached = child.IsAttachedToWindow;
+            children[index].Parent = null;
             children.RemoveAt(index);
-            if (attached) child.Attach(false);
-            child.Parent = null;
         }
         public virtual void RemoveAllViews() { while (children.Count > 0) RemoveViewAt(children.Count - 1); }
         internal void MoveToFront(View child) { children.Remove(child); children.Add(child); }
@@ -430,7 +418,6 @@ namespace Android.Views
         public partial class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }

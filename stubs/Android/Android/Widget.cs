@@ -50,7 +50,6 @@ namespace Android.Widget
 
         public virtual Orientation Orientation { get; set; }
         public GravityFlags Gravity { get; private set; }
-        public float WeightSum { get; set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
         bool Vertical => Orientation == Orientation.Vertical;
@@ -71,7 +70,7 @@ namespace Android.Widget
             int left = Math.Max(0, MeasureSpec.GetSize(spec) - along - (Vertical ? PaddingTop + PaddingBottom : PaddingLeft + PaddingRight));
             foreach (var child in shown.Where(c => Weight(c) > 0))
             {
-                int share = MeasureSpec.GetMode(spec) == MeasureSpecMode.Unspecified ? 0 : (int)(left * Weight(child) / (WeightSum > 0 ? WeightSum : weights));
+                int share = MeasureSpec.GetMode(spec) == MeasureSpecMode.Unspecified ? 0 : (int)(left * Weight(child) / weights);
                 var exact = MeasureSpec.MakeMeasureSpec(share, MeasureSpecMode.Exactly);
                 var p = child.LayoutParameters as MarginLayoutParams;
                 int keep = Vertical ? p.Height : p.Width;
@@ -233,7 +232,6 @@ namespace Android.Widget
         public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public ScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public bool FullScroll(FocusSearchDirection direction) => true;
-        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
     }
 
     public partial class HorizontalScrollView : FrameLayout
@@ -243,7 +241,6 @@ namespace Android.Widget
         public HorizontalScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public HorizontalScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public bool FullScroll(FocusSearchDirection direction) => true;
-        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
     }
 
     public partial class TextView : View
@@ -279,6 +276,7 @@ namespace Android.Widget
         public void SetTextColor(Color color) { }
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         public void SetMaxWidth(int maxPixels) { }
+        public void SetSingleLine(bool singleLine) { }
         public void SetHorizontallyScrolling(bool whether) { }
         public void SetCompoundDrawablesRelative(Drawable start, Drawable top, Drawable end, Drawable bottom) { }
 
@@ -332,7 +330,6 @@ namespace Android.Widget
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                checkedChangeListener?.OnCheckedChanged(this, value);
                 CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
                 (Parent as RadioGroup)?.ChildChecked(this);
             }
@@ -341,9 +338,6 @@ namespace Android.Widget
         public override bool PerformClick() { Toggle(); base.PerformClick(); return true; }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        private IOnCheckedChangeListener checkedChangeListener;
-        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => checkedChangeListener = l;
-        public interface IOnCheckedChangeListener : IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; } public bool IsChecked { get; } }
     }
 
