@@ -32,12 +32,13 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 mainActivity.AppService.AppInstalled(data);
             }
-            else if (intent.Action == Intent.ActionPackageRemoved)
+            // An update removes and adds the package again; its pins and icons stay.
+            else if (intent.Action == Intent.ActionPackageRemoved && !intent.GetBooleanExtra(Intent.ExtraReplacing, false))
             {
                 mainActivity.AppService.AppUnstalled(data);
             }
-            mainActivity.FindViewById<WindowsTaskBarLayout>(Resource.Id.WindowsTaskBarLayout)
-                .OnAppInstallOrUninstall();
+            // The taskbar (MainActivity.WindowsTaskBarLayout) and the desktop follow the
+            // AppService events that AppInstalled and AppUnstalled raise.
         }
     }
 }

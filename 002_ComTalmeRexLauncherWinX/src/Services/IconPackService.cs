@@ -3,7 +3,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
     /// <summary>
     /// Icon packs and the per-app icon and label overrides.
     /// </summary>
-    public class IconPackService
+    public partial class IconPackService
     {
         /// <summary>
         /// The key of an app in the custom metadata: package name and activity name, as a

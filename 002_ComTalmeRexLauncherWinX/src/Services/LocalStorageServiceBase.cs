@@ -3,6 +3,7 @@ using Android.Graphics;
 using Android.Util;
 using Com.TalmeRex.Launcher.WinX.Api;
 using Com.TalmeRex.Launcher.WinX.Data.App;
+using Com.TalmeRex.Launcher.WinX.Data.Lists;
 using Com.TalmeRex.Launcher.WinX.Data.Settings;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using Newtonsoft.Json;

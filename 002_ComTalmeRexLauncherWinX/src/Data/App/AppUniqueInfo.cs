@@ -8,7 +8,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.App
         public string PackageName { get; }
         public string Name { get; }
 
-        public AppUniqueInfo(string packageName, string name)
+        public AppUniqueInfo(string packageName, string name = null)
         {
             PackageName = packageName;
             Name = name;
