@@ -9,6 +9,7 @@ using Com.TalmeRex.Launcher.WinX.Api;
 using Com.TalmeRex.Launcher.WinX.Api.Views.Interfaces;
 using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.FileExplorer;
+using Com.TalmeRex.Launcher.WinX.Listeners;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using Com.TalmeRex.Launcher.WinX.Views.Controls;
 using System;
@@ -62,6 +63,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         private readonly List<App> freshlyInstalledApps = new List<App>();
         private HashSet<string> hiddenAppPackages = new HashSet<string>();
         private AppsCustomMetadata appsCustomMetadata = AppsCustomMetadata.Default;
+        private LauncherAppsCallback launcherAppsCallback;
         private bool eventsRegistered;
         private bool disposedValue;
 
@@ -562,18 +564,12 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             DesktopApp desktopApp;
             lock (syncObject)
             {
+                // Only stored desktop items are updated; items of other views (files of a folder
+                // window) are not desktop items.
                 desktopApp = FindUniqueItem(desktopApps, appUniqueInfo);
                 if (desktopApp == null)
                 {
-                    desktopApp = new DesktopApp()
-                    {
-                        PackageName = appUniqueInfo.PackageName,
-                        Name = appUniqueInfo.Name,
-                        AppType = (appUniqueInfo as IAppControlBase)?.AppType ?? AppType.App,
-                        SpanX = 1,
-                        SpanY = 1,
-                    };
-                    desktopApps.Add(desktopApp);
+                    return;
                 }
 
                 securityChanged = desktopApp.IsSecure != isSecure;
@@ -1873,7 +1869,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         /// <summary>
         /// Binds the service to the current activity (the cached service outlives the activity that
-        /// built it) for activity results, or lets it go.
+        /// built it) for activity results and apps on removable storage, or lets it go.
         /// </summary>
         public void RegisterOrUnRegisterEvents(bool register)
         {
@@ -1888,6 +1884,12 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                     mainActivity = MainActivityBase.MainActivityInstance ?? mainActivity;
                     mainActivity.ActivityResultCalled += MainActivity_ActivityResultCalled;
+                    if (launcherAppsCallback == null)
+                    {
+                        launcherAppsCallback = new LauncherAppsCallback(this);
+                        LauncherApps.RegisterCallback(launcherAppsCallback);
+                    }
+
                     eventsRegistered = true;
                 }
                 else if (eventsRegistered)
@@ -1895,6 +1897,12 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     if (mainActivity != null)
                     {
                         mainActivity.ActivityResultCalled -= MainActivity_ActivityResultCalled;
+                        if (launcherAppsCallback != null)
+                        {
+                            LauncherApps.UnregisterCallback(launcherAppsCallback);
+                            launcherAppsCallback.Dispose();
+                            launcherAppsCallback = null;
+                        }
                     }
 
                     eventsRegistered = false;
