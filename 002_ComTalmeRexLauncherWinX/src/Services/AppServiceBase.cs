@@ -1320,7 +1320,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// Starts the app's activity through LauncherApps (or the package's launch intent when no
         /// activity name is known) and puts it first among the recently used apps. Web entries
-        /// open in the browser.
+        /// open in the browser, app shortcuts ("package||||id") start the shortcut.
         /// </summary>
         public void LaunchApp(string name, string packageName)
         {
@@ -1328,6 +1328,13 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 if (string.IsNullOrEmpty(packageName))
                 {
+                    return;
+                }
+
+                if (packageName.Contains(ShortcutSeparator))
+                {
+                    var parts = packageName.Split(ShortcutSeparator);
+                    LaunchShortcut(parts[0], parts[1]);
                     return;
                 }
 
