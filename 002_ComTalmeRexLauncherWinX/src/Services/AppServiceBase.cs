@@ -1471,7 +1471,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                         }
 
                         var iconPackService = mainActivity.IconPackService;
-                        if (iconPackService != null && iconPackService.IsOperational)
+                        if (iconPackService != null && !string.IsNullOrEmpty(iconPackService.IconPackPackageNameInUse))
                         {
                             var iconPackBitmap = iconPackService.FetchBitmapFromIconPack(iconPackService.IconPackPackageNameInUse, app, launcherActivityInfo);
                             if (iconPackBitmap != null)

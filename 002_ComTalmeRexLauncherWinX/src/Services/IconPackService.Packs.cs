@@ -67,13 +67,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         public string IconPackPackageNameInUse { get; protected set; }
 
         /// <summary>
-        /// True when a pack is in use and still installed, so its icons can be read.
+        /// True when icon packs can be used: at least one is installed. Without any, icons can
+        /// only be changed to a picked image.
         /// </summary>
         public bool IsOperational
         {
             get
             {
-                return !string.IsNullOrEmpty(IconPackPackageNameInUse) && IsPackageInstalled(IconPackPackageNameInUse);
+                return LoadInstalledIconPacks().Count > 0;
             }
         }
 
@@ -180,7 +181,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         {
             try
             {
-                if (bitmap == null || !IsOperational)
+                if (bitmap == null || string.IsNullOrEmpty(IconPackPackageNameInUse))
                 {
                     return null;
                 }
