@@ -24,7 +24,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// True when the home intent resolves to this launcher.
         /// </summary>
-        public bool IsThisLauncherDefault()
+        private bool IsThisLauncherDefault()
         {
             var homeIntent = new Intent(Intent.ActionMain);
             homeIntent.AddCategory(Intent.CategoryHome);

@@ -32,25 +32,21 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// What the next paste does with the items.
         /// </summary>
-        public ClipboardExpectedAction ExpectedAction { get; private set; } = ClipboardExpectedAction.None;
+        private ClipboardExpectedAction ExpectedAction { get; set; } = ClipboardExpectedAction.None;
 
         /// <summary>
-        /// Puts one item on the clipboard, replacing what it held.
+        /// Puts the item on the clipboard, replacing what it held; null empties it.
         /// </summary>
         public void SaveToClipboard(DesktopApp desktopApp, ClipboardExpectedAction expectedAction)
-        {
-            SaveToClipboard(desktopApp == null ? new List<DesktopApp>() : new List<DesktopApp>() { desktopApp }, expectedAction);
-        }
-
-        /// <summary>
-        /// Puts items on the clipboard, replacing what it held.
-        /// </summary>
-        public void SaveToClipboard(List<DesktopApp> desktopApps, ClipboardExpectedAction expectedAction)
         {
             lock (syncObject)
             {
                 clipboardItems.Clear();
-                clipboardItems.AddRange(desktopApps.Where(t => t != null));
+                if (desktopApp != null)
+                {
+                    clipboardItems.Add(desktopApp);
+                }
+
                 ExpectedAction = clipboardItems.Count == 0 ? ClipboardExpectedAction.None : expectedAction;
             }
         }
@@ -112,7 +108,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                 if (state == FileActionState.Succeeded && (action == ClipboardExpectedAction.Cut || clearClipboardAfterPaste))
                 {
-                    SaveToClipboard(new List<DesktopApp>(), ClipboardExpectedAction.None);
+                    SaveToClipboard(null, ClipboardExpectedAction.None);
                 }
             }
             catch (Exception exception)

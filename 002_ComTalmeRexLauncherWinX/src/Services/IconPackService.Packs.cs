@@ -33,7 +33,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// The icon pack name kept with an icon the user picked from an image, so a new pick
         /// always replaces the stored bitmap.
         /// </summary>
-        public const string ManualIconPackPackageName = "Unknown.D4582FC2-293E-47E7-820D-F7852EE6D1C0";
+        private const string ManualIconPackPackageName = "Unknown.D4582FC2-293E-47E7-820D-F7852EE6D1C0";
 
         /// <summary>
         /// The intent actions icon packs declare on one of their activities.

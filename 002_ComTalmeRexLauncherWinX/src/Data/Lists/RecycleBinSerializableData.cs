@@ -42,8 +42,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Lists
         /// <summary>
         /// True when the recycle bin folder holds no item.
         /// </summary>
-        [JsonIgnore]
-        public bool IsRecycleBinEmpty
+        private bool IsRecycleBinEmpty
         {
             get
             {
