@@ -60,3 +60,79 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
         public List<int> FilteredGroupIds { get; set; }
     }
 }
+
+namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
+{
+    using System;
+    using AndroidX.Fragment.App;
+    using AndroidX.ViewPager2.Adapter;
+    using Com.TalmeRex.Launcher.WinX.FileExplorer;
+    using Com.TalmeRex.Launcher.WinX.Utility;
+
+    /// <summary>
+    /// Gives the media viewer one fragment per file, chosen by the file's kind, and keeps the
+    /// live fragments by position.
+    /// </summary>
+    public class MediaViewPager2Adapter : FragmentStateAdapter
+    {
+        private MediaViewer mediaViewer;
+        private readonly IList<Data.App.DesktopApp> files;
+        private readonly StorageMediaType storageMediaType;
+        private readonly Dictionary<int, MediaViewPageFragmentBase> fragments = new Dictionary<int, MediaViewPageFragmentBase>();
+
+        public MediaViewPager2Adapter(FragmentActivity activity, MediaViewer mediaViewer, IList<Data.App.DesktopApp> files, StorageMediaType storageMediaType) : base(activity)
+        {
+            this.mediaViewer = mediaViewer;
+            this.files = files;
+            this.storageMediaType = storageMediaType;
+        }
+
+        protected MediaViewPager2Adapter(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public override int ItemCount => files?.Count ?? 0;
+
+        public override Fragment CreateFragment(int position)
+        {
+            var file = files[position];
+            string fileName = file.Label;
+            string fileUri = file.PackageName;
+            MediaViewPageFragmentBase fragment;
+            if (MimeHelper.IsImageFile(fileName))
+                fragment = new MediaViewPageImageFragment(mediaViewer, fileName, fileUri, storageMediaType, position);
+            else if (MimeHelper.IsTextFile(fileName))
+                fragment = new MediaViewPageNotepadFragment(mediaViewer, fileName, fileUri, storageMediaType, position);
+            else if (MimeHelper.IsVideoFile(fileName))
+                fragment = new MediaViewPageVideoFragment(mediaViewer, fileName, fileUri, storageMediaType, position);
+            else if (MimeHelper.IsAudioFile(fileName))
+                fragment = new MediaViewPageAudioFragment(mediaViewer, fileName, fileUri, storageMediaType, position);
+            else
+                fragment = new MediaViewPageNotSupportedFragment(mediaViewer, fileName, fileUri, storageMediaType, position);
+
+            fragments[position] = fragment;
+            return fragment;
+        }
+
+        public MediaViewPageFragmentBase GetFragment(int position)
+        {
+            return fragments.TryGetValue(position, out var fragment) ? fragment : null;
+        }
+
+        public void RemoveFragment(int position)
+        {
+            fragments.Remove(position);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                fragments.Clear();
+                mediaViewer = null;
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,462 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Com.TalmeRex.Launcher.WinX.Api.Views.Interfaces;
+using Com.TalmeRex.Launcher.WinX.Data.App;
+using Com.TalmeRex.Launcher.WinX.Utility;
+using Com.TalmeRex.Launcher.WinX.Views.Controls;
+
+namespace Com.TalmeRex.Launcher.WinX.FileExplorer
+{
+    /// <summary>
+    /// The file explorer window: a breadcrumb over the items of one folder of the device's storage
+    /// (read through System.IO). Folders open in the same window; the items' menus ask it which
+    /// actions apply and run the selection actions.
+    /// </summary>
+    public class FolderView : LinearLayout, IWindow, IFolderView
+    {
+        private static readonly string TAG = "TalmeRexWinX_" + typeof(FolderView).Name;
+
+        private BreadCrumbControl breadCrumbControl;
+        private LinearLayout itemsLayout;
+        private readonly List<FileExplorerAppControl> itemControls = new List<FileExplorerAppControl>();
+        private readonly List<FileExplorerApp> folderApps = new List<FileExplorerApp>();
+
+        #region Constructors
+
+        public FolderView(Context context) : base(context) { DrawViews(context); }
+        public FolderView(Context context, IAttributeSet attrs) : base(context, attrs) { DrawViews(context); }
+        public FolderView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { DrawViews(context); }
+        protected FolderView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        #endregion Constructors
+
+        #region Properties
+
+        public MainActivityBase MainActivity => MainActivityBase.MainActivityInstance;
+
+        public IWindowView Shell { get; private set; }
+
+        public string WindowViewId { get; private set; }
+
+        public NavigationStep NavigationStep { get; private set; }
+
+        /// <summary>
+        /// The recycle bin is not browsed in this window yet, so no folder shown here is it.
+        /// </summary>
+        public bool IsRecycleBinFolder { get; private set; }
+
+        /// <summary>
+        /// The folder on disk that is shown, or null when the step names no folder of the storage.
+        /// </summary>
+        private string CurrentDirectory { get; set; }
+
+        private static string StorageRoot => Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+
+        #endregion Properties
+
+        /// <summary>
+        /// The same package, media name and label always give the same id, so opening the same
+        /// folder again finds its window.
+        /// </summary>
+        public static string GetWindowViewId(string packageName, string name, string label)
+        {
+            return $"{packageName}|{name}|{label}";
+        }
+
+        private void DrawViews(Context context)
+        {
+            Orientation = Orientation.Vertical;
+            breadCrumbControl = new BreadCrumbControl(context);
+            breadCrumbControl.BreadcrumbClickedAsync += BreadCrumbControl_BreadcrumbClickedAsync;
+            AddView(breadCrumbControl, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
+
+            var scrollView = new ScrollView(context);
+            itemsLayout = new LinearLayout(context) { Orientation = Orientation.Vertical };
+            scrollView.AddView(itemsLayout, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
+            AddView(scrollView, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+        }
+
+        #region IWindow
+
+        public async Task InitializeWindowAsync(IWindowView shell, string windowId, object input)
+        {
+            Shell = shell;
+            WindowViewId = windowId;
+            await UpdateWindowInputAsync(input);
+        }
+
+        public Task UpdateWindowInputAsync(object input)
+        {
+            try
+            {
+                if (input is NavigationStep navigationStep)
+                {
+                    Navigate(navigationStep);
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"UpdateWindowInputAsync. Exception: {exception}");
+            }
+
+            return Task.CompletedTask;
+        }
+
+        public void OnViewClosed()
+        {
+            Dispose();
+        }
+
+        /// <summary>
+        /// Back goes up one folder while the window is below the storage root.
+        /// </summary>
+        public Task<bool> TryToActOnBackbuttonPressAsync()
+        {
+            try
+            {
+                if (CurrentDirectory != null && !IsStorageRoot(CurrentDirectory))
+                {
+                    NavigateToDirectory(Path.GetDirectoryName(CurrentDirectory));
+                    return Task.FromResult(true);
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"TryToActOnBackbuttonPressAsync. Exception: {exception}");
+            }
+
+            return Task.FromResult(false);
+        }
+
+        public void OnMoveBackOrMinimizeShell()
+        {
+        }
+
+        #endregion IWindow
+
+        #region Navigation
+
+        private static bool IsStorageRoot(string directory)
+        {
+            return string.Equals(Path.GetFullPath(directory).TrimEnd('/'), Path.GetFullPath(StorageRoot).TrimEnd('/'), StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// This PC (or an empty step) shows the storage root; a path of the storage shows that
+        /// folder; anything else (a desktop folder) shows no files.
+        /// </summary>
+        private void Navigate(NavigationStep navigationStep)
+        {
+            NavigationStep = navigationStep;
+            string folder = navigationStep.PackageName;
+            if (string.IsNullOrEmpty(folder) || folder == MainActivity.FileExplorerService.ThisPCFolderName)
+            {
+                folder = StorageRoot;
+            }
+
+            CurrentDirectory = Directory.Exists(folder) ? folder : null;
+            breadCrumbControl.Initialize(GetBreadCrumbPath());
+            Shell?.SetWindowLogo(string.Empty, breadCrumbControl.CurrentFolderName);
+            PopulateItems();
+        }
+
+        private void NavigateToDirectory(string directory)
+        {
+            var storageMediaType = NavigationStep?.StorageMediaType ?? StorageMediaType.Local;
+            Navigate(new NavigationStep(storageMediaType, WindowViewId, string.Empty, directory));
+        }
+
+        /// <summary>
+        /// The folder's path below the storage root; other folders keep the path they came with.
+        /// </summary>
+        private string GetBreadCrumbPath()
+        {
+            if (CurrentDirectory == null)
+            {
+                return NavigationStep?.BreadCrumbPath ?? string.Empty;
+            }
+
+            return Path.GetRelativePath(StorageRoot, CurrentDirectory).Replace('\\', '/').Trim('.');
+        }
+
+        private Task BreadCrumbControl_BreadcrumbClickedAsync(object sender, BreadcrumbClickedEventArgs e)
+        {
+            try
+            {
+                if (CurrentDirectory == null)
+                {
+                    return Task.CompletedTask;
+                }
+
+                // Segment i is the folder i+1 levels below the root.
+                var segments = breadCrumbControl.Segments ?? new string[0];
+                int depth = e.SegmentIndex.HasValue ? e.SegmentIndex.Value + 1 : 0;
+                string directory = StorageRoot;
+                for (int i = 0; i < depth && i < segments.Length; i++)
+                {
+                    directory = Path.Combine(directory, segments[i]);
+                }
+
+                NavigateToDirectory(directory);
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"BreadCrumbControl_BreadcrumbClickedAsync. Exception: {exception}");
+            }
+
+            return Task.CompletedTask;
+        }
+
+        private void PopulateItems()
+        {
+            ClearItems();
+            if (CurrentDirectory == null)
+            {
+                return;
+            }
+
+            var directoryInfo = new DirectoryInfo(CurrentDirectory);
+            var entries = directoryInfo.GetDirectories().Cast<FileSystemInfo>().OrderBy(d => d.Name, StringComparer.OrdinalIgnoreCase)
+                .Concat(directoryInfo.GetFiles().OrderBy(f => f.Name, StringComparer.OrdinalIgnoreCase));
+
+            foreach (var entry in entries)
+            {
+                var app = new FileExplorerApp
+                {
+                    PackageName = entry.FullName,
+                    Label = entry.Name,
+                    Name = StorageMediaType.Local.ToString(),
+                    AppType = entry is DirectoryInfo ? AppType.Folder : AppType.File,
+                    SizeInBytes = entry is FileInfo fileInfo ? fileInfo.Length : 0,
+                    ModifiedDate = new DateTimeOffset(entry.LastWriteTimeUtc).ToUnixTimeMilliseconds(),
+                };
+                folderApps.Add(app);
+
+                var control = new FileExplorerAppControl(MainActivity) { FolderView = this };
+                control.InitializeLight(app);
+                itemsLayout.AddView(control);
+                itemControls.Add(control);
+            }
+        }
+
+        private void ClearItems()
+        {
+            itemsLayout.RemoveAllViews();
+            foreach (var control in itemControls)
+            {
+                control.Dispose();
+            }
+
+            itemControls.Clear();
+            folderApps.Clear();
+        }
+
+        /// <summary>
+        /// A folder tapped inside the window opens in this window.
+        /// </summary>
+        public void OnFolderClicked(FolderedAppControl folderedAppControl)
+        {
+            try
+            {
+                if (Directory.Exists(folderedAppControl.PackageName))
+                {
+                    NavigateToDirectory(folderedAppControl.PackageName);
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"OnFolderClicked. Exception: {exception}");
+            }
+        }
+
+        /// <summary>
+        /// The items of the shown folder, for the media viewer to swipe through.
+        /// </summary>
+        public List<DesktopApp> GetFolderApps()
+        {
+            return folderApps.Cast<DesktopApp>().ToList();
+        }
+
+        #endregion Navigation
+
+        #region Selection and actions
+
+        private List<FileExplorerAppControl> GetSelectedControls(FileExplorerAppControl control)
+        {
+            var selected = itemControls.Where(c => c.Checked).ToList();
+            if (control != null && !selected.Contains(control))
+            {
+                selected.Add(control);
+            }
+
+            return selected;
+        }
+
+        public void OnFileCheckedStateChanged(FolderedAppControl folderedAppControl)
+        {
+            Log.Info(TAG, $"OnFileCheckedStateChanged. {itemControls.Count(c => c.Checked)} selected");
+        }
+
+        private bool IsLocal(FileExplorerAppControl control) => control != null && control.StorageMediaType == StorageMediaType.Local;
+
+        private bool IsLocalFile(FileExplorerAppControl control) => IsLocal(control) && File.Exists(control.PackageName);
+
+        public bool IsCutButtonVisible(FileExplorerAppControl control) => IsLocal(control) && !IsRecycleBinFolder;
+
+        public bool IsCopyButtonVisible(FileExplorerAppControl control) => IsLocal(control) && !IsRecycleBinFolder;
+
+        public bool IsRenameButtonVisible(FileExplorerAppControl control) => IsLocal(control) && !IsRecycleBinFolder;
+
+        public bool IsShareButtonVisible(FileExplorerAppControl control) => IsLocalFile(control) && !IsRecycleBinFolder;
+
+        public bool IsSignoutButtonVisible(FileExplorerAppControl control) => control != null && control.StorageMediaType == StorageMediaType.OneDrive;
+
+        public bool IsSetAsWallpaperButtonVisible(FileExplorerAppControl control) => IsLocalFile(control) && MimeHelper.IsImageFile(control.Label);
+
+        public bool IsPasteButtonVisible(string packageName) => Directory.Exists(packageName) && !IsRecycleBinFolder;
+
+        public bool IsDeleteButtonVisible(FileExplorerAppControl control) => IsLocal(control) && !IsRecycleBinFolder;
+
+        public bool IsRestoreBackButtonVisible(FileExplorerAppControl control) => IsRecycleBinFolder;
+
+        public bool IsOriginalLocationButtonVisible(FileExplorerAppControl control) => IsRecycleBinFolder;
+
+        public void UpdateCreateButtonsZipAndUnZipButtonVisibility(out bool isCreateButtonVisible, out bool isZipButtonVisible, out bool isUnZipButtonVisible, FileExplorerAppControl control)
+        {
+            isCreateButtonVisible = CurrentDirectory != null && !IsRecycleBinFolder;
+            isZipButtonVisible = IsLocal(control) && !IsRecycleBinFolder && !string.Equals(Path.GetExtension(control.PackageName), ".zip", StringComparison.OrdinalIgnoreCase);
+            isUnZipButtonVisible = IsLocalFile(control) && !IsRecycleBinFolder && string.Equals(Path.GetExtension(control.PackageName), ".zip", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public void UpdateDesktopShortcutsButtonVisibility(out bool isCreateDesktopShortcutButtonVisible, out bool isHighlightDesktopShortcutButtonVisible, FileExplorerAppControl control)
+        {
+            bool isOnDesktop = control != null && MainActivity.AppService.IsAppOnDesktop(control);
+            isCreateDesktopShortcutButtonVisible = IsLocal(control) && !IsRecycleBinFolder && !isOnDesktop;
+            isHighlightDesktopShortcutButtonVisible = IsLocal(control) && isOnDesktop;
+        }
+
+        public void SaveSelectedItemsToClipboard(ClipboardExpectedAction clipboardExpectedAction, FileExplorerAppControl control)
+        {
+            try
+            {
+                foreach (var selected in GetSelectedControls(control))
+                {
+                    var desktopApp = new DesktopApp() { PackageName = selected.PackageName, AppType = selected.AppType, Name = selected.Name, Label = selected.Label };
+                    MainActivity.LauncherClipboardService.SaveToClipboard(desktopApp, clipboardExpectedAction);
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"SaveSelectedItemsToClipboard. Exception: {exception}");
+            }
+        }
+
+        /// <summary>
+        /// Deletes the selected local files and folders from the storage and shows the folder
+        /// again.
+        /// </summary>
+        public void DeleteSelectedItems(FileExplorerAppControl control)
+        {
+            try
+            {
+                foreach (var selected in GetSelectedControls(control).Where(IsLocal))
+                {
+                    if (Directory.Exists(selected.PackageName))
+                    {
+                        Directory.Delete(selected.PackageName, true);
+                    }
+                    else if (File.Exists(selected.PackageName))
+                    {
+                        File.Delete(selected.PackageName);
+                    }
+                }
+
+                PopulateItems();
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"DeleteSelectedItems. Exception: {exception}");
+            }
+        }
+
+        public void RestoreSelectedItems(FileExplorerAppControl control)
+        {
+            Log.Info(TAG, "RestoreSelectedItems. No recycle bin folder is shown in this window");
+        }
+
+        public void DisplayOriginalLocation(FileExplorerAppControl control)
+        {
+            Log.Info(TAG, "DisplayOriginalLocation. No recycle bin folder is shown in this window");
+        }
+
+        #endregion Selection and actions
+
+        /// <summary>
+        /// An item dropped on a folder of the window is moved into the shown folder when it is a
+        /// local file or folder of another place.
+        /// </summary>
+        public override bool OnDragEvent(DragEvent e)
+        {
+            try
+            {
+                if (e.Action == DragAction.Drop && CurrentDirectory != null)
+                {
+                    var source = e.LocalState.JavaCast<View>() as FileExplorerAppControl;
+                    if (source != null && IsLocal(source) && Path.GetDirectoryName(source.PackageName) != CurrentDirectory)
+                    {
+                        var target = Path.Combine(CurrentDirectory, Path.GetFileName(source.PackageName));
+                        if (Directory.Exists(source.PackageName))
+                        {
+                            Directory.Move(source.PackageName, target);
+                        }
+                        else if (File.Exists(source.PackageName))
+                        {
+                            File.Move(source.PackageName, target);
+                        }
+
+                        PopulateItems();
+                        return true;
+                    }
+
+                    return false;
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"OnDragEvent. Exception: {exception}");
+            }
+
+            return e.Action == DragAction.Started;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                if (breadCrumbControl != null)
+                {
+                    breadCrumbControl.BreadcrumbClickedAsync -= BreadCrumbControl_BreadcrumbClickedAsync;
+                    breadCrumbControl = null;
+                }
+
+                if (itemsLayout != null)
+                {
+                    ClearItems();
+                    itemsLayout = null;
+                }
+
+                Shell = null;
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}
