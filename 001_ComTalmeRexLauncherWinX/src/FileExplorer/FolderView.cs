@@ -184,7 +184,8 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 return NavigationStep?.BreadCrumbPath ?? string.Empty;
             }
 
-            return Path.GetRelativePath(StorageRoot, CurrentDirectory).Replace('\\', '/').Trim('.');
+            var relativePath = Path.GetRelativePath(StorageRoot, CurrentDirectory).Replace('\\', '/');
+            return relativePath == "." ? string.Empty : relativePath;
         }
 
         private Task BreadCrumbControl_BreadcrumbClickedAsync(object sender, BreadcrumbClickedEventArgs e)

@@ -31,7 +31,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
         }
 
-        public IconChangeDialog(IAppUniqueInfo appUniqueInfo, LauncherActivityInfo launcherActivityInfo)
+        public IconChangeDialog(MainActivityBase mainActivity, IAppUniqueInfo appUniqueInfo, LauncherActivityInfo launcherActivityInfo)
         {
             this.appUniqueInfo = appUniqueInfo;
             this.launcherActivityInfo = launcherActivityInfo;

@@ -10,6 +10,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Com.TalmeRex.Launcher.WinX.FileExplorer;
+using Com.TalmeRex.Launcher.WinX.Views.Popups;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using Exception = System.Exception;
 
