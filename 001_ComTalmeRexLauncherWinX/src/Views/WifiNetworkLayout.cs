@@ -85,7 +85,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             // Hides the Wi-Fi list overlay before the settings activity is started. This assumes
             // the row's Context is a MainActivity, and the cast throws if it is not.
-            WifiViewLayout wifiViewLayout = ((MainActivity)Context).FindViewById<WifiViewLayout>(Resource.Id.wifiViewLayout);
+            WifiViewLayout wifiViewLayout = ((MainActivity)Context).FindViewById<WifiViewLayout>(Resource.Id.wifiView);
             wifiViewLayout.Visibility = ViewStates.Gone;
 
             ((MainActivity)Context).TryStartActivityForResult(new Intent(Settings.ActionWifiSettings), 0, Resource.String.message_wifi_settings, nameof(ConnectButton_Click), true);
