@@ -198,7 +198,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         private void SelectAppIconFromImage_Click(object sender, System.EventArgs e)
         {
             mainActivity.IconPackService.CurrentAppUniqueInfoForIconChange = appUniqueInfo;
-            mainActivity.WinXWallpaperService.SelectImage((int)MainActivity.ActionTypeForActivityResult.SetAppIconFromImageForManualOnly);
+            mainActivity.WinXWallpaperService.SelectImage(ActivityRequestCodes.PICK_IMAGE_FOR_ICON);
         }
 
         void OnIconChangeRadioButtonClick(object sender, System.EventArgs e)
