@@ -16,7 +16,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     /// The Help window: the launcher's introduction videos, one demo icon each; tapping one opens
     /// its video.
     /// </summary>
-    public class HelpPageView : LinearLayout, IWindow
+    public class HelpPageView : LinearLayout, Api.Views.Interfaces.IWindow
     {
         private static readonly string TAG = "TalmeRexWinX_" + typeof(HelpPageView).Name;
 

@@ -21,7 +21,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     /// The media viewer window: one page per file of the folder (image, notepad, video, audio or
     /// not supported) in a ViewPager2; the selected page is told when it shows and when it leaves.
     /// </summary>
-    public class MediaViewer : LinearLayout, IWindow
+    public class MediaViewer : LinearLayout, Api.Views.Interfaces.IWindow
     {
         private static readonly string TAG = "TalmeRexWinX_" + typeof(MediaViewer).Name;
 

@@ -15,7 +15,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     /// panel, search, gestures, launcher). An int input picks the page; a page is closed
     /// (OnViewClosed) when another one replaces it or the window closes.
     /// </summary>
-    public class PersonalizeView : LinearLayout, IWindow
+    public class PersonalizeView : LinearLayout, Api.Views.Interfaces.IWindow
     {
         private static readonly string TAG = "TalmeRexWinX_" + typeof(PersonalizeView).Name;
 
