@@ -3,6 +3,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Com.TalmeRex.Launcher.WinX.Utility;
+using Com.TalmeRex.Launcher.WinX.Views.Controls;
 using System;
 
 using AndroidX.Fragment.App;
