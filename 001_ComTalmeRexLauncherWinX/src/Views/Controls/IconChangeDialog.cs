@@ -44,9 +44,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 var context = MainActivity;
                 var dialogView = new LinearLayout(context) { Orientation = Orientation.Vertical };
 
-                okButton = new IconizedButton(context) { ButtonText = context.GetString(Android.Resource.String.Ok) };
+                okButton = new IconizedButton(context) { ButtonText = context.GetString(Resource.String.okay) };
                 okButton.Click += OkButton_Click;
-                cancelButton = new IconizedButton(context) { ButtonText = context.GetString(Android.Resource.String.Cancel) };
+                cancelButton = new IconizedButton(context) { ButtonText = context.GetString(Resource.String.cancel) };
                 cancelButton.Click += CancelButton_Click;
 
                 // The control may disable OK while it initializes, so the buttons exist first.
