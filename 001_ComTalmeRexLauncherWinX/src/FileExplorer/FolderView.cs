@@ -26,8 +26,8 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         private BreadCrumbControl breadCrumbControl;
         private LinearLayout itemsLayout;
-        private readonly List<FileExplorerAppControl> itemControls = new List<FileExplorerAppControl>();
-        private readonly List<FileExplorerApp> folderApps = new List<FileExplorerApp>();
+        private readonly List<FolderedAppControl> itemControls = new List<FolderedAppControl>();
+        private readonly List<DesktopApp> folderApps = new List<DesktopApp>();
 
         #region Constructors
 
@@ -58,7 +58,10 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         /// </summary>
         private string CurrentDirectory { get; set; }
 
-        private static string StorageRoot => Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+        /// <summary>
+        /// The device's storage folder, as the memory service names it.
+        /// </summary>
+        private string StorageRoot => MainActivity.MemoryService.StorageRootPath;
 
         #endregion Properties
 
@@ -90,6 +93,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         {
             Shell = shell;
             WindowViewId = windowId;
+            MainActivity.FileExplorerService.ConventionalFolderUpdated += FileExplorerService_ConventionalFolderUpdated;
             await UpdateWindowInputAsync(input);
         }
 
@@ -144,7 +148,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         #region Navigation
 
-        private static bool IsStorageRoot(string directory)
+        private bool IsStorageRoot(string directory)
         {
             return string.Equals(Path.GetFullPath(directory).TrimEnd('/'), Path.GetFullPath(StorageRoot).TrimEnd('/'), StringComparison.Ordinal);
         }
@@ -166,6 +170,24 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
             breadCrumbControl.Initialize(GetBreadCrumbPath());
             Shell?.SetWindowLogo(string.Empty, breadCrumbControl.CurrentFolderName);
             PopulateItems();
+        }
+
+        /// <summary>
+        /// Files changed on the storage (rename, paste, zip): the folder is shown again.
+        /// </summary>
+        private void FileExplorerService_ConventionalFolderUpdated(object sender, EventArgs e)
+        {
+            try
+            {
+                if (itemsLayout != null && CurrentDirectory != null)
+                {
+                    PopulateItems();
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"FileExplorerService_ConventionalFolderUpdated. Exception: {exception}");
+            }
         }
 
         private void NavigateToDirectory(string directory)
@@ -221,6 +243,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
             ClearItems();
             if (CurrentDirectory == null)
             {
+                PopulateDesktopFolderItems();
                 return;
             }
 
@@ -243,6 +266,28 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
                 var control = new FileExplorerAppControl(MainActivity) { FolderView = this };
                 control.InitializeLight(app);
+                itemsLayout.AddView(control);
+                itemControls.Add(control);
+            }
+        }
+
+        /// <summary>
+        /// A desktop folder shows the desktop items whose parent is the folder; the folder's
+        /// package name is the first part of its window id (see GetWindowViewId).
+        /// </summary>
+        private void PopulateDesktopFolderItems()
+        {
+            if (NavigationStep?.StorageMediaType != StorageMediaType.StandardView || string.IsNullOrEmpty(WindowViewId))
+            {
+                return;
+            }
+
+            string folderPackageName = WindowViewId.Split('|')[0];
+            foreach (var app in MainActivity.AppService.GetDesktopApps().Where(a => a.ParentId == folderPackageName).OrderBy(a => a.Label, StringComparer.OrdinalIgnoreCase))
+            {
+                folderApps.Add(app);
+                var control = new FolderedAppControl(MainActivity) { FolderView = this };
+                control.Initialize(app);
                 itemsLayout.AddView(control);
                 itemControls.Add(control);
             }
@@ -283,7 +328,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         /// </summary>
         public List<DesktopApp> GetFolderApps()
         {
-            return folderApps.Cast<DesktopApp>().ToList();
+            return folderApps.ToList();
         }
 
         #endregion Navigation
@@ -292,7 +337,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         private List<FileExplorerAppControl> GetSelectedControls(FileExplorerAppControl control)
         {
-            var selected = itemControls.Where(c => c.Checked).ToList();
+            var selected = itemControls.OfType<FileExplorerAppControl>().Where(c => c.Checked).ToList();
             if (control != null && !selected.Contains(control))
             {
                 selected.Add(control);
@@ -452,6 +497,11 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 {
                     ClearItems();
                     itemsLayout = null;
+                }
+
+                if (MainActivity?.FileExplorerService != null)
+                {
+                    MainActivity.FileExplorerService.ConventionalFolderUpdated -= FileExplorerService_ConventionalFolderUpdated;
                 }
 
                 Shell = null;
