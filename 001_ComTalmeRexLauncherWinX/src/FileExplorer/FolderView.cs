@@ -49,9 +49,9 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         public NavigationStep NavigationStep { get; private set; }
 
         /// <summary>
-        /// The recycle bin is not browsed in this window yet, so no folder shown here is it.
+        /// True while the window shows the recycle bin folder of the memory service.
         /// </summary>
-        public bool IsRecycleBinFolder { get; private set; }
+        public bool IsRecycleBinFolder => CurrentDirectory != null && IsSameDirectory(CurrentDirectory, MainActivity.MemoryService.RecycleBinFolderPath);
 
         /// <summary>
         /// The folder on disk that is shown, or null when the step names no folder of the storage.
@@ -126,7 +126,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         {
             try
             {
-                if (CurrentDirectory != null && !IsStorageRoot(CurrentDirectory))
+                if (CurrentDirectory != null && IsBelowStorageRoot(CurrentDirectory))
                 {
                     NavigateToDirectory(Path.GetDirectoryName(CurrentDirectory));
                     return Task.FromResult(true);
@@ -148,9 +148,19 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         #region Navigation
 
-        private bool IsStorageRoot(string directory)
+        private static bool IsSameDirectory(string first, string second)
         {
-            return string.Equals(Path.GetFullPath(directory).TrimEnd('/'), Path.GetFullPath(StorageRoot).TrimEnd('/'), StringComparison.Ordinal);
+            return !string.IsNullOrEmpty(first) && !string.IsNullOrEmpty(second)
+                && string.Equals(Path.GetFullPath(first).TrimEnd('/'), Path.GetFullPath(second).TrimEnd('/'), StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// True for a folder inside the storage root (not the root itself).
+        /// </summary>
+        private bool IsBelowStorageRoot(string directory)
+        {
+            var root = Path.GetFullPath(StorageRoot).TrimEnd('/') + "/";
+            return Path.GetFullPath(directory).TrimEnd('/').StartsWith(root, StringComparison.Ordinal);
         }
 
         /// <summary>
@@ -206,15 +216,21 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 return NavigationStep?.BreadCrumbPath ?? string.Empty;
             }
 
-            var relativePath = Path.GetRelativePath(StorageRoot, CurrentDirectory).Replace('\\', '/');
-            return relativePath == "." ? string.Empty : relativePath;
+            if (!IsBelowStorageRoot(CurrentDirectory))
+            {
+                // The root shows as This PC; a folder outside the storage (the recycle bin) by its
+                // name.
+                return IsSameDirectory(CurrentDirectory, StorageRoot) ? string.Empty : Path.GetFileName(CurrentDirectory.TrimEnd('/'));
+            }
+
+            return Path.GetRelativePath(StorageRoot, CurrentDirectory).Replace('\\', '/');
         }
 
         private Task BreadCrumbControl_BreadcrumbClickedAsync(object sender, BreadcrumbClickedEventArgs e)
         {
             try
             {
-                if (CurrentDirectory == null)
+                if (CurrentDirectory == null || (!IsBelowStorageRoot(CurrentDirectory) && e.SegmentIndex.HasValue))
                 {
                     return Task.CompletedTask;
                 }
@@ -369,7 +385,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         public bool IsPasteButtonVisible(string packageName) => Directory.Exists(packageName) && !IsRecycleBinFolder;
 
-        public bool IsDeleteButtonVisible(FileExplorerAppControl control) => IsLocal(control) && !IsRecycleBinFolder;
+        public bool IsDeleteButtonVisible(FileExplorerAppControl control) => IsLocal(control);
 
         public bool IsRestoreBackButtonVisible(FileExplorerAppControl control) => IsRecycleBinFolder;
 
@@ -406,26 +422,38 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         }
 
         /// <summary>
-        /// Deletes the selected local files and folders from the storage and shows the folder
-        /// again.
+        /// The selected local items go to the recycle bin (the bin remembers where they came
+        /// from); inside the recycle bin they are deleted for good.
         /// </summary>
         public void DeleteSelectedItems(FileExplorerAppControl control)
         {
             try
             {
+                var recycleBin = MainActivity.RecycleBinMappingData;
+                string recycleBinFolder = MainActivity.MemoryService.RecycleBinFolderPath;
+                bool deleteForGood = IsRecycleBinFolder;
                 foreach (var selected in GetSelectedControls(control).Where(IsLocal))
                 {
-                    if (Directory.Exists(selected.PackageName))
+                    string path = selected.PackageName;
+                    if (!Directory.Exists(path) && !File.Exists(path))
                     {
-                        Directory.Delete(selected.PackageName, true);
+                        continue;
                     }
-                    else if (File.Exists(selected.PackageName))
+
+                    if (deleteForGood)
                     {
-                        File.Delete(selected.PackageName);
+                        DeletePath(path);
+                        recycleBin.RemoveMapping(path);
+                        continue;
                     }
+
+                    Directory.CreateDirectory(recycleBinFolder);
+                    string recycleBinPath = GetFreePath(recycleBinFolder, Path.GetFileName(path));
+                    MovePath(path, recycleBinPath);
+                    recycleBin.AddMapping(recycleBinPath, path);
                 }
 
-                PopulateItems();
+                MainActivity.FileExplorerService.InvokeConventionalFolderUpdated();
             }
             catch (Exception exception)
             {
@@ -433,14 +461,91 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
             }
         }
 
+        /// <summary>
+        /// Puts the selected recycle bin items back where they were deleted from.
+        /// </summary>
         public void RestoreSelectedItems(FileExplorerAppControl control)
         {
-            Log.Info(TAG, "RestoreSelectedItems. No recycle bin folder is shown in this window");
+            try
+            {
+                var recycleBin = MainActivity.RecycleBinMappingData;
+                foreach (var selected in GetSelectedControls(control))
+                {
+                    string originalPath = recycleBin.GetOriginalPath(selected.PackageName);
+                    if (string.IsNullOrEmpty(originalPath))
+                    {
+                        continue;
+                    }
+
+                    Directory.CreateDirectory(Path.GetDirectoryName(originalPath));
+                    MovePath(selected.PackageName, GetFreePath(Path.GetDirectoryName(originalPath), Path.GetFileName(originalPath)));
+                    recycleBin.RemoveMapping(selected.PackageName);
+                }
+
+                MainActivity.FileExplorerService.InvokeConventionalFolderUpdated();
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"RestoreSelectedItems. Exception: {exception}");
+            }
         }
 
+        /// <summary>
+        /// Shows, in this window, the folder a recycle bin item was deleted from.
+        /// </summary>
         public void DisplayOriginalLocation(FileExplorerAppControl control)
         {
-            Log.Info(TAG, "DisplayOriginalLocation. No recycle bin folder is shown in this window");
+            try
+            {
+                string originalPath = MainActivity.RecycleBinMappingData.GetOriginalPath(control?.PackageName);
+                string folder = Path.GetDirectoryName(originalPath ?? string.Empty);
+                if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
+                {
+                    NavigateToDirectory(folder);
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"DisplayOriginalLocation. Exception: {exception}");
+            }
+        }
+
+        private static void DeletePath(string path)
+        {
+            if (Directory.Exists(path))
+            {
+                Directory.Delete(path, true);
+            }
+            else
+            {
+                File.Delete(path);
+            }
+        }
+
+        private static void MovePath(string source, string target)
+        {
+            if (Directory.Exists(source))
+            {
+                Directory.Move(source, target);
+            }
+            else
+            {
+                File.Move(source, target);
+            }
+        }
+
+        /// <summary>
+        /// name inside folder, or "name (2)", "name (3)"... when that is taken.
+        /// </summary>
+        private static string GetFreePath(string folder, string name)
+        {
+            string path = Path.Combine(folder, name);
+            for (int i = 2; Directory.Exists(path) || File.Exists(path); i++)
+            {
+                path = Path.Combine(folder, $"{Path.GetFileNameWithoutExtension(name)} ({i}){Path.GetExtension(name)}");
+            }
+
+            return path;
         }
 
         #endregion Selection and actions
@@ -458,17 +563,8 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                     var source = e.LocalState.JavaCast<View>() as FileExplorerAppControl;
                     if (source != null && IsLocal(source) && Path.GetDirectoryName(source.PackageName) != CurrentDirectory)
                     {
-                        var target = Path.Combine(CurrentDirectory, Path.GetFileName(source.PackageName));
-                        if (Directory.Exists(source.PackageName))
-                        {
-                            Directory.Move(source.PackageName, target);
-                        }
-                        else if (File.Exists(source.PackageName))
-                        {
-                            File.Move(source.PackageName, target);
-                        }
-
-                        PopulateItems();
+                        MovePath(source.PackageName, GetFreePath(CurrentDirectory, Path.GetFileName(source.PackageName)));
+                        MainActivity.FileExplorerService.InvokeConventionalFolderUpdated();
                         return true;
                     }
 
