@@ -17,8 +17,9 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 {
     /// <summary>
     /// The file explorer window: a breadcrumb over the items of one folder of the device's storage
-    /// (read through System.IO). Folders open in the same window; the items' menus ask it which
-    /// actions apply and run the selection actions.
+    /// (read through System.IO) or of a desktop folder. Folders open in the same window; the
+    /// items' menus ask it which actions apply and run the selection actions (clipboard, recycle
+    /// bin).
     /// </summary>
     public class FolderView : LinearLayout, IWindow, IFolderView
     {
@@ -164,8 +165,8 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         }
 
         /// <summary>
-        /// This PC (or an empty step) shows the storage root; a path of the storage shows that
-        /// folder; anything else (a desktop folder) shows no files.
+        /// This PC (or an empty step) shows the storage root; a folder path shows that folder;
+        /// anything else is a desktop folder, which shows its desktop items.
         /// </summary>
         private void Navigate(NavigationStep navigationStep)
         {
