@@ -20,6 +20,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     /// <summary>
     /// The media viewer window: one page per file of the folder (image, notepad, video, audio or
     /// not supported) in a ViewPager2; the selected page is told when it shows and when it leaves.
+    /// A ribbon above the pages offers what the selected page can do: rotate an image, save and
+    /// find in a text.
     /// </summary>
     public class MediaViewer : LinearLayout, Api.Views.Interfaces.IWindow
     {
@@ -30,6 +32,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         /// </summary>
         private const int PageChangeDelayMilliseconds = 100;
 
+        private LinearLayout ribbon;
+        private IconizedButton rotateButton;
+        private IconizedButton saveButton;
+        private IconizedButton findButton;
         private ViewPager2 viewPager;
         private MediaViewPager2Adapter adapter;
         private MediaViewPagerOnPageChangeCallback pageChangeCallback;
@@ -55,6 +61,17 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         private void DrawViews(Context context)
         {
             Orientation = Orientation.Vertical;
+            ribbon = new LinearLayout(context) { Orientation = Orientation.Horizontal };
+            rotateButton = new IconizedButton(context) { ButtonText = "Rotate" };
+            rotateButton.Click += RotateButton_Click;
+            saveButton = new IconizedButton(context) { ButtonText = context.GetString(Resource.String.Save) };
+            saveButton.Click += SaveButton_Click;
+            findButton = new IconizedButton(context) { ButtonText = "Find" };
+            findButton.Click += FindButton_Click;
+            ribbon.AddView(rotateButton);
+            ribbon.AddView(saveButton);
+            ribbon.AddView(findButton);
+            AddView(ribbon, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
             viewPager = new ViewPager2(context);
             AddView(viewPager, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
         }
@@ -163,6 +180,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 currentPosition = position;
                 GetPage(currentPosition)?.OnSelection();
                 Shell?.SetWindowLogo(string.Empty, mediaFiles[position].Label);
+                _ = UpdateRibbonButtonsVisibility();
             }
             catch (Exception exception)
             {
@@ -178,6 +196,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             if (indexPosition == currentPosition)
             {
                 GetPage(indexPosition)?.OnSelection();
+                _ = UpdateRibbonButtonsVisibility();
             }
         }
 
@@ -231,11 +250,42 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         }
 
         /// <summary>
-        /// The viewer has no ribbon of its own yet, so there are no buttons to show or hide.
+        /// Rotate shows for an image, find for a text, and save for a text with unsaved changes.
         /// </summary>
         public Task UpdateRibbonButtonsVisibility()
         {
+            try
+            {
+                if (ribbon != null)
+                {
+                    var page = GetPage(currentPosition);
+                    var notepadPage = page as MediaViewNotepadPage;
+                    rotateButton.Visibility = page is MediaViewImagePage ? ViewStates.Visible : ViewStates.Gone;
+                    findButton.Visibility = notepadPage != null ? ViewStates.Visible : ViewStates.Gone;
+                    saveButton.Visibility = notepadPage != null && notepadPage.IsNotePadTextDirty ? ViewStates.Visible : ViewStates.Gone;
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"UpdateRibbonButtonsVisibility. Exception: {exception}");
+            }
+
             return Task.CompletedTask;
+        }
+
+        private void RotateButton_Click(object sender, EventArgs e)
+        {
+            (GetPage(currentPosition) as MediaViewImagePage)?.RotateMedia();
+        }
+
+        private void SaveButton_Click(object sender, EventArgs e)
+        {
+            (GetPage(currentPosition) as MediaViewNotepadPage)?.SaveNotepadData();
+        }
+
+        private void FindButton_Click(object sender, EventArgs e)
+        {
+            (GetPage(currentPosition) as MediaViewNotepadPage)?.SearchNotepadData();
         }
 
         #endregion Pages
@@ -244,6 +294,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             if (disposing)
             {
+                if (ribbon != null)
+                {
+                    rotateButton.Click -= RotateButton_Click;
+                    saveButton.Click -= SaveButton_Click;
+                    findButton.Click -= FindButton_Click;
+                    ribbon = null;
+                }
+
                 if (viewPager != null && pageChangeCallback != null)
                 {
                     viewPager.UnregisterOnPageChangeCallback(pageChangeCallback);
