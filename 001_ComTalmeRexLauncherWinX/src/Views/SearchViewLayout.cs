@@ -11,7 +11,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
     /// The search panel of the taskbar. Its resize button opens the resize dialog, whose arrows
-    /// change the panel's width and height.
+    /// change the panel's width and height; the size is kept in the launcher settings.
     /// </summary>
     public class SearchViewLayout : DynamicViewLayoutBase, IResizableControl
     {
@@ -26,6 +26,22 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         protected SearchViewLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         protected override int RecurringIntervalInMilliSeconds => 0;
+
+        /// <summary>
+        /// The panel takes the size stored in the launcher settings.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            try
+            {
+                ApplySize();
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"Initialize. Exception: {exception}");
+            }
+        }
 
         protected override Task OneTimePopulationWorkAsync() => Task.CompletedTask;
 
@@ -60,9 +76,28 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         public bool SupportsResettingSize => true;
 
-        private int Step => MainActivityBase.DeviceConstants.ControlMargin > 0 ? MainActivityBase.DeviceConstants.ControlMargin : 10;
+        /// <summary>
+        /// Sets the panel's size, keeps it at least the smallest search view size and stores it in
+        /// the launcher settings.
+        /// </summary>
+        private void ChangeSize(int width, int height)
+        {
+            try
+            {
+                var settings = MainActivityBase.LauncherSettings;
+                int minSize = MainActivityBase.DeviceConstants.MinSearchViewSize;
+                settings.SearchViewWidth = Math.Max(minSize, width);
+                settings.SearchViewHeight = Math.Max(minSize, height);
+                MainActivityBase.LocalStorageService.SaveSettings(settings);
+                ApplySize();
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"ChangeSize. Exception: {exception}");
+            }
+        }
 
-        private void ChangeSize(int widthChange, int heightChange)
+        private void ApplySize()
         {
             var layoutParams = LayoutParameters;
             if (layoutParams == null)
@@ -70,30 +105,34 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 return;
             }
 
-            layoutParams.Width = Math.Max(Step, (layoutParams.Width > 0 ? layoutParams.Width : Width) + widthChange);
-            layoutParams.Height = Math.Max(Step, (layoutParams.Height > 0 ? layoutParams.Height : Height) + heightChange);
+            layoutParams.Width = MainActivityBase.LauncherSettings.SearchViewWidth;
+            layoutParams.Height = MainActivityBase.LauncherSettings.SearchViewHeight;
             LayoutParameters = layoutParams;
         }
 
+        private int Step => MainActivityBase.DeviceConstants.ResizeStep;
+
+        private int StoredWidth => MainActivityBase.LauncherSettings.SearchViewWidth;
+
+        private int StoredHeight => MainActivityBase.LauncherSettings.SearchViewHeight;
+
         public void OnDialogLaunch() { }
 
-        public void OnPressDownArrow() => ChangeSize(0, -Step);
+        /// <summary>
+        /// As in the widgets picker: up grows the height, down shrinks it, left grows the width
+        /// and right shrinks it.
+        /// </summary>
+        public void OnPressUpArrow() => ChangeSize(StoredWidth, StoredHeight + Step);
 
-        public void OnPressUpArrow() => ChangeSize(0, Step);
+        public void OnPressDownArrow() => ChangeSize(StoredWidth, StoredHeight - Step);
 
-        public void OnPressLeftArrow() => ChangeSize(-Step, 0);
+        public void OnPressLeftArrow() => ChangeSize(StoredWidth + Step, StoredHeight);
 
-        public void OnPressRightArrow() => ChangeSize(Step, 0);
+        public void OnPressRightArrow() => ChangeSize(StoredWidth - Step, StoredHeight);
 
         public void OnResetSize()
         {
-            var layoutParams = LayoutParameters;
-            if (layoutParams != null)
-            {
-                layoutParams.Width = ViewGroup.LayoutParams.WrapContent;
-                layoutParams.Height = ViewGroup.LayoutParams.WrapContent;
-                LayoutParameters = layoutParams;
-            }
+            ChangeSize(MainActivityBase.DeviceConstants.DefaultSearchViewWidth, MainActivityBase.DeviceConstants.DefaultSearchViewHeight);
         }
 
         public void OnDialogDismiss()
