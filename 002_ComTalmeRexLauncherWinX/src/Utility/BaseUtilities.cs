@@ -5,7 +5,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     /// <summary>
     /// Shared helpers of the launcher.
     /// </summary>
-    public static class BaseUtilities
+    public static partial class BaseUtilities
     {
         /// <summary>
         /// System folder shortcuts keep their StorageMediaType's name as Name; any other name gives
