@@ -1349,7 +1349,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         public int GetTaskbarHeight()
         {
-            WindowsTaskBarLayout windowsTaskBarLayout = MainActivity.FindViewById<WindowsTaskBarLayout>(Resource.Id.windows_task_bar_layout);
+            WindowsTaskBarLayout windowsTaskBarLayout = MainActivity.FindViewById<WindowsTaskBarLayout>(Resource.Id.wintaskbar_layout);
             // Returns 0 while the taskbar is hidden; otherwise this is the measured height of the
             // layout, which is 0 before layout.
             return MainActivity.LauncherSettings.HideTaskBar ? 0 : windowsTaskBarLayout.Height;
@@ -1898,7 +1898,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 // The adapter finds the DesktopView through the activity's static instance and
                 // view id, not through a constructor argument.
                 mainActivity = MainActivity.MainActivityInstance;
-                desktopView = mainActivity.FindViewById<DesktopView>(Resource.Id.desktop_view);
+                desktopView = mainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop);
             }
 
             public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
