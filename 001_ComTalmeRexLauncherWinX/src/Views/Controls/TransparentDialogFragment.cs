@@ -45,6 +45,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             }
         }
 
+        /// <summary>
+        /// Dismissed by code (the inner control closing itself): the inner control is not told
+        /// again.
+        /// </summary>
+        public override void Dismiss()
+        {
+            dismissNotified = true;
+            base.Dismiss();
+        }
+
         public override void OnDismiss(IDialogInterface dialog)
         {
             try

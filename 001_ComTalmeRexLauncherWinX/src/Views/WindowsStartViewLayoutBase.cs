@@ -1,5 +1,4 @@
 using Android.Content;
-using Android.Media.Tv;
 using Android.Provider;
 using Android.Runtime;
 using Android.Util;
@@ -26,9 +25,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     /// help, personalize and settings buttons, plus an expandable all/recent/new app list. Packages
     /// that appService reports as secured are left out of every list and tile set.
     /// </summary>
-    public class WindowsStartViewLayout : DynamicViewLayoutBase
+    public class WindowsStartViewLayoutBase : DynamicViewLayoutBase
     {
-        AppService appService;
+        private static readonly string TAG = "TalmeRexWinX_" + typeof(WindowsStartViewLayoutBase).Name;
+        AppServiceBase appService;
+        MainActivity mainActivity => MainActivity.MainActivityInstance;
         RelativeLayout leftLayout;
         LinearLayout appListLayout;
         LinearLayout applistVerticalDivider;
@@ -43,24 +44,28 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         /// Both maps are keyed by package name, so there is at most one tile and one fresh-app
         /// control per package. Badge and colour updates reach controls only through these maps.
         /// </summary>
-        Dictionary<string, PinnedAppControl> packageNameToTilesDictionary;
+        Dictionary<string, TiledAppControl> packageNameToTilesDictionary;
         Dictionary<string, StartViewAppControl> packageNameToFreshAppsDictionary;
 
         private DesktopView desktopView;
 
-        public WindowsStartViewLayout(Context context) : base(context)
+        public WindowsStartViewLayoutBase(Context context) : base(context)
         {
         }
 
-        public WindowsStartViewLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        public WindowsStartViewLayoutBase(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
 
-        public WindowsStartViewLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        public WindowsStartViewLayoutBase(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
         }
 
-        public override void Initialize()
+        protected WindowsStartViewLayoutBase(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        protected override void Initialize()
         {
             // Guards against subscribing the service and settings events a second time, which
             // would make every event add tiles or rebuild lists twice.
@@ -71,7 +76,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
             base.Initialize();
 
-            packageNameToTilesDictionary = new Dictionary<string, PinnedAppControl>();
+            packageNameToTilesDictionary = new Dictionary<string, TiledAppControl>();
             packageNameToFreshAppsDictionary = new Dictionary<string, StartViewAppControl>();
             appService = mainActivity.AppService;
             leftLayout = FindViewById<RelativeLayout>(Resource.Id.layout_leftPanel);
@@ -81,32 +86,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             tilesLayout = FindViewById<LinearLayout>(Resource.Id.layout_pinnedAppsAndTilesContainer);
             tilesRootContainer = FindViewById<LinearLayout>(Resource.Id.layout_pinnedAppsContainer);
 
-            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherAbout), (MainActivity)Context, null, OnAboutButtonClick);
-            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHelp), (MainActivity)Context, null, OnHelpButtonClick);
-            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherPersonalize), (MainActivity)Context, null, OnPersonalizeButtonClick);
-            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherSettings), (MainActivity)Context, null, OnSettingsButtonClick);
-            Utilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHamburger), (MainActivity)Context, null, OnHamburgerButtonClick);
+            BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherAbout), OnAboutButtonClick);
+            BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHelp), AboutPageView.OnHelpButtonClickAsync);
+            BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherPersonalize), OnPersonalizeButtonClickAsync);
+            BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherSettings), OnSettingsButtonClick);
+            BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHamburger), OnHamburgerButtonClick);
 
-            desktopView = ((Android.App.Activity)mainActivity).FindViewById<DesktopView>(Resource.Id.DesktopWhiteness);
+            desktopView = ((Android.App.Activity)mainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
 
             InitializePinnedAppsView();
             mainActivity.LauncherSettings.TilesColorChanged += LauncherSettings_TilesColorChanged;
-            appService.AppPinned += (object sender, AppEventArgs e) =>
-            {
-                InflateNewPinnedApp(e.App);
-            };
-            appService.BadgeInfoUpdated += (object sender, AppEventArgs e) =>
-            {
-                UpdateTiledAppBadge(e.App);
-                // Nonzero counts only touch existing controls. A count falling to zero also
-                // rebuilds the whole list.
-                if (e.App.BadgeCount == 0)
-                {
-                    UpdateExpandableListViewData();
-                }
-            };
+            mainActivity.NotificationDataList.NotificationDataChangedAsync += NotificationDataList_NotificationDataChangedAsync;
             appService.AppsRemovedOrAdded += AppService_AppsRemovedOrAdded;
-            appService.PinnedAppsChanged += AppService_TiledAppsChanged;
+            appService.TiledAppsChanged += AppService_TiledAppsChanged;
             mainActivity.LauncherSettings.PinnedAppsColumnsCountChanged += LauncherSettings_PinnedAppsSettingsChanged;
             mainActivity.LauncherSettings.PinnedAppsLabelHideSettingChanged += LauncherSettings_PinnedAppsSettingsChanged;
 
@@ -128,7 +120,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             packageNameToTilesDictionary.Clear();
 
             var securedAppPackages = appService.GetSecuredAppPackages();
-            var pinnedAppsToDisplay = appService.GetPinnedApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
+            var pinnedAppsToDisplay = appService.GetTiledApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
 
             // Empty tile set hides the tile area. InflateNewPinnedApp shows it again when the
             // first tile is added.
@@ -149,6 +141,18 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             InitializePinnedAppsView();
         }
 
+        private async Task NotificationDataList_NotificationDataChangedAsync(object sender, AppPackageListEventArgs e)
+        {
+            await Task.Delay(0);
+            mainActivity.RunOnUiThread(() =>
+            {
+                foreach (var control in packageNameToTilesDictionary.Values)
+                {
+                    control.BadgeCount = mainActivity.NotificationDataList.GetBadgeCount(control.PackageName, false);
+                }
+            });
+        }
+
         private void AppService_AppsRemovedOrAdded(object sender, EventArgs e)
         {
             UpdateExpandableListViewData();
@@ -157,33 +161,32 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         private async Task LauncherSettings_TilesColorChanged(object sender, EventArgs e)
         {
             await Task.Delay(0);
-            foreach (PinnedAppControl control in packageNameToTilesDictionary.Values)
+            foreach (TiledAppControl control in packageNameToTilesDictionary.Values)
             {
                 control.SetTileBackgroundColor();
             }
         }
 
-        public static async Task OnAboutButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        public static async void OnAboutButtonClick(object sender, EventArgs e)
         {
-            await Task.Delay(0);
-            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, Resource.Id.window_AboutView, ViewVisibilityEnum.Toggle);
+            await BaseUtilities.ShowPressEffectAsync(sender as View);
+            if (BaseUtilities.UpdateDynamicViewsVisibility(MainActivity.MainActivityInstance, Resource.Id.window_AboutView, out _) is DynamicViewLayoutBase aboutView)
+            {
+                await aboutView.PopulateViewAsync();
+            }
         }
 
-        public static async Task OnHelpButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        public static async void OnPersonalizeButtonClickAsync(object sender, EventArgs e)
         {
-            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, ViewToOpen, ViewVisibilityEnum.Toggle);
-            await mainActivity.WindowsManager.CreateNewWindowAsync("WinXLauncher.HelpPage.Window", WindowLocation.FullScreen, "WinXLauncher.HelpPage.Window");
+            var mainActivity = MainActivity.MainActivityInstance;
+            await BaseUtilities.ShowPressEffectAsync(sender as View);
+            BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
+            await mainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow, default(DesktopAffiliation), null);
         }
 
-        public static async Task OnPersonalizeButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        public async void OnHamburgerButtonClick(object sender, EventArgs e)
         {
-            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, ViewToOpen, ViewVisibilityEnum.Toggle);
-            await mainActivity.WindowsManager.CreateNewWindowAsync("WinXLauncher.Personalize.Window", WindowLocation.FullScreen, "WinXLauncher.HelpPage.Window");
-        }
-
-        public async Task OnHamburgerButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
-        {
-            await Task.Delay(0);
+            await BaseUtilities.ShowPressEffectAsync(sender as View);
             // True when the list is currently shown, so each press flips the list between shown
             // and hidden.
             var visibilityChange = appListLayout.Visibility == ViewStates.Visible;
@@ -207,24 +210,33 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             leftLayout.LayoutParameters = layoutPram;
         }
 
-        public static async Task OnSettingsButtonClick(MainActivity mainActivity, View button, int? ViewToOpen)
+        public static async void OnSettingsButtonClick(object sender, EventArgs e)
         {
-            Utilities.UpdateDynamicViewsVisibility(mainActivity, true, ViewToOpen, ViewVisibilityEnum.Toggle);
-            await Task.Delay(0);
+            var mainActivity = MainActivity.MainActivityInstance;
+            await BaseUtilities.ShowPressEffectAsync(sender as View);
+            BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
             mainActivity.StartActivityForResult(new Intent(Android.Provider.Settings.ActionSettings), 0);
         }
 
-        private void UpdateTiledAppBadge(App app)
+        /// <summary>
+        /// Opens the start panel's resize dialog (start size, tile width, taskbar thickness).
+        /// </summary>
+        public async Task OnResizeButtonClickAsync(View anchor, EventArgs e)
         {
-            // A null app is ignored. The tile and the fresh-app entry are updated independently,
-            // and both change if both exist.
-            if (app != null && packageNameToTilesDictionary.ContainsKey(app.PackageName))
+            try
             {
-                packageNameToTilesDictionary[app.PackageName].BadgeCount = app.BadgeCount;
+                await BaseUtilities.ShowPressEffectAsync(anchor);
+                StartViewResizeControlBase resizeControl = mainActivity.LauncherSettings.IsWindows11Mode
+                    ? new StartViewWin11ResizeControl(mainActivity)
+                    : new StartViewWin10ResizeControl(mainActivity);
+                resizeControl.Initialize();
+                var dialogFragment = new TransparentDialogFragment(resizeControl);
+                resizeControl.DialogClosed += (s, args) => dialogFragment.Dismiss();
+                dialogFragment.Show(mainActivity.SupportFragmentManager, "startViewResize_fragment");
             }
-            if (app != null && packageNameToFreshAppsDictionary.ContainsKey(app.PackageName))
+            catch (Exception exception)
             {
-                packageNameToFreshAppsDictionary[app.PackageName].BadgeCount = app.BadgeCount;
+                Log.Error(TAG, $"OnResizeButtonClickAsync. Exception: {exception}");
             }
         }
 
@@ -239,16 +251,13 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             // Secured packages are refused with a toast instead of getting a tile.
             if (appService.GetSecuredAppPackages().Contains(app.PackageName))
             {
-                Utilities.ShowToast(mainActivity, mainActivity.GetString(Resource.String.AppInfo_SecuredAppPinError));
+                BaseUtilities.ShowToast(mainActivity, Resource.String.AppInfo_SecuredAppPinError);
                 return;
             }
 
-            PinnedAppControl control = new PinnedAppControl(mainActivity)
-            {
-                WindowsStartViewReference = this,
-                DesktopViewReference = desktopView
-            };
+            TiledAppControl control = new TiledAppControl(mainActivity);
             control.Initialize(app);
+            control.SetTileBackgroundColor();
 
             this.GetOrCreateLayoutToDrawNewTile().AddView(control);
             packageNameToTilesDictionary.Add(app.PackageName, control);
@@ -268,7 +277,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             for (int i = 0; i < childCount; i++)
             {
                 LinearLayout childLayout = (LinearLayout)tilesRootContainer.GetChildAt(i);
-                if (childLayout.ChildCount < mainActivity.LauncherSettings.PinnedAppsColumnsCount)
+                if (childLayout.ChildCount < mainActivity.LauncherSettings.TiledAppsColumnsCount)
                 {
                     return childLayout;
                 }
@@ -288,10 +297,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         void InitializeExpandableListView()
         {
             expandableListView = FindViewById<ExpandableListView>(Resource.Id.layout_appsStatCollectionView);
-            expandableListViewAdapter = new AppExpandableListAdapter(mainActivity);
+            expandableListViewAdapter = new AppExpandableListAdapter(expandableListView);
             expandableListView.SetAdapter(expandableListViewAdapter);
             expandableListView.SetOnGroupClickListener(expandableListViewAdapter);
-            expandableListView.SetOnChildClickListener(expandableListViewAdapter);
 
             expandableListViewAdapter.OnFreshAppsClearButtonPressed += Adapter_OnFreshAppsClearButtonPressed;
         }
@@ -305,7 +313,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             var recentlyUsedApps = appService.GetRecentlyUsedApps().FindAll(t => !securedAppPackages.Contains(t.PackageName)).Take(mainActivity.LauncherSettings.RecentViewAppsCount).ToList();
             var freshlyInstalledApps = appService.GetFreshlyInstalledApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
 
-            expandableListViewAdapter.UpdateData(allInstalledApps, recentlyUsedApps, freshlyInstalledApps);
+            expandableListViewAdapter.UpdateAllLists(allInstalledApps, recentlyUsedApps, freshlyInstalledApps);
             expandableListViewAdapter.NotifyDataSetChanged();
 
             int groupCount = expandableListViewAdapter.GroupCount;
@@ -327,7 +335,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 if (value == ViewStates.Gone)
                 {
                     //Scroll to top of the list so that windows is in a good state everytime it is opened.
-                    expandableListView.SmoothScrollToPosition(0);
+                    expandableListView?.SmoothScrollToPosition(0);
                 }
                 base.Visibility = value;
             }
@@ -340,6 +348,34 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             UpdateExpandableListViewData();
         }
         #endregion
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && initialized)
+            {
+                var activity = mainActivity;
+                if (activity?.LauncherSettings != null)
+                {
+                    activity.LauncherSettings.TilesColorChanged -= LauncherSettings_TilesColorChanged;
+                    activity.LauncherSettings.PinnedAppsColumnsCountChanged -= LauncherSettings_PinnedAppsSettingsChanged;
+                    activity.LauncherSettings.PinnedAppsLabelHideSettingChanged -= LauncherSettings_PinnedAppsSettingsChanged;
+                }
+                if (activity?.NotificationDataList != null)
+                {
+                    activity.NotificationDataList.NotificationDataChangedAsync -= NotificationDataList_NotificationDataChangedAsync;
+                }
+                if (appService != null)
+                {
+                    appService.AppsRemovedOrAdded -= AppService_AppsRemovedOrAdded;
+                    appService.TiledAppsChanged -= AppService_TiledAppsChanged;
+                }
+                if (expandableListViewAdapter != null)
+                {
+                    expandableListViewAdapter.OnFreshAppsClearButtonPressed -= Adapter_OnFreshAppsClearButtonPressed;
+                }
+            }
+            base.Dispose(disposing);
+        }
 
         protected override int RecurringIntervalInMilliSeconds => 0;
 
