@@ -45,6 +45,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
             Resource.Id.collapsedSystemTrayView,
             Resource.Id.quickActionOptionsView,
             Resource.Id.widgetsButton,
+            Resource.Id.window_AboutView,
         };
 
         public static WifiSignalStrength GetSignalStrength(int rssi)
