@@ -78,7 +78,7 @@ namespace Com.TalmeRex.Launcher.WinX
         {
             try
             {
-                return KeyboardService.OnKeyUp(keyCode, e) || base.OnKeyDown(keyCode, e);
+                return KeyboardService.OnKeyUp(keyCode, e) || base.OnKeyUp(keyCode, e);
             }
             catch (System.Exception ex)
             {

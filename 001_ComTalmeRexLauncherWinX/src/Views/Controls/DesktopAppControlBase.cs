@@ -295,10 +295,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 if (ShowPressEffect)
                     BaseUtilities.ShowPressEffectAsync(this);
 
-                // AppType.App has no case here, so a plain app click only plays the sound and
-                // press effect in this class.
                 switch (AppType)
                 {
+                    case AppType.App:
                     case AppType.File:
                         base.OnClick(v);
                         break;
