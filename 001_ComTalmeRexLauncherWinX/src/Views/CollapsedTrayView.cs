@@ -56,21 +56,21 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             batteryButton = FindViewById<LinearLayout>(Resource.Id.batteryButton);
             // The shared OnButtonClickAsync handler tells buttons apart by their Tag, so every
             // button that uses it needs a distinct resource id.
-            batteryButton.Tag = Resource.Id.batteryButtonIcon;
+            batteryButton.Tag = Resource.Id.batteryView;
             BaseUtilities.ConfigureAsyncButtonHandlers(batteryButton, WindowsTaskBarLayout.OnButtonClickAsync);
             bluetoothButton = FindViewById<CustomFontTextView>(Resource.Id.bluetoothButton);
             BaseUtilities.ConfigureAsyncButtonHandlers(bluetoothButton, WindowsTaskBarLayout.OnBluetoothButtonClick);
             contactsButton = FindViewById<CustomFontTextView>(Resource.Id.contactsButton);
-            contactsButton.Tag = Resource.Id.contactButton;
+            contactsButton.Tag = Resource.Id.contactsView;
             BaseUtilities.ConfigureAsyncButtonHandlers(contactsButton, WindowsTaskBarLayout.OnButtonClickAsync);
             cellSignalButton = FindViewById<CustomFontTextView>(Resource.Id.cellSignalButton);
-            cellSignalButton.Tag = Resource.Id.cellSignalButtonIcon;
+            cellSignalButton.Tag = Resource.Id.cellSignalView;
             BaseUtilities.ConfigureAsyncButtonHandlers(cellSignalButton, WindowsTaskBarLayout.OnButtonClickAsync);
             volumeButton = FindViewById<CustomFontTextView>(Resource.Id.volumeButton);
-            volumeButton.Tag = Resource.Id.volumeButtonIcon;
+            volumeButton.Tag = Resource.Id.volumeView;
             BaseUtilities.ConfigureAsyncButtonHandlers(volumeButton, WindowsTaskBarLayout.OnButtonClickAsync);
             wifiButton = FindViewById<CustomFontTextView>(Resource.Id.wifiButton);
-            wifiButton.Tag = Resource.Id.wifiButtonIcon;
+            wifiButton.Tag = Resource.Id.wifiView;
             BaseUtilities.ConfigureAsyncButtonHandlers(wifiButton, WindowsTaskBarLayout.OnButtonClickAsync);
 
             // Buttons for features the device lacks are removed from the layout with Gone, not
@@ -127,8 +127,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
             // The supplementary features are laid out vertically, while the battery button places
             // its icon and text side by side.
-            WindowsTaskBarLayout.ResizeTextViewInsideLinearLayout(supplimentaryFeaturesLayout, taskbarThickness, largeTextSize, smallTextSize, isHorizontal: false);
-            WindowsTaskBarLayout.ResizeTextViewInsideLinearLayout(FindViewById<LinearLayout>(Resource.Id.batteryButton), taskbarThickness, largeTextSize, smallTextSize, isHorizontal: true);
+            WindowsTaskBarLayout.ResizeTextViewInsideLinearLayout(supplimentaryFeaturesLayout, taskbarThickness, largeTextSize, smallTextSize, updateTextViewWidth: false);
+            WindowsTaskBarLayout.ResizeTextViewInsideLinearLayout(FindViewById<LinearLayout>(Resource.Id.batteryButton), taskbarThickness, largeTextSize, smallTextSize, updateTextViewWidth: true);
         }
 
         protected override Android.Graphics.Color GetThemeColorWithTransparency()
@@ -167,8 +167,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 cellSignalButton?.Dispose();
                 wifiButton?.Dispose();
                 // The battery icon and text views are looked up here because no fields hold them.
-                FindViewById<CustomFontTextView>(Resource.Id.batteryButtonIcon)?.Dispose();
-                FindViewById<CustomFontTextView>(Resource.Id.batteryButtonText)?.Dispose();
+                FindViewById<CustomFontTextView>(Resource.Id.batteryFontText)?.Dispose();
+                FindViewById<CustomFontTextView>(Resource.Id.batteryPercentageText)?.Dispose();
 
                 Log.Debug(TAG, "Disposed");
             }
