@@ -24,6 +24,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     public class NotificationViewLayout : DynamicViewLayoutBase
     {
         CompoundButtonControl notificationListnerSettings;
+        CompoundButtonControl appsNotificationSettings;
+        MainActivity mainActivity => MainActivity.MainActivityInstance;
         public NotificationViewLayout(Context context) : base(context)
         {
         }
@@ -36,32 +38,34 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
         }
 
-        public override void Initialize()
+        protected NotificationViewLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        protected override void Initialize()
         {
             base.Initialize();
 
             notificationListnerSettings = FindViewById<CompoundButtonControl>(Resource.Id.cb_notificationListenerSettings);
             // The field is kept because OneTimePopulationWorkAsync later sets this button's
             // latched state and icon.
-            Com.TalmeRex.Launcher.WinX.Utility.Utilities.ConfigureAsyncButtonHandlers(notificationListnerSettings, mainActivity, null, NotificationListerSettings_Click);
+            BaseUtilities.ConfigureAsyncButtonHandlers(notificationListnerSettings, NotificationListerSettings_Click);
 
-            var appsNotificationSettings = FindViewById<CompoundButtonControl>(Resource.Id.cb_appsNotificationSettings);
-            Com.TalmeRex.Launcher.WinX.Utility.Utilities.ConfigureAsyncButtonHandlers(appsNotificationSettings, mainActivity, null, AppsNotificationsSettings_Click);
+            appsNotificationSettings = FindViewById<CompoundButtonControl>(Resource.Id.cb_appsNotificationSettings);
+            BaseUtilities.ConfigureAsyncButtonHandlers(appsNotificationSettings, AppsNotificationsSettings_Click);
             appsNotificationSettings.SetWidth(-1);
         }
 
-        private async Task NotificationListerSettings_Click(MainActivity mainActivity, View button, int? buttonId)
+        private async void NotificationListerSettings_Click(object sender, EventArgs e)
         {
-            // Task.Delay(0) returns an already completed task, so the rest runs straight away on
-            // the calling thread.
-            await Task.Delay(0);
+            await BaseUtilities.ShowPressEffectAsync(sender as View);
             // This action string is the value of Settings.ActionNotificationListenerSettings.
             this.mainActivity.StartActivity(new Intent("android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS"));
         }
 
-        private async Task AppsNotificationsSettings_Click(MainActivity mainActivity, View button, int? buttonId)
+        private async void AppsNotificationsSettings_Click(object sender, EventArgs e)
         {
-            await Task.Delay(0);
+            await BaseUtilities.ShowPressEffectAsync(sender as View);
             this.mainActivity.StartActivity(new Intent(Android.Provider.Settings.ActionApplicationSettings));
         }
 
@@ -82,6 +86,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             await Task.Delay(0);
             return false;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                BaseUtilities.RemoveButtonHandlers(notificationListnerSettings, NotificationListerSettings_Click);
+                BaseUtilities.RemoveButtonHandlers(appsNotificationSettings, AppsNotificationsSettings_Click);
+            }
+            base.Dispose(disposing);
         }
     }
 }
