@@ -61,7 +61,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         public string WindowType { get; private set; }
 
-        public IWindow ChildWindow { get; private set; }
+        public Api.Views.Interfaces.IWindow ChildWindow { get; private set; }
 
         public WindowPegControl PegView { get; set; }
 
@@ -106,7 +106,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     return;
                 }
                 contentView.AddView(content, new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
-                ChildWindow = (IWindow)content;
+                ChildWindow = (Api.Views.Interfaces.IWindow)content;
                 await ChildWindow.InitializeWindowAsync(this, windowId, input);
             }
             catch (Exception exception)
@@ -187,9 +187,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         /// <summary>
         /// The window is in front: its title bar shows the theme colour.
         /// </summary>
-        public override void BringToFront()
+        void IWindowView.BringToFront()
         {
-            base.BringToFront();
+            BringToFront();
             titleBar?.SetBackgroundColor(ThemeUtilities.ThemeColor);
         }
 
