@@ -1,6 +1,5 @@
 using Android.OS;
 using Android.Util;
-using Java.Lang;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Utility
@@ -15,7 +14,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
 
         Handler handler;
         Action action;
-        Runnable runnable;
+        readonly Action runnable;
 
         /// <summary>
         /// The action may be null and given later through UpdateRunnable.
@@ -24,7 +23,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         {
             this.handler = new Handler(Looper.MainLooper);
             this.action = action;
-            this.runnable = new Runnable(Run);
+            this.runnable = Run;
         }
 
         void Run()
@@ -33,7 +32,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
             {
                 action?.Invoke();
             }
-            catch (System.Exception exception)
+            catch (Exception exception)
             {
                 Log.Error(TAG, $"Run. Exception: {exception}");
             }

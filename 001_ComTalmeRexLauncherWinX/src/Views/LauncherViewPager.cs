@@ -34,7 +34,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             var parent = Parent;
             while (parent != null && !(parent is DesktopView))
             {
-                parent = parent.Parent;
+                parent = (parent as View)?.Parent;
             }
             return parent as DesktopView;
         }

@@ -70,7 +70,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
-                var statusBarService = mainActivity.GetSystemService("statusbar");
+                var statusBarService = (Java.Lang.Object)mainActivity.GetSystemService("statusbar");
                 var expandMethod = statusBarService.Class.GetMethod("expandNotificationsPanel");
                 expandMethod.Invoke(statusBarService);
             }

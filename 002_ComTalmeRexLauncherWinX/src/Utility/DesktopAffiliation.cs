@@ -7,6 +7,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     {
         None,
         Left,
-        Right
+        Right,
+        StandardDesktop = None
     }
 }

@@ -10,6 +10,12 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         ShowQuickAction,
         ShowSearchView,
         ShowAndroidStatusBar,
-        ShowHiddenApps
+        ShowHiddenApps,
+        Personalize,
+        None = NoAction,
+        StartMenu = ShowStartPanel,
+        CortanaButton = ShowSearchView,
+        ActionCenter = ShowAndroidStatusBar,
+        QuickActionOptionsButton = ShowQuickAction
     }
 }

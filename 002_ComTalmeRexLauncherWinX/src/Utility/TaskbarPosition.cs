@@ -6,6 +6,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     public enum TaskbarPosition
     {
         Bottom,
-        Top
+        Top,
+        Left = Top
     }
 }
