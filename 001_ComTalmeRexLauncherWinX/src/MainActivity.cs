@@ -87,6 +87,23 @@ namespace Com.TalmeRex.Launcher.WinX
             return false;
         }
 
+        /// <summary>
+        /// Permission requests are made on this activity; their results go to the
+        /// PermissionsManager.
+        /// </summary>
+        public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
+        {
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            try
+            {
+                await this.PermissionsManager.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            }
+            catch (System.Exception ex)
+            {
+                Log.Error(TAG, $"OnRequestPermissionsResult. Exception: {ex}");
+            }
+        }
+
         protected override void OnCreate(Bundle savedInstanceState)
         {                       
             Log.Debug(TAG, "Inside OnCreate.");
