@@ -98,6 +98,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             mainActivity.LauncherSettings.TilesColorChanged += LauncherSettings_TilesColorChanged;
             mainActivity.NotificationDataList.NotificationDataChangedAsync += NotificationDataList_NotificationDataChangedAsync;
             appService.AppsRemovedOrAdded += AppService_AppsRemovedOrAdded;
+            appService.RecentlyUsedAppsChanged += AppService_AppsRemovedOrAdded;
             appService.TiledAppsChanged += AppService_TiledAppsChanged;
             mainActivity.LauncherSettings.PinnedAppsColumnsCountChanged += LauncherSettings_PinnedAppsSettingsChanged;
             mainActivity.LauncherSettings.PinnedAppsLabelHideSettingChanged += LauncherSettings_PinnedAppsSettingsChanged;
@@ -367,6 +368,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 if (appService != null)
                 {
                     appService.AppsRemovedOrAdded -= AppService_AppsRemovedOrAdded;
+                    appService.RecentlyUsedAppsChanged -= AppService_AppsRemovedOrAdded;
                     appService.TiledAppsChanged -= AppService_TiledAppsChanged;
                 }
                 if (expandableListViewAdapter != null)

@@ -8,5 +8,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         None,
         Cut,
         Copy,
+        CUT = Cut,
+        COPY = Copy,
     }
 }

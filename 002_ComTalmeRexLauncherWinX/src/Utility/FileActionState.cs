@@ -10,6 +10,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         Failed,
         EmptyFile,
         NoOp,
-        Canceled
+        Canceled,
+        Completed = Succeeded
     }
 }
