@@ -44,6 +44,14 @@ namespace Com.TalmeRex.Launcher.WinX
         private DesktopView desktopView;        
         private AppChangeReceiver appChangeReceiver;
         public delegate void SystemAlertsEventHandler(object sender, SystemAlertsEventArgs e);
+
+        /// <summary>
+        /// Request codes of activity results that the launcher's own screens start.
+        /// </summary>
+        public enum ActionTypeForActivityResult
+        {
+            SetAppIconFromImageForManualOnly = ActivityRequestCodes.PICK_IMAGE_FOR_ICON
+        }
         public event SystemAlertsEventHandler SystemAlertsReceived;
         #endregion
 
@@ -78,13 +86,30 @@ namespace Com.TalmeRex.Launcher.WinX
         {
             try
             {
-                return KeyboardService.OnKeyUp(keyCode, e) || base.OnKeyDown(keyCode, e);
+                return KeyboardService.OnKeyUp(keyCode, e) || base.OnKeyUp(keyCode, e);
             }
             catch (System.Exception ex)
             {
                 Log.Error(TAG, $"OnKeyUp. Exception: {ex}");
             }
             return false;
+        }
+
+        /// <summary>
+        /// Permission requests are made on this activity; their results go to the
+        /// PermissionsManager.
+        /// </summary>
+        public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
+        {
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            try
+            {
+                await this.PermissionsManager.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            }
+            catch (System.Exception ex)
+            {
+                Log.Error(TAG, $"OnRequestPermissionsResult. Exception: {ex}");
+            }
         }
 
         protected override void OnCreate(Bundle savedInstanceState)
