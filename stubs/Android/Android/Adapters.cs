@@ -322,7 +322,7 @@ namespace Android
     /// <summary>The framework's own resources the app names (item layouts, ids), by their real values.</summary>
     public partial class Resource
     {
-        public partial class Layout { public const int SimpleListItem1 = 17367043, SimpleSpinnerItem = 17367048, SimpleSpinnerDropDownItem = 17367049; }
+        public partial class Layout { public const int SimpleSpinnerItem = 17367048, SimpleSpinnerDropDownItem = 17367049; }
         public partial class Id { public const int Button1 = 16908313, Text1 = 16908308; }
     }
 }
