@@ -21,6 +21,7 @@ namespace Android.Runtime
         internal static void Show(Window window)
         {
             lock (windows) { if (windows.Contains(window)) return; windows.Add(window); }
+            Dirty = true;
             window.DecorView.Attach();
         }
 
@@ -31,9 +32,13 @@ namespace Android.Runtime
 
         internal static Window WindowOf(View root) => Windows.FirstOrDefault(w => w.DecorView == root);
 
+        internal static bool Dirty;
+        internal static void LayoutIfDirty() { if (Dirty) Layout(); }
+
         /// <summary>Measures and places every window: activity windows fill the screen, popups wrap.</summary>
         public static void Layout()
         {
+            Dirty = false;
             int width = Device.ScreenWidth > 0 ? Device.ScreenWidth : 1080, height = Device.ScreenHeight > 0 ? Device.ScreenHeight : 1920;
             foreach (var window in Windows)
             {

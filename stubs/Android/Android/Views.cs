@@ -82,7 +82,8 @@ namespace Android.Views
         public Context Context { get; private set; }
         public virtual int Id { get; set; } = -1;
         public Java.Lang.Object Tag { get; set; }
-        public virtual ViewStates Visibility { get; set; }
+        public virtual ViewStates Visibility { get => visibility; set { visibility = value; RequestLayout(); } }
+        private ViewStates visibility;
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
@@ -174,7 +175,8 @@ namespace Android.Views
         }
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
-        public virtual void RequestLayout() { }
+        /// <summary>The screen is laid out again before the next View.Post runnable, dump or input.</summary>
+        public virtual void RequestLayout() => Runtime.Screen.Dirty = true;
         public void Invalidate() { }
         protected virtual void DispatchDraw(Canvas canvas) { }
         #endregion
@@ -198,8 +200,9 @@ namespace Android.Views
         }
 
         public void BringToFront() { if (Parent is ViewGroup parent) parent.MoveToFront(this); }
-        public bool Post(Action action) => new OS.Handler(OS.Looper.MainLooper).Post(action);
-        public bool PostDelayed(Action action, long delayMillis) => new OS.Handler(OS.Looper.MainLooper).PostDelayed(action, delayMillis);
+        /// <summary>As on Android, a runnable posted to a view sees it laid out.</summary>
+        public bool Post(Action action) => new OS.Handler(OS.Looper.MainLooper).Post(() => { Runtime.Screen.LayoutIfDirty(); action(); });
+        public bool PostDelayed(Action action, long delayMillis) => new OS.Handler(OS.Looper.MainLooper).PostDelayed(() => { Runtime.Screen.LayoutIfDirty(); action(); }, delayMillis);
         #endregion
 
         #region Appearance that draws nothing
@@ -338,6 +341,7 @@ namespace Android.Views
             child.LayoutParameters = @params is LayoutParams ? GenerateLayoutParams(@params) : @params;
             children.Insert(index < 0 || index > children.Count ? children.Count : index, child);
             child.Parent = this;
+            RequestLayout();
             if (IsAttachedToWindow) child.Attach();
         }
 
@@ -352,6 +356,7 @@ namespace Android.Views
             if (index < 0 || index >= children.Count) return;
             children[index].Parent = null;
             children.RemoveAt(index);
+            RequestLayout();
         }
         public virtual void RemoveAllViews() { while (children.Count > 0) RemoveViewAt(children.Count - 1); }
         internal void MoveToFront(View child) { children.Remove(child); children.Add(child); }
