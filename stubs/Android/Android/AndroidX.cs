@@ -309,17 +309,27 @@ namespace AndroidX.ViewPager.Widget
             }
         }
 
-        public override bool OnInterceptTouchEvent(MotionEvent ev)
-        {
-            if (ev.Action == MotionEventActions.Down) downX = ev.RawX;
-            return ev.Action == MotionEventActions.Move && Math.Abs(ev.RawX - downX) > 24;
-        }
+        public override bool OnInterceptTouchEvent(MotionEvent ev) => Dragged(ev, ref downX);
 
         public override bool OnTouchEvent(MotionEvent e)
         {
-            if (e.Action == MotionEventActions.Down) downX = e.RawX;
-            if (e.Action == MotionEventActions.Up && Math.Abs(e.RawX - downX) > 24) SetCurrentItem(CurrentItem + (e.RawX < downX ? 1 : -1), true);
+            int turn = Turn(e, ref downX);
+            if (turn != 0) SetCurrentItem(CurrentItem + turn, true);
             return true;
+        }
+
+        /// <summary>Remembers where a touch went down; true once it has moved sideways past the touch slop.</summary>
+        internal static bool Dragged(MotionEvent e, ref float downX)
+        {
+            if (e.Action == MotionEventActions.Down) downX = e.RawX;
+            return e.Action == MotionEventActions.Move && Math.Abs(e.RawX - downX) > 24;
+        }
+
+        /// <summary>At the end of a sideways drag: +1 (next page) to the left, -1 to the right, else 0.</summary>
+        internal static int Turn(MotionEvent e, ref float downX)
+        {
+            Dragged(e, ref downX);
+            return e.Action == MotionEventActions.Up && Math.Abs(e.RawX - downX) > 24 ? (e.RawX < downX ? 1 : -1) : 0;
         }
 
         public interface IOnPageChangeListener : IJavaObject
@@ -410,12 +420,13 @@ namespace AndroidX.ViewPager2.Widget
             shown.Resume();
         }
 
-        public override bool OnInterceptTouchEvent(MotionEvent ev) => UserInputEnabled && ev.Action == MotionEventActions.Move;
         private float downX;
+        public override bool OnInterceptTouchEvent(MotionEvent ev) => AndroidX.ViewPager.Widget.ViewPager.Dragged(ev, ref downX) && UserInputEnabled;
+
         public override bool OnTouchEvent(MotionEvent e)
         {
-            if (e.Action == MotionEventActions.Down) downX = e.RawX;
-            if (e.Action == MotionEventActions.Up && Math.Abs(e.RawX - downX) > 24) SetCurrentItem(CurrentItem + (e.RawX < downX ? 1 : -1), true);
+            int turn = AndroidX.ViewPager.Widget.ViewPager.Turn(e, ref downX);
+            if (turn != 0 && UserInputEnabled) SetCurrentItem(CurrentItem + turn, true);
             return true;
         }
 
