@@ -94,11 +94,12 @@ namespace Android.Views
             int width = Size(context, (string)element.Attribute(AndroidNs + "layout_width"));
             int height = Size(context, (string)element.Attribute(AndroidNs + "layout_height"));
             var m = new ViewGroup.MarginLayoutParams(width, height);
-            int all = Size(context, (string)element.Attribute(AndroidNs + "layout_margin") ?? "0");
-            m.SetMargins(Margin(context, element, all, "layout_marginLeft", "layout_marginStart", "layout_marginHorizontal"),
-                Margin(context, element, all, "layout_marginTop", "layout_marginVertical"),
-                Margin(context, element, all, "layout_marginRight", "layout_marginEnd", "layout_marginHorizontal"),
-                Margin(context, element, all, "layout_marginBottom", "layout_marginVertical"));
+            string Attribute(string name) => (string)element.Attribute(AndroidNs + name);
+            int all = Side(context, Attribute, 0, "layout_margin");
+            m.SetMargins(Side(context, Attribute, all, "layout_marginLeft", "layout_marginStart", "layout_marginHorizontal"),
+                Side(context, Attribute, all, "layout_marginTop", "layout_marginVertical"),
+                Side(context, Attribute, all, "layout_marginRight", "layout_marginEnd", "layout_marginHorizontal"),
+                Side(context, Attribute, all, "layout_marginBottom", "layout_marginVertical"));
             var p = parent?.GenerateLayoutParams(m) ?? m;
             var gravity = (string)element.Attribute(AndroidNs + "layout_gravity");
             var weight = (string)element.Attribute(AndroidNs + "layout_weight");
@@ -118,11 +119,9 @@ namespace Android.Views
             return p;
         }
 
-        private static int Margin(Context context, XElement element, int all, params string[] names)
-        {
-            var value = names.Select(n => (string)element.Attribute(AndroidNs + n)).FirstOrDefault(v => v != null);
-            return value == null ? all : Size(context, value);
-        }
+        /// <summary>The first of these android: attributes that is there, in pixels; else the fallback.</summary>
+        private static int Side(Context context, Func<string, string> attribute, int fallback, params string[] names) =>
+            names.Select(attribute).FirstOrDefault(v => v != null) is string value ? Size(context, value) : fallback;
 
         internal static GravityFlags Gravity(string value) => value == null ? GravityFlags.NoGravity
             : value.Split('|').Aggregate(GravityFlags.NoGravity, (g, part) => g | Enum.Parse<GravityFlags>(part.Replace("_", ""), true));
@@ -166,14 +165,11 @@ namespace Android.Views
             if (attrs.Android("enabled") == "false") view.Enabled = false;
             if (attrs.Android("clickable") is string clickable) view.Clickable = clickable == "true";
             if (attrs.Android("contentDescription") is string description) view.ContentDescription = Text(context, description);
-            var padding = attrs.Android("padding");
-            int all = padding == null ? 0 : Size(context, padding);
-            string Pad(string a, string b) => attrs.Android(a) ?? attrs.Android(b);
-            if (padding != null || new[] { "paddingLeft", "paddingStart", "paddingTop", "paddingRight", "paddingEnd", "paddingBottom", "paddingHorizontal", "paddingVertical" }.Any(n => attrs.Android(n) != null))
+            if (attrs.Element.Attributes().Any(a => a.Name.Namespace == AndroidNs && a.Name.LocalName.StartsWith("padding")))
             {
-                int Side(string a, string b, string c) { var v = attrs.Android(a) ?? attrs.Android(b) ?? attrs.Android(c); return v == null ? all : Size(context, v); }
-                view.SetPadding(Side("paddingLeft", "paddingStart", "paddingHorizontal"), Side("paddingTop", "paddingVertical", "paddingVertical"),
-                    Side("paddingRight", "paddingEnd", "paddingHorizontal"), Side("paddingBottom", "paddingVertical", "paddingVertical"));
+                int all = Side(context, attrs.Android, 0, "padding");
+                view.SetPadding(Side(context, attrs.Android, all, "paddingLeft", "paddingStart", "paddingHorizontal"), Side(context, attrs.Android, all, "paddingTop", "paddingVertical"),
+                    Side(context, attrs.Android, all, "paddingRight", "paddingEnd", "paddingHorizontal"), Side(context, attrs.Android, all, "paddingBottom", "paddingVertical"));
             }
             if (view is LinearLayout linear && attrs.Android("orientation") is string orientation) linear.Orientation = orientation == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
             if (view is LinearLayout gravityLinear && attrs.Android("gravity") is string g) gravityLinear.SetGravity(Gravity(g));
