@@ -248,10 +248,10 @@ namespace Android.Views
             return args.Handled;
         }
 
-        /// <summary>The touch listener or Touch event first, then OnTouchEvent.</summary>
+        /// <summary>The touch listener or Touch event first, then OnTouchEvent; a disabled view only takes the touch.</summary>
         public virtual bool DispatchTouchEvent(MotionEvent e)
         {
-            if (!Enabled) return false;
+            if (!Enabled) return Clickable || LongClickable;
             if (onTouchListener != null && onTouchListener.OnTouch(this, e)) return true;
             if (Touch != null) { var args = new TouchEventArgs(true, e); Touch(this, args); if (args.Handled) return true; }
             return OnTouchEvent(e);

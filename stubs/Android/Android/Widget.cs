@@ -334,7 +334,7 @@ namespace Android.Widget
                 (Parent as RadioGroup)?.ChildChecked(this);
             }
         }
-        public void Toggle() => Checked = !Checked;
+        public virtual void Toggle() => Checked = !Checked;
         public override bool PerformClick() { Toggle(); base.PerformClick(); return true; }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
@@ -355,7 +355,8 @@ namespace Android.Widget
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public RadioButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public RadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public override bool PerformClick() { if (!Checked) Checked = true; return true; }
+        /// <summary>A tap checks a radio button; only another one in its group unchecks it.</summary>
+        public override void Toggle() { if (!Checked) Checked = true; }
     }
 
     public partial class Switch : CompoundButton
