@@ -1,4 +1,5 @@
-// Stand-in for Android.Graphics: nothing is drawn; a Bitmap keeps its size and its PNG form.
+// Stand-in for Android.Graphics: nothing is drawn; a Bitmap keeps its size and its PNG form;
+// Color is a value with its four components.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -6,7 +7,7 @@ using System.Linq;
 
 namespace Android.Graphics
 {
-    public sealed class Bitmap : Java.Lang.Object
+    public sealed partial class Bitmap : Java.Lang.Object
     {
         public enum CompressFormat { Png, Jpeg, Webp }
         public sealed class Config { public static readonly Config Argb8888 = new Config(); }
@@ -62,14 +63,133 @@ namespace Android.Graphics
         private static int FromBigEndian(byte[] data, int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
     }
 
-    public static class BitmapFactory
+    public static partial class BitmapFactory
     {
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Bitmap.FromPng(data.Skip(offset).Take(length).ToArray());
         public static Bitmap DecodeStream(Stream stream) { var memory = new MemoryStream(); stream.CopyTo(memory); return Bitmap.FromPng(memory.ToArray()); }
     }
 }
 
+namespace Android.Graphics
+{
+    public partial struct Color : IEquatable<Color>
+    {
+        private readonly int argb;
+        public Color(int argb) { this.argb = argb; }
+        public Color(int r, int g, int b, int a = 255) : this(a << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255)) { }
+        public byte A => (byte)(argb >> 24);
+        public byte R => (byte)(argb >> 16);
+        public byte G => (byte)(argb >> 8);
+        public byte B => (byte)argb;
+        public int ToArgb() => argb;
+        public static Color Argb(int a, int r, int g, int b) => new Color(r, g, b, a);
+        public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
+        public static int GetAlphaComponent(int color) => (color >> 24) & 255;
+        public static Color Transparent => new Color(0);
+        public static Color White => new Color(-1);
+        public static Color Black => new Color(unchecked((int)0xFF000000));
+        public static Color Gray => new Color(unchecked((int)0xFF888888));
+
+        /// <summary>#RGB, #RRGGBB or #AARRGGBB (or a colour name); anything else throws as Android does.</summary>
+        public static Color ParseColor(string colorString)
+        {
+            string hex = colorString?.Trim().TrimStart('#') ?? throw new ArgumentException("Unknown color");
+            if (hex.Length == 3) hex = string.Concat(hex.Select(c => $"{c}{c}"));
+            if (!colorString.TrimStart().StartsWith("#")) hex = colorString.Trim().ToLowerInvariant() switch { "white" => "FFFFFF", "black" => "000000", "red" => "FF0000", "green" => "00FF00", "blue" => "0000FF", "gray" => "888888", "transparent" => "00000000", _ => "x" };
+            if (hex.Length == 6) hex = "FF" + hex;
+            if (hex.Length != 8 || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out uint value)) throw new ArgumentException("Unknown color");
+            return new Color(unchecked((int)value));
+        }
+
+        public static implicit operator int(Color color) => color.argb;
+        public bool Equals(Color other) => argb == other.argb;
+        public override bool Equals(object obj) => obj is Color c && Equals(c);
+        public override int GetHashCode() => argb;
+        public static bool operator ==(Color a, Color b) => a.argb == b.argb;
+        public static bool operator !=(Color a, Color b) => a.argb != b.argb;
+        public override string ToString() => $"#{argb:X8}";
+    }
+
+    public partial class Point : Java.Lang.Object
+    {
+        public int X, Y;
+        public Point() { }
+        public Point(int x, int y) { X = x; Y = y; }
+    }
+
+    public partial class Rect : Java.Lang.Object
+    {
+        public int Left, Top, Right, Bottom;
+        public Rect() { }
+        public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public int Width() => Right - Left;
+        public int Height() => Bottom - Top;
+        public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
+    }
+
+    public partial class RectF : Java.Lang.Object
+    {
+        public float Left, Top, Right, Bottom;
+        public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+    }
+
+    /// <summary>Draws nothing.</summary>
+    public partial class Canvas : Java.Lang.Object
+    {
+        public Canvas() { }
+        public Canvas(Bitmap bitmap) { }
+        public void DrawColor(Color color) { }
+    }
+
+    public partial class Paint : Java.Lang.Object { }
+
+    public sealed partial class Typeface : Java.Lang.Object
+    {
+        public static readonly Typeface Default = new Typeface();
+        public static Typeface CreateFromAsset(Android.Content.Res.AssetManager assets, string path) => new Typeface();
+        public static Typeface CreateFromFile(string path) => new Typeface();
+    }
+}
+
+namespace Android.Content.Res
+{
+    public partial class AssetManager : Java.Lang.Object { }
+}
+
 namespace Android.Graphics.Drawables
 {
-    public class Drawable : Java.Lang.Object { }
+    public partial class Drawable : Java.Lang.Object
+    {
+        public virtual int IntrinsicWidth => 1;
+        public virtual int IntrinsicHeight => 1;
+        public Rect Bounds { get; private set; } = new Rect();
+        public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
+        public virtual void Draw(Canvas canvas) { }
+    }
+
+    public partial class ColorDrawable : Drawable
+    {
+        public ColorDrawable(Color color) { Color = color; }
+        public Color Color { get; set; }
+    }
+
+    public partial class BitmapDrawable : Drawable
+    {
+        public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap) { Bitmap = bitmap; }
+        public Bitmap Bitmap { get; }
+        public override int IntrinsicWidth => Bitmap?.Width ?? 0;
+        public override int IntrinsicHeight => Bitmap?.Height ?? 0;
+    }
+
+    public partial class GradientDrawable : Drawable
+    {
+        public void SetColor(int argb) { }
+        public void SetCornerRadius(float radius) { }
+        public void SetStroke(int width, Color color) { }
+    }
+
+    public partial class Icon : Java.Lang.Object
+    {
+        public Drawable LoadDrawable(Android.Content.Context context) => new ColorDrawable(Color.Gray);
+    }
 }

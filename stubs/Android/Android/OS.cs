@@ -1,3 +1,152 @@
-// Stand-in for Android.OS and Android.Net of .NET for Android.
-namespace Android.OS { internal static class Namespace { } }
-namespace Android.Net.Wifi { internal static class Namespace { } }
+// Stand-in for Android.OS of .NET for Android: one UI thread with a Looper and a message queue on
+// a virtual clock (Phone.Wait advances it), Handler, Bundle, Build.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace Android.OS
+{
+    /// <summary>Named values, as an intent's extras or saved state.</summary>
+    public partial class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public ICollection<string> Keys => values.Keys;
+        public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
+        public int GetInt(string key, int defaultValue) => Get(key) is int v ? v : defaultValue;
+        public bool GetBoolean(string key, bool defaultValue) => Get(key) is bool v ? v : defaultValue;
+        public string GetString(string key) => Get(key) as string;
+        public IParcelable GetParcelable(string key) => Get(key) as IParcelable;
+        public void PutString(string key, string value) => values[key] = value;
+        public void PutInt(string key, int value) => values[key] = value;
+        internal void Put(string key, object value) => values[key] = value;
+    }
+
+    public partial interface IParcelable : Android.Runtime.IJavaObject { }
+
+    public enum BuildVersionCodes { M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
+
+    public static partial class Build
+    {
+        public static partial class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake; }
+    }
+
+    public static partial class SystemClock
+    {
+        /// <summary>Milliseconds of the virtual clock since the phone started.</summary>
+        public static long UptimeMillis() => MessageQueue.Now;
+    }
+
+    public partial interface IBinder { }
+
+    public sealed partial class UserHandle : Java.Lang.Object { }
+
+    public static partial class Process
+    {
+        public static UserHandle MyUserHandle() => Owner;
+        internal static readonly UserHandle Owner = new UserHandle();
+    }
+
+    public static partial class StrictMode
+    {
+        public static void SetVmPolicy(VmPolicy policy) { }
+        public sealed partial class VmPolicy : Java.Lang.Object
+        {
+            public sealed partial class Builder : Java.Lang.Object { public VmPolicy Build() => new VmPolicy(); }
+        }
+    }
+
+    /// <summary>The UI thread's loop: runs the queue's due messages one at a time.</summary>
+    public sealed partial class Looper : Java.Lang.Object
+    {
+        internal readonly MessageQueue Queue = new MessageQueue();
+        internal Thread Thread;
+        public static Looper MainLooper { get; internal set; }
+        public static Looper MyLooper() => MainLooper != null && Thread.CurrentThread == MainLooper.Thread ? MainLooper : null;
+
+        /// <summary>Starts the main looper's thread with a SynchronizationContext that posts to it.</summary>
+        internal static void StartMain()
+        {
+            var looper = new Looper();
+            MainLooper = looper;
+            looper.Thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(looper));
+                looper.Queue.Loop();
+            }) { IsBackground = true, Name = "main" };
+            looper.Thread.Start();
+        }
+
+        private sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            private readonly Looper looper;
+            public LooperSynchronizationContext(Looper looper) { this.looper = looper; }
+            public override void Post(SendOrPostCallback d, object state) => looper.Queue.Enqueue(null, () => d(state), null, 0);
+            public override void Send(SendOrPostCallback d, object state) => Android.Runtime.Phone.Run(() => d(state));
+            public override SynchronizationContext CreateCopy() => this;
+        }
+    }
+
+    /// <summary>Messages ordered by due time on the virtual clock; a failing message is reported and the loop goes on.</summary>
+    public sealed partial class MessageQueue : Java.Lang.Object
+    {
+        private sealed record Message(Handler Target, Action Action, object Key, long When, long Seq);
+        private readonly List<Message> messages = new List<Message>();
+        private long seq;
+        private bool running, quit;
+        internal static long Now;
+
+        internal void Enqueue(Handler target, Action action, object key, long delay)
+        {
+            lock (this) { messages.Add(new Message(target, action, key, Now + Math.Max(0, delay), seq++)); Monitor.PulseAll(this); }
+        }
+
+        internal void Remove(Handler target, object key)
+        {
+            lock (this) messages.RemoveAll(m => m.Target == target && (key == null || Equals(m.Key, key)));
+        }
+
+        private Message NextDue() => messages.Where(m => m.When <= Now).OrderBy(m => m.When).ThenBy(m => m.Seq).FirstOrDefault();
+
+        /// <summary>Due time of the first message that is not due yet, or null.</summary>
+        internal long? NextLater() { lock (this) return messages.Count == 0 ? null : messages.Min(m => m.When); }
+
+        /// <summary>Blocks until nothing is due and no message is running.</summary>
+        internal void WaitIdle() { lock (this) while (running || NextDue() != null) Monitor.Wait(this); }
+
+        internal void Advance(long to) { lock (this) { Now = Math.Max(Now, to); Monitor.PulseAll(this); } }
+
+        internal void Quit() { lock (this) { quit = true; Monitor.PulseAll(this); } }
+
+        internal void Loop()
+        {
+            while (true)
+            {
+                Message next;
+                lock (this)
+                {
+                    running = false;
+                    Monitor.PulseAll(this);
+                    while (!quit && (next = NextDue()) == null) Monitor.Wait(this);
+                    if (quit) return;
+                    next = NextDue();
+                    messages.Remove(next);
+                    running = true;
+                }
+                try { next.Action(); }
+                catch (System.Exception ex) { Android.Util.Log.Error("AndroidRuntime", $"Uncaught exception on the UI thread: {ex}"); }
+            }
+        }
+    }
+
+    public partial class Handler : Java.Lang.Object
+    {
+        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
+        public Handler(Looper looper) { Looper = looper; }
+        public Looper Looper { get; }
+        public bool Post(Action action) => PostDelayed(action, 0);
+        public bool PostDelayed(Action action, long delayMillis) { Looper.Queue.Enqueue(this, action, action, delayMillis); return true; }
+        public void RemoveCallbacks(Action action) => Looper.Queue.Remove(this, action);
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.Queue.Remove(this, null);
+    }
+}

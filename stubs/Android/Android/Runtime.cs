@@ -13,3 +13,11 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.All)]
     public sealed class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
 }
+
+namespace Android.Runtime
+{
+    public static partial class Extensions
+    {
+        public static T JavaCast<T>(this IJavaObject instance) where T : class, IJavaObject => instance as T;
+    }
+}

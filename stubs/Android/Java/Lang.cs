@@ -5,7 +5,7 @@ using Android.Runtime;
 namespace Java.Lang
 {
     /// <summary>Base of every bound Java type; Handle is only a number here.</summary>
-    public class Object : IDisposable, IJavaObject
+    public partial class Object : IDisposable, IJavaObject
     {
         public Object() { }
         public Object(IntPtr handle, JniHandleOwnership transfer) { Handle = handle; }
@@ -13,5 +13,61 @@ namespace Java.Lang
         public bool IsDisposed { get; private set; }
         public void Dispose() { if (!IsDisposed) { IsDisposed = true; Dispose(true); GC.SuppressFinalize(this); } }
         protected virtual void Dispose(bool disposing) { }
+    }
+
+    public partial interface IRunnable : IJavaObject { void Run(); }
+
+    public partial class Runnable : Object, IRunnable
+    {
+        private readonly Action action;
+        public Runnable(Action action) { this.action = action; }
+        public void Run() => action();
+    }
+
+    public partial interface ICharSequence : IJavaObject { }
+
+    public sealed partial class String : Object, ICharSequence
+    {
+        private readonly string value;
+        public String(string value) { this.value = value; }
+        public override string ToString() => value;
+    }
+
+    public partial class Throwable : System.Exception
+    {
+        public Throwable() { }
+        public Throwable(string message) : base(message) { }
+    }
+
+    public partial class Exception : Throwable
+    {
+        public Exception() { }
+        public Exception(string message) : base(message) { }
+    }
+
+    public partial class RuntimeException : Exception { public RuntimeException(string message) : base(message) { } }
+    public partial class SecurityException : RuntimeException { public SecurityException(string message) : base(message) { } }
+}
+
+namespace Java.IO
+{
+    public partial class File : Java.Lang.Object
+    {
+        public File(string path) { Path = path; }
+        public string Path { get; }
+        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
+        public override string ToString() => Path;
+    }
+}
+
+namespace Java.Util
+{
+    public sealed partial class Locale : Java.Lang.Object
+    {
+        private readonly System.Globalization.CultureInfo culture;
+        public Locale(string tag) { culture = new System.Globalization.CultureInfo(tag); }
+        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture.Name is { Length: > 0 } name ? name : "en-US");
+        public string ToLanguageTag() => culture.Name;
+        public override string ToString() => culture.Name.Replace('-', '_');
     }
 }

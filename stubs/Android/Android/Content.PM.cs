@@ -1,0 +1,180 @@
+// Stand-in for Android.Content.PM of .NET for Android: the installed apps, shortcuts and features
+// come from the device JSON (Android.Runtime.Device).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Content.PM
+{
+    public enum Permission { Denied = -1, Granted = 0 }
+
+    [Flags]
+    public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, Navigation = 0x40, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, LayoutDirection = 0x2000 }
+
+    [Flags]
+    public enum PackageInfoFlags { None = 0, MatchAll = 0x20000 }
+
+    public partial class PackageItemInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+        public string Name { get; set; }
+        internal string label;
+        public Java.Lang.ICharSequence LoadLabelFormatted(PackageManager pm) => new Java.Lang.String(label);
+        public string LoadLabel(PackageManager pm) => label;
+        public Drawable LoadIcon(PackageManager pm) => new ColorDrawable(Android.Graphics.Color.Gray);
+    }
+
+    public partial class ApplicationInfo : PackageItemInfo
+    {
+        public bool Enabled { get; set; } = true;
+        public string SourceDir { get; set; }
+    }
+
+    public partial class ActivityInfo : PackageItemInfo
+    {
+        public ApplicationInfo ApplicationInfo { get; set; }
+    }
+
+    public partial class ResolveInfo : Java.Lang.Object
+    {
+        public ActivityInfo ActivityInfo { get; set; }
+        public string LoadLabel(PackageManager pm) => ActivityInfo.label;
+        public Drawable LoadIcon(PackageManager pm) => ActivityInfo.LoadIcon(pm);
+    }
+
+    /// <summary>One launchable activity of an app on the device.</summary>
+    public partial class LauncherActivityInfo : Java.Lang.Object
+    {
+        public LauncherActivityInfo() { }
+        internal LauncherActivityInfo(JsonNode app)
+        {
+            Label = (string)app["label"];
+            ComponentName = new ComponentName((string)app["package"], (string)app["activity"] ?? (string)app["package"] + ".MainActivity");
+            FirstInstallTime = (long?)app["installed"] ?? 0;
+        }
+        public string Label { get; set; }
+        public ComponentName ComponentName { get; set; }
+        public long FirstInstallTime { get; set; }
+        public UserHandle User => Process.Owner;
+        public ApplicationInfo ApplicationInfo => new ApplicationInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.PackageName, label = Label };
+        public ActivityInfo ActivityInfo => new ActivityInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.ClassName, label = Label, ApplicationInfo = ApplicationInfo };
+        public Drawable GetIcon(int density) => new ColorDrawable(Android.Graphics.Color.Gray);
+        public Drawable GetBadgedIcon(int density) => GetIcon(density);
+    }
+
+    public partial class ShortcutInfo : Java.Lang.Object
+    {
+        internal ShortcutInfo(JsonNode shortcut)
+        {
+            Package = (string)shortcut["package"];
+            Id = (string)shortcut["id"];
+            ShortLabelFormatted = new Java.Lang.String((string)shortcut["label"]);
+        }
+        public string Package { get; }
+        public string Id { get; }
+        public Java.Lang.ICharSequence ShortLabelFormatted { get; }
+        public Java.Lang.ICharSequence LongLabelFormatted => ShortLabelFormatted;
+        public UserHandle UserHandle => Process.Owner;
+    }
+
+    [Flags]
+    public enum LauncherAppsShortcutQueryFlags { MatchDynamic = 1, MatchPinned = 2, MatchManifest = 8 }
+
+    /// <summary>The launcher's view of the apps: activity lists, shortcuts, starts printed as [activity] lines, change callbacks.</summary>
+    public partial class LauncherApps : Java.Lang.Object
+    {
+        private static readonly List<Callback> callbacks = new List<Callback>();
+
+        public IList<LauncherActivityInfo> GetActivityList(string packageName, UserHandle user) =>
+            Device.List("apps").Where(a => packageName == null || (string)a["package"] == packageName).Select(a => new LauncherActivityInfo(a)).ToList();
+
+        public IList<ShortcutInfo> GetShortcuts(ShortcutQuery query, UserHandle user) =>
+            Device.List("shortcuts").Where(s => query.Package == null || (string)s["package"] == query.Package).Select(s => new ShortcutInfo(s)).ToList();
+
+        public Drawable GetShortcutBadgedIconDrawable(ShortcutInfo shortcut, int density) => new ColorDrawable(Android.Graphics.Color.Gray);
+        public Drawable GetShortcutIconDrawable(ShortcutInfo shortcut, int density) => GetShortcutBadgedIconDrawable(shortcut, density);
+
+        public void StartMainActivity(ComponentName component, UserHandle user, Android.Graphics.Rect sourceBounds, Bundle opts) =>
+            Phone.Print($"[activity] {Intent.ActionMain} {component.FlattenToString()}");
+
+        public void StartShortcut(string packageName, string shortcutId, Android.Graphics.Rect sourceBounds, Bundle startActivityOptions, UserHandle user) =>
+            Phone.Print($"[activity] shortcut {packageName}/{shortcutId}");
+
+        public void StartAppDetailsActivity(ComponentName component, UserHandle user, Android.Graphics.Rect sourceBounds, Bundle opts) =>
+            Phone.Print($"[activity] android.settings.APPLICATION_DETAILS_SETTINGS package:{component.PackageName}");
+
+        public bool HasShortcutHostPermission => true;
+
+        public void RegisterCallback(Callback callback) { lock (callbacks) callbacks.Add(callback); }
+        public void UnregisterCallback(Callback callback) { lock (callbacks) callbacks.Remove(callback); }
+
+        internal static void PackageChanged(string package, bool added)
+        {
+            List<Callback> list;
+            lock (callbacks) list = callbacks.ToList();
+            foreach (var c in list)
+                if (added) c.OnPackageAdded(package, Process.Owner); else c.OnPackageRemoved(package, Process.Owner);
+        }
+
+        public abstract partial class Callback : Java.Lang.Object
+        {
+            public abstract void OnPackageAdded(string packageName, UserHandle user);
+            public abstract void OnPackageRemoved(string packageName, UserHandle user);
+            public abstract void OnPackageChanged(string packageName, UserHandle user);
+            public abstract void OnPackagesAvailable(string[] packageNames, UserHandle user, bool replacing);
+            public abstract void OnPackagesUnavailable(string[] packageNames, UserHandle user, bool replacing);
+        }
+
+        public partial class ShortcutQuery : Java.Lang.Object
+        {
+            internal string Package;
+            public ShortcutQuery SetPackage(string packageName) { Package = packageName; return this; }
+            public ShortcutQuery SetQueryFlags(LauncherAppsShortcutQueryFlags flags) => this;
+        }
+    }
+
+    public partial class PackageManager : Java.Lang.Object
+    {
+        public const string FeatureTelephony = "android.hardware.telephony", FeatureBluetooth = "android.hardware.bluetooth",
+            FeatureWifi = "android.hardware.wifi", FeatureNfc = "android.hardware.nfc", FeatureFingerprint = "android.hardware.fingerprint",
+            FeatureAppWidgets = "android.software.app_widgets";
+        internal static readonly PackageManager Instance = new PackageManager();
+
+        private static JsonNode App(string package) => Device.List("apps").FirstOrDefault(a => (string)a["package"] == package);
+
+        public bool HasSystemFeature(string name) => Device.HasFeature(name);
+
+        public Intent GetLaunchIntentForPackage(string packageName) => App(packageName) is JsonNode app
+            ? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetComponent(new LauncherActivityInfo(app).ComponentName) : null;
+
+        public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) =>
+            App(packageName) is JsonNode app ? new LauncherActivityInfo(app).ApplicationInfo : throw new NameNotFoundException(packageName);
+
+        public string GetApplicationLabel(ApplicationInfo info) => info.label;
+
+        /// <summary>Launchable apps for MAIN/LAUNCHER; the home apps (this launcher and the device's "homes") for HOME.</summary>
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
+        {
+            IEnumerable<LauncherActivityInfo> found = intent.Categories.Contains(Intent.CategoryHome)
+                ? new[] { Home(Context.AppPackage, "MainActivity") }.Concat(Device.List("homes").Select(h => Home((string)h, "Home")))
+                : Device.List("apps").Select(a => new LauncherActivityInfo(a)).Where(a => intent.Package == null || a.ComponentName.PackageName == intent.Package);
+            return found.Select(a => new ResolveInfo { ActivityInfo = a.ActivityInfo }).ToList();
+        }
+
+        private static LauncherActivityInfo Home(string package, string activity) => new LauncherActivityInfo { Label = package, ComponentName = new ComponentName(package, package + "." + activity) };
+
+        /// <summary>For HOME: the device's default home ("defaultHome"), or the chooser when none is set.</summary>
+        public ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags)
+        {
+            if (!intent.Categories.Contains(Intent.CategoryHome)) return QueryIntentActivities(intent, flags).FirstOrDefault();
+            string home = Device.Get<string>("defaultHome", null);
+            return new ResolveInfo { ActivityInfo = home == null ? new ActivityInfo { PackageName = "android", Name = "com.android.internal.app.ResolverActivity" } : Home(home, "MainActivity").ActivityInfo };
+        }
+
+        public partial class NameNotFoundException : Java.Lang.Exception { public NameNotFoundException(string name) : base(name) { } }
+    }
+}

@@ -1,0 +1,149 @@
+// Stand-in for Android.Content.Res and Android.Util.DisplayMetrics: resources come from the app
+// assembly's embedded Resources/** XML; ids map to names through the app's Resource class.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using System.Xml.Linq;
+using Android.Runtime;
+
+namespace Android.Content.Res
+{
+    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+
+    public partial class Configuration : Java.Lang.Object
+    {
+        public Orientation Orientation => Device.ScreenWidth > Device.ScreenHeight ? Orientation.Landscape : Orientation.Portrait;
+    }
+
+    public partial class Resources : Java.Lang.Object
+    {
+        private static readonly Dictionary<string, string> TypeNames = new Dictionary<string, string>
+        {
+            ["Animation"] = "anim", ["Animator"] = "animator", ["Array"] = "array", ["Attribute"] = "attr", ["Boolean"] = "bool",
+            ["Color"] = "color", ["Dimension"] = "dimen", ["Drawable"] = "drawable", ["Font"] = "font", ["Id"] = "id",
+            ["Integer"] = "integer", ["Layout"] = "layout", ["Menu"] = "menu", ["Mipmap"] = "mipmap", ["Plurals"] = "plurals",
+            ["Raw"] = "raw", ["String"] = "string", ["Style"] = "style", ["Xml"] = "xml",
+        };
+        private readonly Dictionary<int, (string Type, string Name)> names = new Dictionary<int, (string, string)>();
+        private readonly Dictionary<(string Type, string Name), int> ids = new Dictionary<(string, string), int>();
+        private readonly Dictionary<(string Type, string Name), XElement> values = new Dictionary<(string, string), XElement>();
+        private readonly Assembly app;
+
+        public Resources()
+        {
+            var resource = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .FirstOrDefault(t => t.Name == "Resource" && t.BaseType == typeof(object) && t.GetNestedType("Layout") != null);
+            if (resource == null) return;
+            app = resource.Assembly;
+            foreach (var nested in resource.GetNestedTypes())
+                if (TypeNames.TryGetValue(nested.Name, out var type))
+                    foreach (var field in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+                    {
+                        int id = (int)field.GetValue(null);
+                        names.TryAdd(id, (type, field.Name));
+                        ids[(type, field.Name)] = id;
+                    }
+            foreach (var name in app.GetManifestResourceNames().Where(n => n.StartsWith("Resources/values/") && n.EndsWith(".xml")))
+                foreach (var e in Load(name).Root.Elements())
+                {
+                    string type = e.Name.LocalName switch { "string-array" or "integer-array" => "array", "item" => (string)e.Attribute("type"), var n => n };
+                    if (e.Attribute("name") is XAttribute a) values[(type, a.Value.Replace('.', '_'))] = e;
+                }
+        }
+
+        private XDocument Load(string name)
+        {
+            using var stream = app.GetManifestResourceStream(name);
+            return XDocument.Load(stream);
+        }
+
+        private (string Type, string Name) Name(int id) => names.TryGetValue(id, out var n) ? n : throw new NotFoundException($"Resource ID #0x{id:x}");
+
+        private XElement Value(int id) => values.TryGetValue(Name(id), out var e) ? e : throw new NotFoundException($"Resource ID #0x{id:x} {Name(id)}");
+
+        /// <summary>A value's text with @type/name references followed.</summary>
+        private string Text(XElement e)
+        {
+            string text = e.Value.Trim();
+            if (text.StartsWith("@") && text.Contains('/'))
+            {
+                var parts = text.TrimStart('@').Split('/');
+                if (values.TryGetValue((parts[0], parts[1]), out var target)) return Text(target);
+            }
+            if (text.Length > 1 && text[0] == '"' && text[^1] == '"') return text[1..^1];
+            return text.Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\n", "\n");
+        }
+
+        public int GetIdentifier(string name, string defType, string defPackage) => ids.TryGetValue((defType, name), out var id) ? id : 0;
+        public string GetResourceEntryName(int resid) => Name(resid).Name;
+        public string GetString(int id) => Text(Value(id));
+        public string GetString(int id, params object[] formatArgs) => string.Format(CultureInfo.CurrentCulture, JavaFormat(GetString(id)), formatArgs);
+        public string[] GetStringArray(int id) => Value(id).Elements("item").Select(Text).ToArray();
+        public Java.Lang.ICharSequence[] GetTextArray(int id) => GetStringArray(id).Select(s => (Java.Lang.ICharSequence)new Java.Lang.String(s)).ToArray();
+        public int GetInteger(int id) => int.Parse(Text(Value(id)), CultureInfo.InvariantCulture);
+        public bool GetBoolean(int id) => bool.Parse(Text(Value(id)));
+        public float GetDimension(int id) => Dimension(Text(Value(id)));
+        public int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
+        public Android.Graphics.Color GetColor(int id, Theme theme) => Android.Graphics.Color.ParseColor(Text(Value(id)));
+        public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics();
+        public Configuration Configuration => new Configuration();
+        public Theme NewTheme() => new Theme();
+
+        /// <summary>"16dp", "12sp", "3px" in pixels on the device.</summary>
+        internal static float Dimension(string text)
+        {
+            string number = new string(text.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
+            float value = float.Parse(number, CultureInfo.InvariantCulture);
+            return text.EndsWith("dp") || text.EndsWith("dip") || text.EndsWith("sp") ? value * Device.Density : value;
+        }
+
+        /// <summary>Java's %1$s / %d placeholders as .NET's {0}.</summary>
+        private static string JavaFormat(string format)
+        {
+            int next = 0;
+            return System.Text.RegularExpressions.Regex.Replace(format.Replace("{", "{{").Replace("}", "}}"), @"%(?:(\d+)\$)?[-#+ 0,(]*\d*(?:\.\d+)?([sdfxXc%])",
+                m => m.Groups[2].Value == "%" ? "%" : "{" + (m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : next++) + "}");
+        }
+
+        /// <summary>The XML file of a layout, menu, anim, xml or drawable resource.</summary>
+        public XDocument LoadXmlResource(int id)
+        {
+            var (type, name) = Name(id);
+            string file = app.GetManifestResourceNames().FirstOrDefault(n => n.StartsWith($"Resources/{type}/") && Path.GetFileNameWithoutExtension(n) == name && n.EndsWith(".xml"));
+            return file == null ? throw new NotFoundException($"Resource ID #0x{id:x} {type}/{name}") : Load(file);
+        }
+
+        /// <summary>The resource's XML as the compiled form reads: references become "@id".</summary>
+        public XmlReader GetXml(int id)
+        {
+            var document = LoadXmlResource(id);
+            foreach (var a in document.Descendants().Attributes().Where(a => a.Value.StartsWith("@") && a.Value.Contains('/')))
+            {
+                var parts = a.Value.TrimStart('@', '+').Split('/');
+                if (ids.TryGetValue((parts[0], parts[1].Replace('.', '_')), out var refId)) a.Value = "@" + refId;
+            }
+            return document.CreateReader();
+        }
+
+        public partial class Theme : Java.Lang.Object { }
+
+        public partial class NotFoundException : Java.Lang.Exception { public NotFoundException(string message) : base(message) { } }
+    }
+}
+
+namespace Android.Util
+{
+    public partial class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels => Device.ScreenWidth;
+        public int HeightPixels => Device.ScreenHeight;
+        public float Density => Device.Density;
+        public float ScaledDensity => Device.Density;
+        public int DensityDpi => (int)(Device.Density * 160);
+    }
+}

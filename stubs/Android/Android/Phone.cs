@@ -1,0 +1,173 @@
+// Stand-in for the phone around the app: the host that starts the launcher activity on the UI
+// thread and plays the user and the system (keys, Home, installs, notifications, results).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+
+namespace Android.Runtime
+{
+    public static partial class Phone
+    {
+        public static Activity Activity { get; private set; }
+        internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        private static Android.Service.Notification.NotificationListenerService listener;
+
+        /// <summary>Loads the device, starts the UI thread and brings the activity through OnCreate, OnStart, OnResume.</summary>
+        public static void Start(string deviceFolder, Type activityType)
+        {
+            Device.Load(deviceFolder);
+            Looper.StartMain();
+            Run(() =>
+            {
+                Activity = (Activity)Activator.CreateInstance(activityType);
+                Activity.Intent = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryHome);
+                Activity.PerformCreate();
+                Activity.PerformStart();
+                Activity.PerformResume();
+            });
+            Idle();
+        }
+
+        internal static void Replace(Activity activity) => Activity = activity;
+
+        /// <summary>Runs code on the UI thread and waits for it; its exception comes back to the caller.</summary>
+        public static void Run(Action action) => Run<object>(() => { action(); return null; });
+
+        public static T Run<T>(Func<T> func)
+        {
+            if (Looper.MyLooper() != null) return func();
+            T result = default;
+            ExceptionDispatchInfo error = null;
+            using var done = new ManualResetEventSlim();
+            Looper.MainLooper.Queue.Enqueue(null, () =>
+            {
+                try { result = func(); }
+                catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+                finally { done.Set(); }
+            }, null, 0);
+            done.Wait();
+            error?.Throw();
+            return result;
+        }
+
+        /// <summary>Waits until the UI thread has nothing due and background work has stopped posting to it.</summary>
+        public static void Idle()
+        {
+            for (int quiet = 0; quiet < 3; quiet++)
+            {
+                Looper.MainLooper.Queue.WaitIdle();
+                Thread.Sleep(15);
+                if (Looper.MainLooper.Queue.NextLater() <= SystemClock.UptimeMillis()) quiet = -1;
+            }
+        }
+
+        /// <summary>Advances the virtual clock, running the delayed messages that come due on the way.</summary>
+        public static void Wait(long ms)
+        {
+            long end = SystemClock.UptimeMillis() + ms;
+            Idle();
+            while (Looper.MainLooper.Queue.NextLater() is long next && next <= end)
+            {
+                Looper.MainLooper.Queue.Advance(next);
+                Idle();
+            }
+            Looper.MainLooper.Queue.Advance(end);
+            Idle();
+        }
+
+        /// <summary>Home pressed while the launcher is in front: it pauses and resumes.</summary>
+        public static void Home() { Run(() => { Activity.PerformPause(); Activity.PerformResume(); }); Idle(); }
+
+        public static void Back() => Key(Keycode.Back, false);
+
+        /// <summary>A key press (down and up) to the activity; ctrl presses Ctrl first.</summary>
+        public static void Key(Keycode code, bool ctrl)
+        {
+            if (ctrl) Key(Keycode.CtrlLeft, false);
+            Run(() =>
+            {
+                Activity.OnKeyDown(code, new KeyEvent(KeyEventActions.Down, code));
+                Activity.OnKeyUp(code, new KeyEvent(KeyEventActions.Up, code));
+            });
+            Idle();
+        }
+
+        public static void Install(string package, string label)
+        {
+            Device.List("apps").Add(new System.Text.Json.Nodes.JsonObject { ["package"] = package, ["activity"] = package + ".MainActivity", ["label"] = label, ["installed"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+            PackageChanged(Intent.ActionPackageAdded, package);
+        }
+
+        public static void Uninstall(string package)
+        {
+            var apps = Device.List("apps");
+            foreach (var app in apps.Where(a => (string)a["package"] == package).ToList()) apps.Remove(app);
+            PackageChanged(Intent.ActionPackageRemoved, package);
+        }
+
+        private static void PackageChanged(string action, string package)
+        {
+            Broadcast(new Intent(action, Android.Net.Uri.Parse("package:" + package)));
+            Run(() => Android.Content.PM.LauncherApps.PackageChanged(package, action == Intent.ActionPackageAdded));
+            Idle();
+        }
+
+        /// <summary>Delivers an intent to each registered receiver whose filter takes it, on the UI thread.</summary>
+        internal static void Broadcast(Intent intent)
+        {
+            List<(BroadcastReceiver Receiver, IntentFilter Filter)> matching;
+            lock (Receivers) matching = Receivers.Where(r => r.Filter.Matches(intent)).ToList();
+            foreach (var (receiver, _) in matching) Looper.MainLooper.Queue.Enqueue(null, () => receiver.OnReceive(Activity, intent), null, 0);
+        }
+
+        /// <summary>A notification from a package, posted to the app's notification listener (connected on first use).</summary>
+        public static void Notify(string package, string title, string text)
+        {
+            Run(() =>
+            {
+                if (listener == null)
+                {
+                    var type = Activity.GetType().Assembly.GetTypes().FirstOrDefault(t => t.IsSubclassOf(typeof(Android.Service.Notification.NotificationListenerService)));
+                    if (type == null) return;
+                    StartService(type);
+                }
+                listener.Post(new Android.Service.Notification.StatusBarNotification(package, title, text));
+            });
+            Idle();
+        }
+
+        /// <summary>Creates an app service once (OnCreate); the notification listener also connects.</summary>
+        internal static void StartService(Type type)
+        {
+            if (listener?.GetType() == type) return;
+            var service = (Android.App.Service)Activator.CreateInstance(type);
+            service.OnCreate();
+            if (service is Android.Service.Notification.NotificationListenerService l) { listener = l; l.OnListenerConnected(); }
+        }
+
+        internal static void StopService(Type type)
+        {
+            if (listener?.GetType() != type) return;
+            listener.OnDestroy();
+            listener = null;
+        }
+
+        /// <summary>Answers the activity's StartActivityForResult.</summary>
+        public static void Result(int requestCode, bool ok) { Run(() => Activity.OnActivityResult(requestCode, ok ? Android.App.Result.Ok : Android.App.Result.Canceled, null)); Idle(); }
+
+        public static void Quit()
+        {
+            Run(() => { Activity.PerformPause(); Activity.PerformStop(); Activity.PerformDestroy(); });
+            Looper.MainLooper.Queue.Quit();
+        }
+
+        /// <summary>A line for the watcher: [activity] and [toast] lines go to standard output.</summary>
+        public static void Print(string line) { lock (Console.Out) { Console.Out.WriteLine(line); Console.Out.Flush(); } }
+    }
+}
