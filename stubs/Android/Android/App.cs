@@ -160,15 +160,6 @@ namespace Android.App
     }
 }
 
-namespace AndroidX.AppCompat.App
-{
-    public partial class AppCompatActivity : Android.App.Activity
-    {
-        private AndroidX.Fragment.App.FragmentManager supportFragmentManager;
-        public AndroidX.Fragment.App.FragmentManager SupportFragmentManager => supportFragmentManager ??= new AndroidX.Fragment.App.FragmentManager(this);
-    }
-}
-
 namespace Android
 {
     public static partial class Manifest

@@ -19,6 +19,13 @@ namespace Android.Content.Res
         public Orientation Orientation => Device.ScreenWidth > Device.ScreenHeight ? Orientation.Landscape : Orientation.Portrait;
     }
 
+    public partial class ColorStateList : Java.Lang.Object
+    {
+        public ColorStateList(Android.Graphics.Color color) { DefaultColor = color; }
+        public int DefaultColor { get; }
+        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
+    }
+
     public partial class Resources : Java.Lang.Object
     {
         private static readonly Dictionary<string, string> TypeNames = new Dictionary<string, string>
@@ -90,6 +97,9 @@ namespace Android.Content.Res
         public float GetDimension(int id) => Dimension(Text(Value(id)));
         public int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
         public Android.Graphics.Color GetColor(int id, Theme theme) => Android.Graphics.Color.ParseColor(Text(Value(id)));
+        /// <summary>A colour resource as its colour; any other drawable is a blank placeholder.</summary>
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Name(id).Type == "color"
+            ? new Android.Graphics.Drawables.ColorDrawable(GetColor(id, null)) : new Android.Graphics.Drawables.GradientDrawable();
         public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics();
         public Configuration Configuration => new Configuration();
         public Theme NewTheme() => new Theme();
@@ -145,5 +155,6 @@ namespace Android.Util
         public float Density => Device.Density;
         public float ScaledDensity => Device.Density;
         public int DensityDpi => (int)(Device.Density * 160);
+        public float Xdpi => DensityDpi;
     }
 }

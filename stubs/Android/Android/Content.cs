@@ -21,7 +21,7 @@ namespace Android.Content
         private static Res.Resources resources;
         private static readonly Dictionary<string, object> services = new Dictionary<string, object>();
 
-        public Res.Resources Resources => resources ??= new Res.Resources();
+        public virtual Res.Resources Resources => resources ??= new Res.Resources();
         public Res.Resources.Theme Theme => Resources.NewTheme();
         public virtual Context ApplicationContext => this;
         internal const string AppPackage = "com.TalmeRex.Launcher.WinX";
@@ -84,6 +84,15 @@ namespace Android.Content
             || Device.List("deniedPermissions").Any(p => (string)p == permission) ? PM.Permission.Denied : PM.Permission.Granted;
 
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
+    }
+
+    public partial class ClipData : Java.Lang.Object
+    {
+        private string text;
+        public static ClipData NewPlainText(string label, string text) => new ClipData { text = text };
+        public int ItemCount => 1;
+        public Item GetItemAt(int index) => new Item { Text = text };
+        public partial class Item : Java.Lang.Object { public string Text { get; internal set; } }
     }
 
     public partial class ContextWrapper : Context

@@ -38,14 +38,9 @@ namespace Android.Widget
         public FrameLayout(Context context) { }
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) { }
     }
-
-    public partial class RemoteViews : Java.Lang.Object { }
 }
 
-namespace AndroidX.Fragment.App
+namespace AndroidX.AppCompat.App
 {
-    public partial class FragmentManager : Java.Lang.Object
-    {
-        public FragmentManager(Android.App.Activity activity) { }
-    }
+    public partial class AppCompatActivity : Android.App.Activity { }
 }

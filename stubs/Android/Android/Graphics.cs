@@ -122,6 +122,7 @@ namespace Android.Graphics
         public int Left, Top, Right, Bottom;
         public Rect() { }
         public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
         public int Width() => Right - Left;
         public int Height() => Bottom - Top;
         public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
@@ -142,6 +143,8 @@ namespace Android.Graphics
     }
 
     public partial class Paint : Java.Lang.Object { }
+
+    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
     public sealed partial class Typeface : Java.Lang.Object
     {

@@ -37,7 +37,9 @@ namespace Android.OS
         public static long UptimeMillis() => MessageQueue.Now;
     }
 
-    public partial interface IBinder { }
+    public partial interface IBinder : Android.Runtime.IJavaObject { }
+
+    public partial class Message : Java.Lang.Object { }
 
     public sealed partial class UserHandle : Java.Lang.Object { }
 

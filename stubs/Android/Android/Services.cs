@@ -147,6 +147,12 @@ namespace Android.Service.Notification
     }
 }
 
+namespace Android.Widget
+{
+    /// <summary>A notification's custom view; never shown here.</summary>
+    public partial class RemoteViews : Java.Lang.Object { }
+}
+
 namespace Android.Media
 {
     /// <summary>Plays nothing: the position advances with the virtual clock while playing; the duration comes from a WAV header, else 0.</summary>

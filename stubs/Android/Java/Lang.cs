@@ -13,6 +13,16 @@ namespace Java.Lang
         public bool IsDisposed { get; private set; }
         public void Dispose() { if (!IsDisposed) { IsDisposed = true; Dispose(true); GC.SuppressFinalize(this); } }
         protected virtual void Dispose(bool disposing) { }
+
+        /// <summary>A .NET value carried as a Java object (as Java.Lang.Integer / String are).</summary>
+        private object boxed;
+        public static implicit operator Object(int value) => new Object { boxed = value };
+        public static implicit operator Object(string value) => value == null ? null : new Object { boxed = value };
+        public static explicit operator int(Object value) => (int)value.boxed;
+        public static explicit operator string(Object value) => value?.boxed is string s ? s : value?.ToString();
+        public override bool Equals(object obj) => boxed == null ? ReferenceEquals(this, obj) : obj is Object o && Equals(boxed, o.boxed);
+        public override int GetHashCode() => boxed?.GetHashCode() ?? base.GetHashCode();
+        public override string ToString() => boxed?.ToString() ?? base.ToString();
     }
 
     public partial interface IRunnable : IJavaObject { void Run(); }
@@ -46,6 +56,7 @@ namespace Java.Lang
     }
 
     public partial class RuntimeException : Exception { public RuntimeException(string message) : base(message) { } }
+    public partial class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
     public partial class SecurityException : RuntimeException { public SecurityException(string message) : base(message) { } }
 }
 
