@@ -50,7 +50,11 @@ namespace Android.App
             else Looper.MainLooper.Queue.Enqueue(null, action, null, 0);
         }
 
-        public void StartActivityForResult(Intent intent, int requestCode) => Phone.Print($"[activity] {intent} (request {requestCode})");
+        public void StartActivityForResult(Intent intent, int requestCode)
+        {
+            Phone.Pending[requestCode] = intent;
+            Phone.Print($"[activity] {intent} (request {requestCode})");
+        }
 
         /// <summary>Destroys this instance and brings a new one of the same type through the lifecycle, as a configuration change does.</summary>
         public void Recreate() => Looper.MainLooper.Queue.Enqueue(null, () =>

@@ -141,7 +141,7 @@ namespace Android.Content.PM
     {
         public const string FeatureTelephony = "android.hardware.telephony", FeatureBluetooth = "android.hardware.bluetooth",
             FeatureWifi = "android.hardware.wifi", FeatureNfc = "android.hardware.nfc", FeatureFingerprint = "android.hardware.fingerprint",
-            FeatureAppWidgets = "android.software.app_widgets";
+            FeatureAppWidgets = "android.software.app_widgets", FeatureSensorHingeAngle = "android.hardware.sensor.hinge_angle";
         internal static readonly PackageManager Instance = new PackageManager();
 
         private static JsonNode App(string package) => Device.List("apps").FirstOrDefault(a => (string)a["package"] == package);
@@ -155,6 +155,7 @@ namespace Android.Content.PM
             App(packageName) is JsonNode app ? new LauncherActivityInfo(app).ApplicationInfo : throw new NameNotFoundException(packageName);
 
         public string GetApplicationLabel(ApplicationInfo info) => info.label;
+        public Drawable GetApplicationIcon(string packageName) => GetApplicationInfo(packageName, PackageInfoFlags.None).LoadIcon(this);
 
         /// <summary>Launchable apps for MAIN/LAUNCHER; the home apps (this launcher and the device's "homes") for HOME.</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)

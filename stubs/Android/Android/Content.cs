@@ -16,7 +16,8 @@ namespace Android.Content
             BatteryService = "batterymanager", NotificationService = "notification", ActivityService = "activity",
             DevicePolicyService = "device_policy", KeyguardService = "keyguard", WallpaperService = "wallpaper",
             AppwidgetService = "appwidget", VibratorService = "vibrator", PowerService = "power", InputMethodService = "input_method",
-            ClipboardService = "clipboard", WindowService = "window", BluetoothService = "bluetooth";
+            ClipboardService = "clipboard", WindowService = "window", BluetoothService = "bluetooth", SensorService = "sensor",
+            FingerprintService = "fingerprint";
 
         private static Res.Resources resources;
         private static readonly Dictionary<string, object> services = new Dictionary<string, object>();
@@ -44,6 +45,11 @@ namespace Android.Content
                         TelephonyService => new Telephony.TelephonyManager(),
                         LauncherAppsService => new PM.LauncherApps(),
                         NfcService => new Nfc.NfcManager(),
+                        AudioService => new Media.AudioManager(),
+                        KeyguardService => new App.KeyguardManager(),
+                        DevicePolicyService => new App.Admin.DevicePolicyManager(),
+                        SensorService => new Hardware.SensorManager(),
+                        FingerprintService => new Hardware.Fingerprints.FingerprintManager(),
                         _ => null,
                     };
                 return service;
@@ -112,7 +118,10 @@ namespace Android.Content
             ActionDelete = "android.intent.action.DELETE", ActionPackageAdded = "android.intent.action.PACKAGE_ADDED",
             ActionPackageRemoved = "android.intent.action.PACKAGE_REMOVED", ActionPackageChanged = "android.intent.action.PACKAGE_CHANGED",
             ActionDial = "android.intent.action.DIAL", ActionCall = "android.intent.action.CALL", ActionGetContent = "android.intent.action.GET_CONTENT",
-            ActionPick = "android.intent.action.PICK", ActionSendto = "android.intent.action.SENDTO",
+            ActionPick = "android.intent.action.PICK", ActionSendto = "android.intent.action.SENDTO", ActionEdit = "android.intent.action.EDIT",
+            ActionChooser = "android.intent.action.CHOOSER", ActionBatteryLow = "android.intent.action.BATTERY_LOW",
+            ActionBatteryOkay = "android.intent.action.BATTERY_OKAY", ActionPowerConnected = "android.intent.action.ACTION_POWER_CONNECTED",
+            ActionPowerDisconnected = "android.intent.action.ACTION_POWER_DISCONNECTED", ActionAirplaneModeChanged = "android.intent.action.AIRPLANE_MODE",
             CategoryHome = "android.intent.category.HOME", CategoryDefault = "android.intent.category.DEFAULT",
             CategoryLauncher = "android.intent.category.LAUNCHER", CategoryOpenable = "android.intent.category.OPENABLE",
             ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM",
@@ -153,6 +162,8 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.Get(name) as Java.Lang.Object;
         private Intent Put(string name, object value) { Extras.Put(name, value); return this; }
+
+        public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).PutExtra("android.intent.extra.INTENT", target.ToString()).PutExtra("android.intent.extra.TITLE", title);
 
         public static Intent ParseUri(string uri, IntentUriType flags)
         {
@@ -213,6 +224,14 @@ namespace Android.Content
         internal bool Matches(Intent intent) => actions.Contains(intent.Action) && (schemes.Count == 0 || schemes.Contains(intent.Data?.Scheme));
     }
 
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed partial class BroadcastReceiverAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Permission { get; set; }
+        public bool Exported { get; set; }
+    }
+
     public abstract partial class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
@@ -222,8 +241,10 @@ namespace Android.Content
     {
         public ComponentName(string package, string className) { PackageName = package; ClassName = className.StartsWith(".") ? package + className : className; }
         public ComponentName(Context context, Type type) : this(context.PackageName, type.FullName) { }
+        public ComponentName(Context context, Java.Lang.Class type) : this(context, type.Type) { }
         public string PackageName { get; }
         public string ClassName { get; }
+        public string ShortClassName => ClassName.StartsWith(PackageName + ".") ? ClassName[PackageName.Length..] : ClassName;
         public string FlattenToString() => PackageName + "/" + ClassName;
         public string FlattenToShortString() => FlattenToString();
         public static ComponentName UnflattenFromString(string text) { var p = text.Split('/'); return p.Length == 2 ? new ComponentName(p[0], p[1]) : null; }
@@ -232,12 +253,51 @@ namespace Android.Content
         public override string ToString() => "ComponentInfo{" + FlattenToString() + "}";
     }
 
-    /// <summary>Content URIs: file paths and the device storage open as files.</summary>
+    /// <summary>File URIs open as files of the device storage; the contacts provider is the device JSON's "contacts".</summary>
     public partial class ContentResolver : Java.Lang.Object
     {
         internal static readonly ContentResolver Instance = new ContentResolver();
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.LocalPath);
-        public Stream OpenOutputStream(Android.Net.Uri uri) => File.Create(uri.LocalPath);
+
+        /// <summary>Contacts rows; a selection is one "column = ?" test, the order one "column ASC|DESC".</summary>
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            if (!uri.ToString().StartsWith(Android.Provider.ContactsContract.Contacts.ContentUri.ToString())) return null;
+            var rows = Contacts(selection, selectionArgs).Select(c => projection.Select(p => Android.Provider.ContactsContract.Contacts.Column(c, p)).ToArray());
+            if (sortOrder?.Split(' ') is [var column, ..] && Array.IndexOf(projection, column) is int i and >= 0)
+                rows = sortOrder.EndsWith("DESC") ? rows.OrderByDescending(r => r[i]?.ToString()) : rows.OrderBy(r => r[i]?.ToString());
+            return new Android.Database.Cursor(projection, rows.ToList());
+        }
+
+        public int Update(Android.Net.Uri uri, ContentValues values, string where, string[] selectionArgs)
+        {
+            var found = Contacts(where, selectionArgs).ToList();
+            foreach (var c in found) foreach (var (key, value) in values.Values) c[Android.Provider.ContactsContract.Contacts.Key(key)] = System.Text.Json.Nodes.JsonValue.Create(value);
+            return found.Count;
+        }
+
+        public int Delete(Android.Net.Uri uri, string where, string[] selectionArgs)
+        {
+            var list = Device.List("contacts");
+            var found = list.Where(c => Android.Provider.ContactsContract.Contacts.Column(c, "lookup")?.ToString() == uri.LastPathSegment).ToList();
+            found.ForEach(c => list.Remove(c));
+            return found.Count;
+        }
+
+        private static IEnumerable<System.Text.Json.Nodes.JsonNode> Contacts(string selection, string[] args)
+        {
+            var all = Device.List("contacts").AsEnumerable();
+            if (string.IsNullOrEmpty(selection)) return all;
+            string column = selection.Split('=')[0].Trim();
+            return all.Where(c => Android.Provider.ContactsContract.Contacts.Column(c, column)?.ToString() == args[0]);
+        }
+    }
+
+    public partial class ContentValues : Java.Lang.Object
+    {
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+        public void Put(string key, int value) => Values[key] = value;
+        public void Put(string key, string value) => Values[key] = value;
     }
 
     public partial interface ISharedPreferences : IJavaObject

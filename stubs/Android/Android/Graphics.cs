@@ -138,8 +138,15 @@ namespace Android.Graphics
     public partial class Canvas : Java.Lang.Object
     {
         public Canvas() { }
-        public Canvas(Bitmap bitmap) { }
+        public Canvas(Bitmap bitmap) { Width = bitmap.Width; Height = bitmap.Height; }
+        public int Width { get; }
+        public int Height { get; }
         public void DrawColor(Color color) { }
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+        public int Save() => 1;
+        public void Restore() { }
+        public void Translate(float dx, float dy) { }
+        public void Scale(float sx, float sy) { }
     }
 
     public partial class Paint : Java.Lang.Object { }
@@ -168,6 +175,8 @@ namespace Android.Graphics.Drawables
         public Rect Bounds { get; private set; } = new Rect();
         public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
         public virtual void Draw(Canvas canvas) { }
+        public Drawable Mutate() => this;
+        public void SetTint(int tintColor) { }
     }
 
     public partial class ColorDrawable : Drawable

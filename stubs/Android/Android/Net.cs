@@ -14,6 +14,7 @@ namespace Android.Net
         private readonly string text;
         private Uri(string text) { this.text = text; }
         public static Uri Parse(string uriString) => new Uri(uriString);
+        public static Uri WithAppendedPath(Uri baseUri, string pathSegment) => new Uri(baseUri.text.TrimEnd('/') + "/" + System.Uri.EscapeDataString(pathSegment));
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.Path);
         public string Scheme => System.Text.RegularExpressions.Regex.Match(text, "^([A-Za-z][A-Za-z0-9+.-]*):") is { Success: true } m ? m.Groups[1].Value : null;
         public string SchemeSpecificPart => Scheme == null ? text : text[(Scheme.Length + 1)..];
@@ -208,6 +209,58 @@ namespace Android.Provider
         {
             public static string GetString(ContentResolver resolver, string name) => Device.Get<string>("settings.secure." + name, null);
         }
+    }
+}
+
+namespace Android.Provider
+{
+    /// <summary>The contacts provider's names; rows come from the device JSON's "contacts" (id, lookup, name, phone, starred, photo).</summary>
+    public static partial class ContactsContract
+    {
+        public static partial class Contacts
+        {
+            public static readonly Android.Net.Uri ContentUri = Android.Net.Uri.Parse("content://com.android.contacts/contacts");
+            public static readonly Android.Net.Uri ContentLookupUri = Android.Net.Uri.Parse("content://com.android.contacts/contacts/lookup");
+            public static Android.Net.Uri GetLookupUri(long contactId, string lookupKey) => Android.Net.Uri.Parse($"{ContentLookupUri}/{lookupKey}/{contactId}");
+
+            /// <summary>The JSON key for a provider column.</summary>
+            internal static string Key(string column) => column switch { "_id" => "id", "display_name" => "name", "photo_thumb_uri" => "photo", "lookup" => "lookup", var c => c };
+
+            internal static object Column(System.Text.Json.Nodes.JsonNode contact, string column) => column switch
+            {
+                "lookup" => (string)contact["lookup"] ?? contact["id"]?.ToString(),
+                _ => contact[Key(column)] is System.Text.Json.Nodes.JsonValue v ? (v.TryGetValue<long>(out long n) ? n : v.ToString()) : null,
+            };
+        }
+    }
+}
+
+namespace Android.Database
+{
+    public partial interface ICursor : IJavaObject
+    {
+        bool MoveToNext();
+        int GetColumnIndex(string columnName);
+        string GetString(int columnIndex);
+        long GetLong(int columnIndex);
+        int GetInt(int columnIndex);
+        int Count { get; }
+        void Close();
+    }
+
+    internal sealed partial class Cursor : Java.Lang.Object, ICursor
+    {
+        private readonly string[] columns;
+        private readonly List<object[]> rows;
+        private int position = -1;
+        public Cursor(string[] columns, List<object[]> rows) { this.columns = columns; this.rows = rows; }
+        public int Count => rows.Count;
+        public bool MoveToNext() => ++position < rows.Count;
+        public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
+        public string GetString(int columnIndex) => rows[position][columnIndex]?.ToString();
+        public long GetLong(int columnIndex) => Convert.ToInt64(rows[position][columnIndex] ?? 0L);
+        public int GetInt(int columnIndex) => Convert.ToInt32(rows[position][columnIndex] ?? 0);
+        public void Close() { }
     }
 }
 

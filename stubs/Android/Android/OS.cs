@@ -31,6 +31,13 @@ namespace Android.OS
         public static partial class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake; }
     }
 
+    /// <summary>External storage is the device folder's storage/.</summary>
+    public static partial class Environment
+    {
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Android.Runtime.Device.StorageFolder);
+        public static bool IsExternalStorageManager => !Android.Runtime.Device.List("deniedPermissions").Any(p => (string)p == "android.permission.MANAGE_EXTERNAL_STORAGE");
+    }
+
     public static partial class SystemClock
     {
         /// <summary>Milliseconds of the virtual clock since the phone started.</summary>
@@ -136,7 +143,11 @@ namespace Android.OS
                     running = true;
                 }
                 try { next.Action(); }
-                catch (System.Exception ex) { Android.Util.Log.Error("AndroidRuntime", $"Uncaught exception on the UI thread: {ex}"); }
+                catch (System.Exception ex)
+                {
+                    Android.Runtime.AndroidEnvironment.Raise(ex);
+                    Android.Util.Log.Error("AndroidRuntime", $"Uncaught exception on the UI thread: {ex}");
+                }
             }
         }
     }

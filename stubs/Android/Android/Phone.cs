@@ -158,8 +158,22 @@ namespace Android.Runtime
             listener = null;
         }
 
-        /// <summary>Answers the activity's StartActivityForResult.</summary>
-        public static void Result(int requestCode, bool ok) { Run(() => Activity.OnActivityResult(requestCode, ok ? Android.App.Result.Ok : Android.App.Result.Canceled, null)); Idle(); }
+        internal static readonly Dictionary<int, Intent> Pending = new Dictionary<int, Intent>();
+
+        /// <summary>Answers the activity's StartActivityForResult with the request's own intent as data; accepting
+        /// ADD_DEVICE_ADMIN makes the admin active, APPWIDGET_BIND binds, APPWIDGET_PICK picks the first provider.</summary>
+        public static void Result(int requestCode, bool ok)
+        {
+            Run(() =>
+            {
+                Pending.Remove(requestCode, out var intent);
+                if (ok && intent?.Action == Android.App.Admin.DevicePolicyManager.ActionAddDeviceAdmin && intent.GetParcelableExtra(Android.App.Admin.DevicePolicyManager.ExtraDeviceAdmin) is ComponentName admin)
+                    lock (Android.App.Admin.DevicePolicyManager.Active) Android.App.Admin.DevicePolicyManager.Active.Add(admin);
+                if (ok && intent != null) Android.Appwidget.AppWidgetManager.Answer(intent);
+                Activity.OnActivityResult(requestCode, ok ? Android.App.Result.Ok : Android.App.Result.Canceled, ok ? intent : null);
+            });
+            Idle();
+        }
 
         public static void Quit()
         {

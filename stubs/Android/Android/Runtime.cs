@@ -16,6 +16,20 @@ namespace Android.Runtime
 
 namespace Android.Runtime
 {
+    public partial class RaiseThrowableEventArgs : EventArgs
+    {
+        public RaiseThrowableEventArgs(Exception exception) { Exception = exception; }
+        public Exception Exception { get; }
+        public bool Handled { get; set; }
+    }
+
+    /// <summary>Exceptions that escape a UI-thread message are raised here before they are logged.</summary>
+    public static partial class AndroidEnvironment
+    {
+        public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+        internal static void Raise(Exception exception) => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(exception));
+    }
+
     public static partial class Extensions
     {
         public static T JavaCast<T>(this IJavaObject instance) where T : class, IJavaObject => instance as T;

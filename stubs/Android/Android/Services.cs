@@ -55,6 +55,14 @@ namespace Android.Appwidget
             return true;
         }
 
+        internal static void Answer(Intent intent)
+        {
+            int id = intent.GetIntExtra(ExtraAppwidgetId, -1);
+            var provider = intent.Action == ActionAppwidgetBind ? intent.GetParcelableExtra(ExtraAppwidgetProvider) as ComponentName
+                : intent.Action == ActionAppwidgetPick ? instance.InstalledProviders.FirstOrDefault()?.Provider : null;
+            if (id >= 0 && provider != null) lock (Bound) Bound[id] = provider;
+        }
+
         public AppWidgetProviderInfo GetAppWidgetInfo(int appWidgetId)
         {
             ComponentName provider;
@@ -226,6 +234,5 @@ namespace Android.Media.Session
 }
 
 namespace Android.Sax { internal static class Namespace { } }
-namespace Android.Database { internal static class Namespace { } }
 namespace Android.Hardware.Biometrics { internal static class Namespace { } }
 namespace Android.Media.Tv { internal static class Namespace { } }

@@ -43,6 +43,12 @@ namespace Java.Lang
         public override string ToString() => value;
     }
 
+    public sealed partial class Class : Object
+    {
+        internal Type Type;
+        public static Class FromType(Type type) => new Class { Type = type };
+    }
+
     public partial class Throwable : System.Exception
     {
         public Throwable() { }
@@ -66,6 +72,7 @@ namespace Java.IO
     {
         public File(string path) { Path = path; }
         public string Path { get; }
+        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public override string ToString() => Path;
     }

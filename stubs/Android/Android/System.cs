@@ -1,0 +1,243 @@
+// Stand-in for the system services the app's services reach: Android.Media.AudioManager,
+// Android.App (KeyguardManager, WallpaperManager, Admin.DevicePolicyManager), Android.Hardware
+// (sensors, fingerprint), Android.Graphics.Movie, Android.Webkit.MimeTypeMap and Play Core
+// (no update; review does nothing). State comes from the device JSON.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Media
+{
+    public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
+    public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5 }
+    [Flags] public enum VolumeNotificationFlags { None = 0, ShowUi = 1 }
+
+    /// <summary>Volumes ("audio.volume.&lt;stream&gt;": [current, max]) and the ringer mode from the device JSON; changes stay for the run.</summary>
+    public partial class AudioManager : Java.Lang.Object
+    {
+        public const string RingerModeChangedAction = "android.media.RINGER_MODE_CHANGED";
+        private static readonly object gate = new object();
+
+        public RingerMode RingerMode
+        {
+            get => (RingerMode)Device.Get("audio.ringerMode", 2);
+            set
+            {
+                lock (gate) ((System.Text.Json.Nodes.JsonObject)(Device.Json["audio"] ??= new System.Text.Json.Nodes.JsonObject()))["ringerMode"] = (int)value;
+                Phone.Broadcast(new Intent(RingerModeChangedAction));
+            }
+        }
+
+        private static System.Text.Json.Nodes.JsonArray Volume(Stream stream)
+        {
+            lock (gate)
+            {
+                var volumes = (System.Text.Json.Nodes.JsonObject)(((System.Text.Json.Nodes.JsonObject)(Device.Json["audio"] ??= new System.Text.Json.Nodes.JsonObject()))["volume"] ??= new System.Text.Json.Nodes.JsonObject());
+                string name = stream.ToString().ToLowerInvariant();
+                return (System.Text.Json.Nodes.JsonArray)(volumes[name] ??= new System.Text.Json.Nodes.JsonArray(stream == Stream.VoiceCall ? 4 : 7, stream == Stream.Music ? 15 : 7));
+            }
+        }
+
+        public int GetStreamVolume(Stream streamType) => (int)Volume(streamType)[0];
+        public int GetStreamMaxVolume(Stream streamType) => (int)Volume(streamType)[1];
+        public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags) { var v = Volume(streamType); lock (gate) v[0] = Math.Clamp(index, 0, (int)v[1]); }
+    }
+}
+
+namespace Android.App
+{
+    /// <summary>The device is secure when the device JSON has "screenLock": true.</summary>
+    public partial class KeyguardManager : Java.Lang.Object
+    {
+        public bool IsDeviceSecure => Device.Get("screenLock", false);
+        public bool IsKeyguardSecure => IsDeviceSecure;
+        public Intent CreateConfirmDeviceCredentialIntent(string title, string description) =>
+            IsDeviceSecure ? new Intent("android.app.action.CONFIRM_DEVICE_CREDENTIAL") : null;
+    }
+
+    /// <summary>Setting the wallpaper prints a [wallpaper] line.</summary>
+    public partial class WallpaperManager : Java.Lang.Object
+    {
+        private static readonly WallpaperManager instance = new WallpaperManager();
+        public static WallpaperManager GetInstance(Context context) => instance;
+        public void SetResource(int resid) => Phone.Print("[wallpaper] " + Phone.Activity.Resources.GetResourceEntryName(resid));
+        public void SetBitmap(Android.Graphics.Bitmap bitmap) => Phone.Print($"[wallpaper] bitmap {bitmap.Width}x{bitmap.Height}");
+    }
+}
+
+namespace Android.App.Admin
+{
+    public partial class DeviceAdminReceiver : BroadcastReceiver
+    {
+        public override void OnReceive(Context context, Intent intent) { }
+    }
+
+    /// <summary>An admin becomes active when the user accepts the ADD_DEVICE_ADMIN screen (Phone.Result ok).</summary>
+    public partial class DevicePolicyManager : Java.Lang.Object
+    {
+        public const string ActionAddDeviceAdmin = "android.app.action.ADD_DEVICE_ADMIN", ExtraDeviceAdmin = "android.app.extra.DEVICE_ADMIN";
+        internal static readonly HashSet<ComponentName> Active = new HashSet<ComponentName>();
+        public bool IsAdminActive(ComponentName admin) { lock (Active) return Active.Contains(admin); }
+        public void RemoveActiveAdmin(ComponentName admin) { lock (Active) Active.Remove(admin); }
+        public void LockNow() => Phone.Print("[lock]");
+    }
+}
+
+namespace Android.Hardware
+{
+    public enum SensorType { HingeAngle = 36 }
+    public enum SensorDelay { Fastest = 0, Game = 1, Ui = 2, Normal = 3 }
+    public enum SensorStatus { Unreliable = 0, AccuracyLow = 1, AccuracyMedium = 2, AccuracyHigh = 3 }
+
+    public partial class Sensor : Java.Lang.Object { public SensorType Type { get; internal set; } }
+
+    public partial class SensorEvent : Java.Lang.Object
+    {
+        public Sensor Sensor { get; internal set; }
+        public IList<float> Values { get; internal set; }
+    }
+
+    public partial interface ISensorEventListener : IJavaObject
+    {
+        void OnAccuracyChanged(Sensor sensor, [GeneratedEnum] SensorStatus accuracy);
+        void OnSensorChanged(SensorEvent e);
+    }
+
+    /// <summary>A hinge sensor exists with the feature android.hardware.sensor.hinge_angle; it reports the device JSON's "hingeAngle" (default 180).</summary>
+    public partial class SensorManager : Java.Lang.Object
+    {
+        public Sensor GetDefaultSensor(SensorType type) =>
+            type == SensorType.HingeAngle && Device.HasFeature(Content.PM.PackageManager.FeatureSensorHingeAngle) ? new Sensor { Type = type } : null;
+
+        public bool RegisterListener(ISensorEventListener listener, Sensor sensor, SensorDelay samplingPeriod)
+        {
+            if (sensor == null) return false;
+            new Handler(Looper.MainLooper).Post(() => listener.OnSensorChanged(new SensorEvent { Sensor = sensor, Values = new List<float> { Device.Get("hingeAngle", 180f) } }));
+            return true;
+        }
+
+        public void UnregisterListener(ISensorEventListener listener) { }
+    }
+}
+
+namespace Android.Hardware.Fingerprints
+{
+    /// <summary>Hardware with the fingerprint feature; no fingerprint is ever enrolled.</summary>
+    public partial class FingerprintManager : Java.Lang.Object
+    {
+        public bool IsHardwareDetected => Device.HasFeature(Content.PM.PackageManager.FeatureFingerprint);
+        public bool HasEnrolledFingerprints => false;
+    }
+}
+
+namespace Android.Graphics
+{
+    /// <summary>A GIF's size from its header; frames are not decoded, so the duration is 0.</summary>
+    public partial class Movie : Java.Lang.Object
+    {
+        private int width, height;
+        public static Movie DecodeFile(string pathName)
+        {
+            var head = new byte[10];
+            using (var file = File.OpenRead(pathName)) if (file.Read(head, 0, 10) < 10) return null;
+            if (head[0] != 'G' || head[1] != 'I' || head[2] != 'F') return null;
+            return new Movie { width = head[6] | head[7] << 8, height = head[8] | head[9] << 8 };
+        }
+        public int Width() => width;
+        public int Height() => height;
+        public int Duration() => 0;
+        public bool SetTime(int relativeMilliseconds) => true;
+        public void Draw(Canvas canvas, float x, float y, Paint paint) { }
+    }
+}
+
+namespace Android.Webkit
+{
+    public partial class MimeTypeMap : Java.Lang.Object
+    {
+        public static MimeTypeMap Singleton { get; } = new MimeTypeMap();
+        public string GetMimeTypeFromExtension(string extension) => extension?.ToLowerInvariant() switch
+        {
+            "png" => "image/png", "jpg" or "jpeg" => "image/jpeg", "gif" => "image/gif", "bmp" => "image/bmp", "webp" => "image/webp",
+            "txt" => "text/plain", "wav" => "audio/x-wav", "mp3" => "audio/mpeg", "ogg" => "audio/ogg", "mp4" => "video/mp4", "3gp" => "video/3gpp",
+            "zip" => "application/zip", "pdf" => "application/pdf", "apk" => "application/vnd.android.package-archive", _ => null,
+        };
+    }
+}
+
+namespace Android.InputMethodServices { internal static class Namespace { } }
+
+namespace Xamarin.Google.Android.Play.Core.Tasks
+{
+    public partial interface IOnSuccessListener : IJavaObject { void OnSuccess(Java.Lang.Object result); }
+
+    /// <summary>A finished Play task: success listeners run on the UI thread with its result.</summary>
+    public partial class Task : Java.Lang.Object
+    {
+        private readonly Java.Lang.Object result;
+        internal Task(Java.Lang.Object result) { this.result = result; }
+        public Task AddOnSuccessListener(IOnSuccessListener listener)
+        {
+            new Handler(Looper.MainLooper).Post(() => listener.OnSuccess(result));
+            return this;
+        }
+    }
+}
+
+namespace Xamarin.Google.Android.Play.Core.Install.Model
+{
+    public static partial class UpdateAvailability { public const int Unknown = 0, UpdateNotAvailable = 1, UpdateAvailable = 2; }
+    public static partial class AppUpdateType { public const int Flexible = 0, Immediate = 1; }
+}
+
+namespace Xamarin.Google.Android.Play.Core.AppUpdate
+{
+    public partial class AppUpdateInfo : Java.Lang.Object
+    {
+        public int UpdateAvailability() => Install.Model.UpdateAvailability.UpdateNotAvailable;
+        public bool IsUpdateTypeAllowed(int appUpdateType) => false;
+    }
+
+    public partial interface IAppUpdateManager : IJavaObject
+    {
+        Tasks.Task AppUpdateInfo { get; }
+        bool StartUpdateFlowForResult(AppUpdateInfo appUpdateInfo, int appUpdateType, global::Android.App.Activity activity, int requestCode);
+    }
+
+    /// <summary>The store has no newer version.</summary>
+    public static partial class AppUpdateManagerFactory
+    {
+        public static IAppUpdateManager Create(Context context) => new Manager();
+        private sealed class Manager : Java.Lang.Object, IAppUpdateManager
+        {
+            public Tasks.Task AppUpdateInfo => new Tasks.Task(new AppUpdateInfo());
+            public bool StartUpdateFlowForResult(AppUpdateInfo appUpdateInfo, int appUpdateType, global::Android.App.Activity activity, int requestCode) => false;
+        }
+    }
+}
+
+namespace Xamarin.Google.Android.Play.Core.Review
+{
+    public partial class ReviewInfo : Java.Lang.Object { }
+
+    public partial interface IReviewManager : IJavaObject
+    {
+        Tasks.Task RequestReviewFlow();
+        Tasks.Task LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo);
+    }
+
+    /// <summary>Review requests succeed and show nothing.</summary>
+    public static partial class ReviewManagerFactory
+    {
+        public static IReviewManager Create(Context context) => new Manager();
+        private sealed class Manager : Java.Lang.Object, IReviewManager
+        {
+            public Tasks.Task RequestReviewFlow() => new Tasks.Task(new ReviewInfo());
+            public Tasks.Task LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo) => new Tasks.Task(null);
+        }
+    }
+}
