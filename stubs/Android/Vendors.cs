@@ -37,6 +37,7 @@ namespace Android.BillingClient.Api
         internal ProductDetails(string id, string type) { ProductId = id; ProductType = type; }
         public string ProductId { get; }
         public string ProductType { get; }
+        public string Title => ProductId;
         public IList<SubscriptionOfferDetails> GetSubscriptionOfferDetails() => ProductType == "subs" ? new List<SubscriptionOfferDetails> { new SubscriptionOfferDetails() } : null;
         public partial class SubscriptionOfferDetails : Java.Lang.Object { public string OfferToken => "offer"; }
     }

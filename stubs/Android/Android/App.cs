@@ -14,6 +14,8 @@ namespace Android.App
 
     public partial class Activity : ContextWrapper
     {
+        public Activity() { }
+        protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         private Window window;
         public Window Window => window ??= new Window(this);
         public Intent Intent { get; set; }
@@ -87,7 +89,16 @@ namespace Android.App
         }
     }
 
-    public partial class Application : ContextWrapper { }
+    public partial class Application : ContextWrapper
+    {
+        public static Context Context => Phone.Activity;
+    }
+
+    /// <summary>Reached by reflection (expandNotificationsPanel); pulls the shade down as an [activity] line.</summary>
+    public partial class StatusBarManager : Java.Lang.Object
+    {
+        public void ExpandNotificationsPanel() => Phone.Print("[activity] notification shade");
+    }
 
     public abstract partial class Service : ContextWrapper
     {

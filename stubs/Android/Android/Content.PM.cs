@@ -16,7 +16,16 @@ namespace Android.Content.PM
     public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, Navigation = 0x40, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, LayoutDirection = 0x2000 }
 
     [Flags]
-    public enum PackageInfoFlags { None = 0, MatchAll = 0x20000 }
+    public enum PackageInfoFlags { None = 0, MatchDefaultOnly = 0x10000, MatchAll = 0x20000 }
+
+    public partial class PackageInfo : Java.Lang.Object
+    {
+        public string PackageName { get; internal set; }
+        public string VersionName { get; internal set; }
+        public long FirstInstallTime { get; internal set; }
+    }
+
+    public enum PinItemRequestType { Shortcut = 1, Appwidget = 2 }
 
     public partial class PackageItemInfo : Java.Lang.Object
     {
@@ -78,6 +87,8 @@ namespace Android.Content.PM
         public string Id { get; }
         public Java.Lang.ICharSequence ShortLabelFormatted { get; }
         public Java.Lang.ICharSequence LongLabelFormatted => ShortLabelFormatted;
+        public string ShortLabel => ShortLabelFormatted?.ToString();
+        public string LongLabel => ShortLabel;
         public UserHandle UserHandle => Process.Owner;
     }
 
@@ -87,13 +98,26 @@ namespace Android.Content.PM
     /// <summary>The launcher's view of the apps: activity lists, shortcuts, starts printed as [activity] lines, change callbacks.</summary>
     public partial class LauncherApps : Java.Lang.Object
     {
+        public const string ActionConfirmPinShortcut = "android.content.pm.action.CONFIRM_PIN_SHORTCUT", ExtraPinItemRequest = "android.content.pm.extra.PIN_ITEM_REQUEST";
+
+        public PinItemRequest GetPinItemRequest(Intent intent) => intent.GetParcelableExtra(ExtraPinItemRequest) as PinItemRequest;
+
+        public partial class PinItemRequest : Java.Lang.Object, IParcelable
+        {
+            public bool IsValid => ShortcutInfo != null;
+            public PinItemRequestType RequestType => PinItemRequestType.Shortcut;
+            public ShortcutInfo ShortcutInfo { get; internal set; }
+            public bool Accept() => IsValid;
+        }
+
         private static readonly List<Callback> callbacks = new List<Callback>();
 
         public IList<LauncherActivityInfo> GetActivityList(string packageName, UserHandle user) =>
             Device.List("apps").Where(a => packageName == null || (string)a["package"] == packageName).Select(a => new LauncherActivityInfo(a)).ToList();
 
         public IList<ShortcutInfo> GetShortcuts(ShortcutQuery query, UserHandle user) =>
-            Device.List("shortcuts").Where(s => query.Package == null || (string)s["package"] == query.Package).Select(s => new ShortcutInfo(s)).ToList();
+            Device.List("shortcuts").Where(s => (query.Package == null || (string)s["package"] == query.Package) && (query.Ids == null || query.Ids.Contains((string)s["id"])))
+                .Select(s => new ShortcutInfo(s)).ToList();
 
         public Drawable GetShortcutBadgedIconDrawable(ShortcutInfo shortcut, int density) => new ColorDrawable(Android.Graphics.Color.Gray);
         public Drawable GetShortcutIconDrawable(ShortcutInfo shortcut, int density) => GetShortcutBadgedIconDrawable(shortcut, density);
@@ -132,6 +156,8 @@ namespace Android.Content.PM
         public partial class ShortcutQuery : Java.Lang.Object
         {
             internal string Package;
+            internal IList<string> Ids;
+            public ShortcutQuery SetShortcutIds(IList<string> ids) { Ids = ids; return this; }
             public ShortcutQuery SetPackage(string packageName) { Package = packageName; return this; }
             public ShortcutQuery SetQueryFlags(LauncherAppsShortcutQueryFlags flags) => this;
         }
@@ -155,6 +181,14 @@ namespace Android.Content.PM
             App(packageName) is JsonNode app ? new LauncherActivityInfo(app).ApplicationInfo : throw new NameNotFoundException(packageName);
 
         public string GetApplicationLabel(ApplicationInfo info) => info.label;
+
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == Context.AppPackage
+            ? new PackageInfo { PackageName = packageName, VersionName = "1.0" }
+            : App(packageName) is JsonNode app ? new PackageInfo { PackageName = packageName, VersionName = (string)app["version"] ?? "1.0", FirstInstallTime = (long?)app["installed"] ?? 0 }
+            : throw new NameNotFoundException(packageName);
+
+        public Android.Content.Res.Resources GetResourcesForApplication(string packageName) =>
+            App(packageName) != null ? new Android.Content.Res.Resources(packageName) : throw new NameNotFoundException(packageName);
         public Drawable GetApplicationIcon(string packageName) => GetApplicationInfo(packageName, PackageInfoFlags.None).LoadIcon(this);
 
         /// <summary>Launchable apps for MAIN/LAUNCHER; the home apps (this launcher and the device's "homes") for HOME.</summary>

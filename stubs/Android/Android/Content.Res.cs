@@ -10,13 +10,34 @@ using System.Xml;
 using System.Xml.Linq;
 using Android.Runtime;
 
+namespace Android.OS
+{
+    public partial class LocaleList : Java.Lang.Object
+    {
+        public Java.Util.Locale Get(int index) => Java.Util.Locale.Default;
+    }
+}
+
 namespace Android.Content.Res
 {
     public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
 
+    [Flags]
+    public enum UiMode { NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
+
+    /// <summary>Orientation from the screen size, night mode from the device JSON's "darkMode", the locale from the host.</summary>
     public partial class Configuration : Java.Lang.Object
     {
         public Orientation Orientation => Device.ScreenWidth > Device.ScreenHeight ? Orientation.Landscape : Orientation.Portrait;
+        public UiMode UiMode => Device.Get("darkMode", false) ? UiMode.NightYes : UiMode.NightNo;
+        public Android.OS.LocaleList Locales => new Android.OS.LocaleList();
+    }
+
+    /// <summary>Another app's assets are the device folder's apps/&lt;package&gt;/assets/.</summary>
+    public partial class AssetManager : Java.Lang.Object
+    {
+        internal string Package;
+        public Stream Open(string fileName) => File.OpenRead(Path.Combine(Device.Folder ?? "", "apps", Package ?? Android.Content.Context.AppPackage, "assets", fileName));
     }
 
     public partial class ColorStateList : Java.Lang.Object
@@ -39,6 +60,10 @@ namespace Android.Content.Res
         private readonly Dictionary<(string Type, string Name), int> ids = new Dictionary<(string, string), int>();
         private readonly Dictionary<(string Type, string Name), XElement> values = new Dictionary<(string, string), XElement>();
         private readonly Assembly app;
+        public AssetManager Assets { get; } = new AssetManager();
+
+        /// <summary>Another app's resources: only its assets, read from the device folder.</summary>
+        internal Resources(string package) { Assets.Package = package; }
 
         public Resources()
         {
@@ -69,7 +94,8 @@ namespace Android.Content.Res
             return XDocument.Load(stream);
         }
 
-        private (string Type, string Name) Name(int id) => names.TryGetValue(id, out var n) ? n : throw new NotFoundException($"Resource ID #0x{id:x}");
+        private (string Type, string Name) Name(int id) => app == null ? throw new NotFoundException($"Resource ID #0x{id:x}") : OwnName(id);
+        private (string Type, string Name) OwnName(int id) => names.TryGetValue(id, out var n) ? n : throw new NotFoundException($"Resource ID #0x{id:x}");
 
         private XElement Value(int id) => values.TryGetValue(Name(id), out var e) ? e : throw new NotFoundException($"Resource ID #0x{id:x} {Name(id)}");
 
@@ -91,7 +117,7 @@ namespace Android.Content.Res
         public string GetString(int id) => Text(Value(id));
         public string GetString(int id, params object[] formatArgs) => string.Format(CultureInfo.CurrentCulture, JavaFormat(GetString(id)), formatArgs);
         public string[] GetStringArray(int id) => Value(id).Elements("item").Select(Text).ToArray();
-        public Java.Lang.ICharSequence[] GetTextArray(int id) => GetStringArray(id).Select(s => (Java.Lang.ICharSequence)new Java.Lang.String(s)).ToArray();
+        public string[] GetTextArray(int id) => GetStringArray(id);
         public int GetInteger(int id) => int.Parse(Text(Value(id)), CultureInfo.InvariantCulture);
         public bool GetBoolean(int id) => bool.Parse(Text(Value(id)));
         public float GetDimension(int id) => Dimension(Text(Value(id)));

@@ -20,7 +20,7 @@ namespace Android.Content
             FingerprintService = "fingerprint";
 
         private static Res.Resources resources;
-        private static readonly Dictionary<string, object> services = new Dictionary<string, object>();
+        private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
 
         public virtual Res.Resources Resources => resources ??= new Res.Resources();
         public Res.Resources.Theme Theme => Resources.NewTheme();
@@ -32,7 +32,12 @@ namespace Android.Content
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
-        public virtual object GetSystemService(string name)
+        public Java.IO.File FilesDir => Dir(Path.Combine(Device.DataFolder, "files"));
+        public Java.IO.File GetExternalFilesDir(string type) => Dir(Path.Combine(Device.StorageFolder, "Android", "data", AppPackage, "files", type ?? ""));
+        private static Java.IO.File Dir(string path) { Directory.CreateDirectory(path); return new Java.IO.File(path); }
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
+
+        public virtual Java.Lang.Object GetSystemService(string name)
         {
             if (name == LayoutInflaterService) return Android.Views.LayoutInflater.From(this);
             lock (services)
@@ -50,6 +55,8 @@ namespace Android.Content
                         DevicePolicyService => new App.Admin.DevicePolicyManager(),
                         SensorService => new Hardware.SensorManager(),
                         FingerprintService => new Hardware.Fingerprints.FingerprintManager(),
+                        BatteryService => new OS.BatteryManager(),
+                        "statusbar" => new App.StatusBarManager(),
                         _ => null,
                     };
                 return service;
@@ -110,7 +117,7 @@ namespace Android.Content
     public enum FileCreationMode { Private = 0 }
 
     [Flags]
-    public enum ActivityFlags { NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x00008000, NoHistory = 0x40000000, ExcludeFromRecents = 0x00800000, ResetTaskIfNeeded = 0x00200000 }
+    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x00008000, NoHistory = 0x40000000, ExcludeFromRecents = 0x00800000, ResetTaskIfNeeded = 0x00200000 }
 
     public partial class Intent : Java.Lang.Object
     {
@@ -122,6 +129,8 @@ namespace Android.Content
             ActionChooser = "android.intent.action.CHOOSER", ActionBatteryLow = "android.intent.action.BATTERY_LOW",
             ActionBatteryOkay = "android.intent.action.BATTERY_OKAY", ActionPowerConnected = "android.intent.action.ACTION_POWER_CONNECTED",
             ActionPowerDisconnected = "android.intent.action.ACTION_POWER_DISCONNECTED", ActionAirplaneModeChanged = "android.intent.action.AIRPLANE_MODE",
+            ActionSendMultiple = "android.intent.action.SEND_MULTIPLE", ActionPickActivity = "android.intent.action.PICK_ACTIVITY",
+            ActionCreateShortcut = "android.intent.action.CREATE_SHORTCUT", ExtraIntent = "android.intent.extra.INTENT", ExtraReplacing = "android.intent.extra.REPLACING",
             CategoryHome = "android.intent.category.HOME", CategoryDefault = "android.intent.category.DEFAULT",
             CategoryLauncher = "android.intent.category.LAUNCHER", CategoryOpenable = "android.intent.category.OPENABLE",
             ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM",
@@ -148,6 +157,7 @@ namespace Android.Content
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
+        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetPackage(string package) { Package = package; return this; }
         public Intent SetComponent(ComponentName component) { Component = component; return this; }
         public Intent SetClassName(string package, string className) { Component = new ComponentName(package, className); return this; }
@@ -258,6 +268,7 @@ namespace Android.Content
     {
         internal static readonly ContentResolver Instance = new ContentResolver();
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.LocalPath);
+        public Stream OpenOutputStream(Android.Net.Uri uri, string mode) => mode.Contains('a') ? new FileStream(uri.LocalPath, FileMode.Append) : File.Create(uri.LocalPath);
 
         /// <summary>Contacts rows; a selection is one "column = ?" test, the order one "column ASC|DESC".</summary>
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)

@@ -17,6 +17,13 @@ namespace Android.Graphics
         public bool IsRecycled { get; private set; }
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap { Width = dstWidth, Height = dstHeight };
+
+        /// <summary>A part of the bitmap, turned by the matrix's rotation (quarter turns swap the sides).</summary>
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter) =>
+            m != null && Math.Abs(m.Rotation % 180) == 90 ? new Bitmap { Width = height, Height = width } : new Bitmap { Width = width, Height = height };
+
+        public void EraseColor(int color) { }
 
         public void Recycle() => IsRecycled = true;
 
@@ -65,6 +72,21 @@ namespace Android.Graphics
 
     public static partial class BitmapFactory
     {
+        public partial class Options : Java.Lang.Object { public int InSampleSize { get; set; } = 1; }
+
+        /// <summary>A PNG file's size (divided by InSampleSize); other files give null.</summary>
+        public static Bitmap DecodeFile(string pathName, Options opts = null)
+        {
+            var bitmap = File.Exists(pathName) ? Bitmap.FromPng(File.ReadAllBytes(pathName)) : null;
+            int sample = Math.Max(1, opts?.InSampleSize ?? 1);
+            return bitmap == null ? null : Bitmap.CreateBitmap(Math.Max(1, bitmap.Width / sample), Math.Max(1, bitmap.Height / sample), Bitmap.Config.Argb8888);
+        }
+
+        public static System.Threading.Tasks.Task<Bitmap> DecodeStreamAsync(Stream stream) => System.Threading.Tasks.Task.Run(() => DecodeStream(stream));
+
+        /// <summary>Drawables are placeholders: a 1x1 bitmap.</summary>
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
+
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Bitmap.FromPng(data.Skip(offset).Take(length).ToArray());
         public static Bitmap DecodeStream(Stream stream) { var memory = new MemoryStream(); stream.CopyTo(memory); return Bitmap.FromPng(memory.ToArray()); }
     }
@@ -143,6 +165,7 @@ namespace Android.Graphics
         public int Height { get; }
         public void DrawColor(Color color) { }
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+        public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { }
         public int Save() => 1;
         public void Restore() { }
         public void Translate(float dx, float dy) { }
@@ -150,6 +173,12 @@ namespace Android.Graphics
     }
 
     public partial class Paint : Java.Lang.Object { }
+
+    public partial class Matrix : Java.Lang.Object
+    {
+        internal float Rotation;
+        public bool PostRotate(float degrees) { Rotation += degrees; return true; }
+    }
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
@@ -159,11 +188,6 @@ namespace Android.Graphics
         public static Typeface CreateFromAsset(Android.Content.Res.AssetManager assets, string path) => new Typeface();
         public static Typeface CreateFromFile(string path) => new Typeface();
     }
-}
-
-namespace Android.Content.Res
-{
-    public partial class AssetManager : Java.Lang.Object { }
 }
 
 namespace Android.Graphics.Drawables
@@ -176,6 +200,7 @@ namespace Android.Graphics.Drawables
         public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
         public virtual void Draw(Canvas canvas) { }
         public Drawable Mutate() => this;
+        public static Drawable CreateFromStream(Stream stream, string srcName) => BitmapFactory.DecodeStream(stream) is Bitmap b ? new BitmapDrawable(null, b) : null;
         public void SetTint(int tintColor) { }
     }
 

@@ -72,6 +72,10 @@ namespace Android.Net.Wifi
     public partial class WifiManager : Java.Lang.Object
     {
         public const string ScanResultsAvailableAction = "android.net.wifi.SCAN_RESULTS";
+
+        /// <summary>Android's formula: -100 dBm and below is 0, -55 and above the top level.</summary>
+        public static int CalculateSignalLevel(int rssi, int numLevels) =>
+            rssi <= -100 ? 0 : rssi >= -55 ? numLevels - 1 : (rssi + 100) * (numLevels - 1) / 45;
         public bool IsWifiEnabled => Device.Get("wifi.enabled", true);
 
         public bool SetWifiEnabled(bool enabled)
@@ -133,6 +137,8 @@ namespace Android.Telephony
 
     public abstract partial class PhoneStateListener : Java.Lang.Object
     {
+        public PhoneStateListener() { }
+        protected PhoneStateListener(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public virtual void OnSignalStrengthsChanged(SignalStrength signalStrength) { }
         public virtual void OnServiceStateChanged(ServiceState serviceState) { }
         public virtual void OnCallStateChanged([GeneratedEnum] CallState state, string phoneNumber) { }
@@ -185,7 +191,9 @@ namespace Android.Provider
             ActionWifiSettings = "android.settings.WIFI_SETTINGS", ActionLocaleSettings = "android.settings.LOCALE_SETTINGS",
             ActionSettings = "android.settings.SETTINGS", ActionApplicationSettings = "android.settings.APPLICATION_SETTINGS",
             ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS", ActionHomeSettings = "android.settings.HOME_SETTINGS",
-            ActionNotificationListenerSettings = "android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS";
+            ActionNotificationListenerSettings = "android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS",
+            ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION",
+            ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS", ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
 
         public static partial class Panel { public const string ActionWifi = "android.settings.panel.action.WIFI"; }
 
@@ -197,6 +205,8 @@ namespace Android.Provider
         public partial class System : NameValueTable
         {
             public static int GetInt(ContentResolver cr, string name, int def) => Int("system", name, def);
+            /// <summary>Granted when the device JSON has "canWriteSettings": true.</summary>
+            public static bool CanWrite(Context context) => Device.Get("canWriteSettings", false);
         }
 
         public partial class Global : NameValueTable

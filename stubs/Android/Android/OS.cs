@@ -38,6 +38,15 @@ namespace Android.OS
         public static bool IsExternalStorageManager => !Android.Runtime.Device.List("deniedPermissions").Any(p => (string)p == "android.permission.MANAGE_EXTERNAL_STORAGE");
     }
 
+    public enum BatteryProperty { Capacity = 4 }
+
+    /// <summary>The device JSON's "battery": { "level", "charging" }.</summary>
+    public partial class BatteryManager : Java.Lang.Object
+    {
+        public bool IsCharging => Android.Runtime.Device.Get("battery.charging", false);
+        public int GetIntProperty(int id) => id == (int)BatteryProperty.Capacity ? Android.Runtime.Device.Get("battery.level", 100) : int.MinValue;
+    }
+
     public static partial class SystemClock
     {
         /// <summary>Milliseconds of the virtual clock since the phone started.</summary>
@@ -160,6 +169,9 @@ namespace Android.OS
         public bool Post(Action action) => PostDelayed(action, 0);
         public bool PostDelayed(Action action, long delayMillis) { Looper.Queue.Enqueue(this, action, action, delayMillis); return true; }
         public void RemoveCallbacks(Action action) => Looper.Queue.Remove(this, action);
+        public bool Post(Java.Lang.IRunnable r) => PostDelayed(r, 0);
+        public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) { Looper.Queue.Enqueue(this, r.Run, r, delayMillis); return true; }
+        public void RemoveCallbacks(Java.Lang.IRunnable r) => Looper.Queue.Remove(this, r);
         public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.Queue.Remove(this, null);
     }
 }

@@ -12,8 +12,12 @@ using Android.Runtime;
 
 namespace Android.Appwidget
 {
+    [Flags]
+    public enum AppWidgetCategory { HomeScreen = 1, Keyguard = 2, Searchbox = 4 }
+
     public partial class AppWidgetProviderInfo : Java.Lang.Object
     {
+        public AppWidgetCategory WidgetCategory { get; internal set; } = AppWidgetCategory.HomeScreen;
         public ComponentName Provider { get; internal set; }
         public ComponentName Configure { get; internal set; }
         public UserHandle Profile => Android.OS.Process.Owner;
@@ -45,6 +49,7 @@ namespace Android.Appwidget
             MinHeight = (int?)w["minHeight"] ?? 110,
             ResizeMode = (int?)w["resizeMode"] ?? 0,
             Configure = (string)w["configure"] is string c ? new ComponentName((string)w["package"], c) : null,
+            WidgetCategory = (AppWidgetCategory)((int?)w["category"] ?? 1),
         }).ToList();
 
         /// <summary>A launcher that is the default home may bind any installed provider.</summary>
@@ -79,6 +84,14 @@ namespace Android.Appwidget
         protected AppWidgetHost(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int AllocateAppWidgetId() => System.Threading.Interlocked.Increment(ref nextId);
         public void DeleteAppWidgetId(int appWidgetId) { lock (AppWidgetManager.Bound) AppWidgetManager.Bound.Remove(appWidgetId); }
+        /// <summary>Starts the provider's configure activity as an [activity] line; Phone.Result answers it.</summary>
+        public void StartAppWidgetConfigureActivityForResult(global::Android.App.Activity activity, int appWidgetId, int intentFlags, int requestCode, Bundle options)
+        {
+            var intent = new Intent(AppWidgetManager.ActionAppwidgetConfigure).SetComponent(AppWidgetManager.GetInstance(activity).GetAppWidgetInfo(appWidgetId)?.Configure);
+            intent.PutExtra(AppWidgetManager.ExtraAppwidgetId, appWidgetId);
+            activity.StartActivityForResult(intent, requestCode);
+        }
+
         public virtual void StartListening() { }
         public virtual void StopListening() { }
         protected virtual AppWidgetHostView OnCreateView(Context context, int appWidgetId, AppWidgetProviderInfo appWidget) => new AppWidgetHostView(context);

@@ -176,11 +176,11 @@ namespace Xamarin.Google.Android.Play.Core.Tasks
     public partial interface IOnSuccessListener : IJavaObject { void OnSuccess(Java.Lang.Object result); }
 
     /// <summary>A finished Play task: success listeners run on the UI thread with its result.</summary>
-    public partial class Task : Java.Lang.Object
+    public partial class PlayTask : Java.Lang.Object
     {
         private readonly Java.Lang.Object result;
-        internal Task(Java.Lang.Object result) { this.result = result; }
-        public Task AddOnSuccessListener(IOnSuccessListener listener)
+        internal PlayTask(Java.Lang.Object result) { this.result = result; }
+        public PlayTask AddOnSuccessListener(IOnSuccessListener listener)
         {
             new Handler(Looper.MainLooper).Post(() => listener.OnSuccess(result));
             return this;
@@ -204,7 +204,7 @@ namespace Xamarin.Google.Android.Play.Core.AppUpdate
 
     public partial interface IAppUpdateManager : IJavaObject
     {
-        Tasks.Task AppUpdateInfo { get; }
+        Tasks.PlayTask AppUpdateInfo { get; }
         bool StartUpdateFlowForResult(AppUpdateInfo appUpdateInfo, int appUpdateType, global::Android.App.Activity activity, int requestCode);
     }
 
@@ -214,7 +214,7 @@ namespace Xamarin.Google.Android.Play.Core.AppUpdate
         public static IAppUpdateManager Create(Context context) => new Manager();
         private sealed class Manager : Java.Lang.Object, IAppUpdateManager
         {
-            public Tasks.Task AppUpdateInfo => new Tasks.Task(new AppUpdateInfo());
+            public Tasks.PlayTask AppUpdateInfo => new Tasks.PlayTask(new AppUpdateInfo());
             public bool StartUpdateFlowForResult(AppUpdateInfo appUpdateInfo, int appUpdateType, global::Android.App.Activity activity, int requestCode) => false;
         }
     }
@@ -226,8 +226,8 @@ namespace Xamarin.Google.Android.Play.Core.Review
 
     public partial interface IReviewManager : IJavaObject
     {
-        Tasks.Task RequestReviewFlow();
-        Tasks.Task LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo);
+        Tasks.PlayTask RequestReviewFlow();
+        Tasks.PlayTask LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo);
     }
 
     /// <summary>Review requests succeed and show nothing.</summary>
@@ -236,8 +236,8 @@ namespace Xamarin.Google.Android.Play.Core.Review
         public static IReviewManager Create(Context context) => new Manager();
         private sealed class Manager : Java.Lang.Object, IReviewManager
         {
-            public Tasks.Task RequestReviewFlow() => new Tasks.Task(new ReviewInfo());
-            public Tasks.Task LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo) => new Tasks.Task(null);
+            public Tasks.PlayTask RequestReviewFlow() => new Tasks.PlayTask(new ReviewInfo());
+            public Tasks.PlayTask LaunchReviewFlow(global::Android.App.Activity activity, ReviewInfo reviewInfo) => new Tasks.PlayTask(null);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Java.Lang bindings of .NET for Android: plain managed objects, no JNI.
 using System;
+using System.Linq;
 using Android.Runtime;
 
 namespace Java.Lang
@@ -23,6 +24,7 @@ namespace Java.Lang
         public override bool Equals(object obj) => boxed == null ? ReferenceEquals(this, obj) : obj is Object o && Equals(boxed, o.boxed);
         public override int GetHashCode() => boxed?.GetHashCode() ?? base.GetHashCode();
         public override string ToString() => boxed?.ToString() ?? base.ToString();
+        public Class Class => Class.FromType(GetType());
     }
 
     public partial interface IRunnable : IJavaObject { void Run(); }
@@ -34,7 +36,7 @@ namespace Java.Lang
         public void Run() => action();
     }
 
-    public partial interface ICharSequence : IJavaObject { }
+    public partial interface ICharSequence : IJavaObject { int Length() => ToString().Length; }
 
     public sealed partial class String : Object, ICharSequence
     {
@@ -47,6 +49,11 @@ namespace Java.Lang
     {
         internal Type Type;
         public static Class FromType(Type type) => new Class { Type = type };
+
+        /// <summary>A public method by its Java (camelCase) name.</summary>
+        public Reflect.Method GetMethod(string name, params Class[] parameterTypes) =>
+            Type.GetMethods().FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase)) is System.Reflection.MethodInfo m
+                ? new Reflect.Method { Info = m } : throw new NoSuchMethodException(name);
     }
 
     public partial class Throwable : System.Exception
@@ -63,7 +70,17 @@ namespace Java.Lang
 
     public partial class RuntimeException : Exception { public RuntimeException(string message) : base(message) { } }
     public partial class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
+    public partial class NoSuchMethodException : Exception { public NoSuchMethodException(string message) : base(message) { } }
     public partial class SecurityException : RuntimeException { public SecurityException(string message) : base(message) { } }
+}
+
+namespace Java.Lang.Reflect
+{
+    public sealed partial class Method : Object
+    {
+        internal System.Reflection.MethodInfo Info;
+        public Object Invoke(Object obj, params Object[] args) => Info.Invoke(obj, args) as Object;
+    }
 }
 
 namespace Java.IO
