@@ -164,8 +164,6 @@ namespace Android.BillingClient.Api
             new Handler(Looper.MainLooper).Post(() => listener.OnBillingSetupFinished(new BillingResult(BillingResponseCode.Ok)));
         }
 
-        public void EndConnection() => IsReady = false;
-
         public Task<ProductDetailsResult> QueryProductDetailsAsync(QueryProductDetailsParams query) => Task.FromResult(new ProductDetailsResult
         {
             Result = new BillingResult(BillingResponseCode.Ok),

@@ -20,7 +20,6 @@ namespace Android.App
         public Window Window => window ??= new Window(this);
         public Intent Intent { get; set; }
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public bool IsFinishing { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -73,8 +72,6 @@ namespace Android.App
             next.PerformStart();
             next.PerformResume();
         }, null, 0);
-
-        public void Finish() => IsFinishing = true;
 
         public ISharedPreferences GetPreferences(FileCreationMode mode) => SharedPreferences.Open(GetType().FullName);
 
@@ -145,7 +142,6 @@ namespace Android.App
         public MetaDataAttribute(string name) { Name = name; }
         public string Name { get; }
         public string Resource { get; set; }
-        public string Value { get; set; }
     }
 
     /// <summary>An intent held for later; sending it starts it as an [activity] line.</summary>
@@ -185,8 +181,7 @@ namespace Android
                 ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE", WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE",
                 UseBiometric = "android.permission.USE_BIOMETRIC", CallPhone = "android.permission.CALL_PHONE",
                 AccessNotificationPolicy = "android.permission.ACCESS_NOTIFICATION_POLICY", Camera = "android.permission.CAMERA",
-                MediaContentControl = "android.permission.MEDIA_CONTENT_CONTROL", ManageDocuments = "android.permission.MANAGE_DOCUMENTS",
-                ReadContacts = "android.permission.READ_CONTACTS";
+                MediaContentControl = "android.permission.MEDIA_CONTENT_CONTROL", ManageDocuments = "android.permission.MANAGE_DOCUMENTS";
         }
     }
 }

@@ -32,7 +32,6 @@ namespace Android.Content.PM
         public string PackageName { get; set; }
         public string Name { get; set; }
         internal string label;
-        public Java.Lang.ICharSequence LoadLabelFormatted(PackageManager pm) => new Java.Lang.String(label);
         public string LoadLabel(PackageManager pm) => label;
         public Drawable LoadIcon(PackageManager pm) => new ColorDrawable(Android.Graphics.Color.Gray);
     }
@@ -40,7 +39,6 @@ namespace Android.Content.PM
     public partial class ApplicationInfo : PackageItemInfo
     {
         public bool Enabled { get; set; } = true;
-        public string SourceDir { get; set; }
     }
 
     public partial class ActivityInfo : PackageItemInfo
@@ -72,7 +70,6 @@ namespace Android.Content.PM
         public ApplicationInfo ApplicationInfo => new ApplicationInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.PackageName, label = Label };
         public ActivityInfo ActivityInfo => new ActivityInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.ClassName, label = Label, ApplicationInfo = ApplicationInfo };
         public Drawable GetIcon(int density) => new ColorDrawable(Android.Graphics.Color.Gray);
-        public Drawable GetBadgedIcon(int density) => GetIcon(density);
     }
 
     public partial class ShortcutInfo : Java.Lang.Object
@@ -128,11 +125,6 @@ namespace Android.Content.PM
         public void StartShortcut(string packageName, string shortcutId, Android.Graphics.Rect sourceBounds, Bundle startActivityOptions, UserHandle user) =>
             Phone.Print($"[activity] shortcut {packageName}/{shortcutId}");
 
-        public void StartAppDetailsActivity(ComponentName component, UserHandle user, Android.Graphics.Rect sourceBounds, Bundle opts) =>
-            Phone.Print($"[activity] android.settings.APPLICATION_DETAILS_SETTINGS package:{component.PackageName}");
-
-        public bool HasShortcutHostPermission => true;
-
         public void RegisterCallback(Callback callback) { lock (callbacks) callbacks.Add(callback); }
         public void UnregisterCallback(Callback callback) { lock (callbacks) callbacks.Remove(callback); }
 
@@ -165,9 +157,7 @@ namespace Android.Content.PM
 
     public partial class PackageManager : Java.Lang.Object
     {
-        public const string FeatureTelephony = "android.hardware.telephony", FeatureBluetooth = "android.hardware.bluetooth",
-            FeatureWifi = "android.hardware.wifi", FeatureNfc = "android.hardware.nfc", FeatureFingerprint = "android.hardware.fingerprint",
-            FeatureAppWidgets = "android.software.app_widgets", FeatureSensorHingeAngle = "android.hardware.sensor.hinge_angle";
+        public const string FeatureTelephony = "android.hardware.telephony", FeatureBluetooth = "android.hardware.bluetooth", FeatureFingerprint = "android.hardware.fingerprint", FeatureSensorHingeAngle = "android.hardware.sensor.hinge_angle";
         internal static readonly PackageManager Instance = new PackageManager();
 
         private static JsonNode App(string package) => Device.List("apps").FirstOrDefault(a => (string)a["package"] == package);
@@ -180,7 +170,6 @@ namespace Android.Content.PM
         public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) =>
             App(packageName) is JsonNode app ? new LauncherActivityInfo(app).ApplicationInfo : throw new NameNotFoundException(packageName);
 
-        public string GetApplicationLabel(ApplicationInfo info) => info.label;
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == Context.AppPackage
             ? new PackageInfo { PackageName = packageName, VersionName = "1.0" }

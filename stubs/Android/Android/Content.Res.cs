@@ -40,12 +40,7 @@ namespace Android.Content.Res
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(Device.Folder ?? "", "apps", Package ?? Android.Content.Context.AppPackage, "assets", fileName));
     }
 
-    public partial class ColorStateList : Java.Lang.Object
-    {
-        public ColorStateList(Android.Graphics.Color color) { DefaultColor = color; }
-        public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
-    }
+    public partial class ColorStateList : Java.Lang.Object { }
 
     public partial class Resources : Java.Lang.Object
     {
@@ -179,7 +174,6 @@ namespace Android.Util
         public int WidthPixels => Device.ScreenWidth;
         public int HeightPixels => Device.ScreenHeight;
         public float Density => Device.Density;
-        public float ScaledDensity => Device.Density;
         public int DensityDpi => (int)(Device.Density * 160);
         public float Xdpi => DensityDpi;
     }

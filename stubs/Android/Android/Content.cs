@@ -13,10 +13,8 @@ namespace Android.Content
     {
         public const string LayoutInflaterService = "layout_inflater", ConnectivityService = "connectivity", WifiService = "wifi",
             TelephonyService = "phone", LauncherAppsService = "launcherapps", NfcService = "nfc", AudioService = "audio",
-            BatteryService = "batterymanager", NotificationService = "notification", ActivityService = "activity",
-            DevicePolicyService = "device_policy", KeyguardService = "keyguard", WallpaperService = "wallpaper",
-            AppwidgetService = "appwidget", VibratorService = "vibrator", PowerService = "power", InputMethodService = "input_method",
-            ClipboardService = "clipboard", WindowService = "window", BluetoothService = "bluetooth", SensorService = "sensor",
+            BatteryService = "batterymanager",
+            DevicePolicyService = "device_policy", KeyguardService = "keyguard", InputMethodService = "input_method", SensorService = "sensor",
             FingerprintService = "fingerprint";
 
         private static Res.Resources resources;
@@ -89,14 +87,12 @@ namespace Android.Content
         }
 
         private Type AppType(Intent intent) => intent.Component?.PackageName == AppPackage ? GetType().Assembly.GetType(intent.Component.ClassName) : null;
-        public void SendBroadcast(Intent intent) => Phone.Broadcast(intent);
 
         /// <summary>Normal permissions are granted; the ones the device lists as denied are not.</summary>
         public PM.Permission CheckSelfPermission(string permission) =>
             permission == Android.Manifest.Permission.MediaContentControl || permission == Android.Manifest.Permission.ManageDocuments
             || Device.List("deniedPermissions").Any(p => (string)p == permission) ? PM.Permission.Denied : PM.Permission.Granted;
 
-        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
     }
 
     public partial class ClipData : Java.Lang.Object
@@ -124,8 +120,7 @@ namespace Android.Content
         public const string ActionMain = "android.intent.action.MAIN", ActionView = "android.intent.action.VIEW", ActionSend = "android.intent.action.SEND",
             ActionDelete = "android.intent.action.DELETE", ActionPackageAdded = "android.intent.action.PACKAGE_ADDED",
             ActionPackageRemoved = "android.intent.action.PACKAGE_REMOVED", ActionPackageChanged = "android.intent.action.PACKAGE_CHANGED",
-            ActionDial = "android.intent.action.DIAL", ActionCall = "android.intent.action.CALL", ActionGetContent = "android.intent.action.GET_CONTENT",
-            ActionPick = "android.intent.action.PICK", ActionSendto = "android.intent.action.SENDTO", ActionEdit = "android.intent.action.EDIT",
+            ActionGetContent = "android.intent.action.GET_CONTENT", ActionEdit = "android.intent.action.EDIT",
             ActionChooser = "android.intent.action.CHOOSER", ActionBatteryLow = "android.intent.action.BATTERY_LOW",
             ActionBatteryOkay = "android.intent.action.BATTERY_OKAY", ActionPowerConnected = "android.intent.action.ACTION_POWER_CONNECTED",
             ActionPowerDisconnected = "android.intent.action.ACTION_POWER_DISCONNECTED", ActionAirplaneModeChanged = "android.intent.action.AIRPLANE_MODE",
@@ -134,7 +129,7 @@ namespace Android.Content
             CategoryHome = "android.intent.category.HOME", CategoryDefault = "android.intent.category.DEFAULT",
             CategoryLauncher = "android.intent.category.LAUNCHER", CategoryOpenable = "android.intent.category.OPENABLE",
             ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM",
-            ExtraEmail = "android.intent.extra.EMAIL", ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT",
+ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT",
             ExtraShortcutName = "android.intent.extra.shortcut.NAME", ExtraShortcutIcon = "android.intent.extra.shortcut.ICON";
 
         public Intent() { }
@@ -154,8 +149,6 @@ namespace Android.Content
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetPackage(string package) { Package = package; return this; }
@@ -256,7 +249,6 @@ namespace Android.Content
         public string ClassName { get; }
         public string ShortClassName => ClassName.StartsWith(PackageName + ".") ? ClassName[PackageName.Length..] : ClassName;
         public string FlattenToString() => PackageName + "/" + ClassName;
-        public string FlattenToShortString() => FlattenToString();
         public static ComponentName UnflattenFromString(string text) { var p = text.Split('/'); return p.Length == 2 ? new ComponentName(p[0], p[1]) : null; }
         public override bool Equals(object obj) => obj is ComponentName c && c.PackageName == PackageName && c.ClassName == ClassName;
         public override int GetHashCode() => HashCode.Combine(PackageName, ClassName);

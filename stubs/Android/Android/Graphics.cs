@@ -106,7 +106,6 @@ namespace Android.Graphics
         public int ToArgb() => argb;
         public static Color Argb(int a, int r, int g, int b) => new Color(r, g, b, a);
         public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
-        public static int GetAlphaComponent(int color) => (color >> 24) & 255;
         public static Color Transparent => new Color(0);
         public static Color White => new Color(-1);
         public static Color Black => new Color(unchecked((int)0xFF000000));
@@ -150,12 +149,6 @@ namespace Android.Graphics
         public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
     }
 
-    public partial class RectF : Java.Lang.Object
-    {
-        public float Left, Top, Right, Bottom;
-        public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-    }
-
     /// <summary>Draws nothing.</summary>
     public partial class Canvas : Java.Lang.Object
     {
@@ -185,8 +178,6 @@ namespace Android.Graphics
     public sealed partial class Typeface : Java.Lang.Object
     {
         public static readonly Typeface Default = new Typeface();
-        public static Typeface CreateFromAsset(Android.Content.Res.AssetManager assets, string path) => new Typeface();
-        public static Typeface CreateFromFile(string path) => new Typeface();
     }
 }
 
@@ -196,8 +187,7 @@ namespace Android.Graphics.Drawables
     {
         public virtual int IntrinsicWidth => 1;
         public virtual int IntrinsicHeight => 1;
-        public Rect Bounds { get; private set; } = new Rect();
-        public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
+        public void SetBounds(int left, int top, int right, int bottom) { }
         public virtual void Draw(Canvas canvas) { }
         public Drawable Mutate() => this;
         public static Drawable CreateFromStream(Stream stream, string srcName) => BitmapFactory.DecodeStream(stream) is Bitmap b ? new BitmapDrawable(null, b) : null;

@@ -32,7 +32,6 @@ namespace Android.Net
     public partial class NetworkInfo : Java.Lang.Object
     {
         public ConnectivityType Type { get; internal set; }
-        public bool IsConnected => true;
     }
 
     public partial class NetworkCapabilities : Java.Lang.Object
@@ -57,7 +56,6 @@ namespace Android.Net.Wifi
     public partial class ScanResult : Java.Lang.Object
     {
         public string Ssid { get; internal set; }
-        public string Bssid { get; internal set; }
         public int Level { get; internal set; }
         public string Capabilities { get; internal set; }
     }
@@ -93,7 +91,7 @@ namespace Android.Net.Wifi
 
         public IList<ScanResult> ScanResults => !IsWifiEnabled ? new List<ScanResult>() : Device.List("wifi.scan").Select(s => new ScanResult
         {
-            Ssid = (string)s["ssid"], Bssid = (string)s["bssid"] ?? "02:00:00:00:00:00", Level = (int?)s["level"] ?? -70, Capabilities = (string)s["capabilities"] ?? "[ESS]",
+            Ssid = (string)s["ssid"], Level = (int?)s["level"] ?? -70, Capabilities = (string)s["capabilities"] ?? "[ESS]",
         }).ToList();
 
         /// <summary>The connected network; SSID in quotes as Android reports it, "&lt;unknown ssid&gt;" when none.</summary>
@@ -211,7 +209,7 @@ namespace Android.Provider
 
         public partial class Global : NameValueTable
         {
-            public const string AirplaneModeOn = "airplane_mode_on", WifiOn = "wifi_on";
+            public const string AirplaneModeOn = "airplane_mode_on";
             public static int GetInt(ContentResolver cr, string name, int def) => Int("global", name, def);
         }
 
@@ -283,6 +281,5 @@ namespace Android.Util
         public static int Warn(string tag, string msg) { Console.Error.WriteLine($"W/{tag}: {msg}"); return 0; }
         public static int Info(string tag, string msg) => 0;
         public static int Debug(string tag, string msg) => 0;
-        public static int Verbose(string tag, string msg) => 0;
     }
 }

@@ -169,9 +169,5 @@ namespace Android.OS
         public bool Post(Action action) => PostDelayed(action, 0);
         public bool PostDelayed(Action action, long delayMillis) { Looper.Queue.Enqueue(this, action, action, delayMillis); return true; }
         public void RemoveCallbacks(Action action) => Looper.Queue.Remove(this, action);
-        public bool Post(Java.Lang.IRunnable r) => PostDelayed(r, 0);
-        public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) { Looper.Queue.Enqueue(this, r.Run, r, delayMillis); return true; }
-        public void RemoveCallbacks(Java.Lang.IRunnable r) => Looper.Queue.Remove(this, r);
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.Queue.Remove(this, null);
     }
 }

@@ -23,7 +23,6 @@ namespace Android.Appwidget
         public UserHandle Profile => Android.OS.Process.Owner;
         public int MinWidth { get; internal set; }
         public int MinHeight { get; internal set; }
-        public int ResizeMode { get; internal set; }
         internal string Label;
         public string LoadLabel(Android.Content.PM.PackageManager packageManager) => Label;
         public Drawable LoadPreviewImage(Context context, int density) => null;
@@ -47,7 +46,6 @@ namespace Android.Appwidget
             Label = (string)w["label"],
             MinWidth = (int?)w["minWidth"] ?? 110,
             MinHeight = (int?)w["minHeight"] ?? 110,
-            ResizeMode = (int?)w["resizeMode"] ?? 0,
             Configure = (string)w["configure"] is string c ? new ComponentName((string)w["package"], c) : null,
             WidgetCategory = (AppWidgetCategory)((int?)w["category"] ?? 1),
         }).ToList();
@@ -110,10 +108,9 @@ namespace Android.Appwidget
     {
         public AppWidgetHostView(Context context) : base(context) { }
         protected AppWidgetHostView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public int AppWidgetId { get; private set; }
         public AppWidgetProviderInfo AppWidgetInfo { get; private set; }
         protected virtual Android.Views.View ErrorView => null;
-        public void SetAppWidget(int appWidgetId, AppWidgetProviderInfo info) { AppWidgetId = appWidgetId; AppWidgetInfo = info; }
+        public void SetAppWidget(int appWidgetId, AppWidgetProviderInfo info) => AppWidgetInfo = info;
     }
 }
 
@@ -139,7 +136,6 @@ namespace Android.Service.Notification
         public long PostTime { get; }
         public int UserId => 0;
         public bool IsOngoing => false;
-        public bool IsClearable => true;
         public Android.App.Notification Notification { get; }
     }
 
@@ -152,13 +148,6 @@ namespace Android.Service.Notification
         public virtual void OnNotificationPosted(StatusBarNotification sbn) { }
         public virtual void OnNotificationRemoved(StatusBarNotification sbn) { }
         public StatusBarNotification[] GetActiveNotifications() { lock (active) return active.ToArray(); }
-
-        public void CancelNotification(string key)
-        {
-            StatusBarNotification sbn;
-            lock (active) { sbn = active.FirstOrDefault(n => n.Key == key); if (sbn != null) active.Remove(sbn); }
-            if (sbn != null) OnNotificationRemoved(sbn);
-        }
 
         internal void Post(StatusBarNotification sbn)
         {
@@ -190,7 +179,6 @@ namespace Android.Media
         public void SetDataSource(Context context, Android.Net.Uri uri) => SetDataSource(uri.LocalPath);
         public void SetDataSource(string path) => Duration = WavDuration(path);
         public void Prepare() { }
-        public void PrepareAsync() { }
         public void SetOnCompletionListener(IOnCompletionListener listener) => completion = listener;
 
         public void Start()

@@ -14,7 +14,6 @@ namespace Android.Media
 {
     public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
     public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5 }
-    [Flags] public enum VolumeNotificationFlags { None = 0, ShowUi = 1 }
 
     /// <summary>Volumes ("audio.volume.&lt;stream&gt;": [current, max]) and the ringer mode from the device JSON; changes stay for the run.</summary>
     public partial class AudioManager : Java.Lang.Object
@@ -44,7 +43,6 @@ namespace Android.Media
 
         public int GetStreamVolume(Stream streamType) => (int)Volume(streamType)[0];
         public int GetStreamMaxVolume(Stream streamType) => (int)Volume(streamType)[1];
-        public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags) { var v = Volume(streamType); lock (gate) v[0] = Math.Clamp(index, 0, (int)v[1]); }
     }
 }
 
@@ -54,7 +52,6 @@ namespace Android.App
     public partial class KeyguardManager : Java.Lang.Object
     {
         public bool IsDeviceSecure => Device.Get("screenLock", false);
-        public bool IsKeyguardSecure => IsDeviceSecure;
         public Intent CreateConfirmDeviceCredentialIntent(string title, string description) =>
             IsDeviceSecure ? new Intent("android.app.action.CONFIRM_DEVICE_CREDENTIAL") : null;
     }
@@ -83,7 +80,6 @@ namespace Android.App.Admin
         internal static readonly HashSet<ComponentName> Active = new HashSet<ComponentName>();
         public bool IsAdminActive(ComponentName admin) { lock (Active) return Active.Contains(admin); }
         public void RemoveActiveAdmin(ComponentName admin) { lock (Active) Active.Remove(admin); }
-        public void LockNow() => Phone.Print("[lock]");
     }
 }
 
@@ -191,7 +187,7 @@ namespace Xamarin.Google.Android.Play.Core.Tasks
 namespace Xamarin.Google.Android.Play.Core.Install.Model
 {
     public static partial class UpdateAvailability { public const int Unknown = 0, UpdateNotAvailable = 1, UpdateAvailable = 2; }
-    public static partial class AppUpdateType { public const int Flexible = 0, Immediate = 1; }
+    public static partial class AppUpdateType { public const int Flexible = 0; }
 }
 
 namespace Xamarin.Google.Android.Play.Core.AppUpdate

@@ -27,15 +27,6 @@ namespace Java.Lang
         public Class Class => Class.FromType(GetType());
     }
 
-    public partial interface IRunnable : IJavaObject { void Run(); }
-
-    public partial class Runnable : Object, IRunnable
-    {
-        private readonly Action action;
-        public Runnable(Action action) { this.action = action; }
-        public void Run() => action();
-    }
-
     public partial interface ICharSequence : IJavaObject { int Length() => ToString().Length; }
 
     public sealed partial class String : Object, ICharSequence
