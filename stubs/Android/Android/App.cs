@@ -39,7 +39,12 @@ namespace Android.App
         internal void PerformResume() => OnResume();
         internal void PerformPause() => OnPause();
         internal void PerformStop() => OnStop();
-        internal void PerformDestroy() => OnDestroy();
+        /// <summary>After OnDestroy the activity's window leaves the screen.</summary>
+        internal void PerformDestroy()
+        {
+            OnDestroy();
+            if (window != null) Screen.Close(window);
+        }
 
         public void SetContentView(int layoutResID) => Window.SetContentView(LayoutInflater.From(this).Inflate(layoutResID, null));
         public void SetContentView(View view) => Window.SetContentView(view);

@@ -31,6 +31,7 @@ namespace Android.Content.Res
         public Orientation Orientation => Device.ScreenWidth > Device.ScreenHeight ? Orientation.Landscape : Orientation.Portrait;
         public UiMode UiMode => Device.Get("darkMode", false) ? UiMode.NightYes : UiMode.NightNo;
         public Android.OS.LocaleList Locales => new Android.OS.LocaleList();
+        public Android.Views.LayoutDirection LayoutDirection => CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? Android.Views.LayoutDirection.Rtl : Android.Views.LayoutDirection.Ltr;
     }
 
     /// <summary>Another app's assets are the device folder's apps/&lt;package&gt;/assets/.</summary>

@@ -9,6 +9,7 @@ namespace Android.Views
     public enum Keycode { A = 29, Back = 4, CtrlLeft = 113, CtrlRight = 114 }
     public enum KeyEventActions { Down = 0, Up = 1 }
     public enum SoftInput { AdjustNothing = 48 }
+    public enum LayoutDirection { Ltr = 0, Rtl = 1 }
 
     public partial class KeyEvent : Java.Lang.Object
     {
@@ -29,6 +30,11 @@ namespace Android.Views
         public static LayoutInflater From(Context context) => new LayoutInflater();
         public View Inflate(int resource, ViewGroup root) => null;
     }
+}
+
+namespace Android.Runtime
+{
+    public static partial class Screen { internal static void Close(Android.Views.Window window) { } }
 }
 
 namespace Android.Widget
