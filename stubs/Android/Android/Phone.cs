@@ -56,14 +56,20 @@ namespace Android.Runtime
             return result;
         }
 
-        /// <summary>Waits until the UI thread has nothing due and background work has stopped posting to it.</summary>
+        /// <summary>Waits until the UI thread has nothing due and no background work is queued or running
+        /// (the caller's own pool thread aside), steadily for a few checks; gives up after 30 s.</summary>
         public static void Idle()
         {
-            for (int quiet = 0; quiet < 3; quiet++)
+            int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+            var queue = Looper.MainLooper.Queue;
+            var limit = DateTime.UtcNow.AddSeconds(30);
+            for (int quiet = 0; quiet < 3 && DateTime.UtcNow < limit; quiet++)
             {
-                Looper.MainLooper.Queue.WaitIdle();
-                Thread.Sleep(15);
-                if (Looper.MainLooper.Queue.NextLater() <= SystemClock.UptimeMillis()) quiet = -1;
+                queue.WaitIdle();
+                Thread.Sleep(10);
+                ThreadPool.GetMaxThreads(out int max, out _);
+                ThreadPool.GetAvailableThreads(out int available, out _);
+                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || max - available > own) quiet = -1;
             }
         }
 
