@@ -180,12 +180,14 @@ namespace Android.Content.PM
             App(packageName) != null ? new Android.Content.Res.Resources(packageName) : throw new NameNotFoundException(packageName);
         public Drawable GetApplicationIcon(string packageName) => GetApplicationInfo(packageName, PackageInfoFlags.None).LoadIcon(this);
 
-        /// <summary>Launchable apps for MAIN/LAUNCHER; the home apps (this launcher and the device's "homes") for HOME.</summary>
+        /// <summary>For HOME the home apps (this launcher and the device's "homes"); for MAIN every app; for
+        /// another action the apps whose device JSON entry lists it in "actions".</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
         {
             IEnumerable<LauncherActivityInfo> found = intent.Categories.Contains(Intent.CategoryHome)
                 ? new[] { Home(Context.AppPackage, "MainActivity") }.Concat(Device.List("homes").Select(h => Home((string)h, "Home")))
-                : Device.List("apps").Select(a => new LauncherActivityInfo(a)).Where(a => intent.Package == null || a.ComponentName.PackageName == intent.Package);
+                : Device.List("apps").Where(a => intent.Action == null || intent.Action == Intent.ActionMain || ((a["actions"] as JsonArray)?.Any(x => (string)x == intent.Action) ?? false))
+                    .Select(a => new LauncherActivityInfo(a)).Where(a => intent.Package == null || a.ComponentName.PackageName == intent.Package);
             return found.Select(a => new ResolveInfo { ActivityInfo = a.ActivityInfo }).ToList();
         }
 

@@ -65,7 +65,7 @@ namespace Android.Content.Res
         {
             var resource = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .FirstOrDefault(t => t.Name == "Resource" && t.BaseType == typeof(object) && t.GetNestedType("Layout") != null);
+                .FirstOrDefault(t => t.Name == "Resource" && t.BaseType == typeof(object) && t.GetNestedType("Layout") != null && t.Assembly != typeof(Resources).Assembly);
             if (resource == null) return;
             app = resource.Assembly;
             foreach (var nested in resource.GetNestedTypes())
@@ -108,7 +108,13 @@ namespace Android.Content.Res
             return text.Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\n", "\n");
         }
 
-        public int GetIdentifier(string name, string defType, string defPackage) => ids.TryGetValue((defType, name), out var id) ? id : 0;
+        /// <summary>An id by name; package "android" looks in the framework's Android.Resource (text1 → Id.Text1).</summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            if (defPackage != "android") return ids.TryGetValue((defType, name), out var id) ? id : 0;
+            string nested = TypeNames.FirstOrDefault(t => t.Value == defType).Key, field = string.Concat(name.Split('_').Select(p => p.Length == 0 ? p : char.ToUpperInvariant(p[0]) + p[1..]));
+            return typeof(Resources).Assembly.GetType("Android.Resource+" + nested)?.GetField(field)?.GetValue(null) is int value ? value : 0;
+        }
         public string GetResourceEntryName(int resid) => Name(resid).Name;
         public string GetString(int id) => Text(Value(id));
         public string GetString(int id, params object[] formatArgs) => string.Format(CultureInfo.CurrentCulture, JavaFormat(GetString(id)), formatArgs);

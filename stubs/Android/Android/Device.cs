@@ -1,22 +1,22 @@
 // Stand-in for the phone's hardware and system state: the device folder that the example and the
 // tests give. folder/device.json (every key optional), folder/storage/ = external storage,
-// folder/data/ = the app's preferences. Format:
+// folder/data/ = the app's preferences and files, folder/apps/<package>/assets/ = other apps' assets.
 // { "screen": { "width": 1080, "height": 1920, "density": 2.625 },
-//   "apps": [ { "package": "com.android.chrome", "activity": "com.google.android.apps.chrome.Main",
-//               "label": "Chrome", "installed": 1700000000000, "system": false } ],
+//   "apps": [ { "package": "com.android.chrome", "activity": "com.google.android.apps.chrome.Main", "label": "Chrome",
+//               "installed": 1700000000000, "version": "1.0", "actions": [ "org.adw.launcher.THEMES" ] } ],
 //   "shortcuts": [ { "package": "com.android.chrome", "id": "new_tab", "label": "New tab" } ],
 //   "widgets": [ { "package": "com.android.deskclock", "class": "com.android.alarmclock.DigitalAppWidgetProvider",
-//                  "label": "Clock", "minWidth": 250, "minHeight": 110, "resizeMode": 3 } ],
-//   "contacts": [ { "id": 1, "name": "Ann", "phone": "555 0101" } ],
-//   "wifi": { "enabled": true, "connected": "Home", "scan": [ { "ssid": "Home", "bssid": "02:00:00:00:00:01",
-//             "level": -50, "capabilities": "[WPA2-PSK-CCMP][ESS]" } ] },
+//                  "label": "Clock", "minWidth": 250, "minHeight": 110, "category": 1, "configure": null } ],
+//   "contacts": [ { "id": 1, "lookup": "ann", "name": "Ann", "phone": "555 0101", "starred": 1, "photo": null } ],
+//   "wifi": { "enabled": true, "connected": "Home", "scan": [ { "ssid": "Home", "level": -50, "capabilities": "[WPA2-PSK-CCMP][ESS]" } ] },
 //   "battery": { "level": 80, "charging": false },
 //   "telephony": { "operator": "Carrier", "networkType": 13, "signalLevel": 3, "dbm": -90, "roaming": false },
 //   "audio": { "ringerMode": 2, "volume": { "music": [ 5, 15 ], "ring": [ 4, 7 ] } },
-//   "features": [ "android.hardware.telephony", "android.hardware.bluetooth", "android.hardware.nfc" ], "nfc": false,
+//   "features": [ "android.hardware.telephony", "android.hardware.bluetooth", "android.hardware.nfc",
+//                 "android.hardware.fingerprint", "android.hardware.sensor.hinge_angle" ],
+//   "nfc": false, "screenLock": false, "darkMode": false, "canWriteSettings": false, "hingeAngle": 180,
 //   "deniedPermissions": [ "android.permission.CALL_PHONE" ], "homes": [ "com.android.launcher3" ],
-//   "settings": { "system": { "screen_brightness": 128 }, "global": { "airplane_mode_on": 0 },
-//                 "secure": { "enabled_notification_listeners": "" } },
+//   "settings": { "system": {}, "global": { "airplane_mode_on": 0 }, "secure": { "enabled_notification_listeners": "" } },
 //   "defaultHome": "com.TalmeRex.Launcher.WinX" }
 using System.IO;
 using System.Linq;
