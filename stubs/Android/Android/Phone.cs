@@ -60,6 +60,7 @@ namespace Android.Runtime
         /// (the caller's own pool thread aside), steadily for a few checks; gives up after 30 s.</summary>
         public static void Idle()
         {
+            if (Looper.MyLooper() != null) return;
             int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             var queue = Looper.MainLooper.Queue;
             var limit = DateTime.UtcNow.AddSeconds(30);
