@@ -137,9 +137,9 @@ namespace Android.Telephony
     {
         public PhoneStateListener() { }
         protected PhoneStateListener(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public virtual void OnSignalStrengthsChanged(SignalStrength signalStrength) { }
-        public virtual void OnServiceStateChanged(ServiceState serviceState) { }
-        public virtual void OnCallStateChanged([GeneratedEnum] CallState state, string phoneNumber) { }
+        [Obsolete("deprecated in API 31")] public virtual void OnSignalStrengthsChanged(SignalStrength signalStrength) { }
+        [Obsolete("deprecated in API 31")] public virtual void OnServiceStateChanged(ServiceState serviceState) { }
+        [Obsolete("deprecated in API 31")] public virtual void OnCallStateChanged([GeneratedEnum] CallState state, string phoneNumber) { }
     }
 
     public partial class CellSignalStrength : Java.Lang.Object
