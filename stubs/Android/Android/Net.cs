@@ -170,12 +170,14 @@ namespace Android.Telephony
         {
             if (events == PhoneStateListenerFlags.None) return;
             var handler = new Android.OS.Handler(Android.OS.Looper.MainLooper);
+#pragma warning disable CS0618 // the listener API is what the app implements
             handler.Post(() =>
             {
                 if (events.HasFlag(PhoneStateListenerFlags.SignalStrengths)) listener.OnSignalStrengthsChanged(new SignalStrength { Level = HasSim ? Device.Get("telephony.signalLevel", 0) : 0 });
                 if (events.HasFlag(PhoneStateListenerFlags.ServiceState)) listener.OnServiceStateChanged(new ServiceState { Roaming = Device.Get("telephony.roaming", false) });
                 if (events.HasFlag(PhoneStateListenerFlags.CallState)) listener.OnCallStateChanged(CallState.Idle, "");
             });
+#pragma warning restore CS0618
         }
     }
 }
