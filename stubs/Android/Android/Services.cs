@@ -214,7 +214,7 @@ namespace Android.Media
                     int size = reader.ReadInt32();
                     if (id == "data") return byteRate == 0 ? 0 : (int)(size * 1000L / byteRate);
                     long next = reader.BaseStream.Position + size + (size & 1);
-                    if (id == "fmt ") { reader.ReadInt32(); byteRate = reader.ReadInt32(); }
+                    if (id == "fmt ") { reader.ReadInt64(); byteRate = reader.ReadInt32(); }
                     reader.BaseStream.Position = next;
                 }
             }
