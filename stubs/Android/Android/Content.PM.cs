@@ -107,7 +107,7 @@ namespace Android.Content.PM
             public bool Accept() => IsValid;
         }
 
-        private static readonly List<Callback> callbacks = new List<Callback>();
+        internal static readonly List<Callback> callbacks = new List<Callback>();
 
         public IList<LauncherActivityInfo> GetActivityList(string packageName, UserHandle user) =>
             Device.List("apps").Where(a => packageName == null || (string)a["package"] == packageName).Select(a => new LauncherActivityInfo(a)).ToList();

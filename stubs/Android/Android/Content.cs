@@ -323,7 +323,7 @@ ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT",
     /// <summary>Preferences kept in memory and written as one JSON file in the device's data folder.</summary>
     internal sealed partial class SharedPreferences : Java.Lang.Object, ISharedPreferences
     {
-        private static readonly Dictionary<string, SharedPreferences> open = new Dictionary<string, SharedPreferences>();
+        internal static readonly Dictionary<string, SharedPreferences> open = new Dictionary<string, SharedPreferences>();
         private readonly string file;
         private readonly Dictionary<string, JsonElement> values;
 

@@ -18,9 +18,19 @@ namespace Android.Runtime
         internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
         private static Android.Service.Notification.NotificationListenerService listener;
 
-        /// <summary>Loads the device, starts the UI thread and brings the activity through OnCreate, OnStart, OnResume.</summary>
+        /// <summary>Loads the device, starts the UI thread and brings the activity through OnCreate, OnStart, OnResume.
+        /// A new start forgets the previous phone's receivers, services, results, bindings and open preferences.</summary>
         public static void Start(string deviceFolder, Type activityType)
         {
+            Looper.MainLooper?.Queue.Quit();
+            listener = null;
+            Receivers.Clear();
+            Pending.Clear();
+            SharedPreferences.open.Clear();
+            Android.Content.PM.LauncherApps.callbacks.Clear();
+            Android.Service.Notification.NotificationListenerService.active.Clear();
+            Android.Appwidget.AppWidgetManager.Bound.Clear();
+            Android.App.Admin.DevicePolicyManager.Active.Clear();
             Device.Load(deviceFolder);
             Looper.StartMain();
             Run(() =>

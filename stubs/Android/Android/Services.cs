@@ -142,7 +142,7 @@ namespace Android.Service.Notification
     /// <summary>Gets the notifications that Phone.Notify posts; keeps the active ones.</summary>
     public abstract partial class NotificationListenerService : Android.App.Service
     {
-        private static readonly List<StatusBarNotification> active = new List<StatusBarNotification>();
+        internal static readonly List<StatusBarNotification> active = new List<StatusBarNotification>();
         public override IBinder OnBind(Intent intent) => null;
         public virtual void OnListenerConnected() { }
         public virtual void OnNotificationPosted(StatusBarNotification sbn) { }
