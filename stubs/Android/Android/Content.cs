@@ -210,7 +210,7 @@ ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT",
             if (Component != null) parts.Add(Component.FlattenToString());
             else if (Package != null) parts.Add("pkg=" + Package);
             if (Extras.Keys.Count > 0) parts.Add("{" + string.Join(", ", Extras.Keys.Select(k => k.Split('.').Last() + "=" + Extras.Get(k))) + "}");
-            return string.Join(" ", parts);
+            return string.Join(" ", parts).Replace("\r", "").Replace("\n", "\\n");
         }
     }
 
