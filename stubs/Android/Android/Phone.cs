@@ -103,14 +103,15 @@ namespace Android.Runtime
 
         public static void Back() => Key(Keycode.Back, false);
 
-        /// <summary>A key press (down and up) to the activity; ctrl presses Ctrl first.</summary>
+        /// <summary>A key press (down and up) to the activity; with ctrl, Ctrl is held down around it.</summary>
         public static void Key(Keycode code, bool ctrl)
         {
-            if (ctrl) Key(Keycode.CtrlLeft, false);
             Run(() =>
             {
+                if (ctrl) Activity.OnKeyDown(Keycode.CtrlLeft, new KeyEvent(KeyEventActions.Down, Keycode.CtrlLeft));
                 Activity.OnKeyDown(code, new KeyEvent(KeyEventActions.Down, code));
                 Activity.OnKeyUp(code, new KeyEvent(KeyEventActions.Up, code));
+                if (ctrl) Activity.OnKeyUp(Keycode.CtrlLeft, new KeyEvent(KeyEventActions.Up, Keycode.CtrlLeft));
             });
             Idle();
         }
