@@ -10,7 +10,7 @@ namespace Android.Graphics
     public sealed partial class Bitmap : Java.Lang.Object
     {
         public enum CompressFormat { Png, Jpeg, Webp }
-        public sealed class Config { public static readonly Config Argb8888 = new Config(); }
+        public sealed partial class Config { public static readonly Config Argb8888 = new Config(); }
 
         public int Width { get; private set; }
         public int Height { get; private set; }

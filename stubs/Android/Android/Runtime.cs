@@ -8,10 +8,10 @@ namespace Android.Runtime
     public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
 
     [AttributeUsage(AttributeTargets.All)]
-    public sealed class GeneratedEnumAttribute : Attribute { }
+    public sealed partial class GeneratedEnumAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.All)]
-    public sealed class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
+    public sealed partial class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
 }
 
 namespace Android.Runtime
