@@ -22,35 +22,23 @@ namespace Android.Content.PM
     {
         public string PackageName { get; internal set; }
         public string VersionName { get; internal set; }
-        public long FirstInstallTime { get; internal set; }
     }
 
     public enum PinItemRequestType { Shortcut = 1, Appwidget = 2 }
 
-    public partial class PackageItemInfo : Java.Lang.Object
+    public partial class ActivityInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
         public string Name { get; set; }
-        internal string label;
-        public string LoadLabel(PackageManager pm) => label;
-        public Drawable LoadIcon(PackageManager pm) => new ColorDrawable(Android.Graphics.Color.Gray);
+        internal string Label;
     }
 
-    public partial class ApplicationInfo : PackageItemInfo
-    {
-        public bool Enabled { get; set; } = true;
-    }
-
-    public partial class ActivityInfo : PackageItemInfo
-    {
-        public ApplicationInfo ApplicationInfo { get; set; }
-    }
-
+    /// <summary>Labels from the device JSON; icons are placeholders.</summary>
     public partial class ResolveInfo : Java.Lang.Object
     {
         public ActivityInfo ActivityInfo { get; set; }
-        public string LoadLabel(PackageManager pm) => ActivityInfo.label;
-        public Drawable LoadIcon(PackageManager pm) => ActivityInfo.LoadIcon(pm);
+        public string LoadLabel(PackageManager pm) => ActivityInfo.Label;
+        public Drawable LoadIcon(PackageManager pm) => new ColorDrawable(Android.Graphics.Color.Gray);
     }
 
     /// <summary>One launchable activity of an app on the device.</summary>
@@ -61,14 +49,10 @@ namespace Android.Content.PM
         {
             Label = (string)app["label"];
             ComponentName = new ComponentName((string)app["package"], (string)app["activity"] ?? (string)app["package"] + ".MainActivity");
-            FirstInstallTime = (long?)app["installed"] ?? 0;
         }
         public string Label { get; set; }
         public ComponentName ComponentName { get; set; }
-        public long FirstInstallTime { get; set; }
-        public UserHandle User => Process.Owner;
-        public ApplicationInfo ApplicationInfo => new ApplicationInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.PackageName, label = Label };
-        public ActivityInfo ActivityInfo => new ActivityInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.ClassName, label = Label, ApplicationInfo = ApplicationInfo };
+        internal ActivityInfo ActivityInfo => new ActivityInfo { PackageName = ComponentName?.PackageName, Name = ComponentName?.ClassName, Label = Label };
         public Drawable GetIcon(int density) => new ColorDrawable(Android.Graphics.Color.Gray);
     }
 
@@ -167,18 +151,15 @@ namespace Android.Content.PM
         public Intent GetLaunchIntentForPackage(string packageName) => App(packageName) is JsonNode app
             ? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetComponent(new LauncherActivityInfo(app).ComponentName) : null;
 
-        public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) =>
-            App(packageName) is JsonNode app ? new LauncherActivityInfo(app).ApplicationInfo : throw new NameNotFoundException(packageName);
-
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == Context.AppPackage
             ? new PackageInfo { PackageName = packageName, VersionName = "1.0" }
-            : App(packageName) is JsonNode app ? new PackageInfo { PackageName = packageName, VersionName = (string)app["version"] ?? "1.0", FirstInstallTime = (long?)app["installed"] ?? 0 }
+            : App(packageName) is JsonNode app ? new PackageInfo { PackageName = packageName, VersionName = (string)app["version"] ?? "1.0" }
             : throw new NameNotFoundException(packageName);
 
         public Android.Content.Res.Resources GetResourcesForApplication(string packageName) =>
             App(packageName) != null ? new Android.Content.Res.Resources(packageName) : throw new NameNotFoundException(packageName);
-        public Drawable GetApplicationIcon(string packageName) => GetApplicationInfo(packageName, PackageInfoFlags.None).LoadIcon(this);
+        public Drawable GetApplicationIcon(string packageName) => App(packageName) != null ? new ColorDrawable(Android.Graphics.Color.Gray) : throw new NameNotFoundException(packageName);
 
         /// <summary>For HOME the home apps (this launcher and the device's "homes"); for MAIN every app; for
         /// another action the apps whose device JSON entry lists it in "actions".</summary>

@@ -13,8 +13,7 @@ namespace Android.Content
     {
         public const string LayoutInflaterService = "layout_inflater", ConnectivityService = "connectivity", WifiService = "wifi",
             TelephonyService = "phone", LauncherAppsService = "launcherapps", NfcService = "nfc", AudioService = "audio",
-            BatteryService = "batterymanager",
-            DevicePolicyService = "device_policy", KeyguardService = "keyguard", InputMethodService = "input_method", SensorService = "sensor",
+            BatteryService = "batterymanager", DevicePolicyService = "device_policy", KeyguardService = "keyguard", InputMethodService = "input_method", SensorService = "sensor",
             FingerprintService = "fingerprint";
 
         private static Res.Resources resources;
@@ -92,16 +91,11 @@ namespace Android.Content
         public PM.Permission CheckSelfPermission(string permission) =>
             permission == Android.Manifest.Permission.MediaContentControl || permission == Android.Manifest.Permission.ManageDocuments
             || Device.List("deniedPermissions").Any(p => (string)p == permission) ? PM.Permission.Denied : PM.Permission.Granted;
-
     }
 
     public partial class ClipData : Java.Lang.Object
     {
-        private string text;
-        public static ClipData NewPlainText(string label, string text) => new ClipData { text = text };
-        public int ItemCount => 1;
-        public Item GetItemAt(int index) => new Item { Text = text };
-        public partial class Item : Java.Lang.Object { public string Text { get; internal set; } }
+        public static ClipData NewPlainText(string label, string text) => new ClipData();
     }
 
     public partial class ContextWrapper : Context
@@ -113,7 +107,7 @@ namespace Android.Content
     public enum FileCreationMode { Private = 0 }
 
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x00008000, NoHistory = 0x40000000, ExcludeFromRecents = 0x00800000, ResetTaskIfNeeded = 0x00200000 }
+    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000 }
 
     public partial class Intent : Java.Lang.Object
     {
@@ -129,8 +123,7 @@ namespace Android.Content
             CategoryHome = "android.intent.category.HOME", CategoryDefault = "android.intent.category.DEFAULT",
             CategoryLauncher = "android.intent.category.LAUNCHER", CategoryOpenable = "android.intent.category.OPENABLE",
             ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM",
-ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT",
-            ExtraShortcutName = "android.intent.extra.shortcut.NAME", ExtraShortcutIcon = "android.intent.extra.shortcut.ICON";
+            ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT", ExtraShortcutName = "android.intent.extra.shortcut.NAME", ExtraShortcutIcon = "android.intent.extra.shortcut.ICON";
 
         public Intent() { }
         public Intent(string action) { Action = action; }

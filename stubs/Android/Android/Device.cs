@@ -2,8 +2,8 @@
 // tests give. folder/device.json (every key optional), folder/storage/ = external storage,
 // folder/data/ = the app's preferences and files, folder/apps/<package>/assets/ = other apps' assets.
 // { "screen": { "width": 1080, "height": 1920, "density": 2.625 },
-//   "apps": [ { "package": "com.android.chrome", "activity": "com.google.android.apps.chrome.Main", "label": "Chrome",
-//               "installed": 1700000000000, "version": "1.0", "actions": [ "org.adw.launcher.THEMES" ] } ],
+//   "apps": [ { "package": "com.android.chrome", "activity": "com.google.android.apps.chrome.Main", "label": "Chrome", "version": "1.0",
+//               "actions": [ "org.adw.launcher.THEMES" ] } ],
 //   "shortcuts": [ { "package": "com.android.chrome", "id": "new_tab", "label": "New tab" } ],
 //   "widgets": [ { "package": "com.android.deskclock", "class": "com.android.alarmclock.DigitalAppWidgetProvider",
 //                  "label": "Clock", "minWidth": 250, "minHeight": 110, "category": 1, "configure": null } ],

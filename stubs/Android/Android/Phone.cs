@@ -118,7 +118,7 @@ namespace Android.Runtime
 
         public static void Install(string package, string label)
         {
-            Device.List("apps").Add(new System.Text.Json.Nodes.JsonObject { ["package"] = package, ["activity"] = package + ".MainActivity", ["label"] = label, ["installed"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+            Device.List("apps").Add(new System.Text.Json.Nodes.JsonObject { ["package"] = package, ["activity"] = package + ".MainActivity", ["label"] = label });
             PackageChanged(Intent.ActionPackageAdded, package);
         }
 
