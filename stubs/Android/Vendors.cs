@@ -9,7 +9,7 @@ using Android.Runtime;
 
 namespace Android.BillingClient.Api
 {
-    public enum BillingResponseCode { Ok = 0, UserCanceled = 1, ServiceUnavailable = 2, BillingUnavailable = 3, ItemUnavailable = 4, DeveloperError = 5, Error = 6, ItemAlreadyOwned = 7, ItemNotOwned = 8 }
+    public enum BillingResponseCode { Ok = 0, UserCanceled = 1, Error = 6, ItemAlreadyOwned = 7 }
     public enum PurchaseState { UnspecifiedState = 0, Purchased = 1, Pending = 2 }
 
     public partial class BillingResult : Java.Lang.Object

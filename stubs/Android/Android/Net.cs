@@ -128,7 +128,7 @@ namespace Android.Telephony
     [Flags]
     public enum PhoneStateListenerFlags { None = 0, ServiceState = 1, SignalStrengths = 256, CallState = 32, DataConnectionState = 64 }
     public enum CallState { Idle = 0, Ringing = 1, Offhook = 2 }
-    public enum NetworkType { Unknown = 0, Gprs = 1, Edge = 2, Umts = 3, Hspa = 10, Lte = 13, Nr = 20 }
+    public enum NetworkType { Unknown = 0, Lte = 13 }
 
     public partial class SignalStrength : Java.Lang.Object { public int Level { get; internal set; } }
     public partial class ServiceState : Java.Lang.Object { public bool Roaming { get; internal set; } }

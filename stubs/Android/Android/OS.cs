@@ -24,7 +24,7 @@ namespace Android.OS
 
     public partial interface IParcelable : Android.Runtime.IJavaObject { }
 
-    public enum BuildVersionCodes { M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, UpsideDownCake = 34 }
 
     public static partial class Build
     {

@@ -13,7 +13,7 @@ using Android.Runtime;
 namespace Android.Appwidget
 {
     [Flags]
-    public enum AppWidgetCategory { HomeScreen = 1, Keyguard = 2, Searchbox = 4 }
+    public enum AppWidgetCategory { HomeScreen = 1 }
 
     public partial class AppWidgetProviderInfo : Java.Lang.Object
     {

@@ -13,7 +13,7 @@ using Android.Runtime;
 namespace Android.Media
 {
     public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
-    public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5 }
+    public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Notification = 5 }
 
     /// <summary>Volumes ("audio.volume.&lt;stream&gt;": [current, max]) and the ringer mode from the device JSON; changes stay for the run.</summary>
     public partial class AudioManager : Java.Lang.Object
@@ -86,8 +86,8 @@ namespace Android.App.Admin
 namespace Android.Hardware
 {
     public enum SensorType { HingeAngle = 36 }
-    public enum SensorDelay { Fastest = 0, Game = 1, Ui = 2, Normal = 3 }
-    public enum SensorStatus { Unreliable = 0, AccuracyLow = 1, AccuracyMedium = 2, AccuracyHigh = 3 }
+    public enum SensorDelay { Normal = 3 }
+    public enum SensorStatus { Unreliable = 0 }
 
     public partial class Sensor : Java.Lang.Object { public SensorType Type { get; internal set; } }
 
