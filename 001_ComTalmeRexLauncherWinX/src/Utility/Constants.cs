@@ -20,6 +20,11 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         /// </summary>
         public const int LatestFeatureVersion = 8;
 
+        /// <summary>
+        /// Start of the log tags of the launcher's classes.
+        /// </summary>
+        public const string LogTag = "TalmeRexWinX";
+
 
         public const string ReviewLauncherLink = "https://play.google.com/store/apps/details?id=com.TalmeRex.Launcher.WinX";
 

@@ -57,7 +57,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             base.DrawViews(context);
             LayoutInflater.From(context).Inflate(Resource.Layout.personalize_launcher, this);
             LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
-            Orientation = Orientation.Vertical;
+            Orientation = Android.Widget.Orientation.Vertical;
         }
 
         protected override void InitializeView()

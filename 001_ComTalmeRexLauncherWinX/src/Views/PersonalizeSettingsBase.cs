@@ -47,5 +47,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             Dispose();
         }
+
+        /// <summary>
+        /// Set once the page is disposed, so work that outlives it can stop.
+        /// </summary>
+        protected bool isDisposed;
+
+        protected override void Dispose(bool disposing)
+        {
+            isDisposed = true;
+            base.Dispose(disposing);
+        }
     }
 }

@@ -8,6 +8,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         None,
         Left,
         Right,
-        StandardDesktop = None
+        StandardDesktop = None,
+        End = Right
     }
 }

@@ -80,6 +80,7 @@ namespace Android.Views
         public View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Context Context { get; private set; }
+        public Android.Content.Res.Resources Resources => Context.Resources;
         public virtual int Id { get; set; } = -1;
         public Java.Lang.Object Tag { get; set; }
         public virtual ViewStates Visibility { get => visibility; set { visibility = value; RequestLayout(); } }
@@ -500,6 +501,9 @@ namespace Android.Views
     public interface IMenu : IJavaObject { }
     public interface IMenuItem : IJavaObject { }
 }
+
+// MainActivity imports Android.Animation; nothing is taken from it.
+namespace Android.Animation { internal static class Namespace { } }
 
 namespace Android.Views.Animations
 {

@@ -305,6 +305,7 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
         public EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public void SetSelection(int index) { }
+        public void SetSelection(int start, int stop) { }
     }
 
     public partial class Button : TextView

@@ -25,11 +25,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
         private List<LauncherAppWidgetInfo> shownWidgets;
         private WidgetsFilter filter;
 
-        public WidgetsFilterableAdapter(MainActivityBase mainActivity, int layoutResource, List<LauncherAppWidgetInfo> widgets)
+        public WidgetsFilterableAdapter(MainActivityBase mainActivity, int layoutResource, IList<LauncherAppWidgetInfo> widgets)
         {
             this.mainActivity = mainActivity;
             this.layoutResource = layoutResource;
-            allWidgets = widgets ?? new List<LauncherAppWidgetInfo>();
+            allWidgets = widgets?.ToList() ?? new List<LauncherAppWidgetInfo>();
             shownWidgets = allWidgets;
         }
 

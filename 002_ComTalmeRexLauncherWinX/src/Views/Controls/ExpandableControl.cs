@@ -93,7 +93,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             LayoutInflater inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             inflater.Inflate(Resource.Layout.ExpandableControl, this);
-            Orientation = Orientation.Vertical;
+            Orientation = Android.Widget.Orientation.Vertical;
             SetOnClickListener(this);
         }
         void ReadAttributeValues(IAttributeSet attrs)

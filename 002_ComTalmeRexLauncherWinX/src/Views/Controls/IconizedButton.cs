@@ -74,7 +74,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             inflater.Inflate(Resource.Layout.IconizedButton, this);
             Focusable = true;
             Clickable = true;
-            Orientation = Orientation.Horizontal;
+            Orientation = Android.Widget.Orientation.Horizontal;
             SetBackgroundResource(Resource.Drawable.rounded_rectangle);
             // Starts unlatched so the unpressed colour is applied at creation.
             Latched = false;            
