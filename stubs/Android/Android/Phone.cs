@@ -32,6 +32,7 @@ namespace Android.Runtime
             Android.Appwidget.AppWidgetManager.Bound.Clear();
             Android.App.Admin.DevicePolicyManager.Active.Clear();
             Device.Load(deviceFolder);
+            hostBusy = BusyPoolThreads();
             Looper.StartMain();
             Run(() =>
             {
@@ -66,21 +67,28 @@ namespace Android.Runtime
             return result;
         }
 
+        /// <summary>Pool threads the host itself kept busy when the phone started (a test runner's), the caller's own aside.</summary>
+        private static int hostBusy;
+
+        private static int BusyPoolThreads()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+        }
+
         /// <summary>Waits until the UI thread has nothing due and no background work is queued or running
-        /// (the caller's own pool thread aside), steadily for a few checks; gives up after 30 s.</summary>
+        /// (beyond the host's own pool threads), steadily for a few checks; gives up after 30 s.</summary>
         public static void Idle()
         {
             if (Looper.MyLooper() != null) return;
-            int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             var queue = Looper.MainLooper.Queue;
             var limit = DateTime.UtcNow.AddSeconds(30);
             for (int quiet = 0; quiet < 3 && DateTime.UtcNow < limit; quiet++)
             {
                 queue.WaitIdle();
                 Thread.Sleep(10);
-                ThreadPool.GetMaxThreads(out int max, out _);
-                ThreadPool.GetAvailableThreads(out int available, out _);
-                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || max - available > own) quiet = -1;
+                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || BusyPoolThreads() > hostBusy) quiet = -1;
             }
         }
 
