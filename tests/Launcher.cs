@@ -1,0 +1,101 @@
+// The phone of one test: a device folder of its own in a temp folder, the launcher started on it
+// through MainActivity, and the [activity] and [toast] lines it prints.
+using System;
+using System.IO;
+using System.Linq;
+using Android.Runtime;
+using Android.Views;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Com.TalmeRex.Launcher.WinX.Tests
+{
+    internal sealed class Launcher : IDisposable
+    {
+        private const string DeviceJson = """
+            { "apps": [ { "package": "com.example.browser", "activity": "com.example.browser.Main", "label": "Browser" },
+                        { "package": "com.example.mail", "activity": "com.example.mail.Inbox", "label": "Mail" },
+                        { "package": "com.example.camera", "activity": "com.example.camera.Camera", "label": "Camera" } ],
+              "defaultHome": "com.TalmeRex.Launcher.WinX" }
+            """;
+
+        private readonly string folder = Directory.CreateTempSubdirectory("winx-test-").FullName;
+        private readonly StringWriter output = new StringWriter();
+        private readonly TextWriter console = Console.Out;
+
+        public Launcher()
+        {
+            File.WriteAllText(Path.Combine(folder, "device.json"), DeviceJson);
+            Console.SetOut(output);
+            Phone.Start(folder, typeof(MainActivity));
+        }
+
+        public MainActivity Activity => (MainActivity)Phone.Activity;
+
+        public string Storage => Device.StorageFolder;
+
+        /// <summary>What the phone printed since the last call.</summary>
+        public string TakeOutput()
+        {
+            lock (Console.Out)
+            {
+                var text = output.ToString();
+                output.GetStringBuilder().Clear();
+                return text;
+            }
+        }
+
+        /// <summary>Quits and starts again as a new process would: the services MainActivity caches are let go.</summary>
+        public void Restart()
+        {
+            Quit();
+            Phone.Start(folder, typeof(MainActivity));
+        }
+
+        private void Quit()
+        {
+            Phone.Run(() =>
+            {
+                Activity.AppServiceNeedsDisposingBeforeRestart = true;
+                Activity.IconPackServiceNeedsDisposingBeforeRestart = true;
+            });
+            Phone.Quit();
+        }
+
+        /// <summary>The target of the first visible view with this id inside the view with the container id.</summary>
+        public static string Within(string container, string id)
+        {
+            var outer = Screen.Find("@id/" + container);
+            for (int n = 1; ; n++)
+            {
+                var view = Screen.Find($"@id/{id}#{n}");
+                for (var v = view; v != null; v = v.Parent as View)
+                    if (v == outer) return $"@id/{id}#{n}";
+            }
+        }
+
+        public static bool Shows(string target)
+        {
+            try { return Screen.Find(target) != null; }
+            catch (InvalidOperationException) { return false; }
+        }
+
+        /// <summary>The texts shown inside the view with this id.</summary>
+        public static string[] Texts(string container) => Phone.Run(() =>
+            Shown(Screen.Find("@id/" + container)).OfType<Android.Widget.TextView>().Where(t => !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToArray());
+
+        private static System.Collections.Generic.IEnumerable<View> Shown(View view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+            : new[] { view }.Concat(Enumerable.Range(0, (view as ViewGroup)?.ChildCount ?? 0).SelectMany(i => Shown(((ViewGroup)view).GetChildAt(i))));
+
+        public void Dispose()
+        {
+            try { Quit(); }
+            finally
+            {
+                Console.SetOut(console);
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
