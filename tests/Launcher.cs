@@ -16,7 +16,8 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         private const string DeviceJson = """
             { "apps": [ { "package": "com.example.browser", "activity": "com.example.browser.Main", "label": "Browser" },
                         { "package": "com.example.mail", "activity": "com.example.mail.Inbox", "label": "Mail" },
-                        { "package": "com.example.camera", "activity": "com.example.camera.Camera", "label": "Camera" } ],
+                        { "package": "com.example.camera", "activity": "com.example.camera.Camera", "label": "Camera" },
+                        { "package": "com.example.notes", "activity": "com.example.notes.Notes", "label": "Notes" } ],
               "defaultHome": "com.TalmeRex.Launcher.WinX" }
             """;
 

@@ -78,5 +78,101 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Assert.DoesNotContain("Mail", Launcher.Texts("startButtonWin10"));
             Assert.Contains("Camera", Launcher.Texts("startButtonWin10"));
         }
+
+        [Fact]
+        public void ASettingChangedThroughItsSetterRaisesItsEventAndSurvivesARestart()
+        {
+            using var phone = new Launcher();
+            int raised = 0;
+            Phone.Run(() =>
+            {
+                phone.Activity.LauncherSettings.TransparencyChanged += (sender, e) => raised++;
+                phone.Activity.LauncherSettings.SetTransparency(40);
+            });
+            Assert.Equal(1, raised);
+
+            phone.Restart();
+            Assert.Equal(40, phone.Activity.LauncherSettings.TransparencyPercentage);
+        }
+
+        /// <summary>The layout, tiles, pins, hidden apps, a custom label and a setting, as a test checks them.</summary>
+        private static string State(Launcher phone) => Phone.Run(() =>
+        {
+            var apps = phone.Activity.AppService;
+            string Labels(IEnumerable<App> list) => string.Join(",", list.Select(a => a.Label).OrderBy(l => l));
+            return $"desktop {Labels(apps.GetDesktopApps())}; tiles {Labels(apps.GetTiledApps())}; taskbar {Labels(apps.GetPinnedApps())}; " +
+                $"list {Labels(apps.GetAllInstalledApps())}; transparency {phone.Activity.LauncherSettings.TransparencyPercentage}";
+        });
+
+        /// <summary>Runs one of the storage service's tasks as the Personalize launcher page does, on the UI thread, to its end.</summary>
+        private static void RunAsThePageDoes(Launcher phone, bool disposeServices, System.Func<Services.LocalStorageServiceBase, Task> work)
+        {
+            var task = Phone.Run(() =>
+            {
+                phone.Activity.AppServiceNeedsDisposingBeforeRestart = disposeServices;
+                phone.Activity.IconPackServiceNeedsDisposingBeforeRestart = disposeServices;
+                return work(phone.Activity.LocalStorageService);
+            });
+            Phone.Idle();
+            Assert.True(task.IsCompletedSuccessfully);
+        }
+
+        [Fact]
+        public void BackupResetAndRestoreGiveBackSettingsLayoutAndMetadata()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() =>
+            {
+                var apps = phone.Activity.AppService;
+                apps.AddAppsToDesktopView(Apps(phone, "Mail"));
+                apps.PinApps(Apps(phone, "Camera"));
+                apps.PinApps(Apps(phone, "Browser"), false);
+                apps.HideApp("com.example.notes");
+                apps.UpdateLabelOfCustomMetadata(Apps(phone, "Mail")[0], "Post");
+                phone.Activity.LauncherSettings.SetTransparency(40);
+            });
+            var saved = State(phone);
+            Assert.Equal("desktop Post,Recycle Bin,This PC; tiles Browser; taskbar Camera; list Browser,Camera,Post; transparency 40", saved);
+
+            string path = null;
+            RunAsThePageDoes(phone, false, async storage =>
+            {
+                path = await phone.Activity.MemoryService.GetLauncherBackupPathAsync(true);
+                await storage.BackupSettingsAsync(path, null);
+            });
+            Assert.Contains("[toast] Backup saved in", phone.TakeOutput());
+            Assert.Equal(6, Directory.GetFiles(path, "*.bk").Length);
+
+            RunAsThePageDoes(phone, true, storage => { storage.ResetSettings(); return Task.CompletedTask; });
+            Assert.Equal("desktop Recycle Bin,This PC; tiles ; taskbar ; list Browser,Camera,Mail,Notes; transparency 0", State(phone));
+
+            RunAsThePageDoes(phone, true, storage => storage.RestoreSettingsAsync(path, null));
+            Assert.Equal(saved, State(phone));
+        }
+
+        [Fact]
+        public void BillingReportsUnpaidAndThePurchaseFlowEndsWithoutAPurchase()
+        {
+            using var phone = new Launcher();
+            var billing = (Services.BillingService)phone.Activity.BillingService;
+            Services.BillingDataEventArgs fetched = null;
+            Phone.Run(() =>
+            {
+                billing.BillingDataFetched += (sender, e) => fetched = e;
+                return billing.FetchPurchaseDetailsAsync(true);
+            });
+            Phone.Idle();
+            Assert.Equal(3, fetched.SkuDetails.Count);
+            Assert.Empty(fetched.PurchaseDetails);
+            Assert.False(Phone.Run(() => billing.DoesUserHaveActiveSubscription(false)));
+
+            Assert.False(Phone.Run(() => billing.DoesUserHaveActiveSubscription(true)));
+            Screen.Tap("@id/ok_button");
+            Screen.Tap("\"" + Services.BillingService.PREMIUM_MEMBERSHIP_SKU + "\"");
+            var output = phone.TakeOutput();
+            Assert.Contains("[activity] billing " + Services.BillingService.PREMIUM_MEMBERSHIP_SKU, output);
+            Assert.Contains("[toast] The purchase was cancelled.", output);
+            Assert.False(phone.Activity.LauncherSettings.HasUserPaid);
+        }
     }
 }
