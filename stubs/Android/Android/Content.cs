@@ -334,9 +334,10 @@ namespace Android.Content
 
         public string GetString(string key, string defValue) { lock (values) return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defValue; }
 
+        /// <summary>A set keeps no order (Android gives a HashSet): read back in reverse, so an order the app needs is its own to keep.</summary>
         public ICollection<string> GetStringSet(string key, ICollection<string> defValues)
         {
-            lock (values) return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().Select(e => e.GetString()).ToList() : defValues;
+            lock (values) return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().Select(e => e.GetString()).Reverse().ToList() : defValues;
         }
 
         public ISharedPreferencesEditor Edit() => new Editor(this);
