@@ -51,5 +51,58 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             phone.Restart();
             Assert.Equal(new[] { "Browser", "Camera", "Notes", "Mail" }, phone.Activity.AppService.GetPinnedApps().Select(a => a.Label));
         }
+
+        [Fact]
+        public void RestoreFromAMissingFolderChangesNothingAndAPartialBackupRestoresWhatItHas()
+        {
+            using var phone = new Launcher();
+            var first = phone.Activity;
+            Task Restore(string path) => Phone.Run(() => first.LocalStorageService.RestoreSettingsAsync(path, null));
+            Restore(Path.Combine(phone.Storage, "nothing here"));
+            Phone.Idle();
+            Assert.Contains("[toast] No backup found in", phone.TakeOutput());
+            Assert.Same(first, phone.Activity);
+
+            string path = Phone.Run(() => first.MemoryService.GetLauncherBackupPathAsync(true)).Result;
+            Phone.Run(() => first.LauncherSettings.SetTransparency(30));
+            Phone.Run(() => first.LocalStorageService.BackupSettingsAsync(path, null));
+            Phone.Idle();
+            foreach (var file in Directory.GetFiles(path).Where(f => !f.EndsWith("D6ABF106.bk"))) File.Delete(file);
+            Phone.Run(() =>
+            {
+                first.LauncherSettings.SetTransparency(10);
+                first.AppService.PinApps(first.AppService.GetAllInstalledApps().Take(1).Cast<Data.App.IAppUniqueInfo>().ToList());
+                first.AppServiceNeedsDisposingBeforeRestart = true;
+            });
+            Restore(path);
+            Phone.Idle();
+            Assert.NotSame(first, phone.Activity);
+            Assert.Equal(30, phone.Activity.LauncherSettings.TransparencyPercentage);
+            Assert.Single(phone.Activity.AppService.GetPinnedApps());
+        }
+
+        [Fact]
+        public void APurchaseCountsAsPaidAndARefundCountsOnlyOnceTheStoreListedItsProducts()
+        {
+            BillingClient.TestPurchases.Add(new Purchase(BillingService.PREMIUM_MEMBERSHIP_SKU, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
+            try
+            {
+                using var phone = new Launcher();
+                var billing = phone.Activity.BillingService;
+                Assert.True(Phone.Run(() => billing.DoesUserHaveActiveSubscription(false)));
+
+                BillingClient.TestPurchases.Clear();
+                Phone.Run(() => billing.FetchPurchaseDetailsAsync(false));
+                Phone.Idle();
+                Assert.True(Phone.Run(() => billing.DoesUserHaveActiveSubscription(false)));
+                Phone.Run(() => billing.FetchPurchaseDetailsAsync(true));
+                Phone.Idle();
+                Assert.False(Phone.Run(() => billing.DoesUserHaveActiveSubscription(false)));
+            }
+            finally
+            {
+                BillingClient.TestPurchases.Clear();
+            }
+        }
     }
 }
