@@ -36,9 +36,10 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
 
         public string Storage => Device.StorageFolder;
 
-        /// <summary>What the phone printed since the last call.</summary>
+        /// <summary>What the phone printed since the last call, once it is idle.</summary>
         public string TakeOutput()
         {
+            Phone.Idle();
             lock (Console.Out)
             {
                 var text = output.ToString();
@@ -78,13 +79,18 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
 
         public static bool Shows(string target)
         {
+            Phone.Idle();
             try { return Screen.Find(target) != null; }
             catch (InvalidOperationException) { return false; }
         }
 
-        /// <summary>The texts shown inside the view with this id.</summary>
-        public static string[] Texts(string container) => Phone.Run(() =>
-            Shown(Screen.Find("@id/" + container)).OfType<Android.Widget.TextView>().Where(t => !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToArray());
+        /// <summary>The texts shown inside the view with this id, once the phone is idle.</summary>
+        public static string[] Texts(string container)
+        {
+            Phone.Idle();
+            var view = Screen.Find("@id/" + container);
+            return Phone.Run(() => Shown(view).OfType<Android.Widget.TextView>().Where(t => !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToArray());
+        }
 
         private static System.Collections.Generic.IEnumerable<View> Shown(View view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
             : new[] { view }.Concat(Enumerable.Range(0, (view as ViewGroup)?.ChildCount ?? 0).SelectMany(i => Shown(((ViewGroup)view).GetChildAt(i))));

@@ -14,11 +14,12 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         private static List<IAppUniqueInfo> Apps(Launcher phone, params string[] labels) =>
             phone.Activity.AppService.GetAllInstalledApps().Where(a => labels.Contains(a.Label)).Cast<IAppUniqueInfo>().ToList();
 
-        private static string[] TaskbarPins() => Phone.Run(() =>
+        private static string[] TaskbarPins()
         {
+            Phone.Idle();
             var tray = (Android.Views.ViewGroup)Screen.Find("@id/appsTray");
-            return Enumerable.Range(0, tray.ChildCount).Select(i => ((IAppUniqueInfo)tray.GetChildAt(i)).PackageName).ToArray();
-        });
+            return Phone.Run(() => Enumerable.Range(0, tray.ChildCount).Select(i => ((IAppUniqueInfo)tray.GetChildAt(i)).PackageName).ToArray());
+        }
 
         [Fact]
         public void StartShowsTheSavedDesktopAndTaskbar()
@@ -168,6 +169,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
 
             Assert.False(Phone.Run(() => billing.DoesUserHaveActiveSubscription(true)));
             Screen.Tap("@id/ok_button");
+            Phone.Idle();
             Screen.Tap("\"" + Services.BillingService.PREMIUM_MEMBERSHIP_SKU + "\"");
             var output = phone.TakeOutput();
             Assert.Contains("[activity] billing " + Services.BillingService.PREMIUM_MEMBERSHIP_SKU, output);
