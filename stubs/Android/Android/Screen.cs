@@ -147,15 +147,26 @@ namespace Android.Runtime
             Gesture(view, (MotionEventActions.Down, x, y), (MotionEventActions.Up, x, y));
         });
 
-        /// <summary>Down, then the long click up the tree; the gesture ends cancelled, as Android does after a long press.</summary>
-        public static void LongPress(string target) => Touch(target, LongPress);
+        /// <summary>Down, held for the long-press timeout (real and virtual time pass: the touched view's own
+        /// long click or the app's delayed callbacks fire, as on Android), then Up.</summary>
+        public static void LongPress(string target) => Hold(target, (view, captured, x, y) => Deliver(view, captured, new MotionEvent(MotionEventActions.Up, x, y)));
 
-        private static void LongPress(View view)
+        private static void Hold(string target, Action<View, View, float, float> then)
         {
-            var (x, y) = Center(view);
-            var captured = Deliver(view, null, new MotionEvent(MotionEventActions.Down, x, y));
-            for (var v = view; v != null; v = v.Parent as View) if (v.LongClickable && v.PerformLongClick()) break;
-            if (captured != null) Deliver(view, captured, new MotionEvent(MotionEventActions.Cancel, x, y));
+            View view = null, captured = null;
+            float x = 0, y = 0;
+            Phone.Run(() =>
+            {
+                Layout();
+                view = FindShown(target);
+                if (TakenOutside(view)) return;
+                (x, y) = Center(view);
+                captured = Deliver(view, null, new MotionEvent(MotionEventActions.Down, x, y));
+            });
+            if (captured == null) return;
+            System.Threading.Thread.Sleep(View.LongPressTimeout);
+            Phone.Wait(View.LongPressTimeout);
+            Phone.Run(() => then(view, captured, x, y));
         }
 
         public static void Type(string target, string text) => Act(target, view =>
@@ -191,33 +202,34 @@ namespace Android.Runtime
         });
 
         /// <summary>A long press on the first; if that starts drag and drop, the drop lands on the second, else the touch moves there.</summary>
-        public static void Drag(string from, string to) => Phone.Run(() =>
+        public static void Drag(string from, string to)
         {
-            Layout();
-            var source = FindShown(from);
-            var target = FindShown(to);
-            if (TakenOutside(source)) return;
-            var (x, y) = Center(target);
-            LongPress(source);
-            if (dragging == null)
+            View target = Find(to);
+            Hold(from, (source, captured, sx, sy) =>
             {
-                var (sx, sy) = Center(source);
-                Gesture(source, (MotionEventActions.Down, sx, sy), (MotionEventActions.Move, (sx + x) / 2, (sy + y) / 2), (MotionEventActions.Move, x, y), (MotionEventActions.Up, x, y));
-                return;
-            }
-            var state = dragging.LocalState;
-            var listening = Visible().Where(v => v.DispatchDragEvent(new DragEvent(DragAction.Started, 0, 0, state))).ToList();
-            for (var v = target; v != null; v = v.Parent as View)
-            {
-                if (!listening.Contains(v)) continue;
-                var (lx, ly) = Local(v, x, y);
-                v.DispatchDragEvent(new DragEvent(DragAction.Entered, lx, ly, state));
-                v.DispatchDragEvent(new DragEvent(DragAction.Location, lx, ly, state));
-                if (v.DispatchDragEvent(new DragEvent(DragAction.Drop, lx, ly, state))) break;
-            }
-            foreach (var v in listening) v.DispatchDragEvent(new DragEvent(DragAction.Ended, 0, 0, state));
-            dragging = null;
-        });
+                Layout();
+                var (x, y) = Center(target);
+                if (dragging == null)
+                {
+                    for (int i = 1; i <= 2 && captured != null; i++) captured = Deliver(source, captured, new MotionEvent(MotionEventActions.Move, sx + (x - sx) * i / 2, sy + (y - sy) * i / 2));
+                    if (captured != null) Deliver(source, captured, new MotionEvent(MotionEventActions.Up, x, y));
+                    return;
+                }
+                Deliver(source, captured, new MotionEvent(MotionEventActions.Cancel, sx, sy));
+                var state = dragging.LocalState;
+                var listening = Visible().Where(v => v.DispatchDragEvent(new DragEvent(DragAction.Started, 0, 0, state))).ToList();
+                for (var v = target; v != null; v = v.Parent as View)
+                {
+                    if (!listening.Contains(v)) continue;
+                    var (lx, ly) = Local(v, x, y);
+                    v.DispatchDragEvent(new DragEvent(DragAction.Entered, lx, ly, state));
+                    v.DispatchDragEvent(new DragEvent(DragAction.Location, lx, ly, state));
+                    if (v.DispatchDragEvent(new DragEvent(DragAction.Drop, lx, ly, state))) break;
+                }
+                foreach (var v in listening) v.DispatchDragEvent(new DragEvent(DragAction.Ended, 0, 0, state));
+                dragging = null;
+            });
+        }
 
         internal static void StartDrag(View source, Java.Lang.Object localState)
         {

@@ -258,14 +258,29 @@ namespace Android.Views
             return OnTouchEvent(e);
         }
 
-        /// <summary>A clickable view takes the gesture and clicks on Up.</summary>
+        /// <summary>A clickable view takes the gesture and clicks on Up; a long-clickable one long-clicks when
+        /// the press is held for the long-press timeout (then Up does not click), as Android's View does.</summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
             if (ItemClick != null && !Clickable) { if (e.Action == MotionEventActions.Up) ItemClick(); return true; }
             if (!Clickable && !LongClickable) return false;
-            if (e.Action == MotionEventActions.Up) PerformClick();
+            if (e.Action == MotionEventActions.Down && LongClickable)
+            {
+                longPressed = false;
+                longPressHandler ??= new OS.Handler(OS.Looper.MainLooper);
+                longPressHandler.PostDelayed(pendingLongPress ??= () => longPressed = PerformLongClick(), LongPressTimeout);
+            }
+            if (e.Action is MotionEventActions.Up or MotionEventActions.Cancel && pendingLongPress != null) longPressHandler.RemoveCallbacks(pendingLongPress);
+            if (e.Action == MotionEventActions.Up && !longPressed) PerformClick();
+            if (e.Action is MotionEventActions.Up or MotionEventActions.Cancel) longPressed = false;
             return true;
         }
+
+        /// <summary>ViewConfiguration.getLongPressTimeout().</summary>
+        internal const int LongPressTimeout = 500;
+        private OS.Handler longPressHandler;
+        private Action pendingLongPress;
+        private bool longPressed;
 
         public virtual bool DispatchDragEvent(DragEvent e)
         {
