@@ -86,6 +86,7 @@ namespace Android.Runtime
                 if (!string.IsNullOrEmpty(text.Text)) line.Append(" \"").Append(text.Text).Append('"');
                 else if (!string.IsNullOrEmpty(text.Hint)) line.Append(" hint \"").Append(text.Hint).Append('"');
             }
+            else if (!string.IsNullOrEmpty(view.ContentDescription)) line.Append(" desc \"").Append(view.ContentDescription).Append('"');
             if (view is SearchView search) line.Append(" query \"").Append(search.Query).Append('"');
             if (view is CompoundButton compound) line.Append(compound.Checked ? " checked" : " unchecked");
             if (view is ProgressBar progress) line.Append($" progress {progress.Progress}/{progress.Max}");

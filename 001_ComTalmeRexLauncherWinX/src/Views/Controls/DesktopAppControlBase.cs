@@ -176,6 +176,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     RenameFolderOrFile();
                     break;
 
+                // Fault mended: the menu shows Pin to Start / Pin to taskbar (hidden once done) but
+                // no case handled them, so they did nothing.
+                case Resource.Id.menuitem_pintostartmenu:
+                    MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this }, false);
+                    break;
+
+                case Resource.Id.menuitem_pintotaskbar:
+                    MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this });
+                    break;
+
                 case Resource.Id.menuitem_applysecurity:
                     AddFolderSecurity();
                     break;
@@ -527,6 +537,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     menu.HideMenuItem(Resource.Id.menuitem_showopeninexplorerview);
                     menu.HideMenuItem(Resource.Id.menuitem_show_properties);
                     menu.HideMenuItem(Resource.Id.menuitem_copytoclipboard);
+                    // Fault mended: these had no handler and showed on every app icon ("add to
+                    // desktop" on an icon already there); folders hide them above.
+                    menu.HideMenuItem(Resource.Id.menuitem_pintodesktop);
+                    menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);
                 }
 
 

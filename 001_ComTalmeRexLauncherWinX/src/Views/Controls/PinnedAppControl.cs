@@ -85,6 +85,17 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     case Resource.Id.pinned_menu_unpin:
                         this.MainActivity.AppService.UnpinApps(new List<IAppUniqueInfo>(new[] { this }), true);
                         break;
+                    // Fault mended: these items showed but fell to the base handler, which knows
+                    // none of them, so they did nothing.
+                    case Resource.Id.pinned_menu_tile_to_home:
+                        this.MainActivity.AppService.PinApps(new List<IAppUniqueInfo>(new[] { this }), false);
+                        break;
+                    case Resource.Id.pinned_menu_remove_recent:
+                        this.MainActivity.AppService.RemoveRecentApp(this);
+                        break;
+                    case Resource.Id.pinned_menu_properties:
+                        this.MainActivity.AppService.DisplayAppDetails(this.PackageName);
+                        break;
                     default:
                         base.OnMenuItemClick(sender, e);
                         break;
