@@ -135,6 +135,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     MainActivity.AppService.MovePinnedAppUp(this);
                     break;
 
+                // Fault mended: these two showed (hidden once pinned to the taskbar / once labels
+                // are hidden) but no case handled them.
+                case Resource.Id.popupMenuItem_pinToStart:
+                    MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this });
+                    break;
+
+                case Resource.Id.popupMenuItem_hideAppLabel:
+                    MainActivity.LauncherSettings.UpdateHidePinningAppsLabelSetting(true);
+                    break;
+
                 default:
                     base.OnMenuItemClick(sender, e);
                     break;
