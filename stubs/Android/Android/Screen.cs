@@ -140,7 +140,25 @@ namespace Android.Runtime
             return taken;
         }
 
-        private static void Touch(string target, Action<View> action) => Act(target, view => { if (!TakenOutside(view)) action(view); });
+        private static void Touch(string target, Action<View> action) => Act(target, view => { if (!TakenOutside(view)) action(Under(view)); });
+
+        /// <summary>The touch at a view's centre goes to the topmost visible view under that point (as
+        /// Android dispatches it), e.g. the page of a pager, then up the tree.</summary>
+        private static View Under(View view)
+        {
+            var (x, y) = Center(view);
+            for (View next = view; next != null; )
+            {
+                view = next;
+                next = view.ShownChildren.Where(c => c.Visibility == ViewStates.Visible).Reverse().FirstOrDefault(c =>
+                {
+                    var at = new int[2];
+                    c.GetLocationOnScreen(at);
+                    return x >= at[0] && x < at[0] + c.Width && y >= at[1] && y < at[1] + c.Height;
+                });
+            }
+            return view;
+        }
 
         public static void Tap(string target) => Touch(target, view =>
         {
@@ -161,6 +179,7 @@ namespace Android.Runtime
                 Layout();
                 view = FindShown(target);
                 if (TakenOutside(view)) return;
+                view = Under(view);
                 (x, y) = Center(view);
                 captured = Deliver(view, null, new MotionEvent(MotionEventActions.Down, x, y));
             });
