@@ -45,13 +45,6 @@ namespace Com.TalmeRex.Launcher.WinX
         private AppChangeReceiver appChangeReceiver;
         public delegate void SystemAlertsEventHandler(object sender, SystemAlertsEventArgs e);
 
-        /// <summary>
-        /// Request codes of activity results that the launcher's own screens start.
-        /// </summary>
-        public enum ActionTypeForActivityResult
-        {
-            SetAppIconFromImageForManualOnly = ActivityRequestCodes.PICK_IMAGE_FOR_ICON
-        }
         public event SystemAlertsEventHandler SystemAlertsReceived;
         #endregion
 

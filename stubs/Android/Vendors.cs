@@ -9,8 +9,8 @@ using Android.Runtime;
 
 namespace Android.BillingClient.Api
 {
-    public enum BillingResponseCode { Ok = 0, UserCanceled = 1, Error = 6, ItemAlreadyOwned = 7 }
-    public enum PurchaseState { UnspecifiedState = 0, Purchased = 1, Pending = 2 }
+    public enum BillingResponseCode { Ok = 0, UserCanceled = 1, ItemAlreadyOwned = 7 }
+    public enum PurchaseState { Purchased = 1 }
 
     public partial class BillingResult : Java.Lang.Object
     {
@@ -24,7 +24,6 @@ namespace Android.BillingClient.Api
 
     public partial class Purchase : Java.Lang.Object
     {
-        public Purchase(string productId, long purchaseTime) { Products = new List<string> { productId }; PurchaseTime = purchaseTime; PurchaseToken = "token-" + productId; }
         public IList<string> Products { get; }
         public PurchaseState PurchaseState { get; set; } = PurchaseState.Purchased;
         public string PurchaseToken { get; }

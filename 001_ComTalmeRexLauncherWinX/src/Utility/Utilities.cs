@@ -48,16 +48,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
             Resource.Id.window_AboutView,
         };
 
-        public static WifiSignalStrength GetSignalStrength(int rssi)
-        {
-            return BaseUtilities.GetSignalStrength(rssi);
-        }
-
-        public static WifiSecurity IsSecure(string capabilities)
-        {
-            return BaseUtilities.IsSecure(capabilities);
-        }
-
         public static string GetIconTextForWifiSignal(WifiSignalStrength signalStrength)
         {
             return signalStrength switch

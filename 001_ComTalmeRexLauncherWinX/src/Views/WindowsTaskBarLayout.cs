@@ -932,15 +932,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             }
         }
 
-        /// <summary>
-        /// Opens the panel of viewId as its tray button does (used when a permission it asked for
-        /// is granted).
-        /// </summary>
-        public static Task OnButtonClick(MainActivityBase mainActivity, View button, int viewId)
-        {
-            return OnButtonClickAsync(viewId);
-        }
-
         private async void OnWindowsButtonClickAsync(object sender, EventArgs e)
         {
             try

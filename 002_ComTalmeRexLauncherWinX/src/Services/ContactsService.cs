@@ -21,12 +21,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #region Variables
         private static readonly string TAG = "TalmeRexWinX_" + typeof(ContactsService).Name;
 
-        // Column names of ContactsContract.Contacts.
-        private const string IdColumn = "_id";
         private const string LookupKeyColumn = "lookup";
-        private const string DisplayNameColumn = "display_name";
         private const string StarredColumn = "starred";
-        private const string PhotoThumbnailUriColumn = "photo_thumb_uri";
 
         private MainActivityBase mainActivity;
         private bool disposedValue;

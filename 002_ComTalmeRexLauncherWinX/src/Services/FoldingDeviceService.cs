@@ -163,10 +163,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 this.service = service;
             }
 
-            public void OnAccuracyChanged(Sensor sensor, [GeneratedEnum] SensorStatus accuracy)
-            {
-            }
-
             public void OnSensorChanged(SensorEvent e)
             {
                 try

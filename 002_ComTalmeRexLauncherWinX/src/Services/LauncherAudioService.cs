@@ -51,23 +51,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Private methods
-        private static Stream GetStream(AudioType audioType)
-        {
-            switch (audioType)
-            {
-                case AudioType.VoiceCall:
-                    return Stream.VoiceCall;
-                case AudioType.Media:
-                    return Stream.Music;
-                case AudioType.Notification:
-                    return Stream.Notification;
-                case AudioType.System:
-                    return Stream.System;
-                default:
-                    return Stream.Ring;
-            }
-        }
-
         private void OnRingerChanged()
         {
             RingerChanged?.Invoke(this, new EventArgs());

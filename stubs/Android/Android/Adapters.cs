@@ -15,7 +15,6 @@ namespace Android.Widget
     public interface IAdapter : IJavaObject
     {
         int Count { get; }
-        Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
     }
@@ -27,14 +26,10 @@ namespace Android.Widget
     {
         internal event Action Changed;
         protected BaseAdapter() { }
-        protected BaseAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public abstract int Count { get; }
-        public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual bool HasStableIds => false;
         public virtual void NotifyDataSetChanged() => Changed?.Invoke();
-        public virtual void NotifyDataSetInvalidated() => Changed?.Invoke();
     }
 
     /// <summary>Rows are TextViews (framework item layouts) or the given layout with its text view.</summary>
@@ -47,7 +42,6 @@ namespace Android.Widget
         public ArrayAdapter(Context context, int resource, System.Collections.IList objects) { this.context = context; this.resource = resource; items = objects.Cast<object>().ToList(); }
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId) => new ArrayAdapter(context, textViewResId, context.Resources.GetStringArray(textArrayResId));
         public override int Count => items.Count;
-        public override Java.Lang.Object GetItem(int position) => new Java.Lang.String(items[position]?.ToString());
         public override long GetItemId(int position) => position;
         public void SetDropDownViewResource(int resource) => dropDownResource = resource;
         public Filter Filter => null;
@@ -105,9 +99,7 @@ namespace Android.Widget
     /// <summary>An adapter's views are its children; they are made again when the data changes.</summary>
     public abstract partial class AdapterView : ViewGroup
     {
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected AdapterView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private IAdapter adapter;
@@ -188,21 +180,16 @@ namespace Android.Widget
 
     public partial class ListView : AdapterView
     {
-        public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public virtual IListAdapter Adapter { get => (IListAdapter)RawAdapter; set => RawAdapter = value; }
         public void SmoothScrollToPosition(int position) { }
-        public void SetSelection(int position) => SelectedItemPosition = position;
     }
 
     /// <summary>Only the selected item's view is in the tree; Select(N) picks another.</summary>
     public partial class Spinner : AdapterView
     {
-        public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Spinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public Spinner(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public ISpinnerAdapter Adapter { get => (ISpinnerAdapter)RawAdapter; set { SelectedItemPosition = value != null && value.Count > 0 ? 0 : -1; RawAdapter = value; if (SelectedItemPosition >= 0) Post(() => RaiseItemSelected(SelectedItemPosition)); } }
 
@@ -219,15 +206,12 @@ namespace Android.Widget
             Populate();
             RaiseItemSelected(position);
         }
-        public void SetSelection(int position, bool animate) => SetSelection(position);
     }
 
     /// <summary>Group rows, and under an expanded group its child rows.</summary>
     public partial class ExpandableListView : ListView
     {
-        public ExpandableListView(Context context) : base(context) { }
         public ExpandableListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ExpandableListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public ExpandableListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private BaseExpandableListAdapter adapter;
@@ -243,7 +227,6 @@ namespace Android.Widget
             Populate();
         }
         public void SetOnGroupClickListener(IOnGroupClickListener l) => groupClickListener = l;
-        public void SetOnChildClickListener(IOnChildClickListener l) => childClickListener = l;
         public bool ExpandGroup(int groupPosition) { bool added = expanded.Add(groupPosition); if (added) Populate(); return added; }
         public bool CollapseGroup(int groupPosition) { bool removed = expanded.Remove(groupPosition); if (removed) Populate(); return removed; }
 
@@ -292,9 +275,7 @@ namespace Android.Widget
     /// <summary>A query text box: typing into it is a query text change, Enter submits.</summary>
     public partial class SearchView : LinearLayout
     {
-        public SearchView(Context context) : base(context) { }
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public SearchView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public SearchView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private string query = "";
@@ -315,9 +296,6 @@ namespace Android.Widget
 
         public class QueryTextChangeEventArgs : EventArgs
         {
-            public QueryTextChangeEventArgs(bool handled, string newText) { Handled = handled; NewText = newText; }
-            public bool Handled { get; set; }
-            public string NewText { get; }
         }
 
         public interface IOnQueryTextListener : IJavaObject { bool OnQueryTextChange(string newText); bool OnQueryTextSubmit(string query); }

@@ -13,7 +13,7 @@ using Android.Widget;
 
 namespace Android.Content
 {
-    public interface IDialogInterface : IJavaObject { void Dismiss(); }
+    public interface IDialogInterface : IJavaObject { }
     public class DialogClickEventArgs : EventArgs { public DialogClickEventArgs(int which) { Which = which; } public int Which { get; } }
 }
 
@@ -23,16 +23,13 @@ namespace Android.App
     public partial class Dialog : Java.Lang.Object, IDialogInterface
     {
         public Dialog(Context context) { Context = context; Window = new Window(context) { Name = "dialog", Outside = () => { Dismiss(); return true; } }; }
-        public Dialog(Context context, int themeResId) : this(context) { }
         public Context Context { get; }
         public Window Window { get; }
         public bool IsShowing { get; private set; }
         public event EventHandler DismissEvent;
         internal Action Dismissed;
         public void SetContentView(View view) => content = view;
-        public void SetContentView(int layoutResID) => content = LayoutInflater.From(Context).Inflate(layoutResID, null);
         public void SetDismissMessage(Message msg) { }
-        public T FindViewById<T>(int id) where T : View => Window.FindViewById<T>(id);
         private View content;
 
         public virtual void Show()
@@ -84,11 +81,9 @@ namespace Android.App
             public Builder SetTitle(int titleId) => SetTitle(dialog.Context.Resources.GetString(titleId));
             public Builder SetMessage(string message) { dialog.message = message; return this; }
             public Builder SetMessage(int messageId) => SetMessage(dialog.Context.Resources.GetString(messageId));
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(-1, text, handler);
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Add(-1, dialog.Context.Resources.GetString(textId), handler);
             private Builder Add(int which, string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons.Add((which, text, handler)); return this; }
             public AlertDialog Create() => dialog;
-            public AlertDialog Show() { dialog.Show(); return dialog; }
         }
     }
 }
@@ -101,11 +96,9 @@ namespace AndroidX.Fragment.App
         public Fragment() { }
         protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public FragmentActivity Activity { get; internal set; }
-        public Context Context => Activity;
         public View View { get; private set; }
         public string Tag { get; internal set; }
         public bool RetainInstance { get; set; }
-        public Android.Content.Res.Resources Resources => Activity.Resources;
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -202,31 +195,18 @@ namespace AndroidX.AppCompat.Widget
 {
     public partial class AppCompatSeekBar : SeekBar
     {
-        public AppCompatSeekBar(Context context) : base(context) { }
         public AppCompatSeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatSeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public AppCompatSeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public partial class SwitchCompat : CompoundButton
     {
-        public SwitchCompat(Context context) : base(context) { }
         public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public SwitchCompat(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public SwitchCompat(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }
 
-namespace AndroidX.ConstraintLayout.Widget
-{
-    public partial class ConstraintLayout : FrameLayout
-    {
-        public ConstraintLayout(Context context) : base(context) { }
-        public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public ConstraintLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
-}
+namespace AndroidX.ConstraintLayout.Widget { internal static class Namespace { } }
 
 namespace AndroidX.Core.Content
 {
@@ -345,7 +325,6 @@ namespace AndroidX.RecyclerView.Widget
 {
     public partial class RecyclerView : ViewGroup
     {
-        public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public RecyclerView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
@@ -353,9 +332,7 @@ namespace AndroidX.RecyclerView.Widget
         {
             internal event Action Changed;
             protected Adapter() { }
-            protected Adapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
             public abstract int ItemCount { get; }
-            public void NotifyDataSetChanged() => Changed?.Invoke();
         }
     }
 }
@@ -365,7 +342,6 @@ namespace AndroidX.ViewPager2.Adapter
     public abstract partial class FragmentStateAdapter : AndroidX.RecyclerView.Widget.RecyclerView.Adapter
     {
         protected FragmentStateAdapter(AndroidX.Fragment.App.FragmentActivity fragmentActivity) { Activity = fragmentActivity; }
-        protected FragmentStateAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         internal AndroidX.Fragment.App.FragmentActivity Activity { get; }
         public abstract AndroidX.Fragment.App.Fragment CreateFragment(int position);
     }
@@ -433,10 +409,8 @@ namespace AndroidX.ViewPager2.Widget
         public abstract partial class OnPageChangeCallback : Java.Lang.Object
         {
             protected OnPageChangeCallback() { }
-            protected OnPageChangeCallback(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
             public virtual void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels) { }
             public virtual void OnPageSelected(int position) { }
-            public virtual void OnPageScrollStateChanged(int state) { }
         }
     }
 }
@@ -445,13 +419,9 @@ namespace Google.Android.Material.AppBar
 {
     public partial class AppBarLayout : LinearLayout
     {
-        public AppBarLayout(Context context) : base(context) { }
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public new partial class LayoutParams : LinearLayout.LayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
     }
 }
 
-namespace AndroidX.Core.View
-{
-    public static partial class ViewCompat { }
-}
+namespace AndroidX.Core.View { internal static class Namespace { } }

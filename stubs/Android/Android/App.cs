@@ -10,12 +10,11 @@ using Android.Views;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     public partial class Activity : ContextWrapper
     {
         public Activity() { }
-        protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         private Window window;
         public Window Window => window ??= new Window(this);
         public Intent Intent { get; set; }
@@ -47,7 +46,6 @@ namespace Android.App
         }
 
         public void SetContentView(int layoutResID) => Window.SetContentView(LayoutInflater.From(this).Inflate(layoutResID, null));
-        public void SetContentView(View view) => Window.SetContentView(view);
         public T FindViewById<T>(int id) where T : View => Window.FindViewById(id) as T;
 
         public void RunOnUiThread(Action action)
@@ -99,7 +97,6 @@ namespace Android.App
     /// <summary>Reached by reflection (expandNotificationsPanel); pulls the shade down as an [activity] line.</summary>
     public partial class StatusBarManager : Java.Lang.Object
     {
-        public void ExpandNotificationsPanel() => Phone.Print("[activity] notification shade");
     }
 
     public abstract partial class Service : ContextWrapper
@@ -109,7 +106,7 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
     }
 
-    public enum LaunchMode { Multiple = 0, SingleTask = 2 }
+    public enum LaunchMode { SingleTask = 2 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ActivityAttribute : Attribute
@@ -152,8 +149,6 @@ namespace Android.App
     /// <summary>An intent held for later; sending it starts it as an [activity] line.</summary>
     public sealed partial class PendingIntent : Java.Lang.Object
     {
-        internal Intent Intent { get; set; }
-        public void Send() => Phone.Print("[activity] " + Intent);
     }
 
     public partial class Notification : Java.Lang.Object
@@ -170,8 +165,6 @@ namespace Android.App
 
         public partial class Action : Java.Lang.Object
         {
-            public Java.Lang.ICharSequence Title { get; set; }
-            public PendingIntent ActionIntent { get; set; }
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Android.Content.PM
     public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, Navigation = 0x40, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, LayoutDirection = 0x2000 }
 
     [Flags]
-    public enum PackageInfoFlags { None = 0, MatchDefaultOnly = 0x10000, MatchAll = 0x20000 }
+    public enum PackageInfoFlags { MatchDefaultOnly = 0x10000, MatchAll = 0x20000 }
 
     public partial class PackageInfo : Java.Lang.Object
     {
@@ -24,7 +24,7 @@ namespace Android.Content.PM
         public string VersionName { get; internal set; }
     }
 
-    public enum PinItemRequestType { Shortcut = 1, Appwidget = 2 }
+    public enum PinItemRequestType { Shortcut = 1 }
 
     public partial class ActivityInfo : Java.Lang.Object
     {
@@ -70,7 +70,6 @@ namespace Android.Content.PM
         public Java.Lang.ICharSequence LongLabelFormatted => ShortLabelFormatted;
         public string ShortLabel => ShortLabelFormatted?.ToString();
         public string LongLabel => ShortLabel;
-        public UserHandle UserHandle => Process.Owner;
     }
 
     [Flags]

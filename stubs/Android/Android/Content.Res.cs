@@ -20,7 +20,7 @@ namespace Android.OS
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+    public enum Orientation { Portrait = 1, Landscape = 2 }
 
     [Flags]
     public enum UiMode { NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
@@ -40,8 +40,6 @@ namespace Android.Content.Res
         internal string Package;
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(Device.Folder ?? "", "apps", Package ?? Android.Content.Context.AppPackage, "assets", fileName));
     }
-
-    public partial class ColorStateList : Java.Lang.Object { }
 
     public partial class Resources : Java.Lang.Object
     {
@@ -117,20 +115,17 @@ namespace Android.Content.Res
         }
         public string GetResourceEntryName(int resid) => Name(resid).Name;
         public string GetString(int id) => Text(Value(id));
-        public string GetString(int id, params object[] formatArgs) => string.Format(CultureInfo.CurrentCulture, JavaFormat(GetString(id)), formatArgs);
         public string[] GetStringArray(int id) => Value(id).Elements("item").Select(Text).ToArray();
         public string[] GetTextArray(int id) => GetStringArray(id);
         public int GetInteger(int id) => int.Parse(Text(Value(id)), CultureInfo.InvariantCulture);
         public bool GetBoolean(int id) => bool.Parse(Text(Value(id)));
         public float GetDimension(int id) => Dimension(Text(Value(id)));
-        public int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
         public Android.Graphics.Color GetColor(int id, Theme theme) => Android.Graphics.Color.ParseColor(Text(Value(id)));
         /// <summary>A colour resource as its colour; any other drawable is a blank placeholder.</summary>
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Name(id).Type == "color"
             ? new Android.Graphics.Drawables.ColorDrawable(GetColor(id, null)) : new Android.Graphics.Drawables.GradientDrawable();
         public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics();
         public Configuration Configuration => new Configuration();
-        public Theme NewTheme() => new Theme();
 
         /// <summary>"16dp", "12sp", "3px" in pixels on the device.</summary>
         internal static float Dimension(string text)
@@ -138,14 +133,6 @@ namespace Android.Content.Res
             string number = new string(text.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
             float value = float.Parse(number, CultureInfo.InvariantCulture);
             return text.EndsWith("dp") || text.EndsWith("dip") || text.EndsWith("sp") ? value * Device.Density : value;
-        }
-
-        /// <summary>Java's %1$s / %d placeholders as .NET's {0}.</summary>
-        private static string JavaFormat(string format)
-        {
-            int next = 0;
-            return System.Text.RegularExpressions.Regex.Replace(format.Replace("{", "{{").Replace("}", "}}"), @"%(?:(\d+)\$)?[-#+ 0,(]*\d*(?:\.\d+)?([sdfxXc%])",
-                m => m.Groups[2].Value == "%" ? "%" : "{" + (m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : next++) + "}");
         }
 
         /// <summary>The XML file of a layout, menu, anim, xml or drawable resource.</summary>
@@ -182,6 +169,5 @@ namespace Android.Util
         public int HeightPixels => Device.ScreenHeight;
         public float Density => Device.Density;
         public int DensityDpi => (int)(Device.Density * 160);
-        public float Xdpi => DensityDpi;
     }
 }

@@ -20,14 +20,12 @@ namespace Android.Content
         private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
 
         public virtual Res.Resources Resources => resources ??= new Res.Resources();
-        public Res.Resources.Theme Theme => Resources.NewTheme();
         public virtual Context ApplicationContext => this;
         internal const string AppPackage = "com.TalmeRex.Launcher.WinX";
         public string PackageName => AppPackage;
         public PM.PackageManager PackageManager => PM.PackageManager.Instance;
         public ContentResolver ContentResolver => ContentResolver.Instance;
         public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
         public Java.IO.File FilesDir => Dir(Path.Combine(Device.DataFolder, "files"));
         public Java.IO.File GetExternalFilesDir(string type) => Dir(Path.Combine(Device.StorageFolder, "Android", "data", AppPackage, "files", type ?? ""));
@@ -101,7 +99,6 @@ namespace Android.Content
     public partial class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(IntPtr handle, JniHandleOwnership transfer) { }
     }
 
     public enum FileCreationMode { Private = 0 }
@@ -144,12 +141,10 @@ namespace Android.Content
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
-        public Intent SetPackage(string package) { Package = package; return this; }
         public Intent SetComponent(ComponentName component) { Component = component; return this; }
         public Intent SetClassName(string package, string className) { Component = new ComponentName(package, className); return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, long value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, Java.Lang.Object value) => Put(name, value);
         public Intent PutParcelableArrayListExtra<T>(string name, IList<T> value) => Put(name, value);
@@ -208,7 +203,7 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum IntentUriType { None = 0, Scheme = 1 }
+    public enum IntentUriType { None = 0 }
 
     public partial class IntentFilter : Java.Lang.Object
     {
@@ -255,16 +250,6 @@ namespace Android.Content
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.LocalPath);
         public Stream OpenOutputStream(Android.Net.Uri uri, string mode) => mode.Contains('a') ? new FileStream(uri.LocalPath, FileMode.Append) : File.Create(uri.LocalPath);
 
-        /// <summary>Contacts rows; a selection is one "column = ?" test, the order one "column ASC|DESC".</summary>
-        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
-        {
-            if (!uri.ToString().StartsWith(Android.Provider.ContactsContract.Contacts.ContentUri.ToString())) return null;
-            var rows = Contacts(selection, selectionArgs).Select(c => projection.Select(p => Android.Provider.ContactsContract.Contacts.Column(c, p)).ToArray());
-            if (sortOrder?.Split(' ') is [var column, ..] && Array.IndexOf(projection, column) is int i and >= 0)
-                rows = sortOrder.EndsWith("DESC") ? rows.OrderByDescending(r => r[i]?.ToString()) : rows.OrderBy(r => r[i]?.ToString());
-            return new Android.Database.Cursor(projection, rows.ToList());
-        }
-
         public int Update(Android.Net.Uri uri, ContentValues values, string where, string[] selectionArgs)
         {
             var found = Contacts(where, selectionArgs).ToList();
@@ -293,7 +278,6 @@ namespace Android.Content
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public void Put(string key, int value) => Values[key] = value;
-        public void Put(string key, string value) => Values[key] = value;
     }
 
     public partial interface ISharedPreferences : IJavaObject
@@ -308,7 +292,6 @@ namespace Android.Content
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
         ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
         void Apply();
     }
@@ -349,7 +332,6 @@ namespace Android.Content
             public ISharedPreferencesEditor PutString(string key, string value) => Change(d => d[key] = JsonSerializer.SerializeToElement(value));
             public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) => Change(d => d[key] = JsonSerializer.SerializeToElement(values));
             public ISharedPreferencesEditor Remove(string key) => Change(d => d.Remove(key));
-            public ISharedPreferencesEditor Clear() => Change(d => d.Clear());
             private ISharedPreferencesEditor Change(Action<Dictionary<string, JsonElement>> change) { changes.Add(change); return this; }
             public void Apply() => Commit();
 

@@ -9,7 +9,7 @@ namespace Android.Graphics
 {
     public sealed partial class Bitmap : Java.Lang.Object
     {
-        public enum CompressFormat { Png, Jpeg, Webp }
+        public enum CompressFormat { Png, Jpeg }
         public sealed partial class Config { public static readonly Config Argb8888 = new Config(); }
 
         public int Width { get; private set; }
@@ -134,25 +134,18 @@ namespace Android.Graphics
     public partial class Point : Java.Lang.Object
     {
         public int X, Y;
-        public Point() { }
         public Point(int x, int y) { X = x; Y = y; }
     }
 
     public partial class Rect : Java.Lang.Object
     {
         public int Left, Top, Right, Bottom;
-        public Rect() { }
         public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public int Width() => Right - Left;
-        public int Height() => Bottom - Top;
-        public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
     }
 
     /// <summary>Draws nothing.</summary>
     public partial class Canvas : Java.Lang.Object
     {
-        public Canvas() { }
         public Canvas(Bitmap bitmap) { Width = bitmap.Width; Height = bitmap.Height; }
         public int Width { get; }
         public int Height { get; }
@@ -173,11 +166,8 @@ namespace Android.Graphics
         public bool PostRotate(float degrees) { Rotation += degrees; return true; }
     }
 
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
-
     public sealed partial class Typeface : Java.Lang.Object
     {
-        public static readonly Typeface Default = new Typeface();
     }
 }
 

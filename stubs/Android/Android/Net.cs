@@ -24,7 +24,7 @@ namespace Android.Net
         public override string ToString() => text;
     }
 
-    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
+    public enum ConnectivityType { Wifi = 1 }
     public enum TransportType { Cellular = 0, Wifi = 1 }
 
     public partial class Network : Java.Lang.Object { }
@@ -204,7 +204,6 @@ namespace Android.Provider
 
         public partial class System : NameValueTable
         {
-            public static int GetInt(ContentResolver cr, string name, int def) => Int("system", name, def);
             /// <summary>Granted when the device JSON has "canWriteSettings": true.</summary>
             public static bool CanWrite(Context context) => Device.Get("canWriteSettings", false);
         }
@@ -245,34 +244,7 @@ namespace Android.Provider
     }
 }
 
-namespace Android.Database
-{
-    public partial interface ICursor : IJavaObject
-    {
-        bool MoveToNext();
-        int GetColumnIndex(string columnName);
-        string GetString(int columnIndex);
-        long GetLong(int columnIndex);
-        int GetInt(int columnIndex);
-        int Count { get; }
-        void Close();
-    }
-
-    internal sealed partial class Cursor : Java.Lang.Object, ICursor
-    {
-        private readonly string[] columns;
-        private readonly List<object[]> rows;
-        private int position = -1;
-        public Cursor(string[] columns, List<object[]> rows) { this.columns = columns; this.rows = rows; }
-        public int Count => rows.Count;
-        public bool MoveToNext() => ++position < rows.Count;
-        public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
-        public string GetString(int columnIndex) => rows[position][columnIndex]?.ToString();
-        public long GetLong(int columnIndex) => Convert.ToInt64(rows[position][columnIndex] ?? 0L);
-        public int GetInt(int columnIndex) => Convert.ToInt32(rows[position][columnIndex] ?? 0);
-        public void Close() { }
-    }
-}
+namespace Android.Database { internal static class Namespace { } }
 
 namespace Android.Util
 {

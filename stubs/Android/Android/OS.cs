@@ -15,16 +15,13 @@ namespace Android.OS
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
         public int GetInt(string key, int defaultValue) => Get(key) is int v ? v : defaultValue;
         public bool GetBoolean(string key, bool defaultValue) => Get(key) is bool v ? v : defaultValue;
-        public string GetString(string key) => Get(key) as string;
         public IParcelable GetParcelable(string key) => Get(key) as IParcelable;
-        public void PutString(string key, string value) => values[key] = value;
-        public void PutInt(string key, int value) => values[key] = value;
         internal void Put(string key, object value) => values[key] = value;
     }
 
     public partial interface IParcelable : Android.Runtime.IJavaObject { }
 
-    public enum BuildVersionCodes { M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { M = 23, R = 30, UpsideDownCake = 34 }
 
     public static partial class Build
     {
@@ -163,7 +160,6 @@ namespace Android.OS
 
     public partial class Handler : Java.Lang.Object
     {
-        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
         public Handler(Looper looper) { Looper = looper; }
         public Looper Looper { get; }
         public bool Post(Action action) => PostDelayed(action, 0);

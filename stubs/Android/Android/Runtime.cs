@@ -3,15 +3,12 @@ using System;
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { }
 
-    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
+    public interface IJavaObject : IDisposable { }
 
     [AttributeUsage(AttributeTargets.All)]
     public sealed partial class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed partial class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
 }
 
 namespace Android.Runtime
@@ -20,7 +17,6 @@ namespace Android.Runtime
     {
         public RaiseThrowableEventArgs(Exception exception) { Exception = exception; }
         public Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 
     /// <summary>Exceptions that escape a UI-thread message are raised here before they are logged.</summary>

@@ -176,7 +176,6 @@ namespace Android.Media
         public int Duration { get; private set; }
         public int CurrentPosition => IsPlaying ? (int)Math.Min(Duration, position + SystemClock.UptimeMillis() - startedAt) : position;
 
-        public void SetDataSource(Context context, Android.Net.Uri uri) => SetDataSource(uri.LocalPath);
         public void SetDataSource(string path) => Duration = WavDuration(path);
         public void Prepare() { }
         public void SetOnCompletionListener(IOnCompletionListener listener) => completion = listener;

@@ -12,8 +12,8 @@ using Android.Runtime;
 
 namespace Android.Media
 {
-    public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
-    public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Notification = 5 }
+    public enum RingerMode { Silent = 0, Vibrate = 1 }
+    public enum Stream { VoiceCall = 0, Ring = 2, Music = 3 }
 
     /// <summary>Volumes ("audio.volume.&lt;stream&gt;": [current, max]) and the ringer mode from the device JSON; changes stay for the run.</summary>
     public partial class AudioManager : Java.Lang.Object
@@ -87,7 +87,6 @@ namespace Android.Hardware
 {
     public enum SensorType { HingeAngle = 36 }
     public enum SensorDelay { Normal = 3 }
-    public enum SensorStatus { Unreliable = 0 }
 
     public partial class Sensor : Java.Lang.Object { public SensorType Type { get; internal set; } }
 
@@ -99,7 +98,6 @@ namespace Android.Hardware
 
     public partial interface ISensorEventListener : IJavaObject
     {
-        void OnAccuracyChanged(Sensor sensor, [GeneratedEnum] SensorStatus accuracy);
         void OnSensorChanged(SensorEvent e);
     }
 

@@ -30,14 +30,14 @@ namespace Android.Text
 
 namespace Android.Text.Util
 {
-    [Flags] public enum MatchOptions { WebUrls = 1, EmailAddresses = 2, Email = 2, PhoneNumbers = 4, All = 15 }
+    [Flags] public enum MatchOptions { WebUrls = 1, Email = 2 }
 }
 
 namespace Android.Util
 {
     public interface IAttributeSet : IJavaObject { }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
+    public enum ComplexUnitType { Px = 0, Sp = 2 }
 }
 
 namespace Android.Content.Res

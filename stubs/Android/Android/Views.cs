@@ -12,9 +12,9 @@ using Android.Util;
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
-    public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
-    public enum LayoutDirection { Ltr = 0, Rtl = 1, Inherit = 2, Locale = 3 }
+    public enum TextAlignment { ViewStart = 5 }
+    public enum FocusSearchDirection { Left = 17, Right = 66, Down = 130 }
+    public enum LayoutDirection { Ltr = 0, Rtl = 1 }
 
     [Flags]
     public enum GravityFlags
@@ -23,10 +23,10 @@ namespace Android.Views
         Center = 17, FillVertical = 112, FillHorizontal = 7, Fill = 119, Start = 8388611, End = 8388613,
     }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4, HoverMove = 7, Scroll = 8, HoverEnter = 9, HoverExit = 10 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, HoverEnter = 9 }
     public enum DragAction { Started = 1, Location = 2, Drop = 3, Ended = 4, Entered = 5, Exited = 6 }
-    public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
-    public enum InputSourceType { Unknown = 0, Keyboard = 257, Touchscreen = 4098, Mouse = 8194 }
+    public enum KeyEventActions { Down = 0, Up = 1 }
+    public enum InputSourceType { Keyboard = 257, Mouse = 8194 }
     public enum SoundEffects { Click = 0 }
 
     public enum Keycode
@@ -106,7 +106,6 @@ namespace Android.Views
         public float GetY() => Y;
         public void SetX(float x) => X = x;
         public void SetY(float y) => Y = y;
-        public LayoutDirection LayoutDirection { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get => layoutParameters; set { layoutParameters = value; RequestLayout(); } }
         private ViewGroup.LayoutParams layoutParameters;
@@ -131,7 +130,6 @@ namespace Android.Views
 
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void SetPaddingRelative(int start, int top, int end, int bottom) => SetPadding(start, top, end, bottom);
-        public void ScrollTo(int x, int y) { }
 
         /// <summary>Left/top of this view on the screen (window origin plus parents' positions).</summary>
         public void GetLocationOnScreen(int[] location)
@@ -178,7 +176,6 @@ namespace Android.Views
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         /// <summary>The screen is laid out again before the next View.Post runnable, dump or input.</summary>
         public virtual void RequestLayout() => Runtime.Screen.Dirty = true;
-        public void Invalidate() { }
         protected virtual void DispatchDraw(Canvas canvas) { }
         #endregion
 
@@ -209,7 +206,6 @@ namespace Android.Views
         #region Appearance that draws nothing
         public virtual void SetBackgroundColor(Color color) { }
         public void SetBackgroundResource(int resid) { }
-        public void SetBackgroundDrawable(Drawable d) => Background = d;
         #endregion
 
         #region Input
@@ -323,7 +319,7 @@ namespace Android.Views
 
         public partial class DragShadowBuilder : Java.Lang.Object { public DragShadowBuilder(View view) { } }
 
-        public class HoverEventArgs : EventArgs { public HoverEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
+        public class HoverEventArgs : EventArgs { public MotionEvent Event { get; } }
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
         public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class DragEventArgs : EventArgs { public DragEventArgs(bool handled, DragEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public DragEvent Event { get; } }
@@ -350,7 +346,6 @@ namespace Android.Views
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
         public virtual void AddView(View child, ViewGroup.LayoutParams @params) => AddView(child, -1, @params);
-        public virtual void AddView(View child, int width, int height) => AddView(child, -1, GenerateLayoutParams(new LayoutParams(width, height)));
         public virtual void AddView(View child, int index, ViewGroup.LayoutParams @params)
         {
             if (child.Parent != null) throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
@@ -442,7 +437,6 @@ namespace Android.Views
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
-            public LayoutParams(Context c, IAttributeSet attrs) { }
             public int Width { get; set; }
             public int Height { get; set; }
         }
@@ -465,8 +459,8 @@ namespace Android.Views
     }
 
 
-    [Flags] public enum WindowManagerFlags { Fullscreen = 1024, LayoutNoLimits = 512, TranslucentStatus = 67108864, TranslucentNavigation = 134217728, DrawsSystemBarBackgrounds = -2147483648, KeepScreenOn = 128, ShowWallpaper = 1048576 }
-    [Flags] public enum SoftInput { StateUnspecified = 0, AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
+    [Flags] public enum WindowManagerFlags { Fullscreen = 1024 }
+    [Flags] public enum SoftInput { AdjustNothing = 48 }
 
     /// <summary>A window: a FrameLayout root (DecorView), placed on the screen at Left/Top.</summary>
     public partial class Window : Java.Lang.Object
@@ -489,11 +483,8 @@ namespace Android.Views
             Decor.AddView(view, view.LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
             Runtime.Screen.Show(this);
         }
-        public T FindViewById<T>(int id) where T : View => DecorView.FindViewById<T>(id);
         public View FindViewById(int id) => DecorView.FindViewById(id);
         public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
-        public void SetBackgroundDrawable(Drawable drawable) { }
     }
 
     public partial class WindowManagerLayoutParams : ViewGroup.LayoutParams
@@ -513,8 +504,6 @@ namespace Android.Views
         public View Inflate(int resource, ViewGroup root, bool attachToRoot) => Inflater.Inflate(Context, resource, root, attachToRoot);
     }
 
-    public interface IMenu : IJavaObject { }
-    public interface IMenuItem : IJavaObject { }
 }
 
 // MainActivity imports Android.Animation; nothing is taken from it.
@@ -533,9 +522,9 @@ namespace Android.Views.Animations
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
-    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags] public enum ShowFlags { None = 0, Implicit = 1, Forced = 2 }
+    public enum ImeAction { Done = 6 }
+    [Flags] public enum HideSoftInputFlags { None = 0 }
+    [Flags] public enum ShowFlags { Implicit = 1 }
 
     /// <summary>There is no keyboard to show or hide.</summary>
     public partial class InputMethodManager : Java.Lang.Object

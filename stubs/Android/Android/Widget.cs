@@ -22,7 +22,7 @@ namespace Android.Widget
         CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15, StartOf = 16, EndOf = 17, AlignStart = 18,
         AlignEnd = 19, AlignParentStart = 20, AlignParentEnd = 21,
     }
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Short = 0 }
 
     public partial class FrameLayout : ViewGroup
     {
@@ -35,7 +35,6 @@ namespace Android.Widget
         public new partial class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { if (source is LayoutParams f) Gravity = f.Gravity; }
             public GravityFlags Gravity { get; set; }
         }
@@ -175,12 +174,9 @@ namespace Android.Widget
 
     public partial class GridLayout : ViewGroup
     {
-        public GridLayout(Context context) : base(context) { }
         public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public GridLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public GridLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int ColumnCount { get; set; } = 1;
-        public Orientation Orientation { get; set; }
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
         /// <summary>Children row by row, ColumnCount to a row; a column is as wide as its widest cell.</summary>
@@ -220,7 +216,6 @@ namespace Android.Widget
 
         public new partial class LayoutParams : MarginLayoutParams
         {
-            public LayoutParams() : base(WrapContent, WrapContent) { }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
         }
     }
@@ -229,16 +224,12 @@ namespace Android.Widget
     {
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public ScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public bool FullScroll(FocusSearchDirection direction) => true;
     }
 
     public partial class HorizontalScrollView : FrameLayout
     {
-        public HorizontalScrollView(Context context) : base(context) { }
         public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public HorizontalScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public HorizontalScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public bool FullScroll(FocusSearchDirection direction) => true;
     }
@@ -264,7 +255,6 @@ namespace Android.Widget
         }
         public string Hint { get; set; }
         public float TextSize { get; set; } = 14;
-        public Typeface Typeface { get; set; }
         public GravityFlags Gravity { get; set; }
         public ImeAction ImeOptions { get; set; }
         public TextUtils.TruncateAt Ellipsize { get; set; }
@@ -294,7 +284,7 @@ namespace Android.Widget
         /// <summary>The IME action key, as the keyboard sends it.</summary>
         public void OnEditorAction(ImeAction actionCode) => editorActionListener?.OnEditorAction(this, actionCode, new KeyEvent(KeyEventActions.Down, Keycode.Enter));
 
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
+        public enum BufferType { Normal = 0 }
         public interface IOnEditorActionListener : IJavaObject { bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e); }
     }
 
@@ -304,7 +294,6 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
         public EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public void SetSelection(int index) { }
         public void SetSelection(int start, int stop) { }
     }
 
@@ -312,7 +301,6 @@ namespace Android.Widget
     {
         public Button(Context context) : base(context) { Clickable = true; }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
         public Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
@@ -320,7 +308,6 @@ namespace Android.Widget
     {
         public CompoundButton(Context context) : base(context) { }
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private bool isChecked;
@@ -344,9 +331,7 @@ namespace Android.Widget
 
     public partial class CheckBox : CompoundButton
     {
-        public CheckBox(Context context) : base(context) { }
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public CheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public CheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
@@ -354,29 +339,18 @@ namespace Android.Widget
     {
         public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RadioButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public RadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         /// <summary>A tap checks a radio button; only another one in its group unchecks it.</summary>
         public override void Toggle() { if (!Checked) Checked = true; }
     }
 
-    public partial class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context) { }
-        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
-
     /// <summary>One checked RadioButton among its children.</summary>
     public partial class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
         public RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int CheckedRadioButtonId { get; private set; } = -1;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        public void Check(int id) { if (FindViewById(id) is RadioButton button) button.Checked = true; }
 
         internal void ChildChecked(CompoundButton button)
         {
@@ -409,19 +383,9 @@ namespace Android.Widget
         }
     }
 
-    public partial class ImageButton : ImageView
-    {
-        public ImageButton(Context context) : base(context) { Clickable = true; }
-        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
-        public ImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
-        public ImageButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
-
     public partial class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public ProgressBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         private int progress;
         public int Max { get; set; } = 100;
@@ -432,9 +396,7 @@ namespace Android.Widget
 
     public partial class SeekBar : ProgressBar
     {
-        public SeekBar(Context context) : base(context) { }
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public SeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public SeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private IOnSeekBarChangeListener listener;
@@ -467,7 +429,6 @@ namespace Android.Widget
     /// <summary>Plays nothing; the position advances with the clock while playing.</summary>
     public partial class VideoView : SurfaceView
     {
-        public VideoView(Context context) : base(context) { }
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public VideoView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         private int position;
@@ -510,7 +471,6 @@ namespace Android.Widget
 
     public partial class SurfaceView : View
     {
-        public SurfaceView(Context context) : base(context) { }
         public SurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public SurfaceView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
@@ -520,7 +480,6 @@ namespace Android.Widget
     {
         private string text;
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = context.Resources.GetString(resId) };
         public void Show() => Phone.Print($"[toast] {text}");
     }
 
@@ -529,8 +488,6 @@ namespace Android.Widget
     {
         private Window window;
         public PopupWindow(View contentView) { ContentView = contentView; }
-        public PopupWindow(View contentView, int width, int height) : this(contentView) { Width = width; Height = height; }
-        public PopupWindow(View contentView, int width, int height, bool focusable) : this(contentView, width, height) { Focusable = focusable; }
         public View ContentView { get; set; }
         public int Width { get; set; } = ViewGroup.LayoutParams.WrapContent;
         public int Height { get; set; } = ViewGroup.LayoutParams.WrapContent;
@@ -538,7 +495,6 @@ namespace Android.Widget
         public bool OutsideTouchable { get; set; }
         public bool Touchable { get; set; } = true;
         public int AnimationStyle { get; set; }
-        public bool IsShowing => window != null;
         public event EventHandler DismissEvent;
         public void SetBackgroundDrawable(Drawable background) { }
 

@@ -87,10 +87,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
             this.storageMediaType = storageMediaType;
         }
 
-        protected MediaViewPager2Adapter(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public override int ItemCount => files?.Count ?? 0;
 
         public override Fragment CreateFragment(int position)

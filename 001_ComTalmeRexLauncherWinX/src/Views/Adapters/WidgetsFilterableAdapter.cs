@@ -33,15 +33,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
             shownWidgets = allWidgets;
         }
 
-        protected WidgetsFilterableAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public override int Count => shownWidgets?.Count ?? 0;
 
         public Filter Filter => filter ??= new WidgetsFilter(this);
-
-        public override Java.Lang.Object GetItem(int position) => null;
 
         public override long GetItemId(int position) => position;
 

@@ -23,14 +23,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         private IconizedButton okButton;
         private IconizedButton cancelButton;
 
-        public IconChangeDialog()
-        {
-        }
-
-        protected IconChangeDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public IconChangeDialog(MainActivityBase mainActivity, IAppUniqueInfo appUniqueInfo, LauncherActivityInfo launcherActivityInfo)
         {
             this.appUniqueInfo = appUniqueInfo;

@@ -30,10 +30,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             this.paymentCallback = paymentCallback;
         }
 
-        protected PaymentDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var context = inflater.Context;

@@ -18,17 +18,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         View innerView;
         bool dismissNotified;
 
-        public TransparentDialogFragment()
-        {
-        }
-
         public TransparentDialogFragment(View innerView)
         {
             this.innerView = innerView;
-        }
-
-        protected TransparentDialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
