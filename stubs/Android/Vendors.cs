@@ -1,6 +1,5 @@
 // Stand-in for the vendor libraries the app binds: Google Play Billing (answers unpaid),
 // Xamarin.Essentials' Android build, Syncfusion.Licensing and Android-Query.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

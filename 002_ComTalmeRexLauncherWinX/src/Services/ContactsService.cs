@@ -1,12 +1,9 @@
 using Android.Content;
-using Android.Database;
 using Android.Graphics.Drawables;
 using Android.Provider;
 using Android.Util;
-using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
-using System.Collections.Generic;
 
 namespace Com.TalmeRex.Launcher.WinX.Services
 {

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Content.PM;
 using Android.Hardware;
-using Android.Runtime;
 using Android.Util;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using System;

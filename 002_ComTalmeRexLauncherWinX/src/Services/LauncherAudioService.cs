@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Media;
 using Android.Util;
-using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Services

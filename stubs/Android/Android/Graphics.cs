@@ -9,7 +9,7 @@ namespace Android.Graphics
 {
     public sealed partial class Bitmap : Java.Lang.Object
     {
-        public enum CompressFormat { Png, Jpeg }
+        public enum CompressFormat { Png }
         public sealed partial class Config { public static readonly Config Argb8888 = new Config(); }
 
         public int Width { get; private set; }

@@ -191,7 +191,6 @@ namespace Android.Provider
             ActionWifiSettings = "android.settings.WIFI_SETTINGS", ActionLocaleSettings = "android.settings.LOCALE_SETTINGS",
             ActionSettings = "android.settings.SETTINGS", ActionApplicationSettings = "android.settings.APPLICATION_SETTINGS",
             ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS", ActionHomeSettings = "android.settings.HOME_SETTINGS",
-            ActionNotificationListenerSettings = "android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS",
             ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION",
             ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS", ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
 

@@ -2,10 +2,8 @@
 // Android.App (KeyguardManager, WallpaperManager, Admin.DevicePolicyManager), Android.Hardware
 // (sensors, fingerprint), Android.Graphics.Movie, Android.Webkit.MimeTypeMap and Play Core
 // (no update; review does nothing). State comes from the device JSON.
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -184,7 +182,7 @@ namespace Xamarin.Google.Android.Play.Core.Tasks
 
 namespace Xamarin.Google.Android.Play.Core.Install.Model
 {
-    public static partial class UpdateAvailability { public const int Unknown = 0, UpdateNotAvailable = 1, UpdateAvailable = 2; }
+    public static partial class UpdateAvailability { public const int UpdateNotAvailable = 1, UpdateAvailable = 2; }
     public static partial class AppUpdateType { public const int Flexible = 0; }
 }
 

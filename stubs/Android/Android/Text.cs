@@ -23,7 +23,7 @@ namespace Android.Text
     {
         public sealed partial class TruncateAt : Java.Lang.Object
         {
-            public static readonly TruncateAt End = new TruncateAt(), Start = new TruncateAt(), Middle = new TruncateAt(), Marquee = new TruncateAt();
+            public static readonly TruncateAt End = new TruncateAt();
         }
     }
 }

@@ -378,8 +378,7 @@ namespace Android.Widget
 
         public sealed partial class ScaleType : Java.Lang.Object
         {
-            public static readonly ScaleType Center = new ScaleType(), CenterCrop = new ScaleType(), CenterInside = new ScaleType(),
-                FitCenter = new ScaleType(), FitEnd = new ScaleType(), FitStart = new ScaleType(), FitXy = new ScaleType(), Matrix = new ScaleType();
+            public static readonly ScaleType CenterInside = new ScaleType(), FitCenter = new ScaleType(), FitXy = new ScaleType();
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;

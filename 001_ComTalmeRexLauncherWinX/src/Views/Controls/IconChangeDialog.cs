@@ -1,7 +1,6 @@
 using System;
 using Android.Content.PM;
 using Android.OS;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
