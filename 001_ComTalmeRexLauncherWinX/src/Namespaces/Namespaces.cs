@@ -3,3 +3,4 @@
 namespace Com.TalmeRex.Launcher.WinX.ViewModels { }
 namespace Com.TalmeRex.Launcher.WinX.PC.Entity { }
 namespace Com.TalmeRex.Launcher.WinX.Views.Dialogs { }
+namespace Com.TalmeRex.Launcher.WinX.Listeners { }

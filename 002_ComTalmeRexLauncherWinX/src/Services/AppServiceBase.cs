@@ -63,7 +63,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         private readonly List<App> freshlyInstalledApps = new List<App>();
         private HashSet<string> hiddenAppPackages = new HashSet<string>();
         private AppsCustomMetadata appsCustomMetadata = AppsCustomMetadata.Default;
-        private LauncherAppsCallback launcherAppsCallback;
         private bool eventsRegistered;
         private bool disposedValue;
 
@@ -1891,11 +1890,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                     mainActivity = MainActivityBase.MainActivityInstance ?? mainActivity;
                     mainActivity.ActivityResultCalled += MainActivity_ActivityResultCalled;
-                    if (launcherAppsCallback == null)
-                    {
-                        launcherAppsCallback = new LauncherAppsCallback(this);
-                        LauncherApps.RegisterCallback(launcherAppsCallback);
-                    }
 
                     eventsRegistered = true;
                 }
@@ -1904,12 +1898,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     if (mainActivity != null)
                     {
                         mainActivity.ActivityResultCalled -= MainActivity_ActivityResultCalled;
-                        if (launcherAppsCallback != null)
-                        {
-                            LauncherApps.UnregisterCallback(launcherAppsCallback);
-                            launcherAppsCallback.Dispose();
-                            launcherAppsCallback = null;
-                        }
                     }
 
                     eventsRegistered = false;

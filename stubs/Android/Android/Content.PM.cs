@@ -90,8 +90,6 @@ namespace Android.Content.PM
             public bool Accept() => IsValid;
         }
 
-        internal static readonly List<Callback> callbacks = new List<Callback>();
-
         public IList<LauncherActivityInfo> GetActivityList(string packageName, UserHandle user) =>
             Device.List("apps").Where(a => packageName == null || (string)a["package"] == packageName).Select(a => new LauncherActivityInfo(a)).ToList();
 
@@ -107,26 +105,6 @@ namespace Android.Content.PM
 
         public void StartShortcut(string packageName, string shortcutId, Android.Graphics.Rect sourceBounds, Bundle startActivityOptions, UserHandle user) =>
             Phone.Print($"[activity] shortcut {packageName}/{shortcutId}");
-
-        public void RegisterCallback(Callback callback) { lock (callbacks) callbacks.Add(callback); }
-        public void UnregisterCallback(Callback callback) { lock (callbacks) callbacks.Remove(callback); }
-
-        internal static void PackageChanged(string package, bool added)
-        {
-            List<Callback> list;
-            lock (callbacks) list = callbacks.ToList();
-            foreach (var c in list)
-                if (added) c.OnPackageAdded(package, Process.Owner); else c.OnPackageRemoved(package, Process.Owner);
-        }
-
-        public abstract partial class Callback : Java.Lang.Object
-        {
-            public abstract void OnPackageAdded(string packageName, UserHandle user);
-            public abstract void OnPackageRemoved(string packageName, UserHandle user);
-            public abstract void OnPackageChanged(string packageName, UserHandle user);
-            public abstract void OnPackagesAvailable(string[] packageNames, UserHandle user, bool replacing);
-            public abstract void OnPackagesUnavailable(string[] packageNames, UserHandle user, bool replacing);
-        }
 
         public partial class ShortcutQuery : Java.Lang.Object
         {

@@ -27,7 +27,6 @@ namespace Android.Runtime
             Receivers.Clear();
             Pending.Clear();
             SharedPreferences.open.Clear();
-            Android.Content.PM.LauncherApps.callbacks.Clear();
             Android.Service.Notification.NotificationListenerService.active.Clear();
             Android.Appwidget.AppWidgetManager.Bound.Clear();
             Android.App.Admin.DevicePolicyManager.Active.Clear();
@@ -132,7 +131,6 @@ namespace Android.Runtime
         private static void PackageChanged(string action, string package)
         {
             Broadcast(new Intent(action, Android.Net.Uri.Parse("package:" + package)));
-            Run(() => Android.Content.PM.LauncherApps.PackageChanged(package, action == Intent.ActionPackageAdded));
             Idle();
         }
 
