@@ -1,12 +1,9 @@
 using Android.Content;
-using Android.Database;
 using Android.Graphics.Drawables;
 using Android.Provider;
 using Android.Util;
-using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
-using System.Collections.Generic;
 
 namespace Com.TalmeRex.Launcher.WinX.Services
 {
@@ -21,12 +18,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #region Variables
         private static readonly string TAG = "TalmeRexWinX_" + typeof(ContactsService).Name;
 
-        // Column names of ContactsContract.Contacts.
-        private const string IdColumn = "_id";
         private const string LookupKeyColumn = "lookup";
-        private const string DisplayNameColumn = "display_name";
         private const string StarredColumn = "starred";
-        private const string PhotoThumbnailUriColumn = "photo_thumb_uri";
 
         private MainActivityBase mainActivity;
         private bool disposedValue;

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Content.PM;
 using Android.Hardware;
-using Android.Runtime;
 using Android.Util;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
@@ -161,10 +160,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             public HingeAngleListener(FoldingDeviceService service)
             {
                 this.service = service;
-            }
-
-            public void OnAccuracyChanged(Sensor sensor, [GeneratedEnum] SensorStatus accuracy)
-            {
             }
 
             public void OnSensorChanged(SensorEvent e)

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Media;
 using Android.Util;
-using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Services
@@ -51,23 +50,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Private methods
-        private static Stream GetStream(AudioType audioType)
-        {
-            switch (audioType)
-            {
-                case AudioType.VoiceCall:
-                    return Stream.VoiceCall;
-                case AudioType.Media:
-                    return Stream.Music;
-                case AudioType.Notification:
-                    return Stream.Notification;
-                case AudioType.System:
-                    return Stream.System;
-                default:
-                    return Stream.Ring;
-            }
-        }
-
         private void OnRingerChanged()
         {
             RingerChanged?.Invoke(this, new EventArgs());

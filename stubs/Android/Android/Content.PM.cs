@@ -16,7 +16,7 @@ namespace Android.Content.PM
     public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, Navigation = 0x40, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, LayoutDirection = 0x2000 }
 
     [Flags]
-    public enum PackageInfoFlags { None = 0, MatchDefaultOnly = 0x10000, MatchAll = 0x20000 }
+    public enum PackageInfoFlags { MatchDefaultOnly = 0x10000, MatchAll = 0x20000 }
 
     public partial class PackageInfo : Java.Lang.Object
     {
@@ -24,7 +24,7 @@ namespace Android.Content.PM
         public string VersionName { get; internal set; }
     }
 
-    public enum PinItemRequestType { Shortcut = 1, Appwidget = 2 }
+    public enum PinItemRequestType { Shortcut = 1 }
 
     public partial class ActivityInfo : Java.Lang.Object
     {
@@ -70,7 +70,6 @@ namespace Android.Content.PM
         public Java.Lang.ICharSequence LongLabelFormatted => ShortLabelFormatted;
         public string ShortLabel => ShortLabelFormatted?.ToString();
         public string LongLabel => ShortLabel;
-        public UserHandle UserHandle => Process.Owner;
     }
 
     [Flags]
@@ -91,8 +90,6 @@ namespace Android.Content.PM
             public bool Accept() => IsValid;
         }
 
-        internal static readonly List<Callback> callbacks = new List<Callback>();
-
         public IList<LauncherActivityInfo> GetActivityList(string packageName, UserHandle user) =>
             Device.List("apps").Where(a => packageName == null || (string)a["package"] == packageName).Select(a => new LauncherActivityInfo(a)).ToList();
 
@@ -108,26 +105,6 @@ namespace Android.Content.PM
 
         public void StartShortcut(string packageName, string shortcutId, Android.Graphics.Rect sourceBounds, Bundle startActivityOptions, UserHandle user) =>
             Phone.Print($"[activity] shortcut {packageName}/{shortcutId}");
-
-        public void RegisterCallback(Callback callback) { lock (callbacks) callbacks.Add(callback); }
-        public void UnregisterCallback(Callback callback) { lock (callbacks) callbacks.Remove(callback); }
-
-        internal static void PackageChanged(string package, bool added)
-        {
-            List<Callback> list;
-            lock (callbacks) list = callbacks.ToList();
-            foreach (var c in list)
-                if (added) c.OnPackageAdded(package, Process.Owner); else c.OnPackageRemoved(package, Process.Owner);
-        }
-
-        public abstract partial class Callback : Java.Lang.Object
-        {
-            public abstract void OnPackageAdded(string packageName, UserHandle user);
-            public abstract void OnPackageRemoved(string packageName, UserHandle user);
-            public abstract void OnPackageChanged(string packageName, UserHandle user);
-            public abstract void OnPackagesAvailable(string[] packageNames, UserHandle user, bool replacing);
-            public abstract void OnPackagesUnavailable(string[] packageNames, UserHandle user, bool replacing);
-        }
 
         public partial class ShortcutQuery : Java.Lang.Object
         {

@@ -24,7 +24,7 @@ namespace Android.Net
         public override string ToString() => text;
     }
 
-    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
+    public enum ConnectivityType { Wifi = 1 }
     public enum TransportType { Cellular = 0, Wifi = 1 }
 
     public partial class Network : Java.Lang.Object { }
@@ -191,7 +191,6 @@ namespace Android.Provider
             ActionWifiSettings = "android.settings.WIFI_SETTINGS", ActionLocaleSettings = "android.settings.LOCALE_SETTINGS",
             ActionSettings = "android.settings.SETTINGS", ActionApplicationSettings = "android.settings.APPLICATION_SETTINGS",
             ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS", ActionHomeSettings = "android.settings.HOME_SETTINGS",
-            ActionNotificationListenerSettings = "android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS",
             ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION",
             ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS", ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
 
@@ -204,7 +203,6 @@ namespace Android.Provider
 
         public partial class System : NameValueTable
         {
-            public static int GetInt(ContentResolver cr, string name, int def) => Int("system", name, def);
             /// <summary>Granted when the device JSON has "canWriteSettings": true.</summary>
             public static bool CanWrite(Context context) => Device.Get("canWriteSettings", false);
         }
@@ -245,34 +243,7 @@ namespace Android.Provider
     }
 }
 
-namespace Android.Database
-{
-    public partial interface ICursor : IJavaObject
-    {
-        bool MoveToNext();
-        int GetColumnIndex(string columnName);
-        string GetString(int columnIndex);
-        long GetLong(int columnIndex);
-        int GetInt(int columnIndex);
-        int Count { get; }
-        void Close();
-    }
-
-    internal sealed partial class Cursor : Java.Lang.Object, ICursor
-    {
-        private readonly string[] columns;
-        private readonly List<object[]> rows;
-        private int position = -1;
-        public Cursor(string[] columns, List<object[]> rows) { this.columns = columns; this.rows = rows; }
-        public int Count => rows.Count;
-        public bool MoveToNext() => ++position < rows.Count;
-        public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
-        public string GetString(int columnIndex) => rows[position][columnIndex]?.ToString();
-        public long GetLong(int columnIndex) => Convert.ToInt64(rows[position][columnIndex] ?? 0L);
-        public int GetInt(int columnIndex) => Convert.ToInt32(rows[position][columnIndex] ?? 0);
-        public void Close() { }
-    }
-}
+namespace Android.Database { internal static class Namespace { } }
 
 namespace Android.Util
 {

@@ -2,18 +2,16 @@
 // Android.App (KeyguardManager, WallpaperManager, Admin.DevicePolicyManager), Android.Hardware
 // (sensors, fingerprint), Android.Graphics.Movie, Android.Webkit.MimeTypeMap and Play Core
 // (no update; review does nothing). State comes from the device JSON.
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
 
 namespace Android.Media
 {
-    public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
-    public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Notification = 5 }
+    public enum RingerMode { Silent = 0, Vibrate = 1 }
+    public enum Stream { VoiceCall = 0, Ring = 2, Music = 3 }
 
     /// <summary>Volumes ("audio.volume.&lt;stream&gt;": [current, max]) and the ringer mode from the device JSON; changes stay for the run.</summary>
     public partial class AudioManager : Java.Lang.Object
@@ -87,7 +85,6 @@ namespace Android.Hardware
 {
     public enum SensorType { HingeAngle = 36 }
     public enum SensorDelay { Normal = 3 }
-    public enum SensorStatus { Unreliable = 0 }
 
     public partial class Sensor : Java.Lang.Object { public SensorType Type { get; internal set; } }
 
@@ -99,7 +96,6 @@ namespace Android.Hardware
 
     public partial interface ISensorEventListener : IJavaObject
     {
-        void OnAccuracyChanged(Sensor sensor, [GeneratedEnum] SensorStatus accuracy);
         void OnSensorChanged(SensorEvent e);
     }
 
@@ -186,7 +182,7 @@ namespace Xamarin.Google.Android.Play.Core.Tasks
 
 namespace Xamarin.Google.Android.Play.Core.Install.Model
 {
-    public static partial class UpdateAvailability { public const int Unknown = 0, UpdateNotAvailable = 1, UpdateAvailable = 2; }
+    public static partial class UpdateAvailability { public const int UpdateNotAvailable = 1, UpdateAvailable = 2; }
     public static partial class AppUpdateType { public const int Flexible = 0; }
 }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -33,15 +32,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
             shownWidgets = allWidgets;
         }
 
-        protected WidgetsFilterableAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public override int Count => shownWidgets?.Count ?? 0;
 
         public Filter Filter => filter ??= new WidgetsFilter(this);
-
-        public override Java.Lang.Object GetItem(int position) => null;
 
         public override long GetItemId(int position) => position;
 

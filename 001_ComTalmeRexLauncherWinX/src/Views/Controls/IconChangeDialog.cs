@@ -1,7 +1,6 @@
 using System;
 using Android.Content.PM;
 using Android.OS;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -22,14 +21,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         private IconChangeControl iconChangeControl;
         private IconizedButton okButton;
         private IconizedButton cancelButton;
-
-        public IconChangeDialog()
-        {
-        }
-
-        protected IconChangeDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
 
         public IconChangeDialog(MainActivityBase mainActivity, IAppUniqueInfo appUniqueInfo, LauncherActivityInfo launcherActivityInfo)
         {

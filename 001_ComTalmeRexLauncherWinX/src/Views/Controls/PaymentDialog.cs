@@ -1,6 +1,5 @@
 using Android.BillingClient.Api;
 using Android.OS;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -28,10 +27,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         public PaymentDialog(Action<ProductDetails, string> paymentCallback)
         {
             this.paymentCallback = paymentCallback;
-        }
-
-        protected PaymentDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
