@@ -23,6 +23,7 @@ namespace Android.BillingClient.Api
 
     public partial class Purchase : Java.Lang.Object
     {
+        public Purchase(string productId, long purchaseTime) { Products = new List<string> { productId }; PurchaseTime = purchaseTime; PurchaseToken = "token-" + productId; }
         public IList<string> Products { get; }
         public PurchaseState PurchaseState { get; set; } = PurchaseState.Purchased;
         public string PurchaseToken { get; }
