@@ -62,11 +62,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             Orientation = Orientation.Vertical;
             ribbon = new LinearLayout(context) { Orientation = Orientation.Horizontal };
-            rotateButton = new IconizedButton(context) { ButtonText = "Rotate" };
+            rotateButton = new IconizedButton(context) { ButtonText = context.GetString(Resource.String.mediaViewer_rotate) };
             rotateButton.Click += RotateButton_Click;
             saveButton = new IconizedButton(context) { ButtonText = context.GetString(Resource.String.Save) };
             saveButton.Click += SaveButton_Click;
-            findButton = new IconizedButton(context) { ButtonText = "Find" };
+            findButton = new IconizedButton(context) { ButtonText = context.GetString(Resource.String.mediaViewer_find) };
             findButton.Click += FindButton_Click;
             ribbon.AddView(rotateButton);
             ribbon.AddView(saveButton);

@@ -19,8 +19,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views
     {
         private static readonly string TAG = "TalmeRexWinX_" + typeof(PersonalizeView).Name;
 
-        private static readonly string[] PageTitles = { "Taskbar", "Start", "Search", "Gestures", "Launcher" };
-
         private LinearLayout pageButtons;
         private FrameLayout pageContainer;
         private PersonalizeSettingsBase currentPage;
@@ -41,9 +39,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             Orientation = Orientation.Vertical;
             pageButtons = new LinearLayout(context) { Orientation = Orientation.Horizontal };
-            for (int i = 0; i < PageTitles.Length; i++)
+            foreach (string pageTitle in context.Resources.GetStringArray(Resource.Array.personalize_pageTitles))
             {
-                var button = new IconizedButton(context) { ButtonText = PageTitles[i] };
+                var button = new IconizedButton(context) { ButtonText = pageTitle };
                 button.Click += PageButton_Click;
                 pageButtons.AddView(button);
             }
@@ -78,7 +76,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
-                if (pageIndex < 0 || pageIndex >= PageTitles.Length)
+                if (pageIndex < 0 || pageIndex >= pageButtons.ChildCount)
                 {
                     Log.Info(TAG, $"ShowPage. No page {pageIndex}; showing the first page");
                     pageIndex = 0;
@@ -98,7 +96,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     ((IconizedButton)pageButtons.GetChildAt(i)).Latched = i == pageIndex;
                 }
 
-                Shell?.SetWindowLogo(string.Empty, PageTitles[pageIndex]);
+                Shell?.SetWindowLogo(string.Empty, ((IconizedButton)pageButtons.GetChildAt(pageIndex)).ButtonText);
             }
             catch (Exception exception)
             {
