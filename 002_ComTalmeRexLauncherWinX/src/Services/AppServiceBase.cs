@@ -1875,7 +1875,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         /// <summary>
         /// Binds the service to the current activity (the cached service outlives the activity that
-        /// built it) for activity results and apps on removable storage, or lets it go.
+        /// built it) for activity results, or lets it go.
         /// </summary>
         public void RegisterOrUnRegisterEvents(bool register)
         {
