@@ -167,9 +167,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
     private void ResizeTaskBarButton_Click(object sender, EventArgs e)
     {
-      // The resize action goes to the app bar of the active mode: the Windows 11 bottom bar or the
-      // Windows 10 bar.
-      int resId = MainActivity.LauncherSettings.IsWindows11Mode ? R.Id.win11_bottom_appbar : R.Id.win10_appbar;
+      // The resize dialog belongs to the start panel of the active mode: the Windows 11 panel or
+      // the Windows 10 panel.
+      int resId = MainActivity.LauncherSettings.IsWindows11Mode ? R.Id.startButtonWin11 : R.Id.startButtonWin10;
       ((WindowsStartViewLayoutBase)(object)BaseUtilities.UpdateDynamicViewsVisibility(MainActivity, resId, out _, true)).OnResizeButtonClickAsync(resizeTaskBarButton, null);
     }
 

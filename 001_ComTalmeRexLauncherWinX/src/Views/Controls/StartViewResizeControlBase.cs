@@ -170,7 +170,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         }
         /// <summary>
         /// Protected so subclasses can route extra buttons through the same press-and-hold logic.
-        /// Down starts the repeat and Up stops it.
+        /// Down takes one step and starts the repeat after it; Up stops it.
         /// </summary>
         protected void OnTouch(int buttonId, View.TouchEventArgs e)
         {
@@ -178,7 +178,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 CurrentButtonPressed = buttonId;
                 OnButtonClicked(this.MainActivity, buttonId);
-                RecurringCallback();
+                handler.PostDelayed(RecurringCallBackTimerInMS);
             }
             else if (e.Event.Action == MotionEventActions.Up)
             {
