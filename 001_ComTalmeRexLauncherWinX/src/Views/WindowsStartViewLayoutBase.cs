@@ -21,12 +21,17 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 {
 
     /// <summary>
-    /// Start panel with a left column and pinned tiles. The left column holds a hamburger, about,
-    /// help, personalize and settings buttons, plus an expandable all/recent/new app list. Packages
-    /// that appService reports as secured are left out of every list and tile set.
+    /// Start panel with a left column and pinned tiles. The left column holds a hamburger, the user
+    /// profile, about, help, personalize and settings buttons, plus an expandable all/recent/new
+    /// app list with its search box and letter index. Packages that appService reports as secured
+    /// are left out of every list and tile set. The panel and its tiles take the sizes of the
+    /// launcher settings.
     /// </summary>
-    public class WindowsStartViewLayoutBase : DynamicViewLayoutBase
+    public class WindowsStartViewLayoutBase : DynamicViewLayoutBase, SearchView.IOnQueryTextListener
     {
+        private const float AppIndexTextSize = 24;
+        private const float SmallAppIndexTextSize = 14;
+
         private static readonly string TAG = "TalmeRexWinX_" + typeof(WindowsStartViewLayoutBase).Name;
         AppServiceBase appService;
         MainActivity mainActivity => MainActivity.MainActivityInstance;
@@ -36,6 +41,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         ExpandableListView expandableListView;
         AppExpandableListAdapter expandableListViewAdapter;
+        SearchView appSearchView;
+        LinearLayout appIndexLayout;
+        LinearLayout userProfileLayout;
 
         LinearLayout tilesLayout;
         LinearLayout tilesRootContainer;
@@ -91,6 +99,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherPersonalize), OnPersonalizeButtonClickAsync);
             BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherSettings), OnSettingsButtonClick);
             BaseUtilities.ConfigureAsyncButtonHandlers(FindViewById<LinearLayout>(Resource.Id.cb_launcherHamburger), OnHamburgerButtonClick);
+            userProfileLayout = FindViewById<LinearLayout>(Resource.Id.cb_launcherUserProfile);
+            appSearchView = FindViewById<SearchView>(Resource.Id.appSearchView);
+            appSearchView.SetOnQueryTextListener(this);
+            appIndexLayout = FindViewById<LinearLayout>(Resource.Id.appIndexLayout);
 
             desktopView = ((Android.App.Activity)mainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
 
@@ -102,6 +114,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             appService.TiledAppsChanged += AppService_TiledAppsChanged;
             mainActivity.LauncherSettings.PinnedAppsColumnsCountChanged += LauncherSettings_PinnedAppsSettingsChanged;
             mainActivity.LauncherSettings.PinnedAppsLabelHideSettingChanged += LauncherSettings_PinnedAppsSettingsChanged;
+            mainActivity.LauncherSettings.StartViewSizeChanged += LauncherSettings_StartViewSizeChanged;
 
             InitializeExpandableListView();
             UpdateExpandableListViewData();
@@ -111,6 +124,53 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             await Task.Delay(0);
             InitializePinnedAppsView();
+        }
+
+        /// <summary>
+        /// A new panel size is applied at once; the tiles are drawn again for a new tile width.
+        /// </summary>
+        private void LauncherSettings_StartViewSizeChanged(object sender, EventArgs e)
+        {
+            ApplyStartViewSize();
+            InitializePinnedAppsView();
+        }
+
+        protected override void WinXSettingsChanged(object sender = null, EventArgs e = null)
+        {
+            base.WinXSettingsChanged(sender, e);
+            ApplyStartViewSize();
+        }
+
+        /// <summary>
+        /// The panel takes the stored size of the current launcher style; reassigning the layout
+        /// parameters lays it out again.
+        /// </summary>
+        private void ApplyStartViewSize()
+        {
+            var settings = mainActivity.LauncherSettings;
+            var layoutParams = LayoutParameters;
+            layoutParams.Width = settings.IsWindows11Mode ? settings.StartViewWin11Width : settings.StartViewWidth;
+            layoutParams.Height = settings.IsWindows11Mode ? settings.StartViewWin11Height : settings.StartViewHeight;
+            LayoutParameters = layoutParams;
+        }
+
+        /// <summary>
+        /// The user profile shows the stored name and picture unless HideUserProfile.
+        /// </summary>
+        private void UpdateUserProfile()
+        {
+            var agnosticSettings = mainActivity.LauncherAgnosticSettings;
+            userProfileLayout.Visibility = mainActivity.LauncherSettings.HideUserProfile.ToViewStates(false);
+            FindViewById<TextView>(Resource.Id.txt_userProfileName).Text = agnosticSettings.UserProfileName;
+            var iconView = FindViewById<ImageView>(Resource.Id.img_userProfileIcon);
+            if (agnosticSettings.UserProfileIcon != null)
+            {
+                iconView.SetImageBitmap(agnosticSettings.UserProfileIcon);
+            }
+            else
+            {
+                iconView.SetImageResource(Resource.Drawable.userProfileDefaultIcon);
+            }
         }
 
         void InitializePinnedAppsView()
@@ -303,6 +363,53 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             expandableListView.SetOnGroupClickListener(expandableListViewAdapter);
 
             expandableListViewAdapter.OnFreshAppsClearButtonPressed += Adapter_OnFreshAppsClearButtonPressed;
+            expandableListViewAdapter.OnLabelButtonPressed += Adapter_OnLabelButtonPressed;
+        }
+
+        /// <summary>
+        /// A tapped group header shows the index of the list's groups in place of the list, unless
+        /// HideAppIndex; a letter of the index jumps the list to its group.
+        /// </summary>
+        private void Adapter_OnLabelButtonPressed(object sender, EventArgs e)
+        {
+            if (mainActivity.LauncherSettings.HideAppIndex)
+            {
+                return;
+            }
+
+            BaseUtilities.DisposeAndRemoveChildren(appIndexLayout);
+            float textSize = mainActivity.LauncherSettings.MakeAppIndexFontSmall ? SmallAppIndexTextSize : AppIndexTextSize;
+            var groupNames = expandableListViewAdapter.FilteredGroupNames;
+            for (int i = 0; i < groupNames.Count; i++)
+            {
+                int groupPosition = i;
+                var letterView = new TextView(mainActivity) { Text = groupNames[i] };
+                letterView.SetTextSize(ComplexUnitType.Sp, textSize);
+                letterView.Click += (s, args) =>
+                {
+                    ShowAppIndex(false);
+                    expandableListView.SetSelectedGroup(groupPosition);
+                };
+                appIndexLayout.AddView(letterView);
+            }
+            ShowAppIndex(true);
+        }
+
+        private void ShowAppIndex(bool show)
+        {
+            appIndexLayout.Visibility = show.ToViewStates();
+            expandableListView.Visibility = show.ToViewStates(false);
+        }
+
+        public bool OnQueryTextChange(string newText)
+        {
+            expandableListViewAdapter?.Filter.InvokeFilter(newText);
+            return false;
+        }
+
+        public bool OnQueryTextSubmit(string query)
+        {
+            return false;
         }
 
         void UpdateExpandableListViewData()
@@ -313,9 +420,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             // the first 7 recent ones, 5 apps are still shown.
             var recentlyUsedApps = appService.GetRecentlyUsedApps().FindAll(t => !securedAppPackages.Contains(t.PackageName)).Take(mainActivity.LauncherSettings.RecentViewAppsCount).ToList();
             var freshlyInstalledApps = appService.GetFreshlyInstalledApps().FindAll(t => !securedAppPackages.Contains(t.PackageName));
+            // The Windows 11 panel leaves its recent apps out with HideWin11RecentApps.
+            if (mainActivity.LauncherSettings.IsWindows11Mode && mainActivity.LauncherSettings.HideWin11RecentApps)
+            {
+                recentlyUsedApps = null;
+            }
 
             expandableListViewAdapter.UpdateAllLists(allInstalledApps, recentlyUsedApps, freshlyInstalledApps);
             expandableListViewAdapter.NotifyDataSetChanged();
+            // The new lists drop the filter, so a query still in the search box filters them again.
+            if (!string.IsNullOrEmpty(appSearchView.Query))
+            {
+                expandableListViewAdapter.Filter.InvokeFilter(appSearchView.Query);
+            }
 
             int groupCount = expandableListViewAdapter.GroupCount;
             // Every group is re-expanded after each update, so all sections always open fully.
@@ -337,6 +454,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 {
                     //Scroll to top of the list so that windows is in a good state everytime it is opened.
                     expandableListView?.SmoothScrollToPosition(0);
+                    appSearchView?.SetQuery(string.Empty, false);
+                    if (appIndexLayout != null)
+                    {
+                        ShowAppIndex(false);
+                    }
                 }
                 base.Visibility = value;
             }
@@ -360,6 +482,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     activity.LauncherSettings.TilesColorChanged -= LauncherSettings_TilesColorChanged;
                     activity.LauncherSettings.PinnedAppsColumnsCountChanged -= LauncherSettings_PinnedAppsSettingsChanged;
                     activity.LauncherSettings.PinnedAppsLabelHideSettingChanged -= LauncherSettings_PinnedAppsSettingsChanged;
+                    activity.LauncherSettings.StartViewSizeChanged -= LauncherSettings_StartViewSizeChanged;
                 }
                 if (activity?.NotificationDataList != null)
                 {
@@ -374,19 +497,28 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 if (expandableListViewAdapter != null)
                 {
                     expandableListViewAdapter.OnFreshAppsClearButtonPressed -= Adapter_OnFreshAppsClearButtonPressed;
+                    expandableListViewAdapter.OnLabelButtonPressed -= Adapter_OnLabelButtonPressed;
                 }
+                appSearchView?.SetOnQueryTextListener(null);
             }
             base.Dispose(disposing);
         }
 
         protected override int RecurringIntervalInMilliSeconds => 0;
 
+        /// <summary>
+        /// Each opening reads the start settings that have no change event: the search box, the
+        /// user profile and the Windows 11 recent apps.
+        /// </summary>
         protected override async Task OneTimePopulationWorkAsync()
         {
             await Task.Delay(0);
             // Starts in the expand = false state: list and divider shown, panel width equal to the
             // button size.
             ExpandOrContractLeftPanel(false);
+            appSearchView.Visibility = mainActivity.LauncherSettings.HideAppSearchView.ToViewStates(false);
+            UpdateUserProfile();
+            UpdateExpandableListViewData();
         }
 
         protected override async Task<bool> RecurringPopulationWorkAsync()

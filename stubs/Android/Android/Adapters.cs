@@ -229,6 +229,8 @@ namespace Android.Widget
         public void SetOnGroupClickListener(IOnGroupClickListener l) => groupClickListener = l;
         public bool ExpandGroup(int groupPosition) { bool added = expanded.Add(groupPosition); if (added) Populate(); return added; }
         public bool CollapseGroup(int groupPosition) { bool removed = expanded.Remove(groupPosition); if (removed) Populate(); return removed; }
+        /// <summary>Selects the group's row: its position counts the rows above it.</summary>
+        public void SetSelectedGroup(int groupPosition) => SelectedItemPosition = Enumerable.Range(0, groupPosition).Sum(g => 1 + (expanded.Contains(g) ? adapter.GetChildrenCount(g) : 0));
 
         protected override void Populate()
         {

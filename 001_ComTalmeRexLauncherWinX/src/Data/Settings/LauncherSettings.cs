@@ -41,6 +41,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         public event EventHandlerAsync PinnedAppsLabelHideSettingChanged;
         public event EventHandler TaskbarTransparencyChanged;
         public event EventHandler TaskbarThicknessChanged;
+        public event EventHandler StartViewSizeChanged;
         public event EventHandler CurrentTaskbarPositionChanged;
         public event EventHandler LauncherStyleChanged;
         public event EventHandler HideTaskBarSettingChanged;
@@ -989,36 +990,42 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         {
             StartViewWidth = value;
             localStorageService.SaveSettings(this);
+            StartViewSizeChanged?.Invoke(this, new EventArgs());
         }
 
         public void SetStartViewHeight(int value)
         {
             StartViewHeight = value;
             localStorageService.SaveSettings(this);
+            StartViewSizeChanged?.Invoke(this, new EventArgs());
         }
 
         public void SetStartViewWin11Width(int value)
         {
             StartViewWin11Width = value;
             localStorageService.SaveSettings(this);
+            StartViewSizeChanged?.Invoke(this, new EventArgs());
         }
 
         public void SetStartViewWin11Height(int value)
         {
             StartViewWin11Height = value;
             localStorageService.SaveSettings(this);
+            StartViewSizeChanged?.Invoke(this, new EventArgs());
         }
 
         public void SetTileWidth(int value)
         {
             TileWidth = value;
             localStorageService.SaveSettings(this);
+            StartViewSizeChanged?.Invoke(this, new EventArgs());
         }
 
         public void SetTileWin11Width(int value)
         {
             TileWin11Width = value;
             localStorageService.SaveSettings(this);
+            StartViewSizeChanged?.Invoke(this, new EventArgs());
         }
 
         public void UpdateWidgetViewWidth(int value)

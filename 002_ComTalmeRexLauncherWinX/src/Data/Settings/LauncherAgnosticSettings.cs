@@ -80,6 +80,17 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         }
 
         /// <summary>
+        /// Puts the query first in the history; an equal older query is dropped.
+        /// </summary>
+        public void AddToSearchHistory(string query)
+        {
+            SearchHistory ??= new List<string>();
+            SearchHistory.Remove(query);
+            SearchHistory.Insert(0, query);
+            localStorageService.SaveSettings(this);
+        }
+
+        /// <summary>
         /// Removes one query from the history, or all of them when the query is null.
         /// </summary>
         public void ClearSearchHistory(string query)

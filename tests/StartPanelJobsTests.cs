@@ -1,0 +1,109 @@
+using System.Linq;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using Com.TalmeRex.Launcher.WinX.Views.Controls;
+using Xunit;
+
+namespace Com.TalmeRex.Launcher.WinX.Tests
+{
+    /// <summary>The start panel and the search panel, through MainActivity on the stand-in phone.</summary>
+    public class StartPanelJobsTests
+    {
+        private static int Height(string target)
+        {
+            var view = Screen.Find(target);
+            return Phone.Run(() => view.Height);
+        }
+
+        [Fact]
+        public void TheSearchPanelFindsAnAppLaunchesItAndKeepsTheQuery()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/cortanaButton");
+            Screen.Type("@id/searchView", "AME");
+            Screen.Enter("@id/searchView");
+            Assert.Equal(new[] { "Camera" }, Launcher.Texts("searchResultsLayout"));
+            phone.TakeOutput();
+
+            Screen.Tap(Launcher.Within("searchResultsLayout", "labelTextView"));
+            Assert.Contains("com.example.camera/com.example.camera.Camera", phone.TakeOutput());
+            Screen.Type("@id/searchView", "");
+            Assert.Equal(new[] { "AME" }, Launcher.Texts("searchResultsLayout"));
+            Screen.Type("@id/searchView", "xyz");
+            Assert.Empty(Launcher.Texts("searchResultsLayout"));
+
+            phone.Restart();
+            Assert.Equal(new[] { "AME" }, Phone.Run(() => phone.Activity.LauncherAgnosticSettings.SearchHistory.ToArray()));
+        }
+
+        [Fact]
+        public void TheSearchPanelKeepsItsQueryOnlyWithKeepQueryText()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/cortanaButton");
+            Screen.Type("@id/searchView", "no");
+            Screen.Tap("@id/cortanaButton");
+            Screen.Tap("@id/cortanaButton");
+            Assert.Empty(Launcher.Texts("searchResultsLayout"));
+
+            Phone.Run(() => phone.Activity.LauncherSettings.UpdateKeepQueryTextSetting(true));
+            Screen.Type("@id/searchView", "no");
+            Screen.Tap("@id/cortanaButton");
+            Screen.Tap("@id/cortanaButton");
+            Assert.Equal(new[] { "Notes" }, Launcher.Texts("searchResultsLayout"));
+        }
+
+        [Fact]
+        public void TheStartSearchBoxFiltersTheList()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Type("@id/appSearchView", "no");
+            Assert.Equal(new[] { "N", "Notes" }, Launcher.Texts("layout_appsStatCollectionView"));
+
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("@id/windowsFontIconButton");
+            Assert.Contains("Mail", Launcher.Texts("layout_appsStatCollectionView"));
+        }
+
+        [Fact]
+        public void ALetterOfTheIndexJumpsTheListToItsGroup()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("\"M\"");
+            Assert.Equal(new[] { "B", "C", "M", "N" }, Launcher.Texts("appIndexLayout"));
+
+            Screen.Tap("\"N\"");
+            Assert.False(Launcher.Shows("@id/appIndexLayout"));
+            var list = (ExpandableListView)Screen.Find("@id/layout_appsStatCollectionView");
+            Assert.Equal("N", Phone.Run(() => ((AppListHeader)list.GetChildAt(list.SelectedItemPosition)).FindViewById<TextView>(Resource.Id.textViewId).Text));
+        }
+
+        [Fact]
+        public void AResizeStepChangesTheStartPanelOncePerTap()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("\"Personalize\"");
+            Screen.Tap("\"Start\"");
+            Screen.Tap("@id/button_resizeStartpannel_TileLayoutSettings");
+            int before = Height("@id/startButtonWin10");
+
+            Screen.Tap("@id/buttonRoundedIconDown");
+            Phone.Wait(1000);
+            Assert.Equal(before - Phone.Run(() => phone.Activity.DeviceConstants.ResizeStep), Height("@id/startButtonWin10"));
+        }
+
+        [Fact]
+        public void ResizeTheTaskbarOpensTheResizeDialog()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("\"Personalize\"");
+            Screen.Tap("@id/resize_taskbar_button");
+            Assert.True(Launcher.Shows("@id/buttonRoundedIconTaskBarUp"));
+        }
+    }
+}
