@@ -82,6 +82,48 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void TheStartPanelFollowsTheProfileSearchAndIndexSettingsWhenItOpens()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() => phone.Activity.LauncherAgnosticSettings.UpdateUserProfileNameSetting("Ann"));
+            Screen.Tap("@id/windowsFontIconButton");
+            Assert.Contains("Ann", Launcher.Texts("layout_leftPanel"));
+            Screen.Tap("@id/windowsFontIconButton");
+
+            Phone.Run(() =>
+            {
+                phone.Activity.LauncherSettings.UpdateHideUserProfileSetting(true);
+                phone.Activity.LauncherSettings.UpdateHideAppSearchViewSetting(true);
+                phone.Activity.LauncherSettings.UpdateHideAppIndexSetting(true);
+            });
+            Screen.Tap("@id/windowsFontIconButton");
+            Assert.DoesNotContain("Ann", Launcher.Texts("layout_leftPanel"));
+            Assert.False(Launcher.Shows("@id/appSearchView"));
+            Screen.Tap("\"M\"");
+            Assert.False(Launcher.Shows("@id/appIndexLayout"));
+        }
+
+        [Fact]
+        public void TheWindows11PanelTakesItsOwnSizeAndLeavesOutRecentAppsWhenAsked()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() =>
+            {
+                phone.Activity.AppService.LaunchApp("com.example.notes.Notes", "com.example.notes");
+                phone.Activity.LauncherSettings.UpdateLauncherStyleSetting(Utility.LauncherStyle.Win11);
+                phone.Activity.LauncherSettings.SetStartViewWin11Height(700);
+            });
+            Screen.Tap("@id/windowsFontIconButton");
+            Assert.Equal(700, Height("@id/startButtonWin11"));
+            Assert.Equal(2, Launcher.Texts("startButtonWin11").Count(t => t == "Notes"));
+            Screen.Tap("@id/windowsFontIconButton");
+
+            Phone.Run(() => phone.Activity.LauncherSettings.UpdateHideWin11RecentAppsSetting(true));
+            Screen.Tap("@id/windowsFontIconButton");
+            Assert.Equal(1, Launcher.Texts("startButtonWin11").Count(t => t == "Notes"));
+        }
+
+        [Fact]
         public void AResizeStepChangesTheStartPanelOncePerTap()
         {
             using var phone = new Launcher();
