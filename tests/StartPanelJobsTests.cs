@@ -16,6 +16,12 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             return Phone.Run(() => view.Height);
         }
 
+        private static int TileWidth()
+        {
+            var tileContent = Screen.Find(Launcher.Within("layout_pinnedAppsContainer", "appControlLayout"));
+            return Phone.Run(() => ((View)tileContent.Parent).Width);
+        }
+
         [Fact]
         public void TheSearchPanelFindsAnAppLaunchesItAndKeepsTheQuery()
         {
@@ -128,14 +134,20 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         {
             using var phone = new Launcher();
             Screen.Tap("@id/windowsFontIconButton");
+            Screen.LongPress("\"Mail\"");
+            Screen.Tap("\"Pin to Start\"");
             Screen.Tap("\"Personalize\"");
             Screen.Tap("\"Start\"");
             Screen.Tap("@id/button_resizeStartpannel_TileLayoutSettings");
             int before = Height("@id/startButtonWin10");
+            int tileWidth = TileWidth();
 
             Screen.Tap("@id/buttonRoundedIconDown");
+            Screen.Tap("@id/buttonRoundedIconTileRight");
             Phone.Wait(1000);
-            Assert.Equal(before - Phone.Run(() => phone.Activity.DeviceConstants.ResizeStep), Height("@id/startButtonWin10"));
+            int step = Phone.Run(() => phone.Activity.DeviceConstants.ResizeStep);
+            Assert.Equal(before - step, Height("@id/startButtonWin10"));
+            Assert.Equal(tileWidth + step, TileWidth());
         }
 
         [Fact]
