@@ -35,6 +35,7 @@ while ((line = Console.ReadLine()) != null)
             case "install": Phone.Install(words[1], words[2]); break;
             case "uninstall": Phone.Uninstall(words[1]); break;
             case "notify": Phone.Notify(words[1], words[2], words[3]); break;
+            case "unnotify": Phone.Unnotify(words[1]); break;
             case "result": Phone.Result(int.Parse(words[1]), words[2] == "ok"); break;
             case "wait": Phone.Wait(int.Parse(words[1])); break;
             case "quit": Phone.Quit(); return;

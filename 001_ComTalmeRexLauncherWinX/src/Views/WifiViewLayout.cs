@@ -6,12 +6,14 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Com.TalmeRex.Launcher.WinX.Data.Wifi;
+using Com.TalmeRex.Launcher.WinX.Utility;
 
 namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
     /// The Wi-Fi panel of the taskbar: each time it is shown it asks the Wi-Fi service for the
-    /// networks and lists one WifiNetworkLayout row per network when they arrive.
+    /// networks and lists one WifiNetworkLayout row per network when they arrive. Tapping a row
+    /// checks it, which shows its Connect button, and unchecks the others.
     /// </summary>
     public class WifiViewLayout : DynamicViewLayoutBase
     {
@@ -71,6 +73,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 {
                     var row = (WifiNetworkLayout)LayoutInflater.From(Context).Inflate(Resource.Layout.wifi_network_item, networksContainer, false);
                     row.Initialize(network);
+                    BaseUtilities.ConfigureAsyncButtonHandlers(row, Row_Click);
                     networksContainer.AddView(row);
                 }
             }
@@ -80,11 +83,21 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             }
         }
 
+        private void Row_Click(object sender, EventArgs e)
+        {
+            for (int i = 0; i < networksContainer.ChildCount; i++)
+            {
+                var row = (WifiNetworkLayout)networksContainer.GetChildAt(i);
+                row.Checked = row == sender;
+            }
+        }
+
         private void RemoveRows()
         {
             for (int i = networksContainer.ChildCount - 1; i >= 0; i--)
             {
                 var row = networksContainer.GetChildAt(i);
+                BaseUtilities.RemoveButtonHandlers(row, Row_Click);
                 networksContainer.RemoveViewAt(i);
                 row.Dispose();
             }

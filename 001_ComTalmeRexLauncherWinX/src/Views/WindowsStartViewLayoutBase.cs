@@ -151,6 +151,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 {
                     control.BadgeCount = mainActivity.NotificationDataList.GetBadgeCount(control.PackageName, false);
                 }
+                // The list's rows take their badges when the list is filled again.
+                UpdateExpandableListViewData();
             });
         }
 

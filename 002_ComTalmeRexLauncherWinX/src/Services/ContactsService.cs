@@ -1,9 +1,12 @@
 using Android.Content;
+using Android.Database;
 using Android.Graphics.Drawables;
 using Android.Provider;
 using Android.Util;
+using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
+using System.Collections.Generic;
 
 namespace Com.TalmeRex.Launcher.WinX.Services
 {
@@ -18,8 +21,12 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #region Variables
         private static readonly string TAG = "TalmeRexWinX_" + typeof(ContactsService).Name;
 
+        // Column names of ContactsContract.Contacts.
+        private const string IdColumn = "_id";
         private const string LookupKeyColumn = "lookup";
+        private const string DisplayNameColumn = "display_name";
         private const string StarredColumn = "starred";
+        private const string PhotoThumbnailUriColumn = "photo_thumb_uri";
 
         private MainActivityBase mainActivity;
         private bool disposedValue;
@@ -33,6 +40,49 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Public methods
+        /// <summary>
+        /// Contacts sorted by name, all of them or only the starred ones.
+        /// </summary>
+        public List<ContactApp> GetContacts(ContactsDisplayFlag contactsDisplayFlag)
+        {
+            var contacts = new List<ContactApp>();
+            try
+            {
+                string[] projection = { IdColumn, LookupKeyColumn, DisplayNameColumn, StarredColumn, PhotoThumbnailUriColumn };
+                string selection = contactsDisplayFlag == ContactsDisplayFlag.Favorite ? StarredColumn + " = ?" : null;
+                string[] selectionArgs = contactsDisplayFlag == ContactsDisplayFlag.Favorite ? new[] { "1" } : null;
+
+                using (ICursor cursor = mainActivity.ContentResolver.Query(ContactsContract.Contacts.ContentUri, projection, selection, selectionArgs, DisplayNameColumn + " ASC"))
+                {
+                    if (cursor == null)
+                    {
+                        return contacts;
+                    }
+
+                    while (cursor.MoveToNext())
+                    {
+                        long contactId = cursor.GetLong(cursor.GetColumnIndex(IdColumn));
+                        string lookupKey = cursor.GetString(cursor.GetColumnIndex(LookupKeyColumn));
+                        contacts.Add(new ContactApp()
+                        {
+                            contactId = contactId,
+                            contactLookup = lookupKey,
+                            PackageName = lookupKey,
+                            Label = cursor.GetString(cursor.GetColumnIndex(DisplayNameColumn)),
+                            IsFavorite = cursor.GetInt(cursor.GetColumnIndex(StarredColumn)) == 1,
+                            UriString = cursor.GetString(cursor.GetColumnIndex(PhotoThumbnailUriColumn)),
+                            AppType = AppType.Special,
+                        });
+                    }
+                    cursor.Close();
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"GetContacts. Exception: {exception}");
+            }
+            return contacts;
+        }
 
         /// <summary>
         /// The contact's photo thumbnail; null when it cannot be read.

@@ -91,6 +91,27 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
         }
 
+        /// <summary>
+        /// Locks the screen now; without admin rights the user is asked to grant them instead.
+        /// </summary>
+        public void LockScreen()
+        {
+            try
+            {
+                if (IsAdminActive())
+                {
+                    devicePolicyManager.LockNow();
+                }
+                else
+                {
+                    EnableActiveAdmin();
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"LockScreen. Exception: {exception}");
+            }
+        }
         #endregion
 
         #region Dispose

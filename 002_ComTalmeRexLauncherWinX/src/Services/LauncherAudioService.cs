@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.Media;
 using Android.Util;
+using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Services
@@ -26,6 +27,28 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Getters / Setters
+        /// <summary>
+        /// Entering or leaving silent mode needs Do Not Disturb access; without it the change is
+        /// logged and the mode stays.
+        /// </summary>
+        public RingerMode RingerMode
+        {
+            get => audioManager?.RingerMode ?? RingerMode.Normal;
+            set
+            {
+                try
+                {
+                    if (audioManager != null)
+                    {
+                        audioManager.RingerMode = value;
+                    }
+                }
+                catch (Exception exception)
+                {
+                    Log.Error(TAG, $"RingerMode. Exception: {exception}");
+                }
+            }
+        }
         #endregion
 
         #region Constructors
@@ -46,10 +69,68 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #endregion
 
         #region Public methods
+        public int GetVolume(AudioType audioType)
+        {
+            try
+            {
+                return audioManager?.GetStreamVolume(GetStream(audioType)) ?? 0;
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"GetVolume. Exception: {exception}");
+                return 0;
+            }
+        }
 
+        public int GetMaxVolume(AudioType audioType)
+        {
+            try
+            {
+                return audioManager?.GetStreamMaxVolume(GetStream(audioType)) ?? 0;
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"GetMaxVolume. Exception: {exception}");
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Sets a stream's volume (0 to GetMaxVolume). Changing the ringer stream can change the
+        /// ringer mode, which then raises RingerChanged.
+        /// </summary>
+        public void SetVolume(AudioType audioType, int volume)
+        {
+            try
+            {
+                audioManager?.SetStreamVolume(GetStream(audioType), volume, VolumeNotificationFlags.ShowUi);
+            }
+            catch (Exception exception)
+            {
+                // Changing the ringer while Do Not Disturb is on needs notification policy access.
+                Log.Error(TAG, $"SetVolume. Exception: {exception}");
+            }
+        }
         #endregion
 
         #region Private methods
+        private static Stream GetStream(AudioType audioType)
+        {
+            switch (audioType)
+            {
+                case AudioType.VoiceCall:
+                    return Stream.VoiceCall;
+                case AudioType.Media:
+                    return Stream.Music;
+                case AudioType.Notification:
+                    return Stream.Notification;
+                case AudioType.System:
+                    return Stream.System;
+                default:
+                    return Stream.Ring;
+            }
+        }
+
         private void OnRingerChanged()
         {
             RingerChanged?.Invoke(this, new EventArgs());

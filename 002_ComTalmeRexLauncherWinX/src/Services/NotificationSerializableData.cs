@@ -216,6 +216,25 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
         }
 
+        /// <summary>
+        /// Marks every current notification as read, saves, and raises NotificationsRead.
+        /// </summary>
+        public void MarkNotificationsAsRead()
+        {
+            try
+            {
+                lock (dataLock)
+                {
+                    ReadNotificationKeys.UnionWith(notifications.Keys);
+                }
+                Save();
+                NotificationsRead?.Invoke(this, new EventArgs());
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"MarkNotificationsAsRead. Exception: {exception}");
+            }
+        }
         #endregion
 
         #region Private methods

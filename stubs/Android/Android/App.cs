@@ -149,6 +149,9 @@ namespace Android.App
     /// <summary>An intent held for later; sending it starts it as an [activity] line.</summary>
     public sealed partial class PendingIntent : Java.Lang.Object
     {
+        private readonly Intent intent;
+        internal PendingIntent(Intent intent) { this.intent = intent; }
+        public void Send() => Phone.Print("[activity] " + intent);
     }
 
     public partial class Notification : Java.Lang.Object

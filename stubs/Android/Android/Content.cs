@@ -14,7 +14,7 @@ namespace Android.Content
         public const string LayoutInflaterService = "layout_inflater", ConnectivityService = "connectivity", WifiService = "wifi",
             TelephonyService = "phone", LauncherAppsService = "launcherapps", NfcService = "nfc", AudioService = "audio",
             BatteryService = "batterymanager", DevicePolicyService = "device_policy", KeyguardService = "keyguard", InputMethodService = "input_method", SensorService = "sensor",
-            FingerprintService = "fingerprint";
+            FingerprintService = "fingerprint", CameraService = "camera";
 
         private static Res.Resources resources;
         private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
@@ -52,6 +52,7 @@ namespace Android.Content
                         FingerprintService => new Hardware.Fingerprints.FingerprintManager(),
                         BatteryService => new OS.BatteryManager(),
                         "statusbar" => new App.StatusBarManager(),
+                        CameraService => new Hardware.Camera2.CameraManager(),
                         _ => null,
                     };
                 return service;
@@ -116,7 +117,7 @@ namespace Android.Content
             ActionBatteryOkay = "android.intent.action.BATTERY_OKAY", ActionPowerConnected = "android.intent.action.ACTION_POWER_CONNECTED",
             ActionPowerDisconnected = "android.intent.action.ACTION_POWER_DISCONNECTED", ActionAirplaneModeChanged = "android.intent.action.AIRPLANE_MODE",
             ActionSendMultiple = "android.intent.action.SEND_MULTIPLE", ActionPickActivity = "android.intent.action.PICK_ACTIVITY",
-            ActionCreateShortcut = "android.intent.action.CREATE_SHORTCUT", ExtraIntent = "android.intent.extra.INTENT", ExtraReplacing = "android.intent.extra.REPLACING",
+            ActionCreateShortcut = "android.intent.action.CREATE_SHORTCUT", ActionPowerUsageSummary = "android.intent.action.POWER_USAGE_SUMMARY", ExtraIntent = "android.intent.extra.INTENT", ExtraReplacing = "android.intent.extra.REPLACING",
             CategoryHome = "android.intent.category.HOME", CategoryDefault = "android.intent.category.DEFAULT",
             CategoryLauncher = "android.intent.category.LAUNCHER", CategoryOpenable = "android.intent.category.OPENABLE",
             ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM",
@@ -249,6 +250,16 @@ namespace Android.Content
         internal static readonly ContentResolver Instance = new ContentResolver();
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.LocalPath);
         public Stream OpenOutputStream(Android.Net.Uri uri, string mode) => mode.Contains('a') ? new FileStream(uri.LocalPath, FileMode.Append) : File.Create(uri.LocalPath);
+
+        /// <summary>Contacts rows; a selection is one "column = ?" test, the order one "column ASC|DESC".</summary>
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            if (!uri.ToString().StartsWith(Android.Provider.ContactsContract.Contacts.ContentUri.ToString())) return null;
+            var rows = Contacts(selection, selectionArgs).Select(c => projection.Select(p => Android.Provider.ContactsContract.Contacts.Column(c, p)).ToArray());
+            if (sortOrder?.Split(' ') is [var column, ..] && Array.IndexOf(projection, column) is int i and >= 0)
+                rows = sortOrder.EndsWith("DESC") ? rows.OrderByDescending(r => r[i]?.ToString()) : rows.OrderBy(r => r[i]?.ToString());
+            return new Android.Database.Cursor(projection, rows.ToList());
+        }
 
         public int Update(Android.Net.Uri uri, ContentValues values, string where, string[] selectionArgs)
         {

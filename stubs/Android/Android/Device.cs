@@ -11,7 +11,7 @@
 //   "wifi": { "enabled": true, "connected": "Home", "scan": [ { "ssid": "Home", "level": -50, "capabilities": "[WPA2-PSK-CCMP][ESS]" } ] },
 //   "battery": { "level": 80, "charging": false },
 //   "telephony": { "operator": "Carrier", "networkType": 13, "signalLevel": 3, "dbm": -90, "roaming": false },
-//   "audio": { "ringerMode": 2, "volume": { "music": [ 5, 15 ], "ring": [ 4, 7 ] } },
+//   "audio": { "ringerMode": 2, "volume": { "music": [ 5, 15 ], "ring": [ 4, 7 ] } }, "torch": false, "sdk": 34,
 //   "features": [ "android.hardware.telephony", "android.hardware.bluetooth", "android.hardware.nfc",
 //                 "android.hardware.fingerprint", "android.hardware.sensor.hinge_angle" ],
 //   "nfc": false, "screenLock": false, "darkMode": false, "canWriteSettings": false, "hingeAngle": 180,

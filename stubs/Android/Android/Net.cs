@@ -192,7 +192,8 @@ namespace Android.Provider
             ActionSettings = "android.settings.SETTINGS", ActionApplicationSettings = "android.settings.APPLICATION_SETTINGS",
             ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS", ActionHomeSettings = "android.settings.HOME_SETTINGS",
             ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION",
-            ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS", ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
+            ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS", ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS",
+            ActionDreamSettings = "android.settings.DREAM_SETTINGS";
 
         public static partial class Panel { public const string ActionWifi = "android.settings.panel.action.WIFI"; }
 
@@ -203,6 +204,17 @@ namespace Android.Provider
 
         public partial class System : NameValueTable
         {
+            public const string AccelerometerRotation = "accelerometer_rotation";
+            public static int GetInt(ContentResolver cr, string name, int def) => Int("system", name, def);
+
+            /// <summary>Kept in the device JSON's settings for the run.</summary>
+            public static bool PutInt(ContentResolver cr, string name, int value)
+            {
+                var settings = (global::System.Text.Json.Nodes.JsonObject)(Device.Json["settings"] ??= new global::System.Text.Json.Nodes.JsonObject());
+                ((global::System.Text.Json.Nodes.JsonObject)(settings["system"] ??= new global::System.Text.Json.Nodes.JsonObject()))[name] = value.ToString();
+                return true;
+            }
+
             /// <summary>Granted when the device JSON has "canWriteSettings": true.</summary>
             public static bool CanWrite(Context context) => Device.Get("canWriteSettings", false);
         }
@@ -243,7 +255,32 @@ namespace Android.Provider
     }
 }
 
-namespace Android.Database { internal static class Namespace { } }
+namespace Android.Database
+{
+    public partial interface ICursor : IJavaObject, IDisposable
+    {
+        bool MoveToNext();
+        int GetColumnIndex(string columnName);
+        string GetString(int columnIndex);
+        long GetLong(int columnIndex);
+        int GetInt(int columnIndex);
+        void Close();
+    }
+
+    internal sealed partial class Cursor : Java.Lang.Object, ICursor
+    {
+        private readonly string[] columns;
+        private readonly List<object[]> rows;
+        private int position = -1;
+        public Cursor(string[] columns, List<object[]> rows) { this.columns = columns; this.rows = rows; }
+        public bool MoveToNext() => ++position < rows.Count;
+        public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
+        public string GetString(int columnIndex) => rows[position][columnIndex]?.ToString();
+        public long GetLong(int columnIndex) => Convert.ToInt64(rows[position][columnIndex] ?? 0L);
+        public int GetInt(int columnIndex) => Convert.ToInt32(rows[position][columnIndex] ?? 0);
+        public void Close() { }
+    }
+}
 
 namespace Android.Util
 {

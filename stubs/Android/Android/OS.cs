@@ -25,7 +25,8 @@ namespace Android.OS
 
     public static partial class Build
     {
-        public static partial class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake; }
+        /// <summary>The device JSON's "sdk" (an older Android, for example 28), else 34.</summary>
+        public static partial class VERSION { public static BuildVersionCodes SdkInt => (BuildVersionCodes)Android.Runtime.Device.Get("sdk", (int)BuildVersionCodes.UpsideDownCake); }
     }
 
     /// <summary>External storage is the device folder's storage/.</summary>

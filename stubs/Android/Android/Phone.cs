@@ -30,6 +30,7 @@ namespace Android.Runtime
             Android.Service.Notification.NotificationListenerService.active.Clear();
             Android.Appwidget.AppWidgetManager.Bound.Clear();
             Android.App.Admin.DevicePolicyManager.Active.Clear();
+            Android.Hardware.Camera2.CameraManager.Callbacks.Clear();
             Device.Load(deviceFolder);
             hostBusy = BusyPoolThreads();
             Looper.StartMain();
@@ -163,6 +164,13 @@ namespace Android.Runtime
                 }
                 listener.Post(new Android.Service.Notification.StatusBarNotification(package, title, text));
             });
+            Idle();
+        }
+
+        /// <summary>The package's notifications dismissed (as from the shade): the listener hears each removal.</summary>
+        public static void Unnotify(string package)
+        {
+            Run(() => listener?.Remove(sbn => sbn.PackageName == package));
             Idle();
         }
 

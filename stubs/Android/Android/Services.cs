@@ -125,7 +125,8 @@ namespace Android.Service.Notification
             Id = System.Threading.Interlocked.Increment(ref nextId);
             Key = $"0|{package}|{Id}|null|10000";
             PostTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            Notification = new Android.App.Notification { When = PostTime };
+            Notification = new Android.App.Notification { When = PostTime, 
+                ContentIntent = Android.Content.PM.PackageManager.Instance.GetLaunchIntentForPackage(package) is Intent launch ? new Android.App.PendingIntent(launch) : null };
             Notification.Extras.Put("android.title", title);
             Notification.Extras.Put("android.text", text);
         }
@@ -139,7 +140,7 @@ namespace Android.Service.Notification
         public Android.App.Notification Notification { get; }
     }
 
-    /// <summary>Gets the notifications that Phone.Notify posts; keeps the active ones.</summary>
+    /// <summary>Gets the notifications that Phone.Notify posts and Phone.Unnotify or CancelNotification removes; keeps the active ones.</summary>
     public abstract partial class NotificationListenerService : Android.App.Service
     {
         internal static readonly List<StatusBarNotification> active = new List<StatusBarNotification>();
@@ -153,6 +154,15 @@ namespace Android.Service.Notification
         {
             lock (active) active.Add(sbn);
             OnNotificationPosted(sbn);
+        }
+
+        public void CancelNotification(string key) => Remove(sbn => sbn.Key == key);
+
+        internal void Remove(Func<StatusBarNotification, bool> match)
+        {
+            List<StatusBarNotification> gone;
+            lock (active) { gone = active.Where(match).ToList(); active.RemoveAll(gone.Contains); }
+            gone.ForEach(OnNotificationRemoved);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the system services the app's services reach: Android.Media.AudioManager,
 // Android.App (KeyguardManager, WallpaperManager, Admin.DevicePolicyManager), Android.Hardware
-// (sensors, fingerprint), Android.Graphics.Movie, Android.Webkit.MimeTypeMap and Play Core
+// (sensors, camera torch, fingerprint), Android.Graphics.Movie, Android.Webkit.MimeTypeMap and Play Core
 // (no update; review does nothing). State comes from the device JSON.
 using System.Collections.Generic;
 using System.IO;
@@ -10,8 +10,9 @@ using Android.Runtime;
 
 namespace Android.Media
 {
-    public enum RingerMode { Silent = 0, Vibrate = 1 }
-    public enum Stream { VoiceCall = 0, Ring = 2, Music = 3 }
+    public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
+    public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Notification = 5 }
+    [System.Flags] public enum VolumeNotificationFlags { ShowUi = 1 }
 
     /// <summary>Volumes ("audio.volume.&lt;stream&gt;": [current, max]) and the ringer mode from the device JSON; changes stay for the run.</summary>
     public partial class AudioManager : Java.Lang.Object
@@ -41,6 +42,11 @@ namespace Android.Media
 
         public int GetStreamVolume(Stream streamType) => (int)Volume(streamType)[0];
         public int GetStreamMaxVolume(Stream streamType) => (int)Volume(streamType)[1];
+        public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags)
+        {
+            var volume = Volume(streamType);
+            lock (gate) volume[0] = System.Math.Clamp(index, 0, (int)volume[1]);
+        }
     }
 }
 
@@ -77,6 +83,12 @@ namespace Android.App.Admin
         public const string ActionAddDeviceAdmin = "android.app.action.ADD_DEVICE_ADMIN", ExtraDeviceAdmin = "android.app.extra.DEVICE_ADMIN";
         internal static readonly HashSet<ComponentName> Active = new HashSet<ComponentName>();
         public bool IsAdminActive(ComponentName admin) { lock (Active) return Active.Contains(admin); }
+        /// <summary>Only an active admin may lock; the screen going off prints a [lock] line.</summary>
+        public void LockNow()
+        {
+            lock (Active) if (Active.Count == 0) throw new Java.Lang.SecurityException("No active admin");
+            Phone.Print("[lock] screen locked");
+        }
         public void RemoveActiveAdmin(ComponentName admin) { lock (Active) Active.Remove(admin); }
     }
 }
@@ -113,6 +125,36 @@ namespace Android.Hardware
         }
 
         public void UnregisterListener(ISensorEventListener listener) { }
+    }
+}
+
+namespace Android.Hardware.Camera2
+{
+    /// <summary>One camera ("0") with a flash; the torch state is the device JSON's "torch", kept for the run.
+    /// As on Android, a registered callback hears the current state at once and every change after.</summary>
+    public partial class CameraManager : Java.Lang.Object
+    {
+        internal static readonly List<TorchCallback> Callbacks = new List<TorchCallback>();
+        public string[] GetCameraIdList() => new[] { "0" };
+
+        public void SetTorchMode(string cameraId, bool enabled)
+        {
+            Device.Json["torch"] = enabled;
+            foreach (var callback in Callbacks.ToArray()) callback.OnTorchModeChanged(cameraId, enabled);
+        }
+
+        public void RegisterTorchCallback(TorchCallback callback, Handler handler)
+        {
+            Callbacks.Add(callback);
+            new Handler(Looper.MainLooper).Post(() => callback.OnTorchModeChanged("0", Device.Get("torch", false)));
+        }
+
+        public void UnregisterTorchCallback(TorchCallback callback) => Callbacks.Remove(callback);
+
+        public abstract partial class TorchCallback : Java.Lang.Object
+        {
+            public virtual void OnTorchModeChanged(string cameraId, bool enabled) { }
+        }
     }
 }
 

@@ -384,6 +384,7 @@ namespace Android.Widget
 
     public partial class ProgressBar : View
     {
+        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ProgressBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         private int progress;
@@ -393,8 +394,16 @@ namespace Android.Widget
         internal virtual void SetProgress(int value, bool fromUser) => progress = Math.Clamp(value, Min, Max);
     }
 
+    /// <summary>A month calendar: only the selected date (milliseconds since the epoch) is kept.</summary>
+    public partial class CalendarView : FrameLayout
+    {
+        public CalendarView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public long Date { get; set; }
+    }
+
     public partial class SeekBar : ProgressBar
     {
+        public SeekBar(Context context) : base(context) { }
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public SeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 

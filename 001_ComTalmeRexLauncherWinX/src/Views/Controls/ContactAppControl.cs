@@ -148,11 +148,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 // initialised again.
                 if (this.isFavorite)
                 {
-                    menu.HideMenuItem(Resource.Id.menu_favorite_remove);
+                    menu.HideMenuItem(Resource.Id.menu_favorite_add);
                 }
                 else
                 {
-                    menu.HideMenuItem(Resource.Id.menu_favorite_add);
+                    menu.HideMenuItem(Resource.Id.menu_favorite_remove);
                 }
 
                 menu.Show();

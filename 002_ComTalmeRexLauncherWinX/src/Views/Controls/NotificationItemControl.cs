@@ -4,13 +4,19 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
+using Com.TalmeRex.Launcher.WinX.Data;
+using Com.TalmeRex.Launcher.WinX.Services;
+using Com.TalmeRex.Launcher.WinX.Utility;
 
 namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 {
     /// <summary>
-    /// One notification in the notification centre. Its static helper renders a notification's
-    /// icon into a bitmap, optionally tinted, for NotificationData.
+    /// One notification in the notification centre: its title and text; a tap opens it (its
+    /// content intent) and the clear button dismisses it through the notification listener.
+    /// Its static helper renders a notification's icon into a bitmap, optionally tinted, for
+    /// NotificationData.
     /// </summary>
     public class NotificationItemControl : LinearLayout
     {
@@ -20,6 +26,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         /// Size in dp used when the icon's drawable has no intrinsic size.
         /// </summary>
         private const int DefaultIconSizeInDp = 24;
+
+        private View clearButton;
+
+        public NotificationData NotificationData { get; private set; }
 
         public NotificationItemControl(Context context) : base(context)
         {
@@ -35,6 +45,59 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         protected NotificationItemControl(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+        }
+
+        public void Initialize(NotificationData notificationData)
+        {
+            NotificationData = notificationData;
+            FindViewById<TextView>(Resource.Id.notificationTitle).Text = notificationData.Title;
+            FindViewById<TextView>(Resource.Id.notificationText).Text = notificationData.Text;
+            clearButton = FindViewById<View>(Resource.Id.notificationClearButton);
+            BaseUtilities.ConfigureAsyncButtonHandlers(clearButton, ClearButton_Click);
+            BaseUtilities.ConfigureAsyncButtonHandlers(this, NotificationItemControl_Click);
+        }
+
+        /// <summary>
+        /// The panels close and the notification's own intent is sent.
+        /// </summary>
+        private async void NotificationItemControl_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                await BaseUtilities.ShowPressEffectAsync(this);
+                BaseUtilities.UpdateDynamicViewsVisibility(MainActivityBase.MainActivityInstance, null, out _);
+                NotificationData.ContentIntent?.Send();
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"NotificationItemControl_Click. Exception: {exception}");
+            }
+        }
+
+        /// <summary>
+        /// The system removes the notification and tells the listener, whose batch then drops it
+        /// from the list and the badges.
+        /// </summary>
+        private void ClearButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                LauncherNotificationListenerService.Instance?.CancelNotification(NotificationData.Key);
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"ClearButton_Click. Exception: {exception}");
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                BaseUtilities.RemoveButtonHandlers(clearButton, ClearButton_Click);
+                BaseUtilities.RemoveButtonHandlers(this, NotificationItemControl_Click);
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>
