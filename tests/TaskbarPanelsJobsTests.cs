@@ -129,6 +129,24 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void TheTorchAndRotationActionsToggleWhatTheDeviceKeeps()
+        {
+            using var phone = new Launcher();
+            Device.Json["canWriteSettings"] = true;
+            Screen.Tap("@id/quickActionOptionsButton");
+            Screen.Tap("\"Flashlight\"");
+            Screen.Tap("\"Rotation lock\"");
+            Phone.Idle();
+            Assert.True((bool)Device.Json["torch"]);
+            Assert.Equal("1", (string)Device.Json["settings"]["system"]["accelerometer_rotation"]);
+            Screen.Tap("\"Flashlight\"");
+            Screen.Tap("\"Rotation lock\"");
+            Phone.Idle();
+            Assert.False((bool)Device.Json["torch"]);
+            Assert.Equal("0", (string)Device.Json["settings"]["system"]["accelerometer_rotation"]);
+        }
+
+        [Fact]
         public void ClearingANotificationRemovesItFromThePanelAndItsBadges()
         {
             using var phone = new Launcher();
