@@ -149,14 +149,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                         await WindowsTaskBarLayout.OnButtonClickAsync(Resource.Id.cortanaView);
                         break;
                     case QuickActionType.Power_Solid:
-                        Utility.BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
+                        BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
                         mainActivity.TryStartActivity(new Intent(Intent.ActionPowerUsageSummary), Resource.String.quick_action_errorMessage, "QuickActionButton_Click");
                         break;
                     case QuickActionType.AndroidSettings_Solid:
                         WindowsStartViewLayoutBase.OnSettingsButtonClick(sender, e);
                         break;
                     case QuickActionType.LockScreen_Solid:
-                        Utility.BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
+                        BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
                         mainActivity.DeviceAdminService.LockScreen();
                         break;
                     case QuickActionType.Wifi_Solid:
@@ -185,7 +185,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                         WindowsStartViewLayoutBase.OnPersonalizeButtonClickAsync(sender, e);
                         break;
                     case QuickActionType.ScreensaverActivation_Solid:
-                        Utility.BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
+                        BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out _);
                         mainActivity.TryStartActivity(new Intent(Android.Provider.Settings.ActionDreamSettings), Resource.String.quick_action_errorMessage, "QuickActionButton_Click");
                         break;
                 }
