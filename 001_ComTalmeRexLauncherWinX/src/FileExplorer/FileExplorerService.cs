@@ -197,7 +197,8 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         #region File operations
 
         /// <summary>
-        /// Renames a storage file or folder in its folder.
+        /// Renames a storage file or folder in its folder. The open folders are shown again either
+        /// way, so a rename that fails (the name is taken) shows the old name.
         /// </summary>
         public void RenameConventionalFileOrFolder(string path, string newName)
         {
@@ -206,26 +207,27 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 if (string.IsNullOrEmpty(path) || string.IsNullOrWhiteSpace(newName) || newName.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
                 {
                     BaseUtilities.ShowToast(mainActivity, Resource.String.errorMessage_actionFailed);
-                    return;
-                }
-
-                string newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path.TrimEnd('/')), newName);
-                if (Directory.Exists(path))
-                {
-                    Directory.Move(path, newPath);
                 }
                 else
                 {
-                    File.Move(path, newPath);
+                    string newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path.TrimEnd('/')), newName);
+                    if (Directory.Exists(path))
+                    {
+                        Directory.Move(path, newPath);
+                    }
+                    else
+                    {
+                        File.Move(path, newPath);
+                    }
                 }
-
-                InvokeConventionalFolderUpdated();
             }
             catch (Exception exception)
             {
                 Log.Error(TAG, $"RenameConventionalFileOrFolder. Exception: {exception}");
                 BaseUtilities.ShowToast(mainActivity, Resource.String.errorMessage_actionFailed);
             }
+
+            InvokeConventionalFolderUpdated();
         }
 
         /// <summary>

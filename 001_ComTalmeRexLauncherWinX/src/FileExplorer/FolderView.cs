@@ -19,7 +19,8 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
     /// The file explorer window: a breadcrumb over the items of one folder of the device's storage
     /// (read through System.IO) or of a desktop folder. Folders open in the same window; the
     /// items' menus ask it which actions apply and run the selection actions (clipboard, recycle
-    /// bin).
+    /// bin). A ribbon above the items offers the actions that apply to the checked items and the
+    /// folder on screen.
     /// </summary>
     public class FolderView : LinearLayout, IWindow, IFolderView
     {
@@ -27,6 +28,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         private BreadCrumbControl breadCrumbControl;
         private LinearLayout itemsLayout;
+        private LinearLayout ribbon;
         private readonly List<FolderedAppControl> itemControls = new List<FolderedAppControl>();
         private readonly List<DesktopApp> folderApps = new List<DesktopApp>();
 
@@ -81,6 +83,16 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
             breadCrumbControl = new BreadCrumbControl(context);
             breadCrumbControl.BreadcrumbClickedAsync += BreadCrumbControl_BreadcrumbClickedAsync;
             AddView(breadCrumbControl, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
+
+            ribbon = new LinearLayout(context) { Orientation = Orientation.Horizontal };
+            foreach (var (id, title) in RibbonButtons)
+            {
+                var button = new IconizedButton(context) { Id = id, ButtonText = context.GetString(title) };
+                button.Click += RibbonButton_Click;
+                ribbon.AddView(button);
+            }
+
+            AddView(ribbon, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
 
             var scrollView = new ScrollView(context);
             itemsLayout = new LinearLayout(context) { Orientation = Orientation.Vertical };
@@ -217,10 +229,14 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 return NavigationStep?.BreadCrumbPath ?? string.Empty;
             }
 
+            if (IsRecycleBinFolder)
+            {
+                return MainActivity.GetString(Resource.String.recycleBin_label);
+            }
+
             if (!IsBelowStorageRoot(CurrentDirectory))
             {
-                // The root shows as This PC; a folder outside the storage (the recycle bin) by its
-                // name.
+                // The root shows as This PC; a folder outside the storage by its name.
                 return IsSameDirectory(CurrentDirectory, StorageRoot) ? string.Empty : Path.GetFileName(CurrentDirectory.TrimEnd('/'));
             }
 
@@ -231,7 +247,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         {
             try
             {
-                if (CurrentDirectory == null || (!IsBelowStorageRoot(CurrentDirectory) && e.SegmentIndex.HasValue))
+                if (CurrentDirectory == null || ((IsRecycleBinFolder || !IsBelowStorageRoot(CurrentDirectory)) && e.SegmentIndex.HasValue))
                 {
                     return Task.CompletedTask;
                 }
@@ -261,6 +277,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
             if (CurrentDirectory == null)
             {
                 PopulateDesktopFolderItems();
+                UpdateRibbonButtonsVisibility();
                 return;
             }
 
@@ -282,10 +299,13 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 folderApps.Add(app);
 
                 var control = new FileExplorerAppControl(MainActivity) { FolderView = this };
-                control.InitializeLight(app);
+                control.Initialize(app);
+                control.SetCheckBoxVisibility(true);
                 itemsLayout.AddView(control);
                 itemControls.Add(control);
             }
+
+            UpdateRibbonButtonsVisibility();
         }
 
         /// <summary>
@@ -366,6 +386,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         public void OnFileCheckedStateChanged(FolderedAppControl folderedAppControl)
         {
             Log.Info(TAG, $"OnFileCheckedStateChanged. {itemControls.Count(c => c.Checked)} selected");
+            UpdateRibbonButtonsVisibility();
         }
 
         private bool IsLocal(FileExplorerAppControl control) => control != null && control.StorageMediaType == StorageMediaType.Local;
@@ -384,7 +405,7 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         public bool IsSetAsWallpaperButtonVisible(FileExplorerAppControl control) => IsLocalFile(control) && MimeHelper.IsImageFile(control.Label);
 
-        public bool IsPasteButtonVisible(string packageName) => Directory.Exists(packageName) && !IsRecycleBinFolder;
+        public bool IsPasteButtonVisible(string packageName) => Directory.Exists(packageName) && !IsRecycleBinFolder && MainActivity.LauncherClipboardService.IsDataWorthyOfPastingInsideDesktopFolder();
 
         public bool IsDeleteButtonVisible(FileExplorerAppControl control) => IsLocal(control);
 
@@ -410,11 +431,11 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         {
             try
             {
-                foreach (var selected in GetSelectedControls(control))
-                {
-                    var desktopApp = new DesktopApp() { PackageName = selected.PackageName, AppType = selected.AppType, Name = selected.Name, Label = selected.Label };
-                    MainActivity.LauncherClipboardService.SaveToClipboard(desktopApp, clipboardExpectedAction);
-                }
+                var desktopApps = GetSelectedControls(control)
+                    .Select(selected => new DesktopApp() { PackageName = selected.PackageName, AppType = selected.AppType, Name = selected.Name, Label = selected.Label })
+                    .ToList();
+                MainActivity.LauncherClipboardService.SaveToClipboard(desktopApps, clipboardExpectedAction);
+                UpdateRibbonButtonsVisibility();
             }
             catch (Exception exception)
             {
@@ -551,6 +572,139 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
 
         #endregion Selection and actions
 
+        #region Ribbon
+
+        /// <summary>
+        /// The ribbon's buttons in their order: new folder, then the menu's actions on the checked
+        /// items and the paste into the folder on screen.
+        /// </summary>
+        private static readonly (int Id, int Title)[] RibbonButtons =
+        {
+            (Resource.Id.file_explorer_ribbon_new_folder, Resource.String.newFolder_defaultLabel),
+            (Resource.Id.file_explorer_pinned_menu_cut, Resource.String.file_explorer_pinned_menu_cut),
+            (Resource.Id.file_explorer_pinned_menu_copy, Resource.String.file_explorer_pinned_menu_copy),
+            (Resource.Id.file_explorer_pinned_menu_paste, Resource.String.file_explorer_pinned_menu_paste),
+            (Resource.Id.file_explorer_pinned_menu_delete, Resource.String.file_explorer_pinned_menu_delete),
+            (Resource.Id.file_explorer_pinned_menu_rename, Resource.String.file_explorer_pinned_menu_rename),
+            (Resource.Id.file_explorer_pinned_menu_share, Resource.String.file_explorer_pinned_menu_share),
+            (Resource.Id.file_explorer_pinned_menu_create, Resource.String.file_explorer_pinned_menu_create),
+            (Resource.Id.file_explorer_pinned_menu_unzip, Resource.String.file_explorer_pinned_menu_unzip),
+            (Resource.Id.file_explorer_pinned_menu_restore, Resource.String.file_explorer_pinned_menu_restore),
+            (Resource.Id.file_explorer_pinned_menu_original_location, Resource.String.file_explorer_pinned_menu_original_location),
+            (Resource.Id.file_explorer_pinned_menu_create_desktop_shortcut, Resource.String.file_explorer_pinned_menu_create_desktop_shortcut),
+            (Resource.Id.file_explorer_pinned_menu_set_as_wallpaper, Resource.String.file_explorer_pinned_menu_set_as_wallpaper),
+        };
+
+        /// <summary>
+        /// Each button shows when the folder view's rules allow it for the first checked item (for
+        /// paste and new folder: for the folder on screen).
+        /// </summary>
+        private void UpdateRibbonButtonsVisibility()
+        {
+            try
+            {
+                if (ribbon == null)
+                {
+                    return;
+                }
+
+                var control = GetSelectedControls(null).FirstOrDefault();
+                UpdateCreateButtonsZipAndUnZipButtonVisibility(out bool isCreateButtonVisible, out bool isZipButtonVisible, out bool isUnZipButtonVisible, control);
+                UpdateDesktopShortcutsButtonVisibility(out bool isCreateDesktopShortcutButtonVisible, out bool _, control);
+                var visible = new Dictionary<int, bool>
+                {
+                    [Resource.Id.file_explorer_ribbon_new_folder] = isCreateButtonVisible,
+                    [Resource.Id.file_explorer_pinned_menu_cut] = IsCutButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_copy] = IsCopyButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_paste] = IsPasteButtonVisible(CurrentDirectory),
+                    [Resource.Id.file_explorer_pinned_menu_delete] = IsDeleteButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_rename] = IsRenameButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_share] = IsShareButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_create] = isZipButtonVisible,
+                    [Resource.Id.file_explorer_pinned_menu_unzip] = isUnZipButtonVisible,
+                    [Resource.Id.file_explorer_pinned_menu_restore] = control != null && IsRestoreBackButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_original_location] = control != null && IsOriginalLocationButtonVisible(control),
+                    [Resource.Id.file_explorer_pinned_menu_create_desktop_shortcut] = isCreateDesktopShortcutButtonVisible,
+                    [Resource.Id.file_explorer_pinned_menu_set_as_wallpaper] = IsSetAsWallpaperButtonVisible(control),
+                };
+
+                for (int i = 0; i < ribbon.ChildCount; i++)
+                {
+                    var button = ribbon.GetChildAt(i);
+                    button.Visibility = visible[button.Id] ? ViewStates.Visible : ViewStates.Gone;
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"UpdateRibbonButtonsVisibility. Exception: {exception}");
+            }
+        }
+
+        /// <summary>
+        /// Runs the button's action on the checked items (rename, original location and wallpaper
+        /// on the first of them) or on the folder on screen.
+        /// </summary>
+        private async void RibbonButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var selected = GetSelectedControls(null);
+                var control = selected.FirstOrDefault();
+                switch (((View)sender).Id)
+                {
+                    case Resource.Id.file_explorer_ribbon_new_folder:
+                        Directory.CreateDirectory(GetFreePath(CurrentDirectory, MainActivity.GetString(Resource.String.newFolder_defaultLabel)));
+                        MainActivity.FileExplorerService.InvokeConventionalFolderUpdated();
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_cut:
+                        SaveSelectedItemsToClipboard(ClipboardExpectedAction.CUT, null);
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_copy:
+                        SaveSelectedItemsToClipboard(ClipboardExpectedAction.COPY, null);
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_paste:
+                        await MainActivity.LauncherClipboardService.ExecuteDesktopAppPasteAsync(CurrentDirectory, StorageMediaType.Local);
+                        UpdateRibbonButtonsVisibility();
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_delete:
+                        DeleteSelectedItems(null);
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_rename:
+                        control?.RenameFolderOrFile();
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_share:
+                        await MainActivity.FileExplorerService.ShareAsync(selected.Select(c => new App { PackageName = c.PackageName, Name = c.Name, AppType = c.AppType, Label = c.Label }).ToList(), StorageMediaType.Local);
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_create:
+                    case Resource.Id.file_explorer_pinned_menu_unzip:
+                        bool zip = ((View)sender).Id == Resource.Id.file_explorer_pinned_menu_create;
+                        foreach (var item in selected)
+                        {
+                            await MainActivity.FileExplorerService.ZipOrUnzipFile(item, zip);
+                        }
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_restore:
+                        RestoreSelectedItems(null);
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_original_location:
+                        DisplayOriginalLocation(control);
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_create_desktop_shortcut:
+                        selected.ForEach(item => MainActivity.AppService.CreateDesktopShortcut(item));
+                        break;
+                    case Resource.Id.file_explorer_pinned_menu_set_as_wallpaper:
+                        await MainActivity.WinXWallpaperService.SetWallpaperFromFileAsync(control.PackageName, control.Label, control.StorageMediaType);
+                        break;
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"RibbonButton_Click. Exception: {exception}");
+            }
+        }
+
+        #endregion Ribbon
+
         /// <summary>
         /// An item dropped on a folder of the window is moved into the shown folder when it is a
         /// local file or folder of another place.
@@ -594,6 +748,16 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 {
                     ClearItems();
                     itemsLayout = null;
+                }
+
+                if (ribbon != null)
+                {
+                    for (int i = 0; i < ribbon.ChildCount; i++)
+                    {
+                        ribbon.GetChildAt(i).Click -= RibbonButton_Click;
+                    }
+
+                    ribbon = null;
                 }
 
                 if (MainActivity?.FileExplorerService != null)

@@ -39,13 +39,18 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// </summary>
         public void SaveToClipboard(DesktopApp desktopApp, ClipboardExpectedAction expectedAction)
         {
+            SaveToClipboard(desktopApp == null ? new List<DesktopApp>() : new List<DesktopApp> { desktopApp }, expectedAction);
+        }
+
+        /// <summary>
+        /// Puts the items on the clipboard, replacing what it held.
+        /// </summary>
+        public void SaveToClipboard(List<DesktopApp> desktopApps, ClipboardExpectedAction expectedAction)
+        {
             lock (syncObject)
             {
                 clipboardItems.Clear();
-                if (desktopApp != null)
-                {
-                    clipboardItems.Add(desktopApp);
-                }
+                clipboardItems.AddRange(desktopApps.Where(t => t != null));
 
                 ExpectedAction = clipboardItems.Count == 0 ? ClipboardExpectedAction.None : expectedAction;
             }
@@ -108,7 +113,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                 if (state == FileActionState.Succeeded && (action == ClipboardExpectedAction.Cut || clearClipboardAfterPaste))
                 {
-                    SaveToClipboard(null, ClipboardExpectedAction.None);
+                    SaveToClipboard(new List<DesktopApp>(), ClipboardExpectedAction.None);
                 }
             }
             catch (Exception exception)
