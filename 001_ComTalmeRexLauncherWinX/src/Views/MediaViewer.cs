@@ -100,7 +100,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
                 storageMediaType = mediaViewerInput.StorageMediaType;
                 mediaFiles = (mediaViewerInput.FolderFiles ?? new List<DesktopApp>())
-                    .Where(f => f.AppType != AppType.Folder && FileExplorer.MimeHelper.IsMediaFile(f.Label)).ToList();
+                    .Where(f => f.AppType != AppType.Folder).ToList();
                 int position = mediaFiles.FindIndex(f => f.PackageName == mediaViewerInput.FileUri);
                 if (position < 0)
                 {

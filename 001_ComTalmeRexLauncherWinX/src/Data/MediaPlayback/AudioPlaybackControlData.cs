@@ -7,7 +7,8 @@ namespace Com.TalmeRex.Launcher.WinX.Data.MediaPlayback
 {
     /// <summary>
     /// Playback of an audio file through the page's MediaPlayer: the file is set as the data
-    /// source and prepared once, then started, paused and sought.
+    /// source and prepared once, then started, paused and sought. A start asked for while it is
+    /// preparing happens once it is prepared.
     /// </summary>
     public class AudioPlaybackControlData : PlaybackControlDataBase, IMediaPlaybackControlData, IDisposable
     {
@@ -17,6 +18,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.MediaPlayback
         private MediaPlayer mediaPlayer;
         private readonly string fileUri;
         private bool prepared;
+        private bool startWhenPrepared;
         private bool disposedValue;
 
         public AudioPlaybackControlData(MainActivityBase mainActivity, MediaPlayer mediaPlayer, string fileUri)
@@ -37,7 +39,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.MediaPlayback
                     prepared = true;
                 }
 
-                if (startMedia)
+                if (startMedia || startWhenPrepared)
                 {
                     StartMedia();
                 }
@@ -86,6 +88,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.MediaPlayback
 
         public override void PauseMedia()
         {
+            startWhenPrepared = false;
             try
             {
                 if (prepared && mediaPlayer.IsPlaying)
@@ -98,6 +101,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.MediaPlayback
 
         public override void StartMedia()
         {
+            startWhenPrepared = !prepared;
             try
             {
                 if (prepared)
