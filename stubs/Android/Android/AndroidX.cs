@@ -381,8 +381,9 @@ namespace AndroidX.ViewPager2.Widget
         {
             if (adapter == null || item < 0 || item >= adapter.ItemCount || item == CurrentItem) return;
             CurrentItem = item;
-            Show();
+            // As on Android, the change is reported while the old page still stands.
             foreach (var c in callbacks.ToList()) c.OnPageSelected(item);
+            Show();
         }
 
         private void Show()

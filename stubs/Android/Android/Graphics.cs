@@ -1,4 +1,4 @@
-// Stand-in for Android.Graphics: nothing is drawn; a Bitmap keeps its size and its PNG form;
+// Stand-in for Android.Graphics: nothing is drawn; a Bitmap keeps its size (read from PNG or JPEG) and its PNG form;
 // Color is a value with its four components.
 using System;
 using System.IO;
@@ -40,11 +40,22 @@ namespace Android.Graphics
             return true;
         }
 
-        /// <summary>Reads the size from a PNG header; other data gives null.</summary>
-        internal static Bitmap FromPng(byte[] data)
+        /// <summary>Reads the size from a PNG header or a JPEG frame header; other data gives null.</summary>
+        internal static Bitmap FromImage(byte[] data)
         {
-            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return null;
-            return new Bitmap { Width = FromBigEndian(data, 16), Height = FromBigEndian(data, 20) };
+            if (data == null || data.Length < 24) return null;
+            if (data[1] == 'P' && data[2] == 'N' && data[3] == 'G') return new Bitmap { Width = FromBigEndian(data, 16), Height = FromBigEndian(data, 20) };
+            if (data[0] != 0xFF || data[1] != 0xD8) return null;
+            // JPEG: segments of FF, marker, two-byte length; a start-of-frame (C0-CF but C4, C8, CC) holds precision, height, width.
+            for (int at = 2; at + 9 < data.Length && data[at] == 0xFF;)
+            {
+                int marker = data[at + 1];
+                if (marker == 0xFF) { at++; continue; }
+                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                    return new Bitmap { Height = data[at + 5] << 8 | data[at + 6], Width = data[at + 7] << 8 | data[at + 8] };
+                at += marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7) ? 2 : 2 + (data[at + 2] << 8 | data[at + 3]);
+            }
+            return null;
         }
 
         private static void Chunk(Stream stream, string type, byte[] body)
@@ -74,10 +85,10 @@ namespace Android.Graphics
     {
         public partial class Options : Java.Lang.Object { public int InSampleSize { get; set; } = 1; }
 
-        /// <summary>A PNG file's size (divided by InSampleSize); other files give null.</summary>
+        /// <summary>A PNG or JPEG file's size (divided by InSampleSize); other files give null.</summary>
         public static Bitmap DecodeFile(string pathName, Options opts = null)
         {
-            var bitmap = File.Exists(pathName) ? Bitmap.FromPng(File.ReadAllBytes(pathName)) : null;
+            var bitmap = File.Exists(pathName) ? Bitmap.FromImage(File.ReadAllBytes(pathName)) : null;
             int sample = Math.Max(1, opts?.InSampleSize ?? 1);
             return bitmap == null ? null : Bitmap.CreateBitmap(Math.Max(1, bitmap.Width / sample), Math.Max(1, bitmap.Height / sample), Bitmap.Config.Argb8888);
         }
@@ -87,8 +98,8 @@ namespace Android.Graphics
         /// <summary>Drawables are placeholders: a 1x1 bitmap.</summary>
         public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
 
-        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Bitmap.FromPng(data.Skip(offset).Take(length).ToArray());
-        public static Bitmap DecodeStream(Stream stream) { var memory = new MemoryStream(); stream.CopyTo(memory); return Bitmap.FromPng(memory.ToArray()); }
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Bitmap.FromImage(data.Skip(offset).Take(length).ToArray());
+        public static Bitmap DecodeStream(Stream stream) { var memory = new MemoryStream(); stream.CopyTo(memory); return Bitmap.FromImage(memory.ToArray()); }
     }
 }
 

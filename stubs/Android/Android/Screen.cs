@@ -91,6 +91,7 @@ namespace Android.Runtime
             if (view is CompoundButton compound) line.Append(compound.Checked ? " checked" : " unchecked");
             if (view is ProgressBar progress) line.Append($" progress {progress.Progress}/{progress.Max}");
             if (view is AdapterView adapter && adapter.SelectedItemPosition >= 0) line.Append($" selection {adapter.SelectedItemPosition}");
+            if (view is EditText edit && edit.SelectionStart != edit.SelectionEnd) line.Append($" selection {edit.SelectionStart}-{edit.SelectionEnd}");
             if (!view.Enabled) line.Append(" disabled");
             return line.ToString();
         }

@@ -165,7 +165,7 @@ namespace Android.Widget
 
 namespace Android.Media
 {
-    /// <summary>Plays nothing: the position advances with the virtual clock while playing; the duration comes from a WAV header, else 0.</summary>
+    /// <summary>Plays nothing: the position advances with the virtual clock while playing; the duration comes from a WAV or MP4 header, else 0.</summary>
     public partial class MediaPlayer : Java.Lang.Object
     {
         private readonly Handler handler = new Handler(Looper.MainLooper);
@@ -176,7 +176,7 @@ namespace Android.Media
         public int Duration { get; private set; }
         public int CurrentPosition => IsPlaying ? (int)Math.Min(Duration, position + SystemClock.UptimeMillis() - startedAt) : position;
 
-        public void SetDataSource(string path) => Duration = WavDuration(path);
+        public void SetDataSource(string path) => Duration = MediaDuration(path);
         public void Prepare() { }
         public void SetOnCompletionListener(IOnCompletionListener listener) => completion = listener;
 
@@ -197,8 +197,11 @@ namespace Android.Media
 
         private void Complete() { position = Duration; IsPlaying = false; completion?.OnCompletion(this); }
 
+        /// <summary>Milliseconds of a WAV or MP4 file; 0 for any other file.</summary>
+        internal static int MediaDuration(string path) => WavDuration(path) is int wav and > 0 ? wav : Mp4Duration(path);
+
         /// <summary>Data bytes over bytes per second of a RIFF/WAVE file's fmt chunk; 0 for any other file.</summary>
-        internal static int WavDuration(string path)
+        private static int WavDuration(string path)
         {
             try
             {
@@ -215,6 +218,38 @@ namespace Android.Media
                     long next = reader.BaseStream.Position + size + (size & 1);
                     if (id == "fmt ") { reader.ReadInt64(); byteRate = reader.ReadInt32(); }
                     reader.BaseStream.Position = next;
+                }
+            }
+            catch (Exception) { }
+            return 0;
+        }
+
+        /// <summary>Duration over time scale of the movie header (moov/mvhd) of an MP4 (ISO media) file; 0 for any other file.</summary>
+        private static int Mp4Duration(string path)
+        {
+            try
+            {
+                var data = File.ReadAllBytes(path);
+                int BigEndian(long at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+                long start = 0, end = data.Length;
+                while (start + 8 <= end)
+                {
+                    long size = (uint)BigEndian(start);
+                    string type = System.Text.Encoding.ASCII.GetString(data, (int)start + 4, 4);
+                    long body = start + 8;
+                    if (size == 1) { size = (long)BigEndian(body) << 32 | (uint)BigEndian(body + 4); body += 8; }
+                    else if (size == 0) size = end - start;
+                    if (size < 8 || start + size > end) return 0;
+                    if (type == "moov") { end = start + size; start = body; continue; }
+                    if (type == "mvhd")
+                    {
+                        bool wide = data[body] == 1;
+                        long scaleAt = body + (wide ? 20 : 12);
+                        long timeScale = (uint)BigEndian(scaleAt);
+                        long duration = wide ? (long)BigEndian(scaleAt + 4) << 32 | (uint)BigEndian(scaleAt + 8) : (uint)BigEndian(scaleAt + 4);
+                        return timeScale > 0 ? (int)(duration * 1000 / timeScale) : 0;
+                    }
+                    start += size;
                 }
             }
             catch (Exception) { }

@@ -249,6 +249,7 @@ namespace Android.Widget
             {
                 var before = text;
                 text = value ?? "";
+                SelectionStart = SelectionEnd = 0;
                 if (before == text) return;
                 TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
             }
@@ -260,7 +261,9 @@ namespace Android.Widget
         public TextUtils.TruncateAt Ellipsize { get; set; }
         public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
         public int CompoundDrawablePadding { get; set; }
-        public int SelectionEnd => Text.Length;
+        /// <summary>The selection (the cursor when both ends meet); setting the text puts it at the start, as Android does.</summary>
+        public int SelectionStart { get; internal set; }
+        public int SelectionEnd { get; internal set; }
         public void SetText(string value, BufferType type) => Text = value;
         public void SetText(int resid) => Text = Context.Resources.GetString(resid);
         public void SetTextColor(Color color) { }
@@ -294,7 +297,7 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
         public EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public void SetSelection(int start, int stop) { }
+        public void SetSelection(int start, int stop) => (SelectionStart, SelectionEnd) = (start, stop);
     }
 
     public partial class Button : TextView
@@ -370,10 +373,9 @@ namespace Android.Widget
         public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Drawable Drawable { get; private set; }
-        internal Bitmap Bitmap { get; private set; }
-        public void SetImageBitmap(Bitmap bm) { Bitmap = bm; Drawable = null; }
-        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; Bitmap = null; }
-        public void SetImageResource(int resId) { Drawable = null; Bitmap = null; }
+        public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Context?.Resources, bm);
+        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+        public void SetImageResource(int resId) => Drawable = null;
         public void SetScaleType(ScaleType scaleType) { }
 
         public sealed partial class ScaleType : Java.Lang.Object
@@ -425,25 +427,25 @@ namespace Android.Widget
         }
     }
 
-    /// <summary>Plays nothing; the position advances with the clock while playing.</summary>
+    /// <summary>Plays nothing; the position advances with the phone's clock while playing; the duration as MediaPlayer reads it.</summary>
     public partial class VideoView : SurfaceView
     {
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public VideoView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         private int position;
-        private DateTime startedAt;
-        public int CurrentPosition => Math.Min(Duration > 0 ? Duration : int.MaxValue, position + (IsPlaying ? (int)(DateTime.UtcNow - startedAt).TotalMilliseconds : 0));
+        private long startedAt;
+        public int CurrentPosition => Math.Min(Duration > 0 ? Duration : int.MaxValue, position + (IsPlaying ? (int)(Android.OS.SystemClock.UptimeMillis() - startedAt) : 0));
         public int Duration { get; private set; }
         public bool IsPlaying { get; private set; }
         private Android.Media.MediaPlayer.IOnCompletionListener completionListener;
         public void SetOnCompletionListener(Android.Media.MediaPlayer.IOnCompletionListener l) => completionListener = l;
-        public void SetVideoPath(string path) { position = 0; Duration = WavDuration(path); }
+        public void SetVideoPath(string path) { position = 0; Duration = Android.Media.MediaPlayer.MediaDuration(path); }
 
         /// <summary>Plays from the position; at the end (when the duration is known) the completion listener hears of it.</summary>
         public void Start()
         {
             if (IsPlaying) return;
-            startedAt = DateTime.UtcNow;
+            startedAt = Android.OS.SystemClock.UptimeMillis();
             IsPlaying = true;
             int run = ++runs;
             if (Duration > 0) PostDelayed(() => { if (run == runs && IsPlaying) { Pause(); completionListener?.OnCompletion(null); } }, Duration - position);
@@ -452,20 +454,6 @@ namespace Android.Widget
         public void Pause() { position = CurrentPosition; IsPlaying = false; runs++; }
         public void StopPlayback() { Pause(); position = 0; }
         public void SeekTo(int msec) { bool playing = IsPlaying; Pause(); position = msec; if (playing) Start(); }
-
-        /// <summary>Milliseconds of a WAV file from its header (byte rate and data size), else 0.</summary>
-        internal static int WavDuration(string path)
-        {
-            try
-            {
-                var head = new byte[44];
-                using (var file = System.IO.File.OpenRead(path)) if (file.Read(head, 0, 44) < 44) return 0;
-                if (System.Text.Encoding.ASCII.GetString(head, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(head, 8, 4) != "WAVE") return 0;
-                int byteRate = BitConverter.ToInt32(head, 28), size = BitConverter.ToInt32(head, 40);
-                return byteRate > 0 ? (int)(size * 1000L / byteRate) : 0;
-            }
-            catch (Exception) { return 0; }
-        }
     }
 
     public partial class SurfaceView : View
