@@ -13,8 +13,8 @@ using Com.TalmeRex.Launcher.WinX.Views.Controls;
 namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
-    /// The Help window: the launcher's introduction videos, one demo icon each; tapping one opens
-    /// its video.
+    /// The Help window: the launcher's introduction videos and its release videos, one demo icon
+    /// each; tapping one opens its video.
     /// </summary>
     public class HelpPageView : LinearLayout, Api.Views.Interfaces.IWindow
     {
@@ -54,7 +54,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     return;
                 }
 
-                foreach (var videoApp in MainActivity.AppService.WelcomeVideoApps.OrderBy(v => v.Key).Select(v => v.Value))
+                var appService = MainActivity.AppService;
+                foreach (var videoApp in appService.WelcomeVideoApps.OrderBy(v => v.Key).Select(v => v.Value).Concat(appService.VersionReleaseVideoApps))
                 {
                     var control = new DemoAppControl(MainActivity);
                     control.Initialize(videoApp, true);
@@ -74,6 +75,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             Shell = shell;
             WindowViewId = windowId;
+            Shell.SetWindowLogo(string.Empty, Context.GetString(Resource.String.helpPage_title));
             PopulateVideos();
             return Task.CompletedTask;
         }

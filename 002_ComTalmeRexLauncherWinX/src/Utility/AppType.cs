@@ -21,8 +21,8 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         Special,
         UWP,
         Web,
-        WebLink,
         WebShortcut,
-        Window
+        Window,
+        WebLink = Web
     }
 }

@@ -11,11 +11,11 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         ShowSearchView,
         ShowAndroidStatusBar,
         ShowHiddenApps,
-        Personalize,
         None = NoAction,
         StartMenu = ShowStartPanel,
         CortanaButton = ShowSearchView,
         ActionCenter = ShowAndroidStatusBar,
-        QuickActionOptionsButton = ShowQuickAction
+        QuickActionOptionsButton = ShowQuickAction,
+        Personalize = ShowHiddenApps
     }
 }
