@@ -60,7 +60,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             try
             {
                 string launcherCodeVersion = BaseUtilities.GetLauncherCodeVersion(this.MainActivityBase);
-                string deviceSize = this.MainActivityBase.DeviceConstants.DeviceSize.ToString();
+                string deviceSize = this.MainActivityBase.DeviceConstants.DeviceSize;
                 string deviceLanguageTag = this.MainActivityBase.CurrentCulture.Name;
                 // The version text is "code:size (language)", for example "123:Large (en-US)" when
                 // the code version is 123, the device size is Large and the culture is en-US. It

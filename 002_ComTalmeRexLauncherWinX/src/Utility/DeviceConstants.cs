@@ -14,10 +14,10 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         private static readonly string TAG = "TalmeRexWinX_" + typeof(DeviceConstants).Name;
 
         /// <summary>
-        /// The screen-size class from the resources (Resource.Integer.deviceSize); it keys the
-        /// per-screen caches and settings.
+        /// The screen-size class from the resources: its number keys the per-screen caches and
+        /// settings, its name shows on the About page.
         /// </summary>
-        public int DeviceSize { get; }
+        public DeviceSize DeviceSize { get; }
 
         public bool IsRtl { get; }
 
@@ -93,7 +93,8 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
             try
             {
                 var resources = mainActivity.Resources;
-                DeviceSize = resources.GetInteger(Resource.Integer.deviceSize);
+                int deviceSize = resources.GetInteger(Resource.Integer.deviceSize);
+                DeviceSize = new DeviceSize(deviceSize, resources.GetStringArray(Resource.Array.deviceSize_names)[deviceSize]);
                 IsRtl = resources.Configuration.LayoutDirection == Android.Views.LayoutDirection.Rtl;
 
                 DisplayMetrics displayMetrics = resources.DisplayMetrics;
