@@ -107,7 +107,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         /// <summary>
         /// Undoes CreateNewWindowAsync: the type list, desktop view, peg map and tray, and every
-        /// reference to the removed window as active or pre double tap window.
+        /// reference to the removed window as active, pre double tap or minimized window.
         /// </summary>
         public override void RemoveView(IWindowView windowsView)
         {
@@ -151,6 +151,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 {
                     this.ActiveWindowBeforeDoubleTap = null;
                 }
+
+                this.WindowsMinimizedByDoubleTap.Remove(windowView);
             }
             catch (Exception exc)
             {

@@ -999,12 +999,24 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             Visibility = settings.HideTaskBar ? ViewStates.Gone : ViewStates.Visible;
         }
 
+        /// <summary>
+        /// Raised only when no panel was open: the active window acts on Back its own way.
+        /// </summary>
         private async Task KeyboardService_BackKeyPressedAsync(object sender, EventArgs e)
         {
-            // The completed delay keeps the async signature the event expects. The work runs right
-            // away.
-            await Task.Delay(0);
-            OnAndroidBackButtonClick();
+            try
+            {
+                OnAndroidBackButtonClick();
+                var activeWindow = MainActivity.WindowsManagerBase.ActiveView?.ChildWindow;
+                if (activeWindow != null)
+                {
+                    await activeWindow.TryToActOnBackbuttonPressAsync();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(TAG, $"KeyboardService_BackKeyPressedAsync. Exception: {ex}");
+            }
         }
 
         private void KeyboardService_Swiped(object sender, SwipeEventArgs e)

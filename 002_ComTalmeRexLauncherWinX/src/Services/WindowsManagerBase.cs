@@ -39,7 +39,12 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         protected IWindowView ActiveWindowBeforeDoubleTap { get; set; }
 
-        protected IWindowView ActiveView { get; set; }
+        /// <summary>
+        /// The windows the last "show desktop" minimized, which the next one brings back.
+        /// </summary>
+        protected List<IWindowView> WindowsMinimizedByDoubleTap { get; } = new List<IWindowView>();
+
+        public IWindowView ActiveView { get; protected set; }
 
         protected MainActivityBase MainActivity { get; private set; }
 
@@ -245,6 +250,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                         // Remembered so that a second "show desktop" can put the same window back
                         // on top.
                         this.ActiveWindowBeforeDoubleTap = this.ActiveView;
+                        this.WindowsMinimizedByDoubleTap.Clear();
+                        this.WindowsMinimizedByDoubleTap.AddRange(openWindowList);
 
                         foreach (var view in openWindowList)
                         {
@@ -255,7 +262,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     {
                         if (!disableToggle)
                         {
-                            foreach (var windowView in openWindowList)
+                            foreach (var windowView in this.WindowsMinimizedByDoubleTap)
                             {
                                 this.BringWindowToFront(windowView);
                             }
@@ -265,8 +272,9 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                                 this.BringWindowToFront(this.ActiveWindowBeforeDoubleTap);
                             }
 
-                            // Cleared so that a later toggle does not restore a stale window.
+                            // Cleared so that a later toggle does not restore stale windows.
                             this.ActiveWindowBeforeDoubleTap = null;
+                            this.WindowsMinimizedByDoubleTap.Clear();
                         }
                     }
                 }
