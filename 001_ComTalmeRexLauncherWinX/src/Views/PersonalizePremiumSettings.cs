@@ -4,8 +4,8 @@ using Com.TalmeRex.Launcher.WinX.Views.Controls;
 namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
-    /// Settings that need an outside account: backing up to OneDrive is kept on only while a user
-    /// is signed in to OneDrive.
+    /// Premium settings: backing up to OneDrive is turned on only for a user who has paid (else
+    /// the purchase is offered) and is signed in to OneDrive.
     /// </summary>
     public static class PersonalizePremiumSettings
     {
@@ -15,6 +15,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
+                if (useOneDriveSwitch.Checked && !mainActivity.BillingService.DoesUserHaveActiveSubscription(true))
+                {
+                    useOneDriveSwitch.Checked = false;
+                    return;
+                }
+
                 if (useOneDriveSwitch.Checked && !mainActivity.OneDriveService.IsUserSignedIn)
                 {
                     useOneDriveSwitch.Checked = false;
