@@ -4,14 +4,15 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
     /// One page of the desktop, holding its icons and widgets at grid positions. It tells the
-    /// DesktopView which half was touched last and which page a drag is over, and a long press on
-    /// an empty spot opens the desktop menu there.
+    /// DesktopView which half was touched last, which page a drag is over and of a double tap on an
+    /// empty spot, and a long press on an empty spot opens the desktop menu there.
     /// </summary>
     public class DesktopPageLayout : RelativeLayout
     {
@@ -19,6 +20,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         float lastDownRawX;
         float lastDownRawY;
+        DateTime lastEmptySpotDownTime = DateTime.MinValue;
 
         /// <summary>
         /// The index of this page among the desktops.
@@ -83,12 +85,22 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         public override bool OnTouchEvent(MotionEvent e)
         {
-            // Touches on an empty spot come here without passing OnInterceptTouchEvent.
+            // Touches on an empty spot come here without passing OnInterceptTouchEvent. Two of
+            // them within 400 ms are a double tap.
             if (e.Action == MotionEventActions.Down)
             {
                 lastDownRawX = e.RawX;
                 lastDownRawY = e.RawY;
                 DesktopView?.UpdateWhereUserTouchedLast((int)e.RawX);
+                if (BaseUtilities.IsTimeWithinThreshold(lastEmptySpotDownTime, 400))
+                {
+                    lastEmptySpotDownTime = DateTime.MinValue;
+                    DesktopView?.OnDoubleTap();
+                }
+                else
+                {
+                    lastEmptySpotDownTime = DateTime.Now;
+                }
             }
             return base.OnTouchEvent(e);
         }

@@ -727,6 +727,29 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             }
         }
 
+        /// <summary>
+        /// A double tap on an empty spot locks the device when the Gestures page asks for it and
+        /// the launcher is a device admin; else it shows a hidden taskbar again.
+        /// </summary>
+        public void OnDoubleTap()
+        {
+            try
+            {
+                if (MainActivity.LauncherSettings.LockDeviceOnDoubleTap && MainActivity.DeviceAdminService.IsAdminActive())
+                {
+                    MainActivity.DeviceAdminService.LockScreen();
+                }
+                else if (MainActivity.LauncherSettings.HideTaskBar)
+                {
+                    MainActivity.LauncherSettings.UpdateHideTaskBarSetting(false);
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"OnDoubleTap. Exception: {exception}");
+            }
+        }
+
         private void OnDesktopBackgroundChanged(object sender, EventArgs e)
         {
             _ = SetDesktopBackgroundAsync();

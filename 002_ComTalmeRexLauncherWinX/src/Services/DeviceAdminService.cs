@@ -76,6 +76,24 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
         }
 
+        /// <summary>
+        /// Locks the screen; only a device admin may.
+        /// </summary>
+        public void LockScreen()
+        {
+            try
+            {
+                if (IsAdminActive())
+                {
+                    devicePolicyManager.LockNow();
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(TAG, $"LockScreen. Exception: {exception}");
+            }
+        }
+
         public void DisableActiveAdmin()
         {
             try

@@ -97,6 +97,7 @@ namespace Android.App
     /// <summary>Reached by reflection (expandNotificationsPanel); pulls the shade down as an [activity] line.</summary>
     public partial class StatusBarManager : Java.Lang.Object
     {
+        public void ExpandNotificationsPanel() => Phone.Print("[activity] notifications panel");
     }
 
     public abstract partial class Service : ContextWrapper

@@ -71,13 +71,14 @@ namespace Android.App.Admin
         public override void OnReceive(Context context, Intent intent) { }
     }
 
-    /// <summary>An admin becomes active when the user accepts the ADD_DEVICE_ADMIN screen (Phone.Result ok).</summary>
+    /// <summary>An admin becomes active when the user accepts the ADD_DEVICE_ADMIN screen (Phone.Result ok); locking prints an [activity] line.</summary>
     public partial class DevicePolicyManager : Java.Lang.Object
     {
         public const string ActionAddDeviceAdmin = "android.app.action.ADD_DEVICE_ADMIN", ExtraDeviceAdmin = "android.app.extra.DEVICE_ADMIN";
         internal static readonly HashSet<ComponentName> Active = new HashSet<ComponentName>();
         public bool IsAdminActive(ComponentName admin) { lock (Active) return Active.Contains(admin); }
         public void RemoveActiveAdmin(ComponentName admin) { lock (Active) Active.Remove(admin); }
+        public void LockNow() => Phone.Print("[activity] lock screen");
     }
 }
 
