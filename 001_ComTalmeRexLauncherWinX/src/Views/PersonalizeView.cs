@@ -12,8 +12,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
     /// The Personalize window: a row of page buttons over one Personalize page (taskbar, start
-    /// panel, search, gestures, launcher). An int input picks the page; a page is closed
-    /// (OnViewClosed) when another one replaces it or the window closes.
+    /// panel, search, gestures, launcher, and without a button 8, apps customization, and 17, icon
+    /// packs). An int input picks the page; a page is closed (OnViewClosed) when another one
+    /// replaces it or the window closes.
     /// </summary>
     public class PersonalizeView : LinearLayout, Api.Views.Interfaces.IWindow
     {
@@ -23,6 +24,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         private FrameLayout pageContainer;
         private PersonalizeSettingsBase currentPage;
         private int currentPageIndex = -1;
+
+        private const int AppsCustomizationPage = 8;
+        private const int IconPacksPage = 17;
 
         public PersonalizeView(Context context) : base(context) { DrawViews(context); }
         public PersonalizeView(Context context, IAttributeSet attrs) : base(context, attrs) { DrawViews(context); }
@@ -64,19 +68,20 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 case 2: return new PersonalizeSearchSettings(MainActivity);
                 case 3: return new PersonalizeGesturesSettings(MainActivity);
                 case 4: return new PersonalizeLauncherSettings(MainActivity);
+                case AppsCustomizationPage: return new PersonalizeAppsCustomizationSettings(MainActivity);
+                case IconPacksPage: return new PersonalizeIconPackSettings(MainActivity);
                 default: return new PersonalizeTaskbarSettings(MainActivity);
             }
         }
 
         /// <summary>
-        /// Page numbers outside the pages written here (such as 8, apps customization, and 17,
-        /// icon packs) show the first page.
+        /// Page numbers of no page show the first page.
         /// </summary>
         private void ShowPage(int pageIndex)
         {
             try
             {
-                if (pageIndex < 0 || pageIndex >= pageButtons.ChildCount)
+                if ((pageIndex < 0 || pageIndex >= pageButtons.ChildCount) && pageIndex != AppsCustomizationPage && pageIndex != IconPacksPage)
                 {
                     Log.Info(TAG, $"ShowPage. No page {pageIndex}; showing the first page");
                     pageIndex = 0;
@@ -96,7 +101,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     ((IconizedButton)pageButtons.GetChildAt(i)).Latched = i == pageIndex;
                 }
 
-                Shell?.SetWindowLogo(string.Empty, ((IconizedButton)pageButtons.GetChildAt(pageIndex)).ButtonText);
+                string title = pageIndex < pageButtons.ChildCount ? ((IconizedButton)pageButtons.GetChildAt(pageIndex)).ButtonText
+                    : Context.GetString(pageIndex == AppsCustomizationPage ? Resource.String.personalize_hiddenApps : Resource.String.personalize_iconPacks);
+                Shell?.SetWindowLogo(string.Empty, title);
             }
             catch (Exception exception)
             {

@@ -384,6 +384,17 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         }
 
         /// <summary>
+        /// The installed launchable apps that are hidden, sorted by label.
+        /// </summary>
+        public List<App> GetHiddenApps()
+        {
+            lock (syncObject)
+            {
+                return installedApps.Where(t => hiddenAppPackages.Contains(t.PackageName)).ToList();
+            }
+        }
+
+        /// <summary>
         /// Packages of the apps kept inside a secure (locked) desktop folder.
         /// </summary>
         public List<string> GetSecuredAppPackages()

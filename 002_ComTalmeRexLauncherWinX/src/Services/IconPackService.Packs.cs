@@ -62,19 +62,21 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         #region Properties
 
         /// <summary>
-        /// The pack whose icons the launcher uses for every app; null when it uses none.
+        /// The pack whose icons the launcher uses for every app (a launcher setting, picked on the
+        /// Personalize icon packs page); null when it uses none.
         /// </summary>
-        public string IconPackPackageNameInUse { get; protected set; }
+        public string IconPackPackageNameInUse => mainActivity?.LauncherSettings?.IconPackPackageNameInUse;
 
         /// <summary>
-        /// True when icon packs can be used: at least one is installed. Without any, icons can
-        /// only be changed to a picked image.
+        /// True when an installed icon pack is in use, so icons come from it. Without one, icons
+        /// can only be changed to a picked image.
         /// </summary>
         public bool IsOperational
         {
             get
             {
-                return LoadInstalledIconPacks().Count > 0;
+                var iconPackPackageName = IconPackPackageNameInUse;
+                return !string.IsNullOrEmpty(iconPackPackageName) && IsPackageInstalled(iconPackPackageName);
             }
         }
 

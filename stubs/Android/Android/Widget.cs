@@ -347,6 +347,7 @@ namespace Android.Widget
     /// <summary>One checked RadioButton among its children.</summary>
     public partial class RadioGroup : LinearLayout
     {
+        public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
         public RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int CheckedRadioButtonId { get; private set; } = -1;

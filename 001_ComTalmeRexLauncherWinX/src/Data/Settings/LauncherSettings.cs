@@ -446,6 +446,12 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         [JsonProperty("showAppIconPreview")]
         public bool ShowAppIconPreview { get; set; }
 
+        /// <summary>
+        /// The icon pack whose icons every app shows; null for none.
+        /// </summary>
+        [JsonProperty("iconPackPackageNameInUse")]
+        public string IconPackPackageNameInUse { get; set; }
+
         [JsonProperty("changeBingWallpaperDaily")]
         public bool ChangeBingWallpaperDaily { get; set; }
 
@@ -929,6 +935,15 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
             if (ShowAppIconPreview != newSetting)
             {
                 ShowAppIconPreview = newSetting;
+                localStorageService.SaveSettings(this);
+            }
+        }
+
+        public void UpdateIconPackPackageNameInUseSetting(string newSetting)
+        {
+            if (IconPackPackageNameInUse != newSetting)
+            {
+                IconPackPackageNameInUse = newSetting;
                 localStorageService.SaveSettings(this);
             }
         }

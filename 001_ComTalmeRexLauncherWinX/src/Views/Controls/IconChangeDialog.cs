@@ -10,7 +10,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 {
     /// <summary>
     /// The dialog that changes one app's icon: it hosts an IconChangeControl; OK stores the icon
-    /// pack and icon picked there in the app's custom metadata, Cancel leaves the icon as it was.
+    /// pack and icon picked there in the app's custom metadata, saved and shown wherever the app
+    /// shows; Cancel leaves the icon as it was.
     /// </summary>
     public class IconChangeDialog : LauncherDialogBase
     {
@@ -83,7 +84,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 var pickedIconPack = iconChangeControl?.PickedIconPackPackageName;
                 if (!string.IsNullOrEmpty(pickedIconPack))
                 {
-                    MainActivity.AppService.GetAppsCustomMetadata().AddIconPack(appUniqueInfo, launcherActivityInfo, pickedIconPack, iconChangeControl.IconBitmapForAppUsingNewIconPack);
+                    MainActivity.AppService.UpdateIconOfCustomMetadata(appUniqueInfo, launcherActivityInfo, pickedIconPack, iconChangeControl.IconBitmapForAppUsingNewIconPack);
                 }
             }
             catch (Exception exception)
