@@ -1,0 +1,143 @@
+using System.IO;
+using System.Linq;
+using Android.Runtime;
+using Com.TalmeRex.Launcher.WinX.FileExplorer;
+using Com.TalmeRex.Launcher.WinX.Services;
+using Com.TalmeRex.Launcher.WinX.Utility;
+using Xunit;
+
+namespace Com.TalmeRex.Launcher.WinX.Tests
+{
+    /// <summary>Windows, Personalize, Help, the premium gate and the desktop's double tap, through MainActivity on the stand-in phone.</summary>
+    public class WindowsJobsTests
+    {
+        private static void OpenWindow(Launcher phone, string windowType, string windowId, object input)
+        {
+            Phone.Run(() => phone.Activity.WindowsManagerBase.CreateNewWindowAsync(windowType, windowId, DesktopAffiliation.End, input));
+            Phone.Idle();
+        }
+
+        private static string[] WindowTitles() => Enumerable.Range(1, 9).Select(n => "@id/windowTitle#" + n).TakeWhile(Launcher.Shows)
+            .Select(t => Phone.Run(() => ((Android.Widget.TextView)Screen.Find(t)).Text)).ToArray();
+
+        [Fact]
+        public void BackInAFolderWindowGoesUpAFolder()
+        {
+            using var phone = new Launcher();
+            var documents = Directory.CreateDirectory(Path.Combine(phone.Storage, "Documents")).FullName;
+            OpenWindow(phone, WindowsManagerBase.FolderWindow, documents, new NavigationStep(StorageMediaType.None, documents, string.Empty, documents));
+            Assert.Equal(new[] { "Documents" }, WindowTitles());
+
+            Phone.Back();
+            Assert.Equal(new[] { "This PC" }, WindowTitles());
+        }
+
+        [Fact]
+        public void ShowDesktopTwiceRestoresEveryWindowWithTheActiveOneOnTop()
+        {
+            using var phone = new Launcher();
+            OpenWindow(phone, WindowsManagerBase.HelpPageWindow, WindowsManagerBase.HelpPageWindow, null);
+            OpenWindow(phone, WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow, 3);
+            void DoubleHome() => Phone.Run(() => { Phone.Home(); Phone.Home(); });
+
+            DoubleHome();
+            Assert.Empty(WindowTitles());
+            DoubleHome();
+            Assert.Equal(new[] { "Help", "Gestures" }, WindowTitles());
+            Assert.Equal("Gestures", Phone.Run(() => phone.Activity.WindowsManagerBase.ActiveView.Name));
+        }
+
+        [Fact]
+        public void AHelpVideoOpensItsLinkAndAboutNamesTheDeviceSize()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("@id/cb_launcherHelp");
+            Assert.Equal(new[] { "Help" }, WindowTitles());
+            phone.TakeOutput();
+
+            Screen.Tap("\"What is new in 22.5\"");
+            Assert.Contains("[activity] android.intent.action.VIEW https://youtu.be/zIW0VsoELSg", phone.TakeOutput());
+
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("@id/cb_launcherAbout");
+            Assert.EndsWith(":Normal (en-US)", Launcher.Texts("label_about_version").Single());
+        }
+
+        [Fact]
+        public void TheShowHiddenAppsGestureOpensTheHiddenAppsPageWhichUnhidesAnApp()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() =>
+            {
+                phone.Activity.AppService.HideApp("com.example.mail");
+                phone.Activity.LauncherSettings.UpdateEnableGesturesSetting(true);
+                phone.Activity.LauncherSettings.UpdateSelectedGestures(GestureMotion.UpFromLeft, GestureAction.ShowHiddenApps);
+            });
+            Screen.Swipe("@id/windowsFontIconButton", "up");
+            Assert.Equal(new[] { "Hidden apps" }, WindowTitles());
+
+            Screen.LongPress("\"Mail\"");
+            Screen.Tap("\"Unhide\"");
+            Assert.DoesNotContain("Mail", Launcher.Texts("windowContent"));
+            if (!Launcher.Shows("@id/startButtonWin10")) Screen.Tap("@id/windowsFontIconButton");
+            Assert.Contains("Mail", Launcher.Texts("startButtonWin10"));
+        }
+
+        [Fact]
+        public void TheIconPackPickedOnItsPageIsUsedAndKept()
+        {
+            using var phone = new Launcher();
+            var deviceJson = Path.Combine(Device.Folder, "device.json");
+            File.WriteAllText(deviceJson, File.ReadAllText(deviceJson).Replace("\"apps\": [",
+                "\"apps\": [ { \"package\": \"com.example.icons\", \"activity\": \"com.example.icons.Icons\", \"label\": \"Icons\", \"actions\": [ \"org.adw.launcher.THEMES\" ] },"));
+            phone.Restart();
+            Assert.False(Phone.Run(() => phone.Activity.IconPackService.IsOperational));
+
+            OpenWindow(phone, WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow, 17);
+            Screen.Tap("\"Icons\"");
+            Assert.Empty(WindowTitles());
+            phone.Restart();
+            Assert.Equal("com.example.icons", Phone.Run(() => phone.Activity.IconPackService.IconPackPackageNameInUse));
+            Assert.True(Phone.Run(() => phone.Activity.IconPackService.IsOperational));
+        }
+
+        [Fact]
+        public void TheOneDriveSwitchUnpaidOffersThePurchaseAndStaysOff()
+        {
+            using var phone = new Launcher();
+            OpenWindow(phone, WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow, 4);
+            var oneDriveSwitch = Launcher.Within("useOneDriveForBackupAndRestoreSwitch", "switchView");
+
+            Screen.Check(oneDriveSwitch, true);
+            Assert.False(Phone.Run(() => ((Android.Widget.CompoundButton)Screen.Find(oneDriveSwitch)).Checked));
+            Screen.Tap("@id/ok_button");
+            Assert.True(Launcher.Shows("\"" + BillingService.PREMIUM_MEMBERSHIP_SKU + "\""));
+            Assert.False(phone.Activity.LauncherSettings.UseOneDriveForBackup);
+            Assert.False(phone.Activity.LauncherSettings.HasUserPaid);
+        }
+
+        [Fact]
+        public void ADoubleTapOnTheDesktopShowsTheHiddenTaskbarOrLocksTheDevice()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() => phone.Activity.LauncherSettings.UpdateHideTaskBarSetting(true));
+            Assert.False(Launcher.Shows("@id/wintaskbar_layout"));
+            void DoubleTap() => Phone.Run(() => { Screen.Tap("@id/viewPager"); Screen.Tap("@id/viewPager"); });
+
+            DoubleTap();
+            Assert.True(Launcher.Shows("@id/wintaskbar_layout"));
+            Assert.False(phone.Activity.LauncherSettings.HideTaskBar);
+
+            Phone.Run(() =>
+            {
+                phone.Activity.LauncherSettings.UpdateLockDeviceOnDoubleTapSetting(true);
+                phone.Activity.DeviceAdminService.EnableActiveAdmin();
+            });
+            Phone.Result(ActivityRequestCodes.ADD_DEVICE_ADMIN, true);
+            phone.TakeOutput();
+            DoubleTap();
+            Assert.Contains("[activity] lock screen", phone.TakeOutput());
+        }
+    }
+}
