@@ -85,7 +85,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
-        public void TheIconPackPickedOnItsPageIsUsedAndKept()
+        public void TheIconPackPickedOnItsPageIsUsedAndKeptAndTheIconDialogKeepsItsChoice()
         {
             using var phone = new Launcher();
             var deviceJson = Path.Combine(Device.Folder, "device.json");
@@ -100,6 +100,17 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             phone.Restart();
             Assert.Equal("com.example.icons", Phone.Run(() => phone.Activity.IconPackService.IconPackPackageNameInUse));
             Assert.True(Phone.Run(() => phone.Activity.IconPackService.IsOperational));
+
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.LongPress("\"Mail\"");
+            Screen.Tap("\"Change icon\"");
+            Screen.Tap("\"OK\"");
+            phone.Restart();
+            Assert.Equal("com.example.icons", Phone.Run(() =>
+            {
+                var apps = phone.Activity.AppService;
+                return apps.GetAppsCustomMetadata().GetIconPackPackageName(apps.GetAllInstalledApps().First(a => a.Label == "Mail"));
+            }));
         }
 
         [Fact]
