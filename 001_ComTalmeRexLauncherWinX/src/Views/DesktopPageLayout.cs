@@ -11,8 +11,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
     /// One page of the desktop, holding its icons and widgets at grid positions. It tells the
-    /// DesktopView which half was touched last, which page a drag is over and of a double tap on an
-    /// empty spot, and a long press on an empty spot opens the desktop menu there.
+    /// DesktopView which half was touched last, which page a drag is over and when an empty spot is
+    /// double tapped, and a long press on an empty spot opens the desktop menu there.
     /// </summary>
     public class DesktopPageLayout : RelativeLayout
     {

@@ -12,8 +12,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 {
     /// <summary>
     /// The Personalize window: a row of page buttons over one Personalize page (taskbar, start
-    /// panel, search, gestures, launcher, and without a button 8, apps customization, and 17, icon
-    /// packs). An int input picks the page; a page is closed (OnViewClosed) when another one
+    /// panel, search, gestures, launcher; pages 8, apps customization, and 17, icon packs, have no
+    /// button). An int input picks the page; a page is closed (OnViewClosed) when another one
     /// replaces it or the window closes.
     /// </summary>
     public class PersonalizeView : LinearLayout, Api.Views.Interfaces.IWindow
