@@ -29,7 +29,7 @@ while ((line = Console.ReadLine()) != null)
             case "select": Screen.Select(words[1], int.Parse(words[2])); break;
             case "drag": Screen.Drag(words[1], words[2]); break;
             case "swipe": Screen.Swipe(words[1], words[2]); break;
-            case "key": Phone.Key(Enum.Parse<Android.Views.Keycode>(words[1], true), words.Length > 2 && words[2] == "ctrl"); break;
+            case "key": Phone.Key(Enum.Parse<Android.Views.Keycode>(words[1], true), words.Contains("ctrl"), words.Contains("mouse")); break;
             case "back": Phone.Back(); break;
             case "home": Phone.Home(); break;
             case "install": Phone.Install(words[1], words[2]); break;

@@ -199,7 +199,7 @@ namespace Xamarin.Essentials
 {
     public static partial class Platform
     {
-        public static void Init(Android.App.Activity activity, Bundle bundle) { }
+        public static void Init(global::Android.App.Activity activity, Bundle bundle) { }
     }
 
     public partial class ShareTextRequest
@@ -212,7 +212,7 @@ namespace Xamarin.Essentials
     {
         public static Task RequestAsync(ShareTextRequest request)
         {
-            Android.Runtime.Phone.Print($"[activity] share {request.Title}: {request.Text}");
+            global::Android.Runtime.Phone.Print($"[activity] share {request.Title}: {request.Text}");
             return Task.CompletedTask;
         }
     }

@@ -109,6 +109,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         internal bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
+            // A Back from the mouse is its right button: it is looked at before a plain Back
+            if (keyCode == Keycode.Back && e.Source == InputSourceType.Mouse)
+            {
+                IconizedMenu.DismissCurrentMenu();
+                MouseRightClicked?.Invoke(this, new EventArgs());
+                return true;
+            }
+
             // Only the first Back event is handled, so holding the key does not fire again on
             // repeats; it is always consumed here.
             if (keyCode == Keycode.Back && e.RepeatCount == 0)
@@ -186,17 +194,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 return true;
             }
 
-            // Recorded before the checks below, so the Back and Escape paths also update the
-            // previous key.
+            // Recorded before the check below, so the Escape path also updates the previous key.
             PreviousKeyPressed = keyCode;
-
-            // Capture the back key when it comes via mouse
-            if (keyCode == Keycode.Back && e.Source == InputSourceType.Mouse)
-            {
-                IconizedMenu.DismissCurrentMenu();
-                MouseRightClicked?.Invoke(this, new EventArgs());
-                return true;
-            }
 
             // Capture the Escape key on the keyboard to go Home
             if (keyCode == Keycode.Escape && e.Source == InputSourceType.Keyboard)

@@ -3,6 +3,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using AndroidX.ViewPager.Widget;
+using Com.TalmeRex.Launcher.WinX.Views.Controls;
 using System;
 
 namespace Com.TalmeRex.Launcher.WinX.Views
@@ -27,7 +28,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
         }
 
-        bool IsIconMoving => FindDesktopView()?.MovingAppControl != null;
+        /// <summary>
+        /// An icon's long press allows it to be moved with the touch (its first Move then makes it
+        /// the desktop's moving control).
+        /// </summary>
+        bool IsIconMoving => DesktopAppControlBase.CanAppBeMovedWithTouch || FindDesktopView()?.MovingAppControl != null;
 
         DesktopView FindDesktopView()
         {
@@ -43,6 +48,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
+                // A new touch moves no icon until its own long press allows it.
+                if (ev.Action == MotionEventActions.Down)
+                {
+                    DesktopAppControlBase.CanAppBeMovedWithTouch = false;
+                }
                 return !IsIconMoving && base.OnInterceptTouchEvent(ev);
             }
             catch (Exception exception)

@@ -5,7 +5,9 @@ using Android.Util;
 using Android.Views;
 using Com.TalmeRex.Launcher.WinX.Data.Settings;
 using Com.TalmeRex.Launcher.WinX.Utility;
+using Newtonsoft.Json.Linq;
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace Com.TalmeRex.Launcher.WinX.Services
@@ -20,6 +22,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
     {
         #region Variables
         private static readonly string TAG = "TalmeRexWinX_" + typeof(WinXWallpaperService).Name;
+        private const string BingAddress = "https://www.bing.com";
         private MainActivityBase mainActivity;
         private WallpaperManager wallpaperManager;
         private bool disposedValue;
@@ -98,14 +101,44 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         }
 
         /// <summary>
-        /// Bing's picture of the day needs the network, which this device does not give the
-        /// launcher: the download fails and false is returned, leaving the wallpaper unchanged.
+        /// Downloads Bing's picture of the day (its archive names the picture of today), sets it as
+        /// the system wallpaper and stores the time of the change. False when it cannot be
+        /// downloaded (no network) or set, leaving the wallpaper unchanged.
         /// </summary>
         public async Task<bool> SetWallpaperFromBingAsync()
         {
-            await Task.Delay(0);
-            Log.Warn(TAG, "SetWallpaperFromBingAsync. No network: the Bing picture of the day cannot be downloaded.");
-            return false;
+            try
+            {
+                if (wallpaperManager == null)
+                {
+                    return false;
+                }
+
+                Bitmap bitmap;
+                using (var httpClient = new HttpClient(new Xamarin.Android.Net.AndroidMessageHandler()))
+                {
+                    string archive = await httpClient.GetStringAsync(BingAddress + "/HPImageArchive.aspx?format=js&idx=0&n=1");
+                    string pictureUrl = (string)JObject.Parse(archive)["images"][0]["url"];
+                    byte[] picture = await httpClient.GetByteArrayAsync(BingAddress + pictureUrl);
+                    bitmap = await Task.Run(() => BitmapFactory.DecodeByteArray(picture, 0, picture.Length));
+                }
+
+                if (bitmap == null)
+                {
+                    return false;
+                }
+
+                await Task.Run(() => wallpaperManager.SetBitmap(bitmap));
+                var launcherSettings = mainActivity.LauncherSettings;
+                launcherSettings.BingWallpaperToChangeAtDateTimeUtc = DateTime.UtcNow;
+                mainActivity.LocalStorageService.SaveSettings(launcherSettings);
+                return true;
+            }
+            catch (Exception exception)
+            {
+                Log.Warn(TAG, $"SetWallpaperFromBingAsync. {exception.Message}");
+                return false;
+            }
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using AndroidX.Core.Content;
 using Com.TalmeRex.Launcher.WinX.Api;
+using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using System;
 using System.Collections;
@@ -24,6 +25,11 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
         private Dictionary<int, LauncherAppWidgetInfo> widgetInfoTempStorage;
         private AppWidgetManager appWidgetManager;
         /// <summary>
+        /// The id that the pick, bind or configure flow now open was started with; a cancelled
+        /// flow frees it.
+        /// </summary>
+        private int pendingWidgetId = -1;
+        /// <summary>
         /// Always resolves to the current instance, so it keeps working after the activity is
         /// recreated.
         /// </summary>
@@ -33,6 +39,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
         {
             appWidgetManager = AppWidgetManager.GetInstance(MainActivity);
             widgetInfoTempStorage = new Dictionary<int, LauncherAppWidgetInfo>();
+            MainActivity.ActivityResultCalled += MainActivity_ActivityResultCalled;
         }
 
         protected LauncherAppWidgetHost(nint javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
@@ -81,6 +88,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
         {
             widgetInfoTempStorage.Clear();
             widgetInfoTempStorage.Add(widgetId, widgetInfo);
+            pendingWidgetId = widgetId;
             Intent intent = new Intent(AppWidgetManager.ActionAppwidgetBind);
 
             intent.PutExtra(AppWidgetManager.ExtraAppwidgetId, widgetId);
@@ -98,6 +106,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             // This id is allocated for the picker. The picked widget is later added under a newly
             // allocated id in AddWidget.
             var pickWidgetId = AllocateAppWidgetId();
+            pendingWidgetId = pickWidgetId;
             Intent pickIntent = new Intent(AppWidgetManager.ActionAppwidgetPick);
             pickIntent.PutExtra(AppWidgetManager.ExtraAppwidgetId, pickWidgetId);
             //This fixes Exception related to samsung bixby widget selection bug.
@@ -113,12 +122,18 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             pickIntent.PutParcelableArrayListExtra(AppWidgetManager.ExtraCustomExtras, customExtras);
         }
 
+        /// <summary>
+        /// The id that the user allowed to bind is placed (or configured first).
+        /// </summary>
         public void AddWidget(Intent data)
         {
             // A missing extra gives -1, which is not in the cache, so nothing is added.
             var widgetId = data.Extras.GetInt(AppWidgetManager.ExtraAppwidgetId, -1);
             LauncherAppWidgetInfo launcherAppWidgetInfo = GetWidgetInfoFromCache(widgetId);
-            AddWidget(launcherAppWidgetInfo);
+            if (launcherAppWidgetInfo != null)
+            {
+                AddAppWidget(widgetId, launcherAppWidgetInfo);
+            }
         }
 
         public void AddPickedWidget(Intent data)
@@ -167,6 +182,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
 
                 try
                 {
+                    pendingWidgetId = widgetId;
                     // The intent built above is not used. The platform helper launches the
                     // provider's configure activity itself, with request code 900.
                     StartAppWidgetConfigureActivityForResult(MainActivity, widgetId, 0, 900, null);
@@ -189,6 +205,50 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             {
                 // Widgets that have no configure activity go straight onto the desktop.
                 MainActivity.AppService.AddAppWidgetToDesktopView(widgetId);
+            }
+        }
+
+        /// <summary>
+        /// The results of the flows started here: a configured widget (900) is placed, a bound id
+        /// (1300) is placed or configured, a picked widget (600) is bound and placed; a cancelled
+        /// flow frees its id.
+        /// </summary>
+        private void MainActivity_ActivityResultCalled(object sender, ActivityResultEventArgs e)
+        {
+            try
+            {
+                if (e.RequestCode != ActivityRequestCodes.CONFIGURE_APPWIDGET && e.RequestCode != ActivityRequestCodes.REQUEST_BIND_APPWIDGET
+                    && e.RequestCode != ActivityRequestCodes.PICK_APPWIDGET)
+                {
+                    return;
+                }
+
+                var widgetId = pendingWidgetId;
+                pendingWidgetId = -1;
+                if (e.ResultCode != Android.App.Result.Ok || e.Data == null)
+                {
+                    DeleteAppWidgetId(widgetId);
+                    return;
+                }
+
+                switch (e.RequestCode)
+                {
+                    case ActivityRequestCodes.CONFIGURE_APPWIDGET:
+                        MainActivity.AppService.AddAppWidgetToDesktopView(e.Data.Extras.GetInt(AppWidgetManager.ExtraAppwidgetId, widgetId));
+                        break;
+                    case ActivityRequestCodes.REQUEST_BIND_APPWIDGET:
+                        AddWidget(e.Data);
+                        break;
+                    case ActivityRequestCodes.PICK_APPWIDGET:
+                        // The picked widget gets an id of its own; the picker's id is freed.
+                        AddPickedWidget(e.Data);
+                        DeleteAppWidgetId(widgetId);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(TAG, $"{nameof(MainActivity_ActivityResultCalled)}: Exception: {ex}");
             }
         }
 
@@ -264,6 +324,10 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             if (disposing)
             {
                 Android.Util.Log.Debug(TAG, "Disposing");
+                if (MainActivity != null)
+                {
+                    MainActivity.ActivityResultCalled -= MainActivity_ActivityResultCalled;
+                }
                 StopListening();
                 appWidgetManager.Dispose();
                 Android.Util.Log.Debug(TAG, "Disposed");

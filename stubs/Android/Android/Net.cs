@@ -1,5 +1,6 @@
-// Stand-in for Android.Net (+Wifi), Android.Nfc, Android.Telephony, Android.Provider and
-// Android.Util.Log of .NET for Android: the state comes from the device JSON.
+// Stand-in for Android.Net (+Wifi), Android.Nfc, Android.Telephony, Android.Provider,
+// Android.Util.Log and Xamarin.Android.Net.AndroidMessageHandler of .NET for Android: the state
+// comes from the device JSON; the network from the device folder's web/ (no run calls out).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -254,5 +255,22 @@ namespace Android.Util
         public static int Warn(string tag, string msg) { Console.Error.WriteLine($"W/{tag}: {msg}"); return 0; }
         public static int Info(string tag, string msg) => 0;
         public static int Debug(string tag, string msg) => 0;
+    }
+}
+
+namespace Xamarin.Android.Net
+{
+    /// <summary>The platform's HTTP handler: a GET of https://host/path?query answers with the file web/host/path of the
+    /// device folder (the query is not read); with no such file the request fails, as on a phone that is offline.</summary>
+    public partial class AndroidMessageHandler : System.Net.Http.HttpMessageHandler
+    {
+        protected override System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+        {
+            var uri = request.RequestUri;
+            var file = System.IO.Path.Combine(global::Android.Runtime.Device.Folder ?? "", "web", uri.Host, Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/'));
+            if (!System.IO.File.Exists(file)) throw new System.Net.Http.HttpRequestException($"No network: {uri.Host} cannot be reached.");
+            return System.Threading.Tasks.Task.FromResult(new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.OK)
+                { RequestMessage = request, Content = new System.Net.Http.ByteArrayContent(System.IO.File.ReadAllBytes(file)) });
+        }
     }
 }

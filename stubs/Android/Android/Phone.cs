@@ -110,14 +110,16 @@ namespace Android.Runtime
 
         public static void Back() => Key(Keycode.Back, false);
 
-        /// <summary>A key press (down and up) to the activity; with ctrl, Ctrl is held down around it.</summary>
-        public static void Key(Keycode code, bool ctrl)
+        /// <summary>A key press (down and up) to the activity; with ctrl, Ctrl is held down around it; with mouse,
+        /// the key comes from the mouse (its right button sends Back).</summary>
+        public static void Key(Keycode code, bool ctrl, bool mouse = false)
         {
+            var source = mouse ? InputSourceType.Mouse : InputSourceType.Keyboard;
             Run(() =>
             {
                 if (ctrl) Activity.OnKeyDown(Keycode.CtrlLeft, new KeyEvent(KeyEventActions.Down, Keycode.CtrlLeft));
-                Activity.OnKeyDown(code, new KeyEvent(KeyEventActions.Down, code));
-                Activity.OnKeyUp(code, new KeyEvent(KeyEventActions.Up, code));
+                Activity.OnKeyDown(code, new KeyEvent(KeyEventActions.Down, code) { Source = source });
+                Activity.OnKeyUp(code, new KeyEvent(KeyEventActions.Up, code) { Source = source });
                 if (ctrl) Activity.OnKeyUp(Keycode.CtrlLeft, new KeyEvent(KeyEventActions.Up, Keycode.CtrlLeft));
             });
             Idle();
@@ -184,8 +186,10 @@ namespace Android.Runtime
 
         internal static readonly Dictionary<int, Intent> Pending = new Dictionary<int, Intent>();
 
-        /// <summary>Answers the activity's StartActivityForResult with the request's own intent as data; accepting
-        /// ADD_DEVICE_ADMIN makes the admin active, APPWIDGET_BIND binds, APPWIDGET_PICK picks the first provider.</summary>
+        /// <summary>Answers the activity's StartActivityForResult; accepting ADD_DEVICE_ADMIN makes the admin active,
+        /// APPWIDGET_BIND binds, APPWIDGET_PICK picks the first provider. PICK_ACTIVITY answers with the first app that
+        /// takes the asked intent (its CREATE_SHORTCUT), CREATE_SHORTCUT with that app's first shortcut in device.json,
+        /// GET_CONTENT with the first file of the storage of the asked type; others with the request's own intent.</summary>
         public static void Result(int requestCode, bool ok)
         {
             Run(() =>
@@ -194,9 +198,33 @@ namespace Android.Runtime
                 if (ok && intent?.Action == Android.App.Admin.DevicePolicyManager.ActionAddDeviceAdmin && intent.GetParcelableExtra(Android.App.Admin.DevicePolicyManager.ExtraDeviceAdmin) is ComponentName admin)
                     lock (Android.App.Admin.DevicePolicyManager.Active) Android.App.Admin.DevicePolicyManager.Active.Add(admin);
                 if (ok && intent != null) Android.Appwidget.AppWidgetManager.Answer(intent);
-                Activity.OnActivityResult(requestCode, ok ? Android.App.Result.Ok : Android.App.Result.Canceled, ok ? intent : null);
+                Activity.OnActivityResult(requestCode, ok ? Android.App.Result.Ok : Android.App.Result.Canceled, ok && intent != null ? Answer(intent) : null);
             });
             Idle();
+        }
+
+        private static Intent Answer(Intent request)
+        {
+            switch (request.Action)
+            {
+                case Intent.ActionPickActivity:
+                    var asked = (Intent)request.GetParcelableExtra(Intent.ExtraIntent);
+                    var chosen = Activity.PackageManager.QueryIntentActivities(asked, 0).FirstOrDefault()?.ActivityInfo;
+                    return chosen == null ? null : new Intent(asked.Action).SetClassName(chosen.PackageName, chosen.Name);
+                case Intent.ActionCreateShortcut:
+                    var shortcut = Device.List("shortcuts").FirstOrDefault(s => (string)s["package"] == request.Component?.PackageName);
+                    if (shortcut == null) return null;
+                    var launch = new Intent(Intent.ActionMain).SetComponent(request.Component).PutExtra("shortcut", (string)shortcut["id"]);
+                    return new Intent().PutExtra(Intent.ExtraShortcutIntent, launch).PutExtra(Intent.ExtraShortcutName, (string)shortcut["label"])
+                        .PutExtra(Intent.ExtraShortcutIcon, Android.Graphics.Bitmap.CreateBitmap(48, 48, Android.Graphics.Bitmap.Config.Argb8888));
+                case Intent.ActionGetContent:
+                    var type = request.Type?.TrimEnd('*') ?? "";
+                    var file = System.IO.Directory.Exists(Device.StorageFolder) ? System.IO.Directory.EnumerateFiles(Device.StorageFolder, "*", System.IO.SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
+                        .FirstOrDefault(f => Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(System.IO.Path.GetExtension(f).TrimStart('.'))?.StartsWith(type) ?? false) : null;
+                    return file == null ? null : new Intent(Intent.ActionView, Android.Net.Uri.Parse("file://" + file));
+                default:
+                    return request;
+            }
         }
 
         public static void Quit()

@@ -221,24 +221,29 @@ namespace Android.Runtime
             else throw new InvalidOperationException($"{target} has no item {position}");
         });
 
-        /// <summary>A long press on the first; if that starts drag and drop, the drop lands on the second, else the touch moves there.</summary>
+        /// <summary>A long press on the first; if that starts drag and drop, the drop lands on the second (a target, or a
+        /// point "X,Y" of the screen), else the touch moves there in steps of at most 20 px, as a finger does.</summary>
         public static void Drag(string from, string to)
         {
-            View target = Find(to);
+            var point = System.Text.RegularExpressions.Regex.Match(to, @"^(\d+),(\d+)$");
+            View target = point.Success ? null : Find(to);
             Hold(from, (source, captured, sx, sy) =>
             {
                 Layout();
-                var (x, y) = Center(target);
+                var (x, y) = target == null ? (float.Parse(point.Groups[1].Value), float.Parse(point.Groups[2].Value)) : Center(target);
                 if (dragging == null)
                 {
-                    for (int i = 1; i <= 2 && captured != null; i++) captured = Deliver(source, captured, new MotionEvent(MotionEventActions.Move, sx + (x - sx) * i / 2, sy + (y - sy) * i / 2));
+                    // The finger is where the pressed view is now (the long press let the app lay it out).
+                    (sx, sy) = Center(source);
+                    int steps = Math.Max(2, (int)Math.Ceiling(Math.Max(Math.Abs(x - sx), Math.Abs(y - sy)) / 20));
+                    for (int i = 1; i <= steps && captured != null; i++) captured = Deliver(source, captured, new MotionEvent(MotionEventActions.Move, sx + (x - sx) * i / steps, sy + (y - sy) * i / steps));
                     if (captured != null) Deliver(source, captured, new MotionEvent(MotionEventActions.Up, x, y));
                     return;
                 }
                 Deliver(source, captured, new MotionEvent(MotionEventActions.Cancel, sx, sy));
                 var state = dragging.LocalState;
                 var listening = Visible().Where(v => v.DispatchDragEvent(new DragEvent(DragAction.Started, 0, 0, state))).ToList();
-                for (var v = target; v != null; v = v.Parent as View)
+                for (var v = target ?? throw new InvalidOperationException("drag and drop lands on a view, not a point"); v != null; v = v.Parent as View)
                 {
                     if (!listening.Contains(v)) continue;
                     var (lx, ly) = Local(v, x, y);

@@ -50,10 +50,11 @@ namespace Android.Appwidget
             WidgetCategory = (AppWidgetCategory)((int?)w["category"] ?? 1),
         }).ToList();
 
-        /// <summary>A launcher that is the default home may bind any installed provider.</summary>
+        /// <summary>A launcher that is the default home (device.json "defaultHome") may bind any installed provider;
+        /// another asks the user (APPWIDGET_BIND).</summary>
         public bool BindAppWidgetIdIfAllowed(int appWidgetId, UserHandle profile, ComponentName provider, Bundle options)
         {
-            if (!InstalledProviders.Any(p => p.Provider.Equals(provider))) return false;
+            if (Device.Get<string>("defaultHome", null) != Context.AppPackage || !InstalledProviders.Any(p => p.Provider.Equals(provider))) return false;
             lock (Bound) Bound[appWidgetId] = provider;
             return true;
         }

@@ -578,6 +578,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 menu.HideMenuItem(2131362401);
                 menu.HideMenuItem(2131362443);
                 menu.HideMenuItem(2131362438);
+                menu.HideMenuItem(Resource.Id.menuitem_showopeninexplorerview);
 
                 menu.UnhideMenuItem(2131362416);
             }

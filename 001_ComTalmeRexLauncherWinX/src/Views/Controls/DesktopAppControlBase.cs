@@ -176,14 +176,27 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     RenameFolderOrFile();
                     break;
 
-                // Fault mended: the menu shows Pin to Start / Pin to taskbar (hidden once done) but
-                // no case handled them, so they did nothing.
+                // Pin to Start / Pin to taskbar show until the app is tiled / pinned.
                 case Resource.Id.menuitem_pintostartmenu:
                     MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this }, false);
                     break;
 
                 case Resource.Id.menuitem_pintotaskbar:
                     MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this });
+                    break;
+
+                // Add to desktop puts a desktop icon of its own beside the one in the folder.
+                case Resource.Id.menuitem_pintodesktop:
+                    MainActivity.AppService.AddAppsToDesktopView(new List<IAppUniqueInfo> { this });
+                    break;
+
+                // Pinned to taskbar shows once the app is pinned; choosing it unpins the app.
+                case Resource.Id.menuitem_pinnedtotaskbar:
+                    MainActivity.AppService.UnpinApps(new List<IAppUniqueInfo> { this }, true);
+                    break;
+
+                case Resource.Id.menuitem_showopeninexplorerview:
+                    OpenInFileExplorer();
                     break;
 
                 case Resource.Id.menuitem_applysecurity:
@@ -269,6 +282,26 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             var windowId = FolderView.GetWindowViewId(PackageName, storageMedia.ToString(), currentPath);
             var navigationStep = new NavigationStep(storageMedia, windowId, breadCrumbPath, currentPath);
             MainActivity.WindowsManagerBase.CreateNewWindowAsync("FolderView", windowId, GetDesktopAffiliation(), navigationStep);
+        }
+
+        /// <summary>
+        /// Opens a folder window on the folder of the storage that holds this file.
+        /// </summary>
+        private void OpenInFileExplorer()
+        {
+            try
+            {
+                var folder = System.IO.Path.GetDirectoryName(PackageName);
+                var storageMedia = StorageMediaType.Local;
+                var breadCrumbPath = MainActivity.FileExplorerService.GetBreadCrumbPathForSystemFolder(storageMedia, folder);
+                var windowId = FolderView.GetWindowViewId(folder, storageMedia.ToString(), System.IO.Path.GetFileName(folder));
+                var navigationStep = new NavigationStep(storageMedia, windowId, breadCrumbPath, folder);
+                MainActivity.WindowsManagerBase.CreateNewWindowAsync("FolderView", windowId, GetDesktopAffiliation(), navigationStep);
+            }
+            catch (Exception exception)
+            {
+                Android.Util.Log.Error(TAG, $"OpenInFileExplorer. Exception: {exception}");
+            }
         }
 
         protected virtual void PersistToLocalStorage()
@@ -485,12 +518,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 menu.HideMenuItem(Resource.Id.menuitem_applysecurity);
                 menu.HideMenuItem(Resource.Id.menuitem_removesecurity);
                 menu.HideMenuItem(Resource.Id.menuitem_removefromdesktop_standarddesktop);
+                // The icon is on the desktop already, and no member shows the properties of a
+                // desktop item.
+                menu.HideMenuItem(Resource.Id.menuitem_pintodesktop);
+                menu.HideMenuItem(Resource.Id.menuitem_show_properties);
 
                 if (MainActivity.AppService.IsAppTiled(this))
                     menu.HideMenuItem(Resource.Id.menuitem_pintostartmenu);
 
+                // Exactly one of Pin to taskbar and Pinned to taskbar stays visible.
                 if (MainActivity.AppService.IsAppPinned(this))
                     menu.HideMenuItem(Resource.Id.menuitem_pintotaskbar);
+                else
+                    menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);
 
                 if (MainActivity.LauncherSettings.LockTiledApps)
                     menu.DisableMenuItem(Resource.Id.menuitem_pintostartmenu);
@@ -537,10 +577,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     menu.HideMenuItem(Resource.Id.menuitem_showopeninexplorerview);
                     menu.HideMenuItem(Resource.Id.menuitem_show_properties);
                     menu.HideMenuItem(Resource.Id.menuitem_copytoclipboard);
-                    // Fault mended: these had no handler and showed on every app icon ("add to
-                    // desktop" on an icon already there); folders hide them above.
-                    menu.HideMenuItem(Resource.Id.menuitem_pintodesktop);
-                    menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);
                 }
 
 

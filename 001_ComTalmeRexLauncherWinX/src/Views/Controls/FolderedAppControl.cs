@@ -48,7 +48,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             if (id == Resource.Id.menuitem_moveout)
             {
                 var appService = MainActivity.AppService;
+                var folderView = FolderView;
                 appService.MoveAppsToNewFolder(new List<IAppUniqueInfo>() { this });
+                // The open folder window lists the folder's items again, without this one.
+                folderView?.UpdateWindowInputAsync(folderView.NavigationStep);
             }
             else
                 base.OnMenuItemClick(sender, e);
@@ -131,8 +134,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 if (MainActivity.LauncherSettings.LockTiledApps)
                     menu.DisableMenuItem(Resource.Id.menuitem_pintostartmenu);
 
+                // Exactly one of Pin to taskbar and Pinned to taskbar stays visible.
                 if (MainActivity.AppService.IsAppPinned(this))
                     menu.HideMenuItem(Resource.Id.menuitem_pintotaskbar);
+                else
+                    menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);
 
 
                 if (AppType == AppType.WebLink)
@@ -161,7 +167,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
                 if (AppType == AppType.File)
                 {
-                    menu.UnhideMenuItem(Resource.Id.menuitem_show_properties);
                     menu.UnhideMenuItem(Resource.Id.menuitem_removetile);
                     menu.UnhideMenuItem(Resource.Id.menuitem_copytoclipboard);
                     menu.UnhideMenuItem(Resource.Id.menuitem_showopeninexplorerview);

@@ -85,8 +85,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     case Resource.Id.pinned_menu_unpin:
                         this.MainActivity.AppService.UnpinApps(new List<IAppUniqueInfo>(new[] { this }), true);
                         break;
-                    // Fault mended: these items showed but fell to the base handler, which knows
-                    // none of them, so they did nothing.
                     case Resource.Id.pinned_menu_tile_to_home:
                         this.MainActivity.AppService.PinApps(new List<IAppUniqueInfo>(new[] { this }), false);
                         break;
@@ -95,6 +93,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                         break;
                     case Resource.Id.pinned_menu_properties:
                         this.MainActivity.AppService.DisplayAppDetails(this.PackageName);
+                        break;
+                    // An app's place on this launcher is its desktop icon: the desktop shows it.
+                    case Resource.Id.pinned_menu_open_location:
+                        this.MainActivity.AppService.HighlightDesktopApp(this);
                         break;
                     default:
                         base.OnMenuItemClick(sender, e);
@@ -131,6 +133,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 if (this.MainActivity.LauncherSettings.LockTiledApps)
                 {
                     this.menu.DisableMenuItem(Resource.Id.pinned_menu_tile_to_home);
+                }
+
+                if (!this.MainActivity.AppService.IsAppOnDesktop(this))
+                {
+                    this.menu.HideMenuItem(Resource.Id.pinned_menu_open_location);
                 }
 
                 this.menu.HideMenuItem(Resource.Id.pinned_menu_create_desktop_shortcut);

@@ -135,14 +135,18 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     MainActivity.AppService.MovePinnedAppUp(this);
                     break;
 
-                // Fault mended: these two showed (hidden once pinned to the taskbar / once labels
-                // are hidden) but no case handled them.
+                // Shown until the app is pinned to the taskbar / until labels are hidden.
                 case Resource.Id.popupMenuItem_pinToStart:
                     MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this });
                     break;
 
                 case Resource.Id.popupMenuItem_hideAppLabel:
                     MainActivity.LauncherSettings.UpdateHidePinningAppsLabelSetting(true);
+                    break;
+
+                // Shown while the app is on the desktop.
+                case Resource.Id.popupMenuItem_removeShortcutFromDesktop:
+                    MainActivity.AppService.RemoveAppsFromDesktopView(new List<IAppUniqueInfo> { this });
                     break;
 
                 default:
