@@ -22,6 +22,7 @@ while ((line = Console.ReadLine()) != null)
             case "dump": Console.WriteLine(Screen.Dump()); break;
             case "tap": Screen.Tap(words[1]); break;
             case "longpress": Screen.LongPress(words[1]); break;
+            case "hover": Screen.Hover(words[1]); break;
             case "type": Screen.Type(words[1], string.Join(" ", words.Skip(2)).Trim('"')); break;
             case "enter": Screen.Enter(words[1]); break;
             case "check": Screen.Check(words[1], words[2] == "on"); break;

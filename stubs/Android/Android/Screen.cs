@@ -166,6 +166,13 @@ namespace Android.Runtime
             Gesture(view, (MotionEventActions.Down, x, y), (MotionEventActions.Up, x, y));
         });
 
+        /// <summary>The mouse pointer moves onto the view: HoverEnter goes to the view under it, then up the tree until one takes it.</summary>
+        public static void Hover(string target) => Act(target, view =>
+        {
+            var (x, y) = Center(view);
+            for (var v = Under(view); v != null && !v.DispatchHoverEvent(At(v, new MotionEvent(MotionEventActions.HoverEnter, x, y))); v = v.Parent as View) { }
+        });
+
         /// <summary>Down, held for the long-press timeout (real and virtual time pass: the touched view's own
         /// long click or the app's delayed callbacks fire, as on Android), then Up.</summary>
         public static void LongPress(string target) => Hold(target, (view, captured, x, y) => Deliver(view, captured, new MotionEvent(MotionEventActions.Up, x, y)));
@@ -181,6 +188,7 @@ namespace Android.Runtime
                 if (TakenOutside(view)) return;
                 view = Under(view);
                 (x, y) = Center(view);
+                dragging = null;
                 captured = Deliver(view, null, new MotionEvent(MotionEventActions.Down, x, y));
             });
             if (captured == null) return;

@@ -246,6 +246,14 @@ namespace Android.Views
         }
 
         /// <summary>The touch listener or Touch event first, then OnTouchEvent; a disabled view only takes the touch.</summary>
+        /// <summary>The mouse pointer's hover: handled when the view has a Hover handler that takes it.</summary>
+        internal bool DispatchHoverEvent(MotionEvent e)
+        {
+            var args = new HoverEventArgs(true, e);
+            Hover?.Invoke(this, args);
+            return Hover != null && args.Handled;
+        }
+
         public virtual bool DispatchTouchEvent(MotionEvent e)
         {
             if (!Enabled) return Clickable || LongClickable;
@@ -319,7 +327,7 @@ namespace Android.Views
 
         public partial class DragShadowBuilder : Java.Lang.Object { public DragShadowBuilder(View view) { } }
 
-        public class HoverEventArgs : EventArgs { public MotionEvent Event { get; } }
+        public class HoverEventArgs : EventArgs { public HoverEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
         public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class DragEventArgs : EventArgs { public DragEventArgs(bool handled, DragEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public DragEvent Event { get; } }

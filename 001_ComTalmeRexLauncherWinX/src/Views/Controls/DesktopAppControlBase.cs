@@ -185,7 +185,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     MainActivity.AppService.PinApps(new List<IAppUniqueInfo> { this });
                     break;
 
-                // Add to desktop puts a desktop icon of its own beside the one in the folder.
+                // Add to desktop puts the app of a folder on the desktop itself.
                 case Resource.Id.menuitem_pintodesktop:
                     MainActivity.AppService.AddAppsToDesktopView(new List<IAppUniqueInfo> { this });
                     break;

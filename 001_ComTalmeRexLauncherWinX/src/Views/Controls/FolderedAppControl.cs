@@ -44,17 +44,20 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         protected override void OnMenuItemClick(object sender, EventArgs e)
         {
             var id = ((PopupMenuItemControl)sender).ItemId;
+            var folderView = FolderView;
 
             if (id == Resource.Id.menuitem_moveout)
             {
                 var appService = MainActivity.AppService;
-                var folderView = FolderView;
                 appService.MoveAppsToNewFolder(new List<IAppUniqueInfo>() { this });
-                // The open folder window lists the folder's items again, without this one.
-                folderView?.UpdateWindowInputAsync(folderView.NavigationStep);
             }
             else
                 base.OnMenuItemClick(sender, e);
+
+            // An app moved out or added to the desktop leaves the folder: the open folder window
+            // lists the folder's items again.
+            if (id == Resource.Id.menuitem_moveout || id == Resource.Id.menuitem_pintodesktop)
+                folderView?.UpdateWindowInputAsync(folderView.NavigationStep);
         }
 
         protected override void SetCustomConfiguration()
