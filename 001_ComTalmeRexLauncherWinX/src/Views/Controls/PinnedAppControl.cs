@@ -135,6 +135,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     this.menu.DisableMenuItem(Resource.Id.pinned_menu_tile_to_home);
                 }
 
+                // Open file location shows the app's desktop icon, so only while there is one.
                 if (!this.MainActivity.AppService.IsAppOnDesktop(this))
                 {
                     this.menu.HideMenuItem(Resource.Id.pinned_menu_open_location);
