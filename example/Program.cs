@@ -22,6 +22,7 @@ while ((line = Console.ReadLine()) != null)
             case "dump": Console.WriteLine(Screen.Dump()); break;
             case "tap": Screen.Tap(words[1]); break;
             case "longpress": Screen.LongPress(words[1]); break;
+            case "hover": Screen.Hover(words[1]); break;
             case "type": Screen.Type(words[1], string.Join(" ", words.Skip(2)).Trim('"')); break;
             case "enter": Screen.Enter(words[1]); break;
             case "check": Screen.Check(words[1], words[2] == "on"); break;
@@ -29,7 +30,7 @@ while ((line = Console.ReadLine()) != null)
             case "select": Screen.Select(words[1], int.Parse(words[2])); break;
             case "drag": Screen.Drag(words[1], words[2]); break;
             case "swipe": Screen.Swipe(words[1], words[2]); break;
-            case "key": Phone.Key(Enum.Parse<Android.Views.Keycode>(words[1], true), words.Length > 2 && words[2] == "ctrl"); break;
+            case "key": Phone.Key(Enum.Parse<Android.Views.Keycode>(words[1], true), words.Contains("ctrl"), words.Contains("mouse")); break;
             case "back": Phone.Back(); break;
             case "home": Phone.Home(); break;
             case "install": Phone.Install(words[1], words[2]); break;

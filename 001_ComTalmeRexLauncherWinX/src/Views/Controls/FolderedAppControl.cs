@@ -44,6 +44,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         protected override void OnMenuItemClick(object sender, EventArgs e)
         {
             var id = ((PopupMenuItemControl)sender).ItemId;
+            var folderView = FolderView;
 
             if (id == Resource.Id.menuitem_moveout)
             {
@@ -52,6 +53,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             }
             else
                 base.OnMenuItemClick(sender, e);
+
+            // An app moved out or added to the desktop leaves the folder: the open folder window
+            // lists the folder's items again.
+            if (id == Resource.Id.menuitem_moveout || id == Resource.Id.menuitem_pintodesktop)
+                folderView?.UpdateWindowInputAsync(folderView.NavigationStep);
         }
 
         protected override void SetCustomConfiguration()
@@ -131,8 +137,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 if (MainActivity.LauncherSettings.LockTiledApps)
                     menu.DisableMenuItem(Resource.Id.menuitem_pintostartmenu);
 
+                // Exactly one of Pin to taskbar and Pinned to taskbar stays visible.
                 if (MainActivity.AppService.IsAppPinned(this))
                     menu.HideMenuItem(Resource.Id.menuitem_pintotaskbar);
+                else
+                    menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);
 
 
                 if (AppType == AppType.WebLink)
@@ -161,7 +170,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
                 if (AppType == AppType.File)
                 {
-                    menu.UnhideMenuItem(Resource.Id.menuitem_show_properties);
                     menu.UnhideMenuItem(Resource.Id.menuitem_removetile);
                     menu.UnhideMenuItem(Resource.Id.menuitem_copytoclipboard);
                     menu.UnhideMenuItem(Resource.Id.menuitem_showopeninexplorerview);
