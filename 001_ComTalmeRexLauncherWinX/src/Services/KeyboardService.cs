@@ -109,7 +109,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         internal bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
-            // A Back from the mouse is its right button: it is looked at before a plain Back
+            // Capture the back key when it comes via mouse
             if (keyCode == Keycode.Back && e.Source == InputSourceType.Mouse)
             {
                 IconizedMenu.DismissCurrentMenu();
