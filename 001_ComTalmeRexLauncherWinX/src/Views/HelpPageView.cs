@@ -37,8 +37,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         private void DrawViews(Context context)
         {
             Orientation = Orientation.Vertical;
-            var header = new TextView(context) { Text = context.GetString(Resource.String.helpPage_introduction_video) };
-            AddView(header);
             var scrollView = new ScrollView(context);
             videosLayout = new LinearLayout(context) { Orientation = Orientation.Vertical };
             scrollView.AddView(videosLayout);
