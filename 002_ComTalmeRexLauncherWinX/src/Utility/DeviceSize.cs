@@ -19,7 +19,5 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         public static implicit operator int(DeviceSize deviceSize) => deviceSize.value;
 
         public static implicit operator string(DeviceSize deviceSize) => deviceSize.name;
-
-        public override string ToString() => name;
     }
 }
