@@ -254,7 +254,7 @@ namespace Android.Views
             return OnTouchEvent(e);
         }
 
-        /// <summary>A clickable view takes the gesture and clicks on Up; a long-clickable one long-clicks when
+        /// <summary>A clickable view takes the gesture and clicks on Up inside it; a long-clickable one long-clicks when
         /// the press is held for the long-press timeout (then Up does not click), as Android's View does.</summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
@@ -267,7 +267,7 @@ namespace Android.Views
                 longPressHandler.PostDelayed(pendingLongPress ??= () => longPressed = PerformLongClick(), LongPressTimeout);
             }
             if (e.Action is MotionEventActions.Up or MotionEventActions.Cancel && pendingLongPress != null) longPressHandler.RemoveCallbacks(pendingLongPress);
-            if (e.Action == MotionEventActions.Up && !longPressed) PerformClick();
+            if (e.Action == MotionEventActions.Up && !longPressed && e.X >= 0 && e.Y >= 0 && e.X <= Width && e.Y <= Height) PerformClick();
             if (e.Action is MotionEventActions.Up or MotionEventActions.Cancel) longPressed = false;
             return true;
         }
