@@ -83,7 +83,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Assert.Equal(new[] { "Favourites", "A", "Ann" }, Launcher.Texts("contactsView"));
             Screen.LongPress("\"Ann\"");
             Screen.Tap("\"Remove from favourites\"");
-            Phone.Idle();
+            Assert.Equal(new[] { "Favourites" }, Launcher.Texts("contactsView"));
             Assert.Equal(0, (int)Device.Json["contacts"][0]["starred"]);
         }
 

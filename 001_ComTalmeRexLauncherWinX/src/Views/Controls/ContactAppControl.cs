@@ -127,7 +127,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     {
                         case Resource.Id.menu_edit_contact:
                             MainActivity.ContactsService.EditContact(contactId, contactLookup);
-                            break;
+                            return;
                         case Resource.Id.menu_contact_delete:
                             this.DeleteContact();
                             break;
@@ -140,6 +140,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                             MainActivity.ContactsService.MarkContactAsFavorite(contactLookup, false);
                             break;
                     }
+                    // The contacts panel lists the contacts again, so the change shows at once.
+                    MainActivity.WindowsTaskBarLayout?.ShowContacts();
                 });
                 menu.Inflate(Resource.Menu.contact_action_menu);
 
