@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Android.Runtime;
 using Android.Views;
 using Xunit;
@@ -29,7 +30,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         {
             File.WriteAllText(Path.Combine(folder, "device.json"), DeviceJson);
             Console.SetOut(output);
-            Phone.Start(folder, typeof(MainActivity));
+            Start();
         }
 
         public MainActivity Activity => (MainActivity)Phone.Activity;
@@ -52,6 +53,13 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         public void Restart()
         {
             Quit();
+            Start();
+        }
+
+        /// <summary>Starts the launcher as a new process: the notifications an earlier one collected are gone.</summary>
+        private void Start()
+        {
+            typeof(Services.NotificationSerializableData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Phone.Start(folder, typeof(MainActivity));
         }
 

@@ -101,31 +101,22 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             using var phone = new Launcher();
             Phone.Notify("com.example.mail", "Hello", "Lunch?");
             Phone.Wait(3000);
-            try
-            {
-                string Glyph() => Text("@id/quickActionOptionsButton");
-                Assert.Equal(phone.Activity.GetString(Resource.String.winx_notification_center_with_unread), Glyph());
+            string Glyph() => Text("@id/quickActionOptionsButton");
+            Assert.Equal(phone.Activity.GetString(Resource.String.winx_notification_center_with_unread), Glyph());
 
-                Screen.Tap("@id/quickActionOptionsButton");
-                Assert.Equal(new[] { "Hello", "Lunch?", phone.Activity.GetString(Resource.String.notification_clear) }, Launcher.Texts("notificationsContainer"));
-                Assert.Equal(phone.Activity.GetString(Resource.String.winx_notification_center), Glyph());
-                Assert.False(phone.Activity.NotificationDataList.UnreadNotifications);
-                phone.TakeOutput();
-                Screen.Tap("@id/notificationTitle");
-                Assert.Contains("[activity] android.intent.action.MAIN com.example.mail/com.example.mail.Inbox", phone.TakeOutput());
+            Screen.Tap("@id/quickActionOptionsButton");
+            Assert.Equal(new[] { "Hello", "Lunch?", phone.Activity.GetString(Resource.String.notification_clear) }, Launcher.Texts("notificationsContainer"));
+            Assert.Equal(phone.Activity.GetString(Resource.String.winx_notification_center), Glyph());
+            Assert.False(phone.Activity.NotificationDataList.UnreadNotifications);
+            phone.TakeOutput();
+            Screen.Tap("@id/notificationTitle");
+            Assert.Contains("[activity] android.intent.action.MAIN com.example.mail/com.example.mail.Inbox", phone.TakeOutput());
 
-                Device.Json["sdk"] = 28;
-                Device.Json["canWriteSettings"] = true;
-                Screen.Tap("@id/quickActionOptionsButton");
-                Screen.Tap("\"Wi-Fi\"");
-                Assert.False(phone.Activity.LauncherWifiService.IsWifiOn());
-            }
-            finally
-            {
-                // The notification list outlives the activity, as it does in the app's process.
-                Phone.Unnotify("com.example.mail");
-                Phone.Wait(3000);
-            }
+            Device.Json["sdk"] = 28;
+            Device.Json["canWriteSettings"] = true;
+            Screen.Tap("@id/quickActionOptionsButton");
+            Screen.Tap("\"Wi-Fi\"");
+            Assert.False(phone.Activity.LauncherWifiService.IsWifiOn());
         }
 
         [Fact]
