@@ -80,13 +80,14 @@ namespace Android.OS
         public static Looper MainLooper { get; internal set; }
         public static Looper MyLooper() => MainLooper != null && Thread.CurrentThread == MainLooper.Thread ? MainLooper : null;
 
-        /// <summary>Starts the main looper's thread with a SynchronizationContext that posts to it.</summary>
+        /// <summary>Starts the main looper's thread, marked as the phone's work, with a SynchronizationContext that posts to it.</summary>
         internal static void StartMain()
         {
             var looper = new Looper();
             MainLooper = looper;
             looper.Thread = new Thread(() =>
             {
+                Android.Runtime.Phone.PhoneWork.Value = true;
                 SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(looper));
                 looper.Queue.Loop();
             }) { IsBackground = true, Name = "main" };

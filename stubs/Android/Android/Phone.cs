@@ -32,7 +32,6 @@ namespace Android.Runtime
             Android.App.Admin.DevicePolicyManager.Active.Clear();
             Android.Hardware.Camera2.CameraManager.Callbacks.Clear();
             Device.Load(deviceFolder);
-            hostBusy = BusyPoolThreads();
             Looper.StartMain();
             Run(() =>
             {
@@ -67,18 +66,17 @@ namespace Android.Runtime
             return result;
         }
 
-        /// <summary>Pool threads the host itself kept busy when the phone started (a test runner's), the caller's own aside.</summary>
-        private static int hostBusy;
-
-        private static int BusyPoolThreads()
+        /// <summary>Pool threads now running the phone's own work: work that the UI thread starts (tasks,
+        /// timers, their continuations) carries this mark in its execution context, a host's work does not.</summary>
+        internal static readonly AsyncLocal<bool> PhoneWork = new AsyncLocal<bool>(change =>
         {
-            ThreadPool.GetMaxThreads(out int max, out _);
-            ThreadPool.GetAvailableThreads(out int available, out _);
-            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
-        }
+            if (change.ThreadContextChanged && Thread.CurrentThread.IsThreadPoolThread && change.CurrentValue != change.PreviousValue)
+                Interlocked.Add(ref busyWorkers, change.CurrentValue ? 1 : -1);
+        });
+        private static int busyWorkers;
 
         /// <summary>Waits until the UI thread has nothing due and no background work is queued or running
-        /// (beyond the host's own pool threads), steadily for a few checks; gives up after 30 s.</summary>
+        /// (the phone's own, not the host's), steadily for a few checks; gives up after 30 s.</summary>
         public static void Idle()
         {
             if (Looper.MyLooper() != null) return;
@@ -88,7 +86,7 @@ namespace Android.Runtime
             {
                 queue.WaitIdle();
                 Thread.Sleep(10);
-                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || BusyPoolThreads() > hostBusy) quiet = -1;
+                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref busyWorkers) > 0) quiet = -1;
             }
         }
 
