@@ -61,6 +61,25 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void WithHideSuggestionsTheSearchPanelListsMatchesOnEnterAndSearchesTheWebWithThePickedEngine()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() => phone.Activity.LauncherSettings.UpdateHideSuggestionsSetting(true));
+            Screen.Tap("@id/cortanaButton");
+            Screen.Type("@id/searchView", "cam");
+            Screen.Enter("@id/searchView");
+            Screen.Type("@id/searchView", "no");
+            Assert.Empty(Launcher.Texts("searchResultsLayout"));
+            Screen.Enter("@id/searchView");
+            Assert.Equal(new[] { "Notes" }, Launcher.Texts("searchResultsLayout"));
+
+            Screen.Select("@id/searchEngineSpinner", 2);
+            phone.TakeOutput();
+            Screen.Tap("@id/searchWebButton");
+            Assert.Contains("https://duckduckgo.com/?q=no", phone.TakeOutput());
+        }
+
+        [Fact]
         public void TheStartSearchBoxFiltersTheList()
         {
             using var phone = new Launcher();

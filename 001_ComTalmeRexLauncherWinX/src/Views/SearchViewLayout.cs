@@ -73,7 +73,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             {
                 searchView.SetQuery(string.Empty, false);
             }
-            ShowResults(searchView.Query);
+            OnQueryTextChange(searchView.Query);
             return Task.CompletedTask;
         }
 
@@ -83,21 +83,18 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         }
 
         /// <summary>
-        /// With HideSuggestions the matches are shown only once the query is submitted.
+        /// With HideSuggestions the matching apps are listed only once the query is submitted.
         /// </summary>
         public bool OnQueryTextChange(string newText)
         {
-            if (string.IsNullOrWhiteSpace(newText) || !MainActivityBase.LauncherSettings.HideSuggestions)
-            {
-                ShowResults(newText);
-            }
+            ShowResults(newText, !MainActivityBase.LauncherSettings.HideSuggestions);
             return false;
         }
 
         public bool OnQueryTextSubmit(string query)
         {
             KeepInSearchHistory(query);
-            ShowResults(query);
+            ShowResults(query, true);
             return false;
         }
 
@@ -111,9 +108,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         /// <summary>
         /// An empty query lists the search history, whose rows search again; any other query lists
-        /// the apps whose label holds it, as the start list would show them.
+        /// the apps whose label holds it, as the start list would show them, when listApps.
         /// </summary>
-        private void ShowResults(string query)
+        private void ShowResults(string query, bool listApps)
         {
             try
             {
@@ -131,6 +128,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                         row.Click += (sender, e) => searchView.SetQuery(pastQuery, true);
                         searchResultsLayout.AddView(row);
                     }
+                    return;
+                }
+                if (!listApps)
+                {
                     return;
                 }
 
@@ -161,7 +162,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 KeepInSearchHistory(query);
                 var searchEngineUrls = MainActivityBase.Resources.GetStringArray(Resource.Array.searchEngineUrls_array);
                 var url = string.Format(searchEngineUrls[MainActivityBase.LauncherSettings.SearchEngine], Uri.EscapeDataString(query.Trim()));
-                MainActivityBase.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+                await BaseUtilities.OpenBrowserAsync(MainActivityBase, url);
             }
             catch (Exception exception)
             {
