@@ -80,6 +80,21 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void AResizeStepChangesTheSearchPanelOncePerTap()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("\"Personalize\"");
+            Screen.Tap("\"Search\"");
+            Screen.Tap("@id/resizeSearchButton");
+            int before = Height("@id/cortanaView");
+
+            Screen.Tap("@id/buttonRoundedIconDown");
+            Phone.Wait(1000);
+            Assert.Equal(before - Phone.Run(() => phone.Activity.DeviceConstants.ResizeStep), Height("@id/cortanaView"));
+        }
+
+        [Fact]
         public void TheStartSearchBoxFiltersTheList()
         {
             using var phone = new Launcher();

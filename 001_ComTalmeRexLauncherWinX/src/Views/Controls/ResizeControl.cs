@@ -171,8 +171,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         }
 
         /// <summary>
-        /// Down records the held button and fires one step at once; Up clears it, which stops the
-        /// repeat chain at its next tick. Other actions such as Move are ignored.
+        /// Down records the held button, fires one step at once and starts the repeat after it; Up
+        /// clears it, which stops the repeat chain at its next tick. Other actions such as Move are
+        /// ignored.
         /// </summary>
         private void OnTouch(int buttonId, View.TouchEventArgs e)
         {
@@ -182,7 +183,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 OnButtonClicked(buttonId);
                 // With a 100 ms delay, holding a button for one second gives roughly ten steps
                 // beyond the first.
-                RecurringCallback();
+                handler.PostDelayed(RecurringCallBackTimerInMS);
             }
             else if (e.Event.Action == MotionEventActions.Up)
             {
