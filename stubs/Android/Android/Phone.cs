@@ -32,7 +32,7 @@ namespace Android.Runtime
             Android.App.Admin.DevicePolicyManager.Active.Clear();
             Android.Hardware.Camera2.CameraManager.Callbacks.Clear();
             Device.Load(deviceFolder);
-            hostBusy = BusyPoolThreads();
+            for (int sample = 0; sample < 5; sample++, Thread.Sleep(2)) hostBusy = Math.Min(hostBusy, BusyPoolThreads());
             Looper.StartMain();
             Run(() =>
             {
@@ -67,8 +67,9 @@ namespace Android.Runtime
             return result;
         }
 
-        /// <summary>Pool threads the host itself kept busy when the phone started (a test runner's), the caller's own aside.</summary>
-        private static int hostBusy;
+        /// <summary>Pool threads the host itself keeps busy (a test runner's), the caller's own aside: the fewest seen busy
+        /// at a start or an idle check, so that work running by chance when a phone starts is not taken for the host's.</summary>
+        private static int hostBusy = int.MaxValue;
 
         private static int BusyPoolThreads()
         {
@@ -88,7 +89,9 @@ namespace Android.Runtime
             {
                 queue.WaitIdle();
                 Thread.Sleep(10);
-                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || BusyPoolThreads() > hostBusy) quiet = -1;
+                int busy = BusyPoolThreads();
+                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || busy > hostBusy) quiet = -1;
+                hostBusy = Math.Min(hostBusy, busy);
             }
         }
 
