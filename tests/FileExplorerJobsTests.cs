@@ -67,7 +67,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Screen.Tap("@id/file_explorer_ribbon_new_folder");
             Assert.Equal(new[] { "b.txt", "d.txt" }, Directory.GetFiles(dest).Select(Path.GetFileName).OrderBy(n => n));
             Assert.True(Directory.Exists(Path.Combine(dest, "New folder")));
-            Assert.Contains("New folder", Launcher.Texts("windowContent"));
+            Assert.Contains("FileExplorerAppControl desc \"New folder\"", Screen.Dump());
         }
 
         [Fact]
