@@ -33,8 +33,9 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             {
                 var desktop = (Views.DesktopView)Screen.Find("@id/view_desktop");
                 var taken = phone.Activity.AppService.GetDesktopApps().Select(a => (a.GridX, a.GridY)).ToList();
+                var mail = phone.Activity.AppService.GetDesktopApps().Single(a => a.Label == "Mail");
                 var free = Enumerable.Range(0, phone.Activity.LauncherSettings.CellsCountY).Reverse()
-                    .Select(y => (phone.Activity.LauncherSettings.CellsCountX - 1, y)).First(c => !taken.Contains(c));
+                    .Select(y => (mail.GridX, y)).First(c => !taken.Contains(c));
                 var at = new int[2];
                 desktop.GetLocationOnScreen(at);
                 int x = at[0] + Views.DesktopView.LeftDesktopPadding + free.Item1 * desktop.GetCellWidth() + desktop.GetCellWidth() / 2;
@@ -42,7 +43,11 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
                 return (free, $"{x},{y}");
             });
 
+            // A drag down from the top row is no swipe down.
+            Phone.Run(() => phone.Activity.LauncherSettings.UpdateSelectedGestures(GestureMotion.DownFromLeft, GestureAction.ShowAndroidStatusBar));
+            phone.TakeOutput();
             Screen.Drag("\"Mail\"", point);
+            Assert.DoesNotContain("notifications panel", phone.TakeOutput());
             Assert.Equal(cell, (Stored(phone, "Mail").GridX, Stored(phone, "Mail").GridY));
             phone.Restart();
             Assert.Equal(cell, (Stored(phone, "Mail").GridX, Stored(phone, "Mail").GridY));

@@ -86,7 +86,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     break;
                 case MotionEventActions.Move:
                 case MotionEventActions.Up:
-                    if (!gestureTracking)
+                    // An icon that is being moved on the desktop makes no swipe.
+                    if (!gestureTracking || FindViewById<DesktopView>(Resource.Id.view_desktop)?.MovingAppControl != null)
                     {
                         break;
                     }
