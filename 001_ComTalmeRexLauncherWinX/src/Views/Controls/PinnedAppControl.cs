@@ -94,10 +94,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     case Resource.Id.pinned_menu_properties:
                         this.MainActivity.AppService.DisplayAppDetails(this.PackageName);
                         break;
-                    // An app's place on this launcher is its desktop icon: the desktop shows it.
-                    case Resource.Id.pinned_menu_open_location:
-                        this.MainActivity.AppService.HighlightDesktopApp(this);
-                        break;
                     default:
                         base.OnMenuItemClick(sender, e);
                         break;
@@ -135,12 +131,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     this.menu.DisableMenuItem(Resource.Id.pinned_menu_tile_to_home);
                 }
 
-                // Open file location shows the app's desktop icon, so only while there is one.
-                if (!this.MainActivity.AppService.IsAppOnDesktop(this))
-                {
-                    this.menu.HideMenuItem(Resource.Id.pinned_menu_open_location);
-                }
-
+                this.menu.HideMenuItem(Resource.Id.pinned_menu_open_location);
                 this.menu.HideMenuItem(Resource.Id.pinned_menu_create_desktop_shortcut);
                 this.menu.HideMenuItem(Resource.Id.file_explorer_pinned_menu_highlight_desktop_app);
                 this.menu.Show();
