@@ -245,7 +245,6 @@ namespace Android.Views
             return args.Handled;
         }
 
-        /// <summary>The touch listener or Touch event first, then OnTouchEvent; a disabled view only takes the touch.</summary>
         /// <summary>The mouse pointer's hover: handled when the view has a Hover handler that takes it.</summary>
         internal bool DispatchHoverEvent(MotionEvent e)
         {
@@ -254,6 +253,7 @@ namespace Android.Views
             return Hover != null && args.Handled;
         }
 
+        /// <summary>The touch listener or Touch event first, then OnTouchEvent; a disabled view only takes the touch.</summary>
         public virtual bool DispatchTouchEvent(MotionEvent e)
         {
             if (!Enabled) return Clickable || LongClickable;
