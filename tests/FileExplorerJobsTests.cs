@@ -125,6 +125,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             using var phone = new Launcher();
             OpenDocs(phone, ("notes.txt", Text("one two one")));
             Open("notes.txt");
+            Phone.Idle();
 
             var notepad = (EditText)Screen.Find("@id/mediaViewerTextView");
             foreach (var (start, end) in new[] { (0, 3), (8, 11) })
