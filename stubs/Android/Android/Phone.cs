@@ -32,6 +32,7 @@ namespace Android.Runtime
             Android.App.Admin.DevicePolicyManager.Active.Clear();
             Android.Hardware.Camera2.CameraManager.Callbacks.Clear();
             Device.Load(deviceFolder);
+            hostBusy = BusyPoolThreads();
             Looper.StartMain();
             Run(() =>
             {
@@ -75,6 +76,17 @@ namespace Android.Runtime
         });
         private static int busyWorkers;
 
+        /// <summary>Pool threads the host itself kept busy when the phone started (a test runner's), the caller's own aside:
+        /// work that carries no mark (the runtime's own file I/O) shows as pool threads busy beyond these.</summary>
+        private static int hostBusy;
+
+        private static int BusyPoolThreads()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+        }
+
         /// <summary>Waits until the UI thread has nothing due and no background work is queued or running
         /// (the phone's own, not the host's), steadily for a few checks; gives up after 30 s.</summary>
         public static void Idle()
@@ -86,7 +98,7 @@ namespace Android.Runtime
             {
                 queue.WaitIdle();
                 Thread.Sleep(10);
-                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref busyWorkers) > 0) quiet = -1;
+                if (queue.NextLater() <= SystemClock.UptimeMillis() || ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref busyWorkers) > 0 || BusyPoolThreads() > hostBusy) quiet = -1;
             }
         }
 
