@@ -32,8 +32,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 mainActivity.AppService.AppInstalled(data);
             }
-            // An update removes and adds the package again; its pins and icons stay.
-            else if (intent.Action == Intent.ActionPackageRemoved && !intent.GetBooleanExtra(Intent.ExtraReplacing, false))
+            else if (intent.Action == Intent.ActionPackageRemoved)
             {
                 mainActivity.AppService.AppUnstalled(data);
             }

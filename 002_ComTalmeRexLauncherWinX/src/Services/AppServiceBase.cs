@@ -931,7 +931,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 try
                 {
                     var drawable = LauncherApps.GetShortcutIconDrawable(shortcutInfo, (int)mainActivity.Resources.DisplayMetrics.DensityDpi);
-                    bitmap = DrawableToBitmap(drawable);
+                    bitmap = drawable == null ? null : NotificationItemControl.DrawableToBitmap(mainActivity, drawable);
                 }
                 catch (Exception exception)
                 {
@@ -1564,27 +1564,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                 return (FileMetadata)null;
             });
-        }
-
-        private static Bitmap DrawableToBitmap(Drawable drawable)
-        {
-            if (drawable == null)
-            {
-                return null;
-            }
-
-            if (drawable is BitmapDrawable bitmapDrawable && bitmapDrawable.Bitmap != null)
-            {
-                return bitmapDrawable.Bitmap;
-            }
-
-            int width = Math.Max(1, drawable.IntrinsicWidth);
-            int height = Math.Max(1, drawable.IntrinsicHeight);
-            var bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
-            var canvas = new Canvas(bitmap);
-            drawable.SetBounds(0, 0, width, height);
-            drawable.Draw(canvas);
-            return bitmap;
         }
 
         #endregion Icons and metadata

@@ -20,8 +20,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
     /// <summary>
     /// The icon packs part of IconPackService: icon packs are apps on the device that answer the
     /// usual icon-pack intents and map app components to drawables in their appfilter; with none
-    /// installed (or none in use) the service works with none. Kept apart from IconPackService.cs,
-    /// which the build without the activity compiles on its own.
+    /// installed (or none in use) the service works with none.
     /// </summary>
     public partial class IconPackService : IDisposable
     {

@@ -117,7 +117,7 @@ namespace Android.Content
             ActionBatteryOkay = "android.intent.action.BATTERY_OKAY", ActionPowerConnected = "android.intent.action.ACTION_POWER_CONNECTED",
             ActionPowerDisconnected = "android.intent.action.ACTION_POWER_DISCONNECTED", ActionAirplaneModeChanged = "android.intent.action.AIRPLANE_MODE",
             ActionSendMultiple = "android.intent.action.SEND_MULTIPLE", ActionPickActivity = "android.intent.action.PICK_ACTIVITY",
-            ActionCreateShortcut = "android.intent.action.CREATE_SHORTCUT", ActionPowerUsageSummary = "android.intent.action.POWER_USAGE_SUMMARY", ExtraIntent = "android.intent.extra.INTENT", ExtraReplacing = "android.intent.extra.REPLACING",
+            ActionCreateShortcut = "android.intent.action.CREATE_SHORTCUT", ActionPowerUsageSummary = "android.intent.action.POWER_USAGE_SUMMARY", ExtraIntent = "android.intent.extra.INTENT",
             CategoryHome = "android.intent.category.HOME", CategoryDefault = "android.intent.category.DEFAULT",
             CategoryLauncher = "android.intent.category.LAUNCHER", CategoryOpenable = "android.intent.category.OPENABLE",
             ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM",

@@ -240,9 +240,6 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         [JsonProperty("collapseSystemTray")]
         public bool CollapseSystemTray { get; set; }
 
-        [JsonProperty("showAndroidNavigationBar")]
-        public bool ShowAndroidNavigationBar { get; set; }
-
         /// <summary>
         /// Null means the start button shows its font icon.
         /// </summary>
@@ -304,8 +301,7 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         public bool HideWin11RecentApps { get; set; }
 
         /// <summary>
-        /// The start tiles were called pinned apps before, so the lock keeps the "lockPinnedApps"
-        /// key of LockPinnedApps: both names are one value.
+        /// The lock of the start tiles: the same value as LockPinnedApps (key "lockPinnedApps").
         /// </summary>
         [JsonIgnore]
         public bool LockTiledApps { get => LockPinnedApps; set => LockPinnedApps = value; }

@@ -518,8 +518,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 menu.HideMenuItem(Resource.Id.menuitem_applysecurity);
                 menu.HideMenuItem(Resource.Id.menuitem_removesecurity);
                 menu.HideMenuItem(Resource.Id.menuitem_removefromdesktop_standarddesktop);
-                // The icon is on the desktop already, and no member shows the properties of a
-                // desktop item.
+                // The icon is on the desktop already; Properties stays hidden for a desktop item.
                 menu.HideMenuItem(Resource.Id.menuitem_pintodesktop);
                 menu.HideMenuItem(Resource.Id.menuitem_show_properties);
 

@@ -137,21 +137,30 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     drawable.SetTint(tintColor.Value.ToArgb());
                 }
 
-                int defaultSize = (int)(DefaultIconSizeInDp * mainActivity.Resources.DisplayMetrics.Density);
-                int width = drawable.IntrinsicWidth > 0 ? drawable.IntrinsicWidth : defaultSize;
-                int height = drawable.IntrinsicHeight > 0 ? drawable.IntrinsicHeight : defaultSize;
-
-                Bitmap bitmap = Bitmap.CreateBitmap(Math.Max(width, 1), Math.Max(height, 1), Bitmap.Config.Argb8888);
-                var canvas = new Canvas(bitmap);
-                drawable.SetBounds(0, 0, canvas.Width, canvas.Height);
-                drawable.Draw(canvas);
-                return bitmap;
+                return DrawableToBitmap(mainActivity, drawable);
             }
             catch (Exception exception)
             {
                 Log.Error(TAG, $"CreateColoredBitmap. Exception: {exception}");
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Draws the drawable into a new bitmap of its intrinsic size (the default icon size where
+        /// it has none).
+        /// </summary>
+        public static Bitmap DrawableToBitmap(MainActivityBase mainActivity, Drawable drawable)
+        {
+            int defaultSize = (int)(DefaultIconSizeInDp * mainActivity.Resources.DisplayMetrics.Density);
+            int width = drawable.IntrinsicWidth > 0 ? drawable.IntrinsicWidth : defaultSize;
+            int height = drawable.IntrinsicHeight > 0 ? drawable.IntrinsicHeight : defaultSize;
+
+            Bitmap bitmap = Bitmap.CreateBitmap(Math.Max(width, 1), Math.Max(height, 1), Bitmap.Config.Argb8888);
+            var canvas = new Canvas(bitmap);
+            drawable.SetBounds(0, 0, canvas.Width, canvas.Height);
+            drawable.Draw(canvas);
+            return bitmap;
         }
     }
 }
