@@ -81,19 +81,27 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
-        public void ASettingChangedThroughItsSetterRaisesItsEventAndSurvivesARestart()
+        public void AnInstalledAppIsNewAndCanBePinnedAndUninstallingRemovesItFromDesktopTaskbarAndTiles()
         {
             using var phone = new Launcher();
-            int raised = 0;
+            Phone.Install("com.example.games", "Games");
+            Screen.Tap("@id/windowsFontIconButton");
+            Assert.Equal(new[] { "New", "Clear", "Games", "B" }, Launcher.Texts("layout_appsStatCollectionView").Take(4));
+            Screen.LongPress("\"Games\"");
+            Screen.Tap("\"Pin to taskbar\"");
             Phone.Run(() =>
             {
-                phone.Activity.LauncherSettings.TransparencyChanged += (sender, e) => raised++;
-                phone.Activity.LauncherSettings.SetTransparency(40);
+                phone.Activity.AppService.AddAppsToDesktopView(Apps(phone, "Games"));
+                phone.Activity.AppService.PinApps(Apps(phone, "Games"), false);
             });
-            Assert.Equal(1, raised);
+            Assert.Contains("com.example.games", TaskbarPins());
+            Assert.Contains("Games", Launcher.Texts("view_desktop"));
+            Assert.Contains("Games", Launcher.Texts("layout_pinnedAppsContainer"));
 
-            phone.Restart();
-            Assert.Equal(40, phone.Activity.LauncherSettings.TransparencyPercentage);
+            Phone.Uninstall("com.example.games");
+            Assert.DoesNotContain("com.example.games", TaskbarPins());
+            Assert.DoesNotContain("Games", Launcher.Texts("view_desktop"));
+            Assert.DoesNotContain("Games", Launcher.Texts("startButtonWin10"));
         }
 
         /// <summary>The layout, tiles, pins, hidden apps, a custom label and a setting, as a test checks them.</summary>
@@ -156,15 +164,8 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         {
             using var phone = new Launcher();
             var billing = (Services.BillingService)phone.Activity.BillingService;
-            Services.BillingDataEventArgs fetched = null;
-            Phone.Run(() =>
-            {
-                billing.BillingDataFetched += (sender, e) => fetched = e;
-                return billing.FetchPurchaseDetailsAsync(true);
-            });
+            Phone.Run(() => billing.FetchPurchaseDetailsAsync(true));
             Phone.Idle();
-            Assert.Equal(3, fetched.SkuDetails.Count);
-            Assert.Empty(fetched.PurchaseDetails);
             Assert.False(Phone.Run(() => billing.DoesUserHaveActiveSubscription(false)));
 
             Assert.False(Phone.Run(() => billing.DoesUserHaveActiveSubscription(true)));

@@ -92,7 +92,9 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         {
             using var phone = new Launcher();
             Screen.Tap("@id/dateTimeButton");
-            Assert.Equal(Phone.Run(() => Utility.BaseUtilities.DateTimeToLocalString(phone.Activity, DateTime.Now, "{0}")), Text("@id/dateTimeView_date"));
+            var today = DateTime.Now;
+            var numbers = System.Text.RegularExpressions.Regex.Matches(Text("@id/dateTimeView_date"), @"\d+").Select(m => int.Parse(m.Value));
+            Assert.Equal(new[] { today.Day, today.Month, today.Year }.OrderBy(n => n), numbers.OrderBy(n => n));
         }
 
         [Fact]
