@@ -1,9 +1,12 @@
 using System.IO;
 using System.Linq;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.Runtime;
 using Com.TalmeRex.Launcher.WinX.FileExplorer;
 using Com.TalmeRex.Launcher.WinX.Services;
 using Com.TalmeRex.Launcher.WinX.Utility;
+using Com.TalmeRex.Launcher.WinX.Views.Controls;
 using Xunit;
 
 namespace Com.TalmeRex.Launcher.WinX.Tests
@@ -85,12 +88,28 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
-        public void TheIconPackPickedOnItsPageIsUsedAndKeptAndTheIconDialogKeepsItsChoice()
+        public void TheIconPackPickedOnItsPageThemesTheAppsItHasAndOkAfterPickAnImageKeepsTheImage()
         {
             using var phone = new Launcher();
             var deviceJson = Path.Combine(Device.Folder, "device.json");
             File.WriteAllText(deviceJson, File.ReadAllText(deviceJson).Replace("\"apps\": [",
                 "\"apps\": [ { \"package\": \"com.example.icons\", \"activity\": \"com.example.icons.Icons\", \"label\": \"Icons\", \"actions\": [ \"org.adw.launcher.THEMES\" ] },"));
+            var pack = Directory.CreateDirectory(Path.Combine(Device.Folder, "apps", "com.example.icons", "assets")).Parent.FullName;
+            File.WriteAllText(Path.Combine(pack, "assets", "appfilter.xml"), "<resources><item component=\"ComponentInfo{com.example.mail/com.example.mail.Inbox}\" drawable=\"mail\" /></resources>");
+            void Png(string file, int size)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                using var stream = File.Create(file);
+                Bitmap.CreateBitmap(size, size, Bitmap.Config.Argb8888).Compress(Bitmap.CompressFormat.Png, 100, stream);
+            }
+            Png(Path.Combine(pack, "res", "drawable", "mail.png"), 48);
+            Png(Path.Combine(phone.Storage, "Pictures", "face.png"), 8);
+            int? MailIconWidth()
+            {
+                if (!Launcher.Shows("@id/startButtonWin10")) Screen.Tap("@id/windowsFontIconButton");
+                Phone.Idle();
+                return Phone.Run(() => ((((Android.Views.View)Screen.Find("\"Mail\"").Parent).Parent as AppControlBase)?.Icon as BitmapDrawable)?.Bitmap.Width);
+            }
             phone.Restart();
             Assert.False(Phone.Run(() => phone.Activity.IconPackService.IsOperational));
 
@@ -98,19 +117,16 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Screen.Tap("\"Icons\"");
             Assert.Empty(WindowTitles());
             phone.Restart();
-            Assert.Equal("com.example.icons", Phone.Run(() => phone.Activity.IconPackService.IconPackPackageNameInUse));
-            Assert.True(Phone.Run(() => phone.Activity.IconPackService.IsOperational));
+            Assert.Equal(48, MailIconWidth());
 
-            Screen.Tap("@id/windowsFontIconButton");
             Screen.LongPress("\"Mail\"");
             Screen.Tap("\"Change icon\"");
+            Screen.Tap("@id/manualIconChangeRadioButton");
+            Screen.Tap("\"Pick an image\"");
+            Phone.Result(ActivityRequestCodes.PICK_IMAGE_FOR_ICON, true);
             Screen.Tap("\"OK\"");
             phone.Restart();
-            Assert.Equal("com.example.icons", Phone.Run(() =>
-            {
-                var apps = phone.Activity.AppService;
-                return apps.GetAppsCustomMetadata().GetIconPackPackageName(apps.GetAllInstalledApps().First(a => a.Label == "Mail"));
-            }));
+            Assert.Equal(8, MailIconWidth());
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Android.Content.Res and Android.Util.DisplayMetrics: resources come from the app
 // assembly's embedded Resources/** XML; ids map to names through the app's Resource class.
+// Another app's assets and drawables come from the device folder's apps/<package>/.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -56,8 +57,22 @@ namespace Android.Content.Res
         private readonly Assembly app;
         public AssetManager Assets { get; } = new AssetManager();
 
-        /// <summary>Another app's resources: only its assets, read from the device folder.</summary>
-        internal Resources(string package) { Assets.Package = package; }
+        /// <summary>Another app's resources: its assets and its drawables (apps/&lt;package&gt;/res/drawable/&lt;name&gt;.png), read from the device folder.</summary>
+        internal Resources(string package)
+        {
+            Assets.Package = package;
+            string drawables = Path.Combine(Device.Folder ?? "", "apps", package, "res", "drawable");
+            foreach (var file in Directory.Exists(drawables) ? Directory.GetFiles(drawables, "*.png") : Array.Empty<string>())
+            {
+                int id = 0x7f010000 + names.Count;
+                names[id] = ("drawable", Path.GetFileNameWithoutExtension(file));
+                ids[names[id]] = id;
+            }
+        }
+
+        /// <summary>Another app's drawable file, or null for the app's own resources.</summary>
+        internal string DrawableFile(int id) => Assets.Package != null && names.TryGetValue(id, out var n)
+            ? Path.Combine(Device.Folder ?? "", "apps", Assets.Package, "res", n.Type, n.Name + ".png") : null;
 
         public Resources()
         {

@@ -1,6 +1,7 @@
 // Stand-in for the phone's hardware and system state: the device folder that the example and the
 // tests give. folder/device.json (every key optional), folder/storage/ = external storage,
 // folder/data/ = the app's preferences and files, folder/apps/<package>/assets/ = other apps' assets,
+// folder/apps/<package>/res/drawable/<name>.png = other apps' drawables (an icon pack's icons),
 // folder/web/<host>/<path> = what the network answers (Xamarin.Android.Net.AndroidMessageHandler).
 // { "screen": { "width": 1080, "height": 1920, "density": 2.625 },
 //   "apps": [ { "package": "com.android.chrome", "activity": "com.google.android.apps.chrome.Main", "label": "Chrome", "version": "1.0",

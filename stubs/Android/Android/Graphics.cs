@@ -95,8 +95,8 @@ namespace Android.Graphics
 
         public static System.Threading.Tasks.Task<Bitmap> DecodeStreamAsync(Stream stream) => System.Threading.Tasks.Task.Run(() => DecodeStream(stream));
 
-        /// <summary>Drawables are placeholders: a 1x1 bitmap.</summary>
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
+        /// <summary>Another app's drawable is its PNG in the device folder; the app's own are placeholders: a 1x1 bitmap.</summary>
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => res.DrawableFile(id) is string file ? DecodeFile(file) : Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
 
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Bitmap.FromImage(data.Skip(offset).Take(length).ToArray());
         public static Bitmap DecodeStream(Stream stream) { var memory = new MemoryStream(); stream.CopyTo(memory); return Bitmap.FromImage(memory.ToArray()); }

@@ -41,6 +41,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         /// </summary>
         public Bitmap IconBitmapForAppUsingNewIconPack { get; private set; }
 
+        /// <summary>
+        /// True when the icon-pack option is checked and the picked pack is neither the pack in
+        /// use nor the saved one.
+        /// </summary>
+        public bool IsNewIconPackPicked => iconPackIconChangeRadioButton.Checked && PickedIconPackPackageName != mainActivity.IconPackService.IconPackPackageNameInUse && PickedIconPackPackageName != initialIconPackPackageName;
+
         RadioGroup iconPacksRadioGroup;
         TextView warningTextView;
         LinearLayout previewIconContainer;

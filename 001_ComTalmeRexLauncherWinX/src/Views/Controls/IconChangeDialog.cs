@@ -10,8 +10,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 {
     /// <summary>
     /// The dialog that changes one app's icon: it hosts an IconChangeControl; OK stores the icon
-    /// pack and icon picked there in the app's custom metadata, saved and shown wherever the app
-    /// shows; Cancel leaves the icon as it was.
+    /// pack picked there and its icon in the app's custom metadata, saved and shown wherever the
+    /// app shows (an image picked there is stored when it comes back); Cancel leaves the icon as
+    /// it was.
     /// </summary>
     public class IconChangeDialog : LauncherDialogBase
     {
@@ -81,10 +82,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             try
             {
-                var pickedIconPack = iconChangeControl?.PickedIconPackPackageName;
-                if (!string.IsNullOrEmpty(pickedIconPack))
+                if (iconChangeControl?.IsNewIconPackPicked == true)
                 {
-                    MainActivity.AppService.UpdateIconOfCustomMetadata(appUniqueInfo, launcherActivityInfo, pickedIconPack, iconChangeControl.IconBitmapForAppUsingNewIconPack);
+                    var pickedIconPack = iconChangeControl.PickedIconPackPackageName;
+                    var bitmap = iconChangeControl.IconBitmapForAppUsingNewIconPack ?? MainActivity.IconPackService.FetchBitmapFromIconPack(pickedIconPack, appUniqueInfo, launcherActivityInfo);
+                    MainActivity.AppService.UpdateIconOfCustomMetadata(appUniqueInfo, launcherActivityInfo, pickedIconPack, bitmap);
                 }
             }
             catch (Exception exception)
