@@ -92,6 +92,25 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void AddToDesktopOnAFolderTilePlacesTheFolder()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() => phone.Activity.AppService.CreateNewFolder());
+            Phone.Idle();
+            Phone.Run(() => phone.Activity.AppService.PinApps(new[] { (IAppUniqueInfo)Stored(phone, "New folder") }.ToList(), false));
+            Phone.Idle();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.LongPress(Launcher.Within("layout_pinnedAppsContainer", "labelTextView"));
+            Screen.Tap("\"Remove from desktop\"");
+            Assert.Null(Stored(phone, "New folder"));
+
+            Screen.LongPress(Launcher.Within("layout_pinnedAppsContainer", "labelTextView"));
+            Screen.Tap("\"Add to desktop\"");
+            Assert.Equal(AppType.Folder, Stored(phone, "New folder").AppType);
+            Assert.Contains("New folder", Launcher.Texts("view_desktop"));
+        }
+
+        [Fact]
         public void AWidgetWithAConfigureActivityIsPlacedOnceConfigured()
         {
             using var phone = new Launcher();

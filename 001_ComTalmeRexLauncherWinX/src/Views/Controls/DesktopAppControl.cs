@@ -579,6 +579,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 menu.HideMenuItem(2131362443);
                 menu.HideMenuItem(2131362438);
                 menu.HideMenuItem(Resource.Id.menuitem_showopeninexplorerview);
+                menu.HideMenuItem(Resource.Id.menuitem_pintostartmenu);
+                menu.HideMenuItem(Resource.Id.menuitem_pintotaskbar);
+                menu.HideMenuItem(Resource.Id.menuitem_rename_standardview);
+                menu.HideMenuItem(Resource.Id.menuitem_copytoclipboard);
 
                 menu.UnhideMenuItem(2131362416);
             }

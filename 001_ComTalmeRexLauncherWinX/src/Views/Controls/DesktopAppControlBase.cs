@@ -287,7 +287,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         /// <summary>
         /// Opens a folder window on the folder of the storage that holds this file.
         /// </summary>
-        private void OpenInFileExplorer()
+        protected void OpenInFileExplorer()
         {
             try
             {

@@ -104,7 +104,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 this.menu.Inflate(Resource.Menu.pinned_app_control_menu, this.PackageName);
 
-                if (this.AppType == AppType.UWP || FileExplorerService.IsShortcut(this.AppType))
+                // Properties opens the system app-info screen: it shows for apps only.
+                if (this.AppType != AppType.App)
                 {
                     this.menu.HideMenuItem(Resource.Id.pinned_menu_open_location);
                     this.menu.HideMenuItem(Resource.Id.pinned_menu_properties);

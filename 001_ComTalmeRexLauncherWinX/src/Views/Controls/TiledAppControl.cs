@@ -149,6 +149,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     MainActivity.AppService.RemoveAppsFromDesktopView(new List<IAppUniqueInfo> { this });
                     break;
 
+                // Shown for items that are no app or shortcut (a folder, a file).
+                case Resource.Id.popupMenuItem_addShortcutToDesktop:
+                    MainActivity.AppService.AddAppsToDesktopView(new List<IAppUniqueInfo> { this });
+                    break;
+
+                // A folder opens in its folder window; a file opens the folder that holds it.
+                case Resource.Id.popupMenuItem_fileLocation:
+                    if (AppType == AppType.Folder)
+                        OpenFolder();
+                    else
+                        OpenInFileExplorer();
+                    break;
+
                 default:
                     base.OnMenuItemClick(sender, e);
                     break;
@@ -204,6 +217,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     menu.HideMenuItem(Resource.Id.popupMenuItem_addShortcutToDesktop);
                     menu.HideMenuItem(Resource.Id.popupMenuItem_uninstallApp);
                     menu.HideMenuItem(Resource.Id.popupMenuItem_fileLocation);
+                    menu.HideMenuItem(Resource.Id.popupMenuItem_appInfo);
+                    menu.HideMenuItem(Resource.Id.popupMenuItem_writeReview);
+                    menu.HideMenuItem(Resource.Id.popupMenuItem_rateThisApp);
+                }
+                // Other items are no installed app: they have no uninstall, info or store page.
+                else
+                {
+                    menu.HideMenuItem(Resource.Id.popupMenuItem_uninstallApp);
                     menu.HideMenuItem(Resource.Id.popupMenuItem_appInfo);
                     menu.HideMenuItem(Resource.Id.popupMenuItem_writeReview);
                     menu.HideMenuItem(Resource.Id.popupMenuItem_rateThisApp);
