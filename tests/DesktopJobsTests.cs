@@ -111,6 +111,26 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void ACopyPastedIntoAFolderLeavesTheDesktopItemWhereItWas()
+        {
+            using var phone = new Launcher();
+            Phone.Run(() => phone.Activity.AppService.CreateNewFolder());
+            Phone.Idle();
+            var cell = (Stored(phone, "This PC").GridX, Stored(phone, "This PC").GridY);
+            phone.TakeOutput();
+
+            Screen.LongPress("\"This PC\"");
+            Screen.Tap("\"Copy\"");
+            Screen.LongPress("\"New folder\"");
+            Screen.Tap("\"Paste\"");
+            Assert.Contains("[toast] The app is on the desktop already.", phone.TakeOutput());
+            phone.Restart();
+            Assert.Null(Stored(phone, "This PC").ParentId);
+            Assert.Equal(cell, (Stored(phone, "This PC").GridX, Stored(phone, "This PC").GridY));
+            Assert.Contains("This PC", Launcher.Texts("view_desktop"));
+        }
+
+        [Fact]
         public void AWidgetWithAConfigureActivityIsPlacedOnceConfigured()
         {
             using var phone = new Launcher();

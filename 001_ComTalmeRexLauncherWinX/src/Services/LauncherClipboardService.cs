@@ -133,7 +133,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         /// <summary>
         /// Desktop items cut from a folder come out of it; anything else (copies, files) gets a
-        /// desktop item of its own (a file or folder of the storage gets a shortcut).
+        /// desktop item of its own (a file or folder of the storage gets a shortcut), unless it is
+        /// on the desktop already.
         /// </summary>
         private FileActionState PasteOnDesktop(AppServiceBase appService, List<DesktopApp> items, ClipboardExpectedAction action)
         {
@@ -146,6 +147,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
             var toAdd = items.Except(toMoveOut).Select(ToDesktopItem).Cast<IAppUniqueInfo>().ToList();
             var newItems = toAdd.Where(t => AppServiceBase.FindUniqueItem(onDesktop, t) == null).ToList();
+            if (newItems.Count < toAdd.Count)
+            {
+                BaseUtilities.ShowToast(mainActivity, Resource.String.app_exists_on_desktop_already_toast_message);
+            }
+
             if (newItems.Count > 0)
             {
                 AddToDesktop(appService, newItems.Cast<DesktopApp>().ToList());
@@ -167,8 +173,13 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 appService.MoveAppsToNewFolder(stored.Cast<IAppUniqueInfo>().ToList(), folderId);
             }
+            else if (stored.Count > 0)
+            {
+                // A copy of a desktop item has its key: saving it would move the item.
+                BaseUtilities.ShowToast(mainActivity, Resource.String.app_exists_on_desktop_already_toast_message);
+            }
 
-            var copies = items.Except(action == ClipboardExpectedAction.Cut ? stored : new List<DesktopApp>())
+            var copies = items.Except(stored)
                 .Select(ToDesktopItem)
                 .Where(t => t.PackageName != folderId)
                 .ToList();

@@ -706,8 +706,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     LauncherActivityInfo = app.LauncherActivityInfo,
                     HasDynamicIcon = app.HasDynamicIcon,
                 };
-                InflateNewDesktopApp(desktopApp, false);
-                desktopAppsList.Add(desktopApp);
+                if (InflateNewDesktopApp(desktopApp, false))
+                {
+                    desktopAppsList.Add(desktopApp);
+                }
             }
 
             MainActivity.AppService.AddDesktopAppsToLocalStorage(desktopAppsList);
@@ -937,11 +939,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             CheckAppsRotation(false);
         }
 
-        private void InflateNewDesktopApp(DesktopApp desktopApp, bool persistToLocalStorage)
+        /// <summary>
+        /// Places the item: a control on its page, or in its folder. False when it is not placed.
+        /// </summary>
+        private bool InflateNewDesktopApp(DesktopApp desktopApp, bool persistToLocalStorage)
         {
             if (desktopApp == null)
             {
-                return;
+                return false;
             }
             try
             {
@@ -960,14 +965,15 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     else
                     {
                         BaseUtilities.ShowToast(MainActivity, Resource.String.app_exists_on_desktop_already_toast_message);
+                        return false;
                     }
-                    return;
+                    return true;
                 }
                 // Folder children get no desktop control of their own.
                 if (!string.IsNullOrEmpty(desktopApp.ParentId))
                 {
                     // app is in a folder hence no further processing required for it
-                    return;
+                    return true;
                 }
 
                 // Update desktop app spanX and spanY to 1 by 1 if current number of cells in a row is less than what the app spans in X or Y axis respectively
@@ -1032,6 +1038,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 GetOrCreatePage(desktopApp.DesktopId).AddView(desktopAppControl);
                 GoToDesktop(desktopApp.DesktopId);
                 appViewList.Add(desktopAppControl);
+                return true;
             }
             catch (Exception ex)
             {
@@ -1039,6 +1046,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 Log.Error(TAG, $"{nameof(DesktopView)}." +
                     $"{nameof(InflateNewDesktopApp)}. PackageName for inflating={desktopApp.PackageName}. {nameof(Exception)}: {ex}");
                 BaseUtilities.ShowToast(MainActivity, base.Context.GetString(Resource.String.toast_message_unable_to_add_shortcut));
+                return false;
             }
         }
 
