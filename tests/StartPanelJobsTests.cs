@@ -80,9 +80,10 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
-        public void AResizeStepChangesTheSearchPanelOncePerTap()
+        public void ResizeSearchAfterTheSearchPanelWasShownOpensItsDialogWhoseStepChangesThePanelOncePerTap()
         {
             using var phone = new Launcher();
+            Screen.Tap("@id/cortanaButton");
             Screen.Tap("@id/windowsFontIconButton");
             Screen.Tap("\"Personalize\"");
             Screen.Tap("\"Search\"");

@@ -89,7 +89,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         /// </summary>
         private void ResizeSearchButton_Click(object sender, EventArgs e)
         {
-            ((SearchViewLayout)BaseUtilities.UpdateDynamicViewsVisibility(MainActivity, Resource.Id.searchViewLayout, out _, true)).OnResizeButtonClicked(sender, e);
+            ((SearchViewLayout)BaseUtilities.UpdateDynamicViewsVisibility(MainActivity, Resource.Id.cortanaView, out _, true)).OnResizeButtonClicked(sender, e);
         }
         private void ShowSearchHistorySwitch_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
