@@ -71,6 +71,19 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void ShareOfTwoCheckedFilesStartsTheChooserWithSendMultiple()
+        {
+            using var phone = new Launcher();
+            OpenDocs(phone, ("a.txt", Text("a")), ("b.txt", Text("b")));
+            Check("a.txt");
+            Check("b.txt");
+            phone.TakeOutput();
+
+            Screen.Tap("@id/file_explorer_pinned_menu_share");
+            Assert.Contains("[activity] android.intent.action.CHOOSER {INTENT=android.intent.action.SEND_MULTIPLE", phone.TakeOutput());
+        }
+
+        [Fact]
         public void ARenameToANameThatExistsKeepsTheOldName()
         {
             using var phone = new Launcher();

@@ -10,7 +10,7 @@ using Android.Runtime;
 namespace Android.Net
 {
     /// <summary>A parsed URI: scheme, scheme-specific part, path; "file" URIs and bare paths map to files.</summary>
-    public partial class Uri : Java.Lang.Object
+    public partial class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         private readonly string text;
         private Uri(string text) { this.text = text; }
@@ -176,7 +176,7 @@ namespace Android.Telephony
             {
                 if (events.HasFlag(PhoneStateListenerFlags.SignalStrengths)) listener.OnSignalStrengthsChanged(new SignalStrength { Level = HasSim ? Device.Get("telephony.signalLevel", 0) : 0 });
                 if (events.HasFlag(PhoneStateListenerFlags.ServiceState)) listener.OnServiceStateChanged(new ServiceState { Roaming = Device.Get("telephony.roaming", false) });
-                if (events.HasFlag(PhoneStateListenerFlags.CallState)) listener.OnCallStateChanged(CallState.Idle, "");
+                if (events.HasFlag(PhoneStateListenerFlags.CallState)) listener.OnCallStateChanged((CallState)Device.Get("telephony.callState", 0), "");
             });
 #pragma warning restore CS0618
         }
