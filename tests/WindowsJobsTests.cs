@@ -114,6 +114,19 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void TheTaskbarTransparencyBarsEndStoresAHundredPercent()
+        {
+            using var phone = new Launcher();
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.Tap("\"Personalize\"");
+            Screen.Seek("@id/transparency_bar", int.MaxValue);
+            Assert.True(Launcher.Shows("\"Transparency: 100%\""));
+
+            phone.Restart();
+            Assert.Equal(100, Phone.Run(() => phone.Activity.LauncherSettings.TaskbarTransparencyPercentage));
+        }
+
+        [Fact]
         public void TheOneDriveSwitchUnpaidOffersThePurchaseAndStaysOff()
         {
             using var phone = new Launcher();
