@@ -74,7 +74,8 @@ namespace Android.Content.Res
                         names.TryAdd(id, (type, field.Name));
                         ids[(type, field.Name)] = id;
                     }
-            foreach (var name in app.GetManifestResourceNames().Where(n => n.StartsWith("Resources/values/") && n.EndsWith(".xml")))
+            int smallestWidth = (int)(Math.Min(Device.ScreenWidth, Device.ScreenHeight) / Device.Density);
+            foreach (var name in app.GetManifestResourceNames().Where(n => SmallestWidth(n) <= smallestWidth).OrderBy(SmallestWidth))
                 foreach (var e in Load(name).Root.Elements())
                 {
                     string type = e.Name.LocalName switch { "string-array" or "integer-array" => "array", "item" => (string)e.Attribute("type"), var n => n };
@@ -87,6 +88,11 @@ namespace Android.Content.Res
             using var stream = app.GetManifestResourceStream(name);
             return XDocument.Load(stream);
         }
+
+        /// <summary>The smallest screen width in dp a values file asks: 0 for values/, 600 for values-sw600dp/ (so the
+        /// device's screen picks the most specific value), null for no values file.</summary>
+        private static int? SmallestWidth(string name) => System.Text.RegularExpressions.Regex.Match(name, @"^Resources/values(-sw(\d+)dp)?/[^/]+\.xml$") is { Success: true } m
+            ? m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0 : null;
 
         private (string Type, string Name) Name(int id) => app == null ? throw new NotFoundException($"Resource ID #0x{id:x}") : OwnName(id);
         private (string Type, string Name) OwnName(int id) => names.TryGetValue(id, out var n) ? n : throw new NotFoundException($"Resource ID #0x{id:x}");
