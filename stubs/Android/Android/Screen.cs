@@ -14,6 +14,7 @@ namespace Android.Runtime
     {
         private static readonly List<Window> windows = new List<Window>();
         private static DragEvent dragging;
+        private static View hovered;
 
         /// <summary>The shown windows, bottom first.</summary>
         public static IReadOnlyList<Window> Windows { get { lock (windows) return windows.ToList(); } }
@@ -167,11 +168,16 @@ namespace Android.Runtime
             Gesture(view, (MotionEventActions.Down, x, y), (MotionEventActions.Up, x, y));
         });
 
-        /// <summary>The mouse pointer moves onto the view: HoverEnter goes to the view under it, then up the tree until one takes it.</summary>
+        /// <summary>The mouse pointer moves onto the view: the view that took the last HoverEnter gets HoverExit when the
+        /// pointer is no longer over it, then HoverEnter goes to the view under it, then up the tree until one takes it.</summary>
         public static void Hover(string target) => Act(target, view =>
         {
             var (x, y) = Center(view);
-            for (var v = Under(view); v != null && !v.DispatchHoverEvent(At(v, new MotionEvent(MotionEventActions.HoverEnter, x, y))); v = v.Parent as View) { }
+            var under = Under(view);
+            bool left = hovered != null;
+            for (var v = under; v != null && left; v = v.Parent as View) left = v != hovered;
+            if (left) hovered.DispatchHoverEvent(At(hovered, new MotionEvent(MotionEventActions.HoverExit, x, y)));
+            for (hovered = under; hovered != null && !hovered.DispatchHoverEvent(At(hovered, new MotionEvent(MotionEventActions.HoverEnter, x, y))); hovered = hovered.Parent as View) { }
         });
 
         /// <summary>Down, held for the long-press timeout (real and virtual time pass: the touched view's own

@@ -23,7 +23,7 @@ namespace Android.Views
         Center = 17, FillVertical = 112, FillHorizontal = 7, Fill = 119, Start = 8388611, End = 8388613,
     }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, HoverEnter = 9 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, HoverEnter = 9, HoverExit = 10 }
     public enum DragAction { Started = 1, Location = 2, Drop = 3, Ended = 4, Entered = 5, Exited = 6 }
     public enum KeyEventActions { Down = 0, Up = 1 }
     public enum InputSourceType { Keyboard = 257, Mouse = 8194 }
