@@ -11,11 +11,11 @@
 //   "contacts": [ { "id": 1, "lookup": "ann", "name": "Ann", "phone": "555 0101", "starred": 1, "photo": null } ],
 //   "wifi": { "enabled": true, "connected": "Home", "scan": [ { "ssid": "Home", "level": -50, "capabilities": "[WPA2-PSK-CCMP][ESS]" } ] },
 //   "battery": { "level": 80, "charging": false },
-//   "telephony": { "operator": "Carrier", "networkType": 13, "signalLevel": 3, "dbm": -90, "roaming": false },
+//   "telephony": { "operator": "Carrier", "networkType": 13, "signalLevel": 3, "dbm": -90, "roaming": false, "callState": 0 },
 //   "audio": { "ringerMode": 2, "volume": { "music": [ 5, 15 ], "ring": [ 4, 7 ] } }, "torch": false, "sdk": 34,
 //   "features": [ "android.hardware.telephony", "android.hardware.bluetooth", "android.hardware.nfc",
 //                 "android.hardware.fingerprint", "android.hardware.sensor.hinge_angle" ],
-//   "nfc": false, "screenLock": false, "darkMode": false, "canWriteSettings": false, "hingeAngle": 180,
+//   "nfc": false, "screenLock": false, "fingerprintEnrolled": false, "darkMode": false, "canWriteSettings": false, "hingeAngle": 180,
 //   "deniedPermissions": [ "android.permission.CALL_PHONE" ], "homes": [ "com.android.launcher3" ],
 //   "settings": { "system": {}, "global": { "airplane_mode_on": 0 }, "secure": { "enabled_notification_listeners": "" } },
 //   "defaultHome": "com.TalmeRex.Launcher.WinX" }

@@ -160,11 +160,11 @@ namespace Android.Hardware.Camera2
 
 namespace Android.Hardware.Fingerprints
 {
-    /// <summary>Hardware with the fingerprint feature; no fingerprint is ever enrolled.</summary>
+    /// <summary>Hardware with the fingerprint feature; a fingerprint is enrolled when the device JSON's "fingerprintEnrolled" says so.</summary>
     public partial class FingerprintManager : Java.Lang.Object
     {
         public bool IsHardwareDetected => Device.HasFeature(Content.PM.PackageManager.FeatureFingerprint);
-        public bool HasEnrolledFingerprints => false;
+        public bool HasEnrolledFingerprints => Device.Get("fingerprintEnrolled", false);
     }
 }
 
