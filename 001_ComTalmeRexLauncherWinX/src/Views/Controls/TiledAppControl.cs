@@ -210,25 +210,17 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     menu.HideMenuItem(Resource.Id.popupMenuItem_hideAppLabel);
                 }
 
-                // Plain apps and shortcuts hide the desktop-shortcut, uninstall, file-location,
-                // info and store items.
+                // Plain apps and shortcuts hide the desktop-shortcut and file-location items; no
+                // tile shows the uninstall, info and store items.
                 if (AppType == AppType.App || FileExplorer.FileExplorerService.IsShortcut(AppType))
                 {
                     menu.HideMenuItem(Resource.Id.popupMenuItem_addShortcutToDesktop);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_uninstallApp);
                     menu.HideMenuItem(Resource.Id.popupMenuItem_fileLocation);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_appInfo);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_writeReview);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_rateThisApp);
                 }
-                // Other items are no installed app: they have no uninstall, info or store page.
-                else
-                {
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_uninstallApp);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_appInfo);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_writeReview);
-                    menu.HideMenuItem(Resource.Id.popupMenuItem_rateThisApp);
-                }
+                menu.HideMenuItem(Resource.Id.popupMenuItem_uninstallApp);
+                menu.HideMenuItem(Resource.Id.popupMenuItem_appInfo);
+                menu.HideMenuItem(Resource.Id.popupMenuItem_writeReview);
+                menu.HideMenuItem(Resource.Id.popupMenuItem_rateThisApp);
                 // The menu must be inflated and adjusted before Show, because Show checks for
                 // visible items. The drag starts right after the menu appears.
                 menu.Show();
