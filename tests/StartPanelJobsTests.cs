@@ -92,7 +92,14 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
 
             Screen.Tap("@id/buttonRoundedIconDown");
             Phone.Wait(1000);
-            Assert.Equal(before - Phone.Run(() => phone.Activity.DeviceConstants.ResizeStep), Height("@id/cortanaView"));
+            int step = Phone.Run(() => phone.Activity.DeviceConstants.ResizeStep);
+            Assert.Equal(before - step, Height("@id/cortanaView"));
+
+            // A press the parent takes over ends with Cancel: the repeat stops there too.
+            var down = Screen.Find("@id/buttonRoundedIconDown");
+            Phone.Run(() => { down.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 0, 0)); down.DispatchTouchEvent(new MotionEvent(MotionEventActions.Cancel, 0, 0)); });
+            Phone.Wait(1000);
+            Assert.Equal(before - 2 * step, Height("@id/cortanaView"));
         }
 
         [Fact]

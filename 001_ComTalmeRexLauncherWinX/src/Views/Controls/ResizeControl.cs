@@ -172,8 +172,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         /// <summary>
         /// Down records the held button, fires one step at once and starts the repeat after it; Up
-        /// clears it, which stops the repeat chain at its next tick. Other actions such as Move are
-        /// ignored.
+        /// or Cancel clears it, which stops the repeat chain at its next tick. Other actions such as
+        /// Move are ignored.
         /// </summary>
         private void OnTouch(int buttonId, View.TouchEventArgs e)
         {
@@ -185,7 +185,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 // beyond the first.
                 handler.PostDelayed(RecurringCallBackTimerInMS);
             }
-            else if (e.Event.Action == MotionEventActions.Up)
+            else if (e.Event.Action == MotionEventActions.Up || e.Event.Action == MotionEventActions.Cancel)
             {
                 CurrentButtonPressed = NoButton;
             }
@@ -194,7 +194,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         /// <summary>
         /// Runs on each tick of the handler. Each call performs one step for the held button and
         /// schedules the next tick only while a button is still held, so the chain ends on its own
-        /// after Up.
+        /// after Up or Cancel.
         /// </summary>
         void RecurringCallback()
         {

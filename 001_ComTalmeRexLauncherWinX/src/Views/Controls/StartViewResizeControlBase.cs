@@ -170,7 +170,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         }
         /// <summary>
         /// Protected so subclasses can route extra buttons through the same press-and-hold logic.
-        /// Down takes one step and starts the repeat after it; Up stops it.
+        /// Down takes one step and starts the repeat after it; Up or Cancel stops it.
         /// </summary>
         protected void OnTouch(int buttonId, View.TouchEventArgs e)
         {
@@ -180,7 +180,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 OnButtonClicked(this.MainActivity, buttonId);
                 handler.PostDelayed(RecurringCallBackTimerInMS);
             }
-            else if (e.Event.Action == MotionEventActions.Up)
+            else if (e.Event.Action == MotionEventActions.Up || e.Event.Action == MotionEventActions.Cancel)
             {
                 CurrentButtonPressed = NoButton;
             }
