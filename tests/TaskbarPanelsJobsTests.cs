@@ -171,9 +171,15 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Screen.Tap("\"Cafe\"");
             Screen.Tap("\"Home\"");
             Assert.Equal(1, Launcher.Texts("wifiView").Count(t => t == "Connect"));
+
+            // A row initialized again keeps one Connect handler.
+            var row = Screen.Find("\"Home\"");
+            while (row is not Views.WifiNetworkLayout) row = (Android.Views.View)row.Parent;
+            Phone.Run(() => ((Views.WifiNetworkLayout)row).Initialize(((Views.WifiNetworkLayout)row).WifiConnection));
+            Screen.Tap("\"Home\"");
             phone.TakeOutput();
             Screen.Tap("\"Connect\"");
-            Assert.Contains("[activity] android.settings.WIFI_SETTINGS (request 0)", phone.TakeOutput());
+            Assert.Single(phone.TakeOutput().Split('\n'), l => l == "[activity] android.settings.WIFI_SETTINGS (request 0)");
         }
     }
 }

@@ -212,14 +212,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             // The cast requires this view's parent to be a RelativeLayout.
             RelativeLayout.LayoutParams layoutParameters = (RelativeLayout.LayoutParams)this.LayoutParameters;
             // The taskbar's thickness is reserved on whichever edge holds the taskbar. The
-            // opposite margin is left as it is.
+            // opposite margin is cleared.
             if (this.MainActivityBase.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Bottom) // Taskbar at bottom
             {
                 layoutParameters.BottomMargin = this.MainActivityBase.LauncherSettings.TaskbarThickness;
+                layoutParameters.TopMargin = 0;
             }
             else // Taskbar at top
             {
                 layoutParameters.TopMargin = this.MainActivityBase.LauncherSettings.TaskbarThickness;
+                layoutParameters.BottomMargin = 0;
             }
 
             // Theme Parameters

@@ -134,8 +134,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             wifiStrengthView.Text = Utilities.GetIconTextForWifiSignal(wifiConnection.SignalStrength);
 
             connectButton = FindViewById<Controls.IconizedButton>(Resource.Id.buttonConnect);
-            // Each call adds another handler. If Initialize runs twice on the same row, one click
-            // opens settings twice, and Dispose removes only one handler.
+            // Removed first, so a row initialized again keeps one handler and one click opens
+            // settings once.
+            connectButton.Click -= ConnectButton_Click;
             connectButton.Click += ConnectButton_Click;
         }
 

@@ -186,11 +186,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 string ssid = connectionInfo.SSID;
 
-                if (!string.IsNullOrEmpty(ssid))
+                if (ssid?.Length > 1 && ssid.StartsWith("\"") && ssid.EndsWith("\""))
                 {
-                    // The reported SSID is assumed to be wrapped in one character on each side,
-                    // and those two characters are stripped. For example, "\"Home\"" becomes
-                    // "Home".
+                    // A UTF-8 SSID is reported in double quotes, which are stripped. For example,
+                    // "\"Home\"" becomes "Home"; a name reported as hex keeps all its characters.
                     ssid = ssid.Remove(0, 1);
                     ssid = ssid.Remove(ssid.Length - 1, 1);
                 }
@@ -310,8 +309,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     var signalStrength = scanResults.Level.GetSignalStrength();
                     bool bIsCurrentNetWork = scanResults.Ssid.Equals(connectedNetwork?.Ssid);
                     // Several access points can share one SSID. They are merged into one entry
-                    // that keeps the strongest level, so the entry's Rank stays at the level of
-                    // the first access point seen.
+                    // that keeps the strongest level, and its Rank follows that level.
                     var foundNetwork = wifiNetworks.Find(t => t.Ssid == scanResults.Ssid);
 
                     if (foundNetwork != null)
@@ -322,6 +320,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                         {
                             foundNetwork.SignalLevel = scanResults.Level;
                             foundNetwork.SignalStrength = signalStrength;
+                            foundNetwork.Rank = bIsCurrentNetWork ? 0 : scanResults.Level;
                         }
                     }
                     else

@@ -687,7 +687,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 // Stored in invariant culture and read back as UTC. A missing or unparsable value
                 // is replaced by the current time, so the first call fixes the install date.
-                if(!DateTime.TryParse(this.GetString(settingKeys.TimeOfInstallInUtcKey), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out DateTime dateOfInstall))
+                if(!DateTime.TryParse(this.GetString(settingKeys.TimeOfInstallInUtcKey), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime dateOfInstall))
                 {
                     DateTime utcTime = DateTime.UtcNow;
                     this.PutString(settingKeys.TimeOfInstallInUtcKey, utcTime.ToString(CultureInfo.InvariantCulture));

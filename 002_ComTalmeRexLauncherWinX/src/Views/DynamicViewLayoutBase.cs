@@ -143,8 +143,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         protected abstract Task<bool> RecurringPopulationWorkAsync();
 
         /// <summary>
-        /// With a bottom taskbar only the bottom margin is set, and with a top taskbar only the top
-        /// margin. The margin on the other side keeps whatever value it had before.
+        /// With a bottom taskbar the bottom margin is set, and with a top taskbar the top margin;
+        /// the margin on the other side is cleared.
         /// </summary>
         protected virtual void WinXSettingsChanged(object sender = null, EventArgs e = null)
         {
@@ -166,10 +166,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             if (this.MainActivityBase.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Bottom)
             {
                 lp.BottomMargin = verticalMargin;
+                lp.TopMargin = 0;
             }
             else
             {
                 lp.TopMargin = verticalMargin;
+                lp.BottomMargin = 0;
             }
 
             // Assigning the parameters again makes the view apply the new margins.
@@ -188,7 +190,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         /// <summary>
         /// Work runs only while visible. The timer is started at most once, guarded by
-        /// timerStarted. Any exception is swallowed.
+        /// timerStarted. Any exception is logged.
         /// </summary>
         public async Task PopulateViewAsync()
         {
@@ -210,9 +212,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     this.timerStarted = true;
                 }
             }
-            catch
+            catch (Exception exception)
             {
-
+                Log.Error(TAG, $"PopulateViewAsync. Exception: {exception}");
             }
         }
 

@@ -186,12 +186,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             // swap it; it only updates the corner radius.
             int layoutId = ((MainActivityBase)context).LauncherSettings.IsWindows11Mode ? Resource.Layout.CompoundButtonControl11 : Resource.Layout.CompoundButtonControl;
             inflater.Inflate(layoutId, this);
+            this.backgroundColor = BaseUtilities.GetColorFromRGBA(255, 255, 255, 0);
+            // Latched records the unpressed color that the root shows.
             this.Latched = false;
 
             this.Focusable = true;
-            // This runs after Latched was set above and overwrites the stored value with
-            // transparent, though the root keeps its pressed or unpressed color.
-            this.backgroundColor = BaseUtilities.GetColorFromRGBA(255, 255, 255, 0);
         }
 
         /// <summary>
@@ -268,6 +267,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 // change event ever fires.
                 this.WinXSettingsChanged();
 
+                // Removed first, so repeated attaches keep one subscription.
+                this.MainActivity.LauncherSettings.LauncherStyleChanged -= this.WinXSettingsChanged;
                 this.MainActivity.LauncherSettings.LauncherStyleChanged += this.WinXSettingsChanged;
             }
             catch (Exception ex)

@@ -146,10 +146,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 Expanded = null;
                 SetOnClickListener(null);
+                TextView?.Dispose();
+                IconView?.Dispose();
             }
-            // Child lookups happen on every dispose path, including finalization.
-            TextView?.Dispose();
-            IconView?.Dispose();
             base.Dispose(disposing);
         }
         static readonly string TAG = $"TalmeRexWinX_{typeof(ExpandableControl).Name}";

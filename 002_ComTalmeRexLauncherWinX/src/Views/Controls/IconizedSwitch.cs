@@ -104,8 +104,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             try
             {
                 base.OnAttachedToWindow();
-                // Subscribes on every attach, and detaching does not unsubscribe, so repeated
-                // attaches add the handler again.
+                // Removed first, so repeated attaches keep one subscription.
+                SwitchView.CheckedChange -= SwitchView_CheckedChange;
                 SwitchView.CheckedChange += SwitchView_CheckedChange;
             }
             catch (Exception e)
@@ -124,7 +124,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             if (disposing)
             {
-                // Only one subscription is removed here, and CheckedChange is cleared so callers
+                // The one subscription is removed here, and CheckedChange is cleared so callers
                 // are not held.
                 SwitchView.CheckedChange -= SwitchView_CheckedChange;
                 CheckedChange = null;

@@ -85,11 +85,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 // Only "email" and "web", in any case, are recognised; other values leave the
                 // auto-link mask unchanged.
-                if (value.ToLower() == "email")
+                if (value.ToLowerInvariant() == "email")
                 {
                     DescriptionTextView.AutoLinkMask = MatchOptions.Email;
                 }
-                else if (value.ToLower() == "web")
+                else if (value.ToLowerInvariant() == "web")
                 {
                     DescriptionTextView.AutoLinkMask = MatchOptions.WebUrls;
                 }
