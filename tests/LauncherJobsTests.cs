@@ -102,6 +102,11 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Assert.DoesNotContain("com.example.games", TaskbarPins());
             Assert.DoesNotContain("Games", Launcher.Texts("view_desktop"));
             Assert.DoesNotContain("Games", Launcher.Texts("startButtonWin10"));
+
+            Phone.Install("com.example.note", "Note");
+            Phone.Run(() => phone.Activity.AppService.AddAppsToDesktopView(Apps(phone, "Notes")));
+            Phone.Uninstall("com.example.note");
+            Assert.Contains("Notes", Launcher.Texts("view_desktop"));
         }
 
         /// <summary>The layout, tiles, pins, hidden apps, a custom label and a setting, as a test checks them.</summary>

@@ -478,9 +478,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 // event for a package that is still installed is ignored.
                 if (appViewList.Count > 0 && MainActivity.AppService.GetAllInstalledApps().Any(t => t.PackageName == packageName) == false)
                 {
-                    // A substring match, so every control whose package contains the given text is
-                    // included.
-                    var appUniqueInfoListToClean = appViewList.Where(t => t.PackageName.Contains(packageName));
+                    // The package's own controls and its app shortcuts ("package||||id") are
+                    // included; other packages whose names contain this one are not.
+                    var appUniqueInfoListToClean = appViewList.Where(t => t.PackageName == packageName || t.PackageName.StartsWith(packageName + "||||", StringComparison.Ordinal));
                     if (appUniqueInfoListToClean.Count() > 0)
                     {
                         // This method gets called from background thread, call below methods on UIThread, since it involves UI manipulation

@@ -563,12 +563,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         # region App Uninstalled
         /// <summary>
-        /// This event arrives on a background thread. Only the UI work inside the reconcile step is
-        /// moved to the UI thread.
+        /// This event arrives on a background thread. The reconcile step reads the tray, so it runs
+        /// on the UI thread, after any rebuild of the tray already queued there.
         /// </summary>
         private void AppService_AppUninstalled(object sender, AppPackageEventArgs e)
         {
-            ReconcilePinnedAppsOnPotentialUninstall(e.PackageName);
+            MainActivity.RunOnUiThread(() => ReconcilePinnedAppsOnPotentialUninstall(e.PackageName));
         }
 
         private void ReconcilePinnedAppsOnPotentialUninstall(string packageName)
@@ -587,8 +587,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
                         if (appUniqueInfoListToClean != null && appUniqueInfoListToClean.Count() > 0)
                         {
-                            // Removal and the rebuild run on the UI thread because this method is
-                            // reached from a background thread.
+                            // Removal and the rebuild run on the UI thread.
                             MainActivity.RunOnUiThread(() =>
                             {
                                 try
