@@ -46,11 +46,10 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         {
             using var phone = new Launcher();
             Device.Json["audio"] = JsonNode.Parse("""{ "ringerMode": 1 }""");
-            Device.Json["deniedPermissions"] = new JsonArray("android.permission.ACCESS_NOTIFICATION_POLICY");
             phone.TakeOutput();
             Screen.Tap("@id/volumeButton");
             Screen.Tap("@id/ringerModeButton");
-            Assert.Contains("[permission] android.permission.ACCESS_NOTIFICATION_POLICY", phone.TakeOutput());
+            Assert.Contains("[activity] android.settings.NOTIFICATION_POLICY_ACCESS_SETTINGS", phone.TakeOutput());
             Assert.Equal(Android.Media.RingerMode.Vibrate, phone.Activity.LauncherAudioService.RingerMode);
         }
 

@@ -38,7 +38,6 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         private readonly string[] StoragePermissions = { Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage };
         private readonly string[] FingerprintScanPermissions = { Manifest.Permission.UseBiometric };
         private readonly string[] CallPermissions = { Manifest.Permission.CallPhone };
-        private readonly string[] AccessNotificatonPermissions = { Manifest.Permission.AccessNotificationPolicy };
 
         /// <summary>
         /// Requested in one batch at startup under request code 0, which OnRequestPermissionsResult
@@ -105,7 +104,9 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// </summary>
         internal bool CheckFingerprintScanPermission(int permisisonRequestId)
         {
-            return CheckPermission(FingerprintScanPermissions, (int)BuildVersionCodes.M, permisisonRequestId);
+            // The biometric permission exists from Android 9; before it, fingerprint access is
+            // granted at install time.
+            return CheckPermission(FingerprintScanPermissions, (int)BuildVersionCodes.P, permisisonRequestId);
         }
 
         internal bool CheckPhoneCallPermission(int permisisonRequestId)
@@ -118,9 +119,19 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             return CheckPermission(LocationPermissions, (int)BuildVersionCodes.M, permisisonRequestId);
         }
 
+        /// <summary>
+        /// Do Not Disturb access is granted by the user in the system's policy access screen, not
+        /// as a runtime permission; without it that screen is opened and false returned.
+        /// </summary>
         internal bool CheckDontDisurbPermission(int permisisonRequestId)
         {
-            return CheckPermission(AccessNotificatonPermissions, (int)BuildVersionCodes.M, permisisonRequestId);
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M || ((NotificationManager)mainActivity.GetSystemService(Context.NotificationService)).IsNotificationPolicyAccessGranted)
+            {
+                return true;
+            }
+
+            mainActivity.StartActivity(new Intent(Android.Provider.Settings.ActionNotificationPolicyAccessSettings));
+            return false;
         }
 
         /// <summary>

@@ -155,6 +155,12 @@ namespace Android.App
         public void Send() => Phone.Print("[activity] " + intent);
     }
 
+    /// <summary>Do Not Disturb access: granted when the device JSON has "notificationPolicyAccess": true.</summary>
+    public partial class NotificationManager : Java.Lang.Object
+    {
+        public bool IsNotificationPolicyAccessGranted => Device.Get("notificationPolicyAccess", false);
+    }
+
     public partial class Notification : Java.Lang.Object
     {
         public Bundle Extras { get; } = new Bundle();

@@ -14,7 +14,7 @@ namespace Android.Content
         public const string LayoutInflaterService = "layout_inflater", ConnectivityService = "connectivity", WifiService = "wifi",
             TelephonyService = "phone", LauncherAppsService = "launcherapps", NfcService = "nfc", AudioService = "audio",
             BatteryService = "batterymanager", DevicePolicyService = "device_policy", KeyguardService = "keyguard", InputMethodService = "input_method", SensorService = "sensor",
-            FingerprintService = "fingerprint", CameraService = "camera";
+            FingerprintService = "fingerprint", CameraService = "camera", NotificationService = "notification";
 
         private static Res.Resources resources;
         private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
@@ -53,6 +53,7 @@ namespace Android.Content
                         BatteryService => new OS.BatteryManager(),
                         "statusbar" => new App.StatusBarManager(),
                         CameraService => new Hardware.Camera2.CameraManager(),
+                        NotificationService => new App.NotificationManager(),
                         _ => null,
                     };
                 return service;

@@ -17,6 +17,7 @@
 //   "features": [ "android.hardware.telephony", "android.hardware.bluetooth", "android.hardware.nfc",
 //                 "android.hardware.fingerprint", "android.hardware.sensor.hinge_angle" ],
 //   "nfc": false, "screenLock": false, "fingerprintEnrolled": false, "darkMode": false, "canWriteSettings": false, "hingeAngle": 180,
+//   "notificationPolicyAccess": false,
 //   "deniedPermissions": [ "android.permission.CALL_PHONE" ], "homes": [ "com.android.launcher3" ],
 //   "settings": { "system": {}, "global": { "airplane_mode_on": 0 }, "secure": { "enabled_notification_listeners": "" } },
 //   "defaultHome": "com.TalmeRex.Launcher.WinX" }

@@ -194,7 +194,7 @@ namespace Android.Provider
             ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS", ActionHomeSettings = "android.settings.HOME_SETTINGS",
             ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION",
             ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS", ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS",
-            ActionDreamSettings = "android.settings.DREAM_SETTINGS";
+            ActionDreamSettings = "android.settings.DREAM_SETTINGS", ActionNotificationPolicyAccessSettings = "android.settings.NOTIFICATION_POLICY_ACCESS_SETTINGS";
 
         public static partial class Panel { public const string ActionWifi = "android.settings.panel.action.WIFI"; }
 

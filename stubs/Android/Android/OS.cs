@@ -21,7 +21,7 @@ namespace Android.OS
 
     public partial interface IParcelable : Android.Runtime.IJavaObject { }
 
-    public enum BuildVersionCodes { M = 23, R = 30, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { M = 23, P = 28, R = 30, UpsideDownCake = 34 }
 
     public static partial class Build
     {
