@@ -390,7 +390,10 @@ namespace Com.TalmeRex.Launcher.WinX
                 // All outside subscribers are cleared first, then the activity's own handler is
                 // detached from the receiver, so nothing is invoked on released objects.
                 this.SystemAlertsReceived = null;
-                this.AlertsReceiver.SystemAlertsReceived -= this.AlertsReceiver_SystemAlertsReceived;
+                if (this.AlertsReceiver != null)
+                {
+                    this.AlertsReceiver.SystemAlertsReceived -= this.AlertsReceiver_SystemAlertsReceived;
+                }
                 this.AlertsReceiver?.Dispose();
                 this.AlertsReceiver = null;
 

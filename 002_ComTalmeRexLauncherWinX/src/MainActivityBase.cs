@@ -365,9 +365,6 @@ namespace Com.TalmeRex.Launcher.WinX
             // after teardown.
             ActivityResultCalled = null;
             DoubleClickOnHomeButton = null;
-            // The property is nulled here, so the null-conditional Dispose at the end of this
-            // method never reaches the storage instance.
-            LocalStorageService = null;
             LauncherSettings.ShowAndroidNavigationBarSettingChanged -= LauncherSettings_ShowAndroidNavigationBarSettingChanged;
 
             OneDriveService.Dispose();

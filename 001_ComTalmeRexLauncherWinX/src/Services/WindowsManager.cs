@@ -50,6 +50,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         public override async Task CreateNewWindowAsync(string windowType, string windowId, DesktopAffiliation desktopAffiliation, object input = null)
         {
+            WindowsViewLayout windowView = null;
             try
             {
                 // Refreshes the dynamic views before a window is shown or created.
@@ -67,7 +68,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                 var windowViewLocation = this.MainActivity.LauncherSettings.GetWindowViewLocation(windowType);
 
-                var windowView = (WindowsViewLayout)((Activity)this.MainActivity).LayoutInflater.Inflate(Resource.Layout.WindowsViewLayout, null);
+                windowView = (WindowsViewLayout)((Activity)this.MainActivity).LayoutInflater.Inflate(Resource.Layout.WindowsViewLayout, null);
                 var windowPegsTray = ((Activity)this.MainActivity).FindViewById<LinearLayout>(Resource.Id.windowPegsTray);
 
                 // The window is listed under its type before it is initialized or added to the
@@ -99,9 +100,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
             catch (Exception exc)
             {
-                // Any failure is only logged, so a half built window may remain in the list or on
-                // the desktop.
+                // A failure is logged and a half built window is taken off the list, the desktop and
+                // the tray again.
                 Log.Error(TAG, $"CreateNewWindowAsync. Exception: {exc}");
+                RemoveView(windowView);
             }
         }
 
