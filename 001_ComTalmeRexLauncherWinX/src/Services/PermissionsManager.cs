@@ -38,6 +38,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         private readonly string[] StoragePermissions = { Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage };
         private readonly string[] FingerprintScanPermissions = { Manifest.Permission.UseBiometric };
         private readonly string[] CallPermissions = { Manifest.Permission.CallPhone };
+        private readonly string[] AccessNotificatonPermissions = { Manifest.Permission.AccessNotificationPolicy };
 
         /// <summary>
         /// Requested in one batch at startup under request code 0, which OnRequestPermissionsResult
