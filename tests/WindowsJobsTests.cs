@@ -158,6 +158,19 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void AConfirmationRunsOnlyTheActionOfTheButtonPressed()
+        {
+            using var phone = new Launcher();
+            int ok = 0, cancel = 0;
+            foreach (var button in new[] { "@id/ok_button", "@id/cancel_button" })
+            {
+                Phone.Run(() => phone.Activity.ShowDialogForConfirmation(() => ok++, () => cancel++));
+                Screen.Tap(button);
+            }
+            Assert.Equal((1, 1), (ok, cancel));
+        }
+
+        [Fact]
         public void ADoubleTapOnTheDesktopShowsTheHiddenTaskbarOrLocksTheDevice()
         {
             using var phone = new Launcher();

@@ -126,8 +126,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Popups
         }
 
         /// <summary>
-        /// Cleanup lives in OnDismiss, so views are released on every dismiss path;
-        /// base.OnDestroyView is invoked from here.
+        /// Cleanup lives in OnDismiss, so views are released on every dismiss path; the base then
+        /// removes the fragment.
         /// </summary>
         public override void OnDismiss(IDialogInterface dialog)
         {
@@ -157,7 +157,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Popups
             searchDialogView?.Dispose();
             searchDialogView = null;
 
-            base.OnDestroyView();
+            base.OnDismiss(dialog);
         }
 
     }

@@ -8,8 +8,8 @@ using System;
 namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 {
     /// <summary>
-    /// Dialog with an OK action and an optional cancel action; both callbacks run at most via the
-    /// button handlers and OnDestroyView.
+    /// Dialog with an OK action and an optional cancel action: OK runs the OK action, cancel or a
+    /// dismiss without a button runs the cancel action, each once.
     /// </summary>
     public class ConfirmationDialog : LauncherDialogBase
     {
@@ -106,23 +106,24 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         void OkButton_Click(object sender, EventArgs e)
         {
-            // The callback runs before Dismiss, so it still sees the dialog open.
+            // The callback runs before Dismiss, so it still sees the dialog open; the cancel action
+            // is cleared so that OnDestroyView does not run it.
             confirmationCallback?.Invoke();
+            cancelCallback = null;
             Dismiss();
         }
 
         void CancelButton_Click(object sender, EventArgs e)
         {
-            // Dismiss later reaches OnDestroyView, which invokes cancelCallback again unless it
-            // has been cleared.
+            // Cleared once run, so that OnDestroyView, which Dismiss reaches, does not run it again.
             cancelCallback?.Invoke();
+            cancelCallback = null;
             Dismiss();
         }
 
         public override void OnDestroyView()
         {
-            // Runs on every teardown, including after OK, so cancelCallback fires whenever the
-            // view goes away with the callback still set.
+            // A dismiss without a button (back, a tap outside) still runs the cancel action.
             cancelCallback?.Invoke();
 
             if (cancelButton != null)
