@@ -152,6 +152,21 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void ASaveThatFailsLeavesTheTextUnsaved()
+        {
+            using var phone = new Launcher();
+            string docs = OpenDocs(phone, ("notes.txt", Text("one")));
+            Open("notes.txt");
+            Phone.Idle();
+            Screen.Type("@id/mediaViewerTextView", "two");
+            File.Delete(Path.Combine(docs, "notes.txt"));
+            Directory.CreateDirectory(Path.Combine(docs, "notes.txt"));
+
+            Screen.Tap("\"Save\"");
+            Assert.True(Launcher.Shows("\"Save\""));
+        }
+
+        [Fact]
         public void AJpegShowsItsSize()
         {
             using var phone = new Launcher();
@@ -185,6 +200,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
 
             Screen.Swipe("@id/audioViewFrameLayout", "left");
             Assert.Contains("@id/windowTitle \"c.wav\"", Screen.Dump());
+            Phone.Run(() => new Views.Controls.MediaPlaybackControl(phone.Activity).Dispose());
         }
     }
 }

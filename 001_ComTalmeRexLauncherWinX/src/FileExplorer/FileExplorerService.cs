@@ -154,9 +154,9 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
         }
 
         /// <summary>
-        /// Writes the text to the file, replacing what it held.
+        /// Writes the text to the file, replacing what it held; false, with a toast, when it fails.
         /// </summary>
-        public void WriteToFile(string fileUri, string text)
+        public bool WriteToFile(string fileUri, string text)
         {
             try
             {
@@ -174,11 +174,13 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                 }
 
                 InvokeConventionalFolderUpdated();
+                return true;
             }
             catch (Exception exception)
             {
                 Log.Error(TAG, $"WriteToFile. Exception: {exception}");
                 BaseUtilities.ShowToast(mainActivity, Resource.String.errorMessage_actionFailed);
+                return false;
             }
         }
 

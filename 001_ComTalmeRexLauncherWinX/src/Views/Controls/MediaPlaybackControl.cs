@@ -289,26 +289,28 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         }
 
         /// <summary>
-        /// This cleanup runs regardless of disposing, including finalizer-path calls.
+        /// The views are let go only when disposing, not from the finalizer; a control that
+        /// Initialize never ran for has no seek bar or buttons to let go.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            handler?.Dispose();
-            handler = null;
-            mainActivity = null;
+            if (disposing)
+            {
+                handler?.Dispose();
+                handler = null;
+                mainActivity = null;
 
-            BaseUtilities.RemoveButtonHandlers(rewindButton, OnRewindButtonClick);
-            BaseUtilities.RemoveButtonHandlers(forwardButton, OnForwardButtonClick);
-            BaseUtilities.RemoveButtonHandlers(playStopButton, OnPlayStopButtonClick);
-            rewindButton?.Dispose();
-            forwardButton?.Dispose();
-            playStopButton?.Dispose();
+                BaseUtilities.RemoveButtonHandlers(rewindButton, OnRewindButtonClick);
+                BaseUtilities.RemoveButtonHandlers(forwardButton, OnForwardButtonClick);
+                BaseUtilities.RemoveButtonHandlers(playStopButton, OnPlayStopButtonClick);
+                rewindButton?.Dispose();
+                forwardButton?.Dispose();
+                playStopButton?.Dispose();
 
-            // SetOnSeekBarChangeListener is called without a null check before seekbar?.Dispose,
-            // so it throws if Initialize never ran.
-            seekbar.SetOnSeekBarChangeListener(null);
-            seekbar?.Dispose();
-            playbackControlData = null;
+                seekbar?.SetOnSeekBarChangeListener(null);
+                seekbar?.Dispose();
+                playbackControlData = null;
+            }
 
             base.Dispose(disposing);
         }

@@ -245,9 +245,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 if (this.IsNotePadTextDirty)
                 {
-                    if (notepadControl != null)
+                    // A failed write keeps the text unsaved, so it is offered again on leaving.
+                    if (notepadControl != null && !mainActivity.FileExplorerService.WriteToFile(fileUri, notepadControl.Text))
                     {
-                        mainActivity.FileExplorerService.WriteToFile(fileUri, notepadControl.Text);
+                        return;
                     }
 
                     this.IsNotePadTextDirty = false;
