@@ -171,6 +171,26 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
+        public void TheColourPickerGivesTheSelectedOrTypedColourAndAControlNeverInitializedDisposes()
+        {
+            using var phone = new Launcher();
+            string picked = null;
+            foreach (var code in new[] { null, "#80FF8000" })
+            {
+                Phone.Run(() => new ColorPickerManager().ShowColorPickerDialog(new[] { "#FF8000" }, "#FF8000", c => picked = c));
+                if (code != null)
+                {
+                    Screen.Tap("@id/editColorButton");
+                    Screen.Type("@id/editColorValue", code);
+                    Screen.Tap("@id/editColorButton");
+                }
+                Screen.Tap("@id/ok_button");
+                Assert.Equal(code ?? "#FFFF8000", picked);
+            }
+            Phone.Run(() => new ColorPickerControl(phone.Activity).Dispose());
+        }
+
+        [Fact]
         public void ADoubleTapOnTheDesktopShowsTheHiddenTaskbarOrLocksTheDevice()
         {
             using var phone = new Launcher();

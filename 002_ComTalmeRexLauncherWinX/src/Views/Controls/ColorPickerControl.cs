@@ -344,9 +344,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 }
 
                 Color c1 = Color.ParseColor(editValueText);
-                // Passes the typed text, not SelectedColor, so a valid code updates the views but
-                // leaves SelectedColor unchanged.
+                // The views show the typed code, and the code as typed is the selected color.
                 InitializeCustomColorSection(editValueText);
+                SelectedColor = editValueText;
                 InEditMode = false;
                 return true;
             }
@@ -370,12 +370,15 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 editColorButton?.Dispose();
                 editColorButton = null;
 
-                // Dispose SeekBar listeners and views
-                redColorBar.SetOnSeekBarChangeListener(null);
-                greenColorBar.SetOnSeekBarChangeListener(null);
-                blueColorBar.SetOnSeekBarChangeListener(null);
+                // Dispose SeekBar listeners and views; a control never initialized has none
+                redColorBar?.SetOnSeekBarChangeListener(null);
+                greenColorBar?.SetOnSeekBarChangeListener(null);
+                blueColorBar?.SetOnSeekBarChangeListener(null);
 
-                RemovePredefinedColorsEventHandlers();
+                if (colorDictionary != null)
+                {
+                    RemovePredefinedColorsEventHandlers();
+                }
 
                 redColorBar?.Dispose();
                 greenColorBar?.Dispose();
