@@ -131,13 +131,15 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         }
 
         [Fact]
-        public void AWidgetWithAConfigureActivityIsPlacedOnceConfigured()
+        public void AWidgetShowsItsPreviewAndWithAConfigureActivityIsPlacedOnceConfigured()
         {
             using var phone = new Launcher();
-            Device.Json["widgets"] = JsonNode.Parse("""[ { "package": "com.example.notes", "class": "com.example.notes.NoteWidget", "label": "Note", "configure": "com.example.notes.NoteWidgetSetup" } ]""");
+            Device.Json["widgets"] = JsonNode.Parse("""[ { "package": "com.example.notes", "class": "com.example.notes.NoteWidget", "label": "Note", "configure": "com.example.notes.NoteWidgetSetup", "preview": [ 300, 150 ] } ]""");
             phone.TakeOutput();
 
             Phone.Key(Keycode.W, true);
+            Phone.Idle();
+            Assert.Equal(150, Phone.Run(() => ((Views.Widgets.WidgetPreviewControl)Screen.Find("\"Note\"").Parent).Icon.IntrinsicHeight));
             Screen.Tap("\"Note\"");
             Assert.Contains("APPWIDGET_CONFIGURE com.example.notes/com.example.notes.NoteWidgetSetup", phone.TakeOutput());
             Assert.Null(Stored(phone, "Note"));

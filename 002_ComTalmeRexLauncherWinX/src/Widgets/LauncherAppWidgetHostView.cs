@@ -82,7 +82,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             Drawable previewIcon = null;
             try
             {
-                previewIcon = AppWidgetProviderInfo.LoadPreviewImage(mainActivity, 1);
+                previewIcon = AppWidgetProviderInfo.LoadPreviewImage(mainActivity, 0);
                 // Images 10 pixels tall or less are treated as unusable placeholders. They are
                 // kept only as a last resort for the final return.
                 if (previewIcon != null && previewIcon.IntrinsicHeight > 10)
@@ -97,7 +97,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             Drawable icon = null;
             try
             {
-                icon = AppWidgetProviderInfo.LoadIcon(mainActivity, 1);
+                icon = AppWidgetProviderInfo.LoadIcon(mainActivity, 0);
                 if (icon != null && icon.IntrinsicHeight > 10)
                 {
                     return icon;

@@ -25,7 +25,11 @@ namespace Android.Appwidget
         public int MinHeight { get; internal set; }
         internal string Label;
         public string LoadLabel(Android.Content.PM.PackageManager packageManager) => Label;
-        public Drawable LoadPreviewImage(Context context, int density) => null;
+        internal int[] Preview;
+        /// <summary>The device JSON's "preview" [width, height] in pixels of the screen, at the asked density (0: the screen's).</summary>
+        public Drawable LoadPreviewImage(Context context, int density) => Preview == null ? null
+            : new BitmapDrawable(null, Android.Graphics.Bitmap.CreateBitmap(Scale(Preview[0], density), Scale(Preview[1], density), Android.Graphics.Bitmap.Config.Argb8888));
+        private static int Scale(int pixels, int density) => density == 0 ? pixels : Math.Max(1, (int)(pixels * density / (Device.Density * 160)));
         public Drawable LoadIcon(Context context, int density) => new ColorDrawable(Android.Graphics.Color.Gray);
     }
 
@@ -48,6 +52,7 @@ namespace Android.Appwidget
             MinHeight = (int?)w["minHeight"] ?? 110,
             Configure = (string)w["configure"] is string c ? new ComponentName((string)w["package"], c) : null,
             WidgetCategory = (AppWidgetCategory)((int?)w["category"] ?? 1),
+            Preview = w["preview"] is System.Text.Json.Nodes.JsonArray preview ? new[] { (int)preview[0], (int)preview[1] } : null,
         }).ToList();
 
         /// <summary>A launcher that is the default home (device.json "defaultHome") may bind any installed provider;
