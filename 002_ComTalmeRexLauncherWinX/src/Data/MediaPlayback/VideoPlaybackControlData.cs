@@ -72,7 +72,15 @@ namespace Com.TalmeRex.Launcher.WinX.Data.MediaPlayback
 
         public override bool IsPlaying()
         {
-            return mediaViewerVideoView.IsPlaying;
+            try
+            {
+                return mediaViewerVideoView.IsPlaying;
+            }
+            catch
+            {
+                // Not playing when the view fails or has been released.
+                return false;
+            }
         }
 
         public override void SeekMediaPositionTo(int newPosition)

@@ -115,6 +115,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Widgets
                 liveWallpaperMaintainAspectRatio.CheckedChange += LiveWallpaperMaintainAspectRatio_CheckedChange;
 
                 this.movie = await LiveWallpaperService.CreateMovieAsync();
+                // A view disposed while the movie loaded makes no bitmap, canvas or handler.
+                if (isDisposed)
+                {
+                    return;
+                }
 
                 var metrics = this.MainActivity.Resources.DisplayMetrics;
 
