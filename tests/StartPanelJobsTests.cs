@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Android.Graphics;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -106,6 +108,23 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Screen.Tap("@id/windowsFontIconButton");
             Screen.Tap("@id/windowsFontIconButton");
             Assert.Contains("Mail", Launcher.Texts("layout_appsStatCollectionView"));
+        }
+
+        [Fact]
+        public void AListRowBoundToAnotherAppWhileItsIconLoadsShowsTheIconOfTheLastApp()
+        {
+            using var phone = new Launcher();
+            var picture = Path.Combine(phone.Storage, "face.png");
+            using (var stream = File.Create(picture)) Bitmap.CreateBitmap(8, 8, Bitmap.Config.Argb8888).Compress(Bitmap.CompressFormat.Png, 100, stream);
+            var row = Phone.Run(() =>
+            {
+                var control = new StartViewAppControl(phone.Activity);
+                control.InitializeLight(new Data.App.App { PackageName = picture, Name = picture, Label = "face.png", AppType = Utility.AppType.File });
+                control.InitializeLight(new Data.App.App { PackageName = "com.example.mail", Name = "com.example.mail.Inbox", Label = "Mail" });
+                return control;
+            });
+            Phone.Idle();
+            Assert.Null(Phone.Run(() => row.ShortcutBitmap));
         }
 
         [Fact]

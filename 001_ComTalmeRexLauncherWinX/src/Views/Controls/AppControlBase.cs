@@ -333,10 +333,18 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             IconView.SetBackgroundColor(Color.Transparent);
 
             var drawable = await MainActivity.AppService.LoadIcon(app);
+            // A control bound to another app while the icon loaded keeps that app's icon.
+            if (Name != app.Name || PackageName != app.PackageName)
+                return;
             if (drawable != null)
                 Icon = drawable;
             else
-                SetMetaData(await MainActivity.AppService.GetFileMetadataAsync(app));
+            {
+                var metadata = await MainActivity.AppService.GetFileMetadataAsync(app);
+                if (Name != app.Name || PackageName != app.PackageName)
+                    return;
+                SetMetaData(metadata);
+            }
 
             if (app.ShortcutBitmap != null)
                 SetShortcutBitmap(app.ShortcutBitmap);
