@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
+using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.FileExplorer;
 using Com.TalmeRex.Launcher.WinX.Services;
 using Com.TalmeRex.Launcher.WinX.Utility;
@@ -127,6 +128,40 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             Screen.Tap("\"OK\"");
             phone.Restart();
             Assert.Equal(8, MailIconWidth());
+        }
+
+        [Fact]
+        public void TheIconDialogEnablesOkOnlyForANewPackAndPickingAnotherPackKeepsTheSavedIcon()
+        {
+            using var phone = new Launcher();
+            var deviceJson = Path.Combine(Device.Folder, "device.json");
+            File.WriteAllText(deviceJson, File.ReadAllText(deviceJson).Replace("\"apps\": [", "\"apps\": [ "
+                + string.Join(" ", new[] { "Icons", "Glyphs" }.Select(p => $"{{ \"package\": \"com.example.{p}\", \"activity\": \"com.example.{p}.Main\", \"label\": \"{p}\", \"actions\": [ \"org.adw.launcher.THEMES\" ] }},"))));
+            var pack = Directory.CreateDirectory(Path.Combine(Device.Folder, "apps", "com.example.Icons", "res", "drawable")).Parent.Parent.FullName;
+            Directory.CreateDirectory(Path.Combine(pack, "assets"));
+            File.WriteAllText(Path.Combine(pack, "assets", "appfilter.xml"), "<resources><item component=\"ComponentInfo{com.example.mail/com.example.mail.Inbox}\" drawable=\"mail\" /></resources>");
+            using (var stream = File.Create(Path.Combine(pack, "res", "drawable", "mail.png"))) Bitmap.CreateBitmap(48, 48, Bitmap.Config.Argb8888).Compress(Bitmap.CompressFormat.Png, 100, stream);
+            phone.Restart();
+            Phone.Run(() => phone.Activity.LauncherSettings.UpdateShowAppIconPreviewSetting(true));
+            bool OkEnabled() => Phone.Run(() => ((Android.Views.View)Screen.Find("\"OK\"").Parent).Enabled);
+
+            Screen.Tap("@id/windowsFontIconButton");
+            Screen.LongPress("\"Mail\"");
+            Screen.Tap("\"Change icon\"");
+            Phone.Wait(1000);
+            Screen.Tap("\"Icons\"");
+            Phone.Wait(1000);
+            Screen.Tap("\"OK\"");
+            var saved = Phone.Run(() => phone.Activity.AppService.GetAppsCustomMetadata().GetAppCustomMetadata(new AppUniqueInfo("com.example.mail", "com.example.mail.Inbox")).IconBitmap);
+            Assert.NotNull(saved);
+
+            if (!Launcher.Shows("@id/startButtonWin10")) Screen.Tap("@id/windowsFontIconButton");
+            Screen.LongPress("\"Mail\"");
+            Screen.Tap("\"Change icon\"");
+            Phone.Wait(1000);
+            Assert.False(OkEnabled());
+            Screen.Tap("\"Glyphs\"");
+            Assert.False(saved.IsRecycled);
         }
 
         [Fact]

@@ -36,8 +36,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         Bitmap initialIconPackBitmap;
 
         /// <summary>
-        /// Set from background results; it is cleared and recycled when the user picks a pack that
-        /// is neither in use nor the saved one.
+        /// Set from background results; it is cleared, and recycled unless it is the saved icon,
+        /// when the user picks a pack that is neither in use nor the saved one.
         /// </summary>
         public Bitmap IconBitmapForAppUsingNewIconPack { get; private set; }
 
@@ -131,10 +131,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
             iconPackListLoadingProgress = FindViewById<ProgressBar>(Resource.Id.iconPackListLoadingProgress);
             showAppIconPreviewSwitch = FindViewById<IconizedSwitch>(Resource.Id.showAppIconPreviewSwitch);
-            showAppIconPreviewSwitch.CheckedChange += ShowAppIconPreviewSwitch_CheckedChange;
-            // Setting Checked after the handler is attached writes the setting back and may start
-            // a preview fetch before the pack list exists.
+            // Checked is set before the handler is attached, so loading the setting starts no
+            // preview fetch before the pack list exists.
             showAppIconPreviewSwitch.Checked = this.mainActivity.LauncherSettings.ShowAppIconPreview;
+            showAppIconPreviewSwitch.CheckedChange += ShowAppIconPreviewSwitch_CheckedChange;
 
             appsCustomizationSettingsButton = FindViewById<IconizedButton>(Resource.Id.appsCustomizationSettingsButton);
             appsCustomizationSettingsButton.Click += AppsCustomizationSettingsButton_Click;
@@ -304,9 +304,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             // disables it.
             if (PickedIconPackPackageName != mainActivity.IconPackService.IconPackPackageNameInUse && PickedIconPackPackageName != initialIconPackPackageName)
             {
-                // Recycling frees the native memory of the earlier preview bitmap; any view still
-                // showing it must not draw afterwards.
-                IconBitmapForAppUsingNewIconPack?.Recycle(); IconBitmapForAppUsingNewIconPack = null;
+                // Recycling frees the native memory of the earlier preview bitmap, unless it is the
+                // saved icon, which the app's metadata still holds; any view still showing it must
+                // not draw afterwards.
+                if (IconBitmapForAppUsingNewIconPack != initialIconPackBitmap) IconBitmapForAppUsingNewIconPack?.Recycle();
+                IconBitmapForAppUsingNewIconPack = null;
                 iconChangeDialog.EnableOKButton();
             }
             else
@@ -386,8 +388,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             catch { } // maybe this page does not exist anymore?
             finally
             {
-                // Buttons are enabled again on every outcome; this also enables OK even when the
-                // pick made no change.
+                // Buttons are enabled again on every outcome, OK only when a new pack is picked.
                 if (!isDisposed)
                 {
                     previewIconContainer.Visibility = ViewStates.Visible; ChangeActiveStateOfButtons(true); // action completed
@@ -412,7 +413,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             for (int i = iconPacksRadioGroup.ChildCount, radioChildCount = i; i > 0; i--)
                 iconPacksRadioGroup.GetChildAt(radioChildCount - i).Enabled = enabled; // Using radioChildCount we make sure the buttons will be enabled or disabled in right order
             manualIconChangeRadioButton.Enabled = enabled; iconPackIconChangeRadioButton.Enabled = enabled;
-            if (enabled) { iconChangeDialog.EnableOKButton(); } else { iconChangeDialog.DisableOKButton(); }
+            if (enabled && IsNewIconPackPicked) { iconChangeDialog.EnableOKButton(); } else { iconChangeDialog.DisableOKButton(); }
         }
 
         void RegisterOrUnRegisterEvents(bool register) { }
