@@ -107,9 +107,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         protected override void OnCheckBoxCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
             base.OnCheckBoxCheckedChange(sender, e);
-            // Assumes FolderView is set; outside a folder window a checkbox change would throw
-            // here.
-            FolderView.OnFileCheckedStateChanged(this);
+            // Only a folder window updates its ribbon for the selection.
+            FolderView?.OnFileCheckedStateChanged(this);
         }
 
         public override bool OnLongClick(View v)
@@ -211,7 +210,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         protected override DesktopAffiliation GetDesktopAffiliation()
         {
-            return FolderView.Shell.MyDesktopAffiliation;
+            return FolderView?.Shell.MyDesktopAffiliation ?? base.GetDesktopAffiliation();
         }
 
         public override bool OnDragEvent(DragEvent e)
@@ -231,8 +230,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 }
 
                 // Every other drop is forwarded to the folder window, which decides where the item
-                // goes.
-                return FolderView.OnDragEvent(e);
+                // goes; outside a folder window it is declined.
+                return FolderView?.OnDragEvent(e) ?? false;
             }
 
             return base.OnDragEvent(e);
