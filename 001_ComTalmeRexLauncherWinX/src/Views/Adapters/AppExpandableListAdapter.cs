@@ -303,11 +303,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
         {
             var app = FilteredApps[groupPosition][childPosition];
             AppControlBase view;
-            // Recycled views are cast to the type expected for the app, which assumes contact and
-            // normal rows are never recycled into each other.
+            // A recycled view is reused only when it is of the type the app needs; a contact row
+            // and a normal row are never recycled into each other.
             if (app is ContactApp)
             {
-                if (convertView != null)
+                if (convertView is ContactAppControl)
                 {
                     view = (ContactAppControl)convertView;
                     view.InitializeLight(app, loadImageRightAway);
@@ -320,7 +320,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Adapters
             }
             else
             {
-                if (convertView != null)
+                if (convertView is StartViewAppControl)
                 {
                     view = (StartViewAppControl)convertView;
                     view.InitializeLight(app, loadImageRightAway);
