@@ -132,6 +132,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 keepQueryTextSwitch?.Dispose();
                 showSuggestionsSwitch?.Dispose();
                 resizeSearchButton?.Dispose();
+                showSearchHistorySwitch?.Dispose();
+                clearSearchHistoryButton?.Dispose();
 
                 Log.Debug(TAG, $"Disposed");
             }

@@ -179,9 +179,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             resizeStartPannelButton = FindViewById<IconizedButton>(Resource.Id.button_resizeStartpannel_TileLayoutSettings);
             resizeStartPannelButton.Click += ResizeStartPannelButton_Click;
 
-            // The style handler is run once by hand to apply Windows 11 hiding at startup. It only
-            // hides the column controls and never shows them again, so they stay hidden after a
-            // switch back until the view is rebuilt.
+            // The style handler is run once by hand to apply Windows 11 hiding at startup; it hides
+            // the column controls in Windows 11 and shows them again in Windows 10.
             LauncherSettings_LauncherStyleChanged(null, null);
             // From here on, style changes from the settings object reach this view. The
             // subscription is removed in OnViewClosed and again in Dispose.
@@ -407,11 +406,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         private void LauncherSettings_LauncherStyleChanged(object sender, EventArgs e)
         {
-            if (LauncherSettings.IsWindows11Mode)
-            {
-                tiledAppsColumnsCountView.Visibility = ViewStates.Gone;
-                tiledAppsColumnsCountBar.Visibility = ViewStates.Gone;
-            }
+            tiledAppsColumnsCountView.Visibility = LauncherSettings.IsWindows11Mode.ToViewStates(false);
+            tiledAppsColumnsCountBar.Visibility = LauncherSettings.IsWindows11Mode.ToViewStates(false);
         }
 
         private void RegisterOrUnRegisterEvents(bool register)

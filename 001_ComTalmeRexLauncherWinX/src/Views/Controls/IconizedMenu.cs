@@ -110,7 +110,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                         Title = shortcutInfo.Label(), 
                         ShortcutPackage = shortcutInfo.Package,
                         ShortcutId = shortcutInfo.Id,
-                        Icon = launcher.GetShortcutBadgedIconDrawable(shortcutInfo, 1)
+                        Icon = launcher.GetShortcutBadgedIconDrawable(shortcutInfo, (int)mainActivity.Resources.DisplayMetrics.DensityDpi)
                     };
                     shortcutMenuItemList.Add(shortcutItem);
                 }
