@@ -406,8 +406,16 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
         private void LauncherSettings_LauncherStyleChanged(object sender, EventArgs e)
         {
-            tiledAppsColumnsCountView.Visibility = LauncherSettings.IsWindows11Mode.ToViewStates(false);
-            tiledAppsColumnsCountBar.Visibility = LauncherSettings.IsWindows11Mode.ToViewStates(false);
+            if (LauncherSettings.IsWindows11Mode)
+            {
+                tiledAppsColumnsCountView.Visibility = ViewStates.Gone;
+                tiledAppsColumnsCountBar.Visibility = ViewStates.Gone;
+            }
+            else
+            {
+                tiledAppsColumnsCountView.Visibility = ViewStates.Visible;
+                tiledAppsColumnsCountBar.Visibility = ViewStates.Visible;
+            }
         }
 
         private void RegisterOrUnRegisterEvents(bool register)
