@@ -465,9 +465,13 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             }
         }
 
+        /// <summary>
+        /// This event arrives on a background thread. The reconcile step reads the desktop's
+        /// icons, so it runs on the UI thread, after any change to them already queued there.
+        /// </summary>
         private void AppService_AppUninstalled(object sender, AppPackageEventArgs e)
         {
-            ReconcileAppsOnPotentialUninstall(e.PackageName);
+            MainActivity.RunOnUiThread(() => ReconcileAppsOnPotentialUninstall(e.PackageName));
         }
 
         private void ReconcileAppsOnPotentialUninstall(string packageName)
@@ -483,7 +487,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     var appUniqueInfoListToClean = appViewList.Where(t => t.PackageName == packageName || t.PackageName.StartsWith(packageName + "||||", StringComparison.Ordinal));
                     if (appUniqueInfoListToClean.Count() > 0)
                     {
-                        // This method gets called from background thread, call below methods on UIThread, since it involves UI manipulation
+                        // Removal runs on the UI thread, since it involves UI manipulation
                         MainActivity.RunOnUiThread(() =>
                         {
                             try
