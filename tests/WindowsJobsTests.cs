@@ -24,6 +24,24 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         private static string[] WindowTitles() => Enumerable.Range(1, 9).Select(n => "@id/windowTitle#" + n).TakeWhile(Launcher.Shows)
             .Select(t => Phone.Run(() => ((Android.Widget.TextView)Screen.Find(t)).Text)).ToArray();
 
+        /// <summary>Adds icon-pack apps to the device; the first has a 48 px icon for Mail.</summary>
+        private static void AddIconPacks(params string[] labels)
+        {
+            var deviceJson = Path.Combine(Device.Folder, "device.json");
+            File.WriteAllText(deviceJson, File.ReadAllText(deviceJson).Replace("\"apps\": [", "\"apps\": [ " + string.Concat(labels.Select(l =>
+                $"{{ \"package\": \"com.example.{l.ToLowerInvariant()}\", \"activity\": \"com.example.{l.ToLowerInvariant()}.{l}\", \"label\": \"{l}\", \"actions\": [ \"org.adw.launcher.THEMES\" ] }},"))));
+            var pack = Directory.CreateDirectory(Path.Combine(Device.Folder, "apps", "com.example." + labels[0].ToLowerInvariant(), "assets")).Parent.FullName;
+            File.WriteAllText(Path.Combine(pack, "assets", "appfilter.xml"), "<resources><item component=\"ComponentInfo{com.example.mail/com.example.mail.Inbox}\" drawable=\"mail\" /></resources>");
+            Png(Path.Combine(pack, "res", "drawable", "mail.png"), 48);
+        }
+
+        private static void Png(string file, int size)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using var stream = File.Create(file);
+            Bitmap.CreateBitmap(size, size, Bitmap.Config.Argb8888).Compress(Bitmap.CompressFormat.Png, 100, stream);
+        }
+
         [Fact]
         public void BackInAFolderWindowGoesUpAFolder()
         {
@@ -92,18 +110,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         public void TheIconPackPickedOnItsPageThemesTheAppsItHasAndOkAfterPickAnImageKeepsTheImage()
         {
             using var phone = new Launcher();
-            var deviceJson = Path.Combine(Device.Folder, "device.json");
-            File.WriteAllText(deviceJson, File.ReadAllText(deviceJson).Replace("\"apps\": [",
-                "\"apps\": [ { \"package\": \"com.example.icons\", \"activity\": \"com.example.icons.Icons\", \"label\": \"Icons\", \"actions\": [ \"org.adw.launcher.THEMES\" ] },"));
-            var pack = Directory.CreateDirectory(Path.Combine(Device.Folder, "apps", "com.example.icons", "assets")).Parent.FullName;
-            File.WriteAllText(Path.Combine(pack, "assets", "appfilter.xml"), "<resources><item component=\"ComponentInfo{com.example.mail/com.example.mail.Inbox}\" drawable=\"mail\" /></resources>");
-            void Png(string file, int size)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                using var stream = File.Create(file);
-                Bitmap.CreateBitmap(size, size, Bitmap.Config.Argb8888).Compress(Bitmap.CompressFormat.Png, 100, stream);
-            }
-            Png(Path.Combine(pack, "res", "drawable", "mail.png"), 48);
+            AddIconPacks("Icons");
             Png(Path.Combine(phone.Storage, "Pictures", "face.png"), 8);
             int? MailIconWidth()
             {
@@ -134,13 +141,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
         public void TheIconDialogEnablesOkOnlyForANewPackAndPickingAnotherPackKeepsTheSavedIcon()
         {
             using var phone = new Launcher();
-            var deviceJson = Path.Combine(Device.Folder, "device.json");
-            File.WriteAllText(deviceJson, File.ReadAllText(deviceJson).Replace("\"apps\": [", "\"apps\": [ "
-                + string.Join(" ", new[] { "Icons", "Glyphs" }.Select(p => $"{{ \"package\": \"com.example.{p}\", \"activity\": \"com.example.{p}.Main\", \"label\": \"{p}\", \"actions\": [ \"org.adw.launcher.THEMES\" ] }},"))));
-            var pack = Directory.CreateDirectory(Path.Combine(Device.Folder, "apps", "com.example.Icons", "res", "drawable")).Parent.Parent.FullName;
-            Directory.CreateDirectory(Path.Combine(pack, "assets"));
-            File.WriteAllText(Path.Combine(pack, "assets", "appfilter.xml"), "<resources><item component=\"ComponentInfo{com.example.mail/com.example.mail.Inbox}\" drawable=\"mail\" /></resources>");
-            using (var stream = File.Create(Path.Combine(pack, "res", "drawable", "mail.png"))) Bitmap.CreateBitmap(48, 48, Bitmap.Config.Argb8888).Compress(Bitmap.CompressFormat.Png, 100, stream);
+            AddIconPacks("Icons", "Glyphs");
             phone.Restart();
             Phone.Run(() => phone.Activity.LauncherSettings.UpdateShowAppIconPreviewSetting(true));
             bool OkEnabled() => Phone.Run(() => ((Android.Views.View)Screen.Find("\"OK\"").Parent).Enabled);
