@@ -9,7 +9,6 @@ using Com.TalmeRex.Launcher.WinX.Api;
 using Com.TalmeRex.Launcher.WinX.Api.Views.Interfaces;
 using Com.TalmeRex.Launcher.WinX.Data.App;
 using Com.TalmeRex.Launcher.WinX.FileExplorer;
-using Com.TalmeRex.Launcher.WinX.Listeners;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using Com.TalmeRex.Launcher.WinX.Views.Controls;
 using System;

@@ -11,7 +11,6 @@ using Com.TalmeRex.Launcher.WinX.Utility;
 using Com.TalmeRex.Launcher.WinX.Api;
 using R = Com.TalmeRex.Launcher.WinX.Api.Resource;
 using Com.TalmeRex.Launcher.WinX.Views.Controls;
-using Com.TalmeRex.Launcher.WinX.Views.Dialogs;
 
 namespace Com.TalmeRex.Launcher.WinX.Views
 {

@@ -3,7 +3,6 @@ using AndroidX.ViewPager2.Widget;
 using Com.TalmeRex.Launcher.WinX.Data;
 using Com.TalmeRex.Launcher.WinX.Data.Wifi;
 using Com.TalmeRex.Launcher.WinX.Utility;
-using Com.TalmeRex.Launcher.WinX.ViewModels;
 using Android.Content;
 using Android.Graphics;
 using Android.Net.Wifi;

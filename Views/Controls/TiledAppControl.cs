@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Android.Text;
 using Com.TalmeRex.Launcher.WinX.Api.Views.Interfaces;
 using Com.TalmeRex.Launcher.WinX.Data.App;
-using Com.TalmeRex.Launcher.WinX.PC.Entity;
 using Com.TalmeRex.Launcher.WinX.Utility;
 
 namespace Com.TalmeRex.Launcher.WinX.Views.Controls
