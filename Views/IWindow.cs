@@ -18,7 +18,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         /// <summary>
         /// input is untyped; each implementation decides how to read it.
         /// </summary>
-        void Initialize(WindowsViewLayout Shell, string windowId, params object[] input);
+        void Initialize(WindowsViewLayout shell, string windowId, params object[] input);
 
         void OnViewClosed();
     }
