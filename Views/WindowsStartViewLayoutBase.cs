@@ -104,7 +104,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             appSearchView.SetOnQueryTextListener(this);
             appIndexLayout = FindViewById<LinearLayout>(Resource.Id.appIndexLayout);
 
-            desktopView = ((Android.App.Activity)mainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
+            desktopView = mainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop);
 
             InitializePinnedAppsView();
             mainActivity.LauncherSettings.TilesColorChanged += LauncherSettings_TilesColorChanged;
