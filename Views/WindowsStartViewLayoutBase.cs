@@ -252,8 +252,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             await BaseUtilities.ShowPressEffectAsync(sender as View);
             // True when the list is currently shown, so each press flips the list between shown
             // and hidden.
-            var visibilityChange = appListLayout.Visibility == ViewStates.Visible;
-            ExpandOrContractLeftPanel(visibilityChange);
+            var isAppListVisible = appListLayout.Visibility == ViewStates.Visible;
+            ExpandOrContractLeftPanel(isAppListVisible);
         }
 
         public void ExpandOrContractLeftPanel(bool expand)
