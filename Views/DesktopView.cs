@@ -1471,12 +1471,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             }
             else
             {
-                // Despite the names, rowCount holds CellsCountX and columnCount holds CellsCountY.
-                // The loops below scan row by row, with y walking the X axis and x walking the Y
-                // axis, so the first free cell in reading order wins. For example, on a 4x5 grid
-                // the candidates run (0,0),(1,0),(2,0),(3,0),(0,1) and so on, as (GridX, GridY).
-                int rowCount = MainActivity.LauncherSettings.CellsCountX;
-                int columnCount = MainActivity.LauncherSettings.CellsCountY;
+                // The loops below scan row by row, so the first free cell in reading order wins.
+                // For example, on a 4x5 grid the candidates run (0,0),(1,0),(2,0),(3,0),(0,1) and
+                // so on, as (GridX, GridY).
+                int cellCountX = MainActivity.LauncherSettings.CellsCountX;
+                int cellCountY = MainActivity.LauncherSettings.CellsCountY;
                 int passDesktopId = app.DesktopId;
                 // With incrementDesktopIfNeeded set, the loop moves on to the next desktop id
                 // until a free spot turns up. It stops only because a desktop with no apps always
@@ -1484,14 +1483,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 // through GetOrCreatePage.
                 while (true)
                 {
-                    for (int x = 0; x < columnCount; x++)
+                    for (int gridY = 0; gridY < cellCountY; gridY++)
                     {
-                        for (int y = 0; y < rowCount; y++)
+                        for (int gridX = 0; gridX < cellCountX; gridX++)
                         {
-                            if (IsRectangularSpaceAvailable(y, x, spanX, spanY, passDesktopId, app, out DesktopAppControl _))
+                            if (IsRectangularSpaceAvailable(gridX, gridY, spanX, spanY, passDesktopId, app, out DesktopAppControl _))
                             {
-                                app.GridX = y;
-                                app.GridY = x;
+                                app.GridX = gridX;
+                                app.GridY = gridY;
                                 app.DesktopId = passDesktopId;
                                 return true;
                             }
