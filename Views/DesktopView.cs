@@ -800,10 +800,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     launcherSettings.WinXWallpaperLastRefreshDateTimeInUtc, slideShowTimeoutMillis);
                 if (launcherSettings.DebugWallpaperIssue)
                 {
-                    string str = BaseUtilities.TimeToLocalString(MainActivity, 
+                    string lastChangeTime = BaseUtilities.TimeToLocalString(MainActivity, 
                         launcherSettings.WinXWallpaperLastRefreshDateTimeInUtc.ToLocalTime(), "T");
                     BaseUtilities.SendEmailForInfo(MainActivity, "Wallpaper refresh time check", 
-                        "Checking if it is time to update WinX wallpaper. Wallpaper was last changed at " + str, false, true);
+                        "Checking if it is time to update WinX wallpaper. Wallpaper was last changed at " + lastChangeTime, false, true);
                 }
                 if (itisTime)
                 {
