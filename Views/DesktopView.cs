@@ -364,7 +364,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 int desktopHeight = GetDesktopHeight();
                 int taskBarHeight = GetTaskbarHeight();
                 bool visibleTaskBarAtTop = !MainActivity.LauncherSettings.HideTaskBar && 
-                    MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Left;
+                    MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Top;
                 int pageDotIndicatorY = 0;
                 if (desktopHeight > 0)
                 {
@@ -379,7 +379,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 else
                 {
                     // Before layout the height is 0, so a fallback position is used.
-                    pageDotIndicatorY = MainActivity.LauncherSettings.HideTaskBar || MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Left
+                    pageDotIndicatorY = MainActivity.LauncherSettings.HideTaskBar || MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Top
                         ? 0 : -MainActivity.LauncherSettings.TaskbarThickness;
                 }
                 pagerDotIndicatorLayout.SetY(pageDotIndicatorY);
@@ -1364,7 +1364,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         public int GetDesktopHeight()
         {
             //Desktop height = Desktop view height - top padding - taskbar height
-            int taskBarHeight = MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Left 
+            int taskBarHeight = MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Top 
                 ? 0 : GetTaskbarHeight();
             return Height - TopDesktopPadding - taskBarHeight;
         }
@@ -1374,7 +1374,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         // If we add it up in media panel and call taskbar from media panel then too it would work with above comment
         private int GetTopOffsetIncludingTaskbar()
         {
-            if (MainActivity.LauncherSettings.CurrentTaskbarPosition != TaskbarPosition.Left)
+            if (MainActivity.LauncherSettings.CurrentTaskbarPosition != TaskbarPosition.Top)
             {
                 // Currently we are only supporting Taskbar on left side for artefacts due to complexity in navigation
                 return 0;
