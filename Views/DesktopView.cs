@@ -1755,7 +1755,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     switch (popupMenuView.ItemId )
                     {
                         case Resource.Id.action_personalization_windows_xp:
-                            mainActivity.WindowsManagerBase.CreateNewWindowAsync("Personalize", "Personalize",
+                            mainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow,
                                     WasLeftDesktopTouchedLast ? DesktopAffiliation.Left : DesktopAffiliation.Right, null);
                             break;
                         case Resource.Id.action_add_widget_windows_xp:

@@ -1056,7 +1056,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     break;
                 case GestureAction.Personalize:
                     // This is not awaited. Errors from window creation are not observed here.
-                    MainActivity.WindowsManagerBase.CreateNewWindowAsync("Personalize", "Personalize", default(DesktopAffiliation), 8);
+                    MainActivity.WindowsManagerBase.CreateNewWindowAsync(Services.WindowsManagerBase.PersonalizeWindow, Services.WindowsManagerBase.PersonalizeWindow, default(DesktopAffiliation), 8);
                     break;
             }
         }
