@@ -373,12 +373,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                             {
                                 try
                                 {
-                                    resultList.ForEach(y =>
+                                    resultList.ForEach(pinnedAppControl =>
                                     {
                                         // The badge count is read inside the UI callback, so it
                                         // reflects the list as it stands when the callback runs,
                                         // not when the event was raised.
-                                        y.BadgeCount = MainActivity.NotificationDataList.GetBadgeCount(y.PackageName);
+                                        pinnedAppControl.BadgeCount = MainActivity.NotificationDataList.GetBadgeCount(pinnedAppControl.PackageName);
                                     });
                                 }
                                 catch (Exception ex)
