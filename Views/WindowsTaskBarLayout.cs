@@ -847,8 +847,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
-                var iconText = mainActivity.TelephoneService.GetIconTextForCellSignal();
-                cellSignalButton.Text = iconText;
+                cellSignalButton.Text = mainActivity.TelephoneService.GetIconTextForCellSignal();
             }
             catch { }
         }
@@ -872,8 +871,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
-                var iconText = Utilities.GetIconTextForVolumeButton(mainActivity);
-                volumeButton.Text = iconText;
+                volumeButton.Text = Utilities.GetIconTextForVolumeButton(mainActivity);
             }
             catch { }
         }
