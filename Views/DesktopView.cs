@@ -364,7 +364,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 int desktopHeight = GetDesktopHeight();
                 int taskBarHeight = GetTaskbarHeight();
                 bool visibleTaskBarAtTop = !MainActivity.LauncherSettings.HideTaskBar && 
-                    MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Left;
+                    MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Top;
                 int pageDotIndicatorY = 0;
                 if (desktopHeight > 0)
                 {
@@ -379,7 +379,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 else
                 {
                     // Before layout the height is 0, so a fallback position is used.
-                    pageDotIndicatorY = MainActivity.LauncherSettings.HideTaskBar || MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Left
+                    pageDotIndicatorY = MainActivity.LauncherSettings.HideTaskBar || MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Top
                         ? 0 : -MainActivity.LauncherSettings.TaskbarThickness;
                 }
                 pagerDotIndicatorLayout.SetY(pageDotIndicatorY);
@@ -800,10 +800,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     launcherSettings.WinXWallpaperLastRefreshDateTimeInUtc, slideShowTimeoutMillis);
                 if (launcherSettings.DebugWallpaperIssue)
                 {
-                    string str = BaseUtilities.TimeToLocalString(MainActivity, 
+                    string lastChangeTime = BaseUtilities.TimeToLocalString(MainActivity, 
                         launcherSettings.WinXWallpaperLastRefreshDateTimeInUtc.ToLocalTime(), "T");
                     BaseUtilities.SendEmailForInfo(MainActivity, "Wallpaper refresh time check", 
-                        "Checking if it is time to update WinX wallpaper. Wallpaper was last changed at " + str, false, true);
+                        "Checking if it is time to update WinX wallpaper. Wallpaper was last changed at " + lastChangeTime, false, true);
                 }
                 if (itisTime)
                 {
@@ -1364,7 +1364,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         public int GetDesktopHeight()
         {
             //Desktop height = Desktop view height - top padding - taskbar height
-            int taskBarHeight = MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Left 
+            int taskBarHeight = MainActivity.LauncherSettings.CurrentTaskbarPosition == TaskbarPosition.Top 
                 ? 0 : GetTaskbarHeight();
             return Height - TopDesktopPadding - taskBarHeight;
         }
@@ -1374,7 +1374,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         // If we add it up in media panel and call taskbar from media panel then too it would work with above comment
         private int GetTopOffsetIncludingTaskbar()
         {
-            if (MainActivity.LauncherSettings.CurrentTaskbarPosition != TaskbarPosition.Left)
+            if (MainActivity.LauncherSettings.CurrentTaskbarPosition != TaskbarPosition.Top)
             {
                 // Currently we are only supporting Taskbar on left side for artefacts due to complexity in navigation
                 return 0;
@@ -1471,12 +1471,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             }
             else
             {
-                // Despite the names, rowCount holds CellsCountX and columnCount holds CellsCountY.
-                // The loops below scan row by row, with y walking the X axis and x walking the Y
-                // axis, so the first free cell in reading order wins. For example, on a 4x5 grid
-                // the candidates run (0,0),(1,0),(2,0),(3,0),(0,1) and so on, as (GridX, GridY).
-                int rowCount = MainActivity.LauncherSettings.CellsCountX;
-                int columnCount = MainActivity.LauncherSettings.CellsCountY;
+                // The loops below scan row by row, so the first free cell in reading order wins.
+                // For example, on a 4x5 grid the candidates run (0,0),(1,0),(2,0),(3,0),(0,1) and
+                // so on, as (GridX, GridY).
+                int cellCountX = MainActivity.LauncherSettings.CellsCountX;
+                int cellCountY = MainActivity.LauncherSettings.CellsCountY;
                 int passDesktopId = app.DesktopId;
                 // With incrementDesktopIfNeeded set, the loop moves on to the next desktop id
                 // until a free spot turns up. It stops only because a desktop with no apps always
@@ -1484,14 +1483,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 // through GetOrCreatePage.
                 while (true)
                 {
-                    for (int x = 0; x < columnCount; x++)
+                    for (int gridY = 0; gridY < cellCountY; gridY++)
                     {
-                        for (int y = 0; y < rowCount; y++)
+                        for (int gridX = 0; gridX < cellCountX; gridX++)
                         {
-                            if (IsRectangularSpaceAvailable(y, x, spanX, spanY, passDesktopId, app, out DesktopAppControl _))
+                            if (IsRectangularSpaceAvailable(gridX, gridY, spanX, spanY, passDesktopId, app, out DesktopAppControl _))
                             {
-                                app.GridX = y;
-                                app.GridY = x;
+                                app.GridX = gridX;
+                                app.GridY = gridY;
                                 app.DesktopId = passDesktopId;
                                 return true;
                             }
@@ -1756,7 +1755,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     switch (popupMenuView.ItemId )
                     {
                         case Resource.Id.action_personalization_windows_xp:
-                            mainActivity.WindowsManagerBase.CreateNewWindowAsync("Personalize", "Personalize",
+                            mainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow,
                                     WasLeftDesktopTouchedLast ? DesktopAffiliation.Left : DesktopAffiliation.Right, null);
                             break;
                         case Resource.Id.action_add_widget_windows_xp:

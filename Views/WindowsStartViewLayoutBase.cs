@@ -104,7 +104,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             appSearchView.SetOnQueryTextListener(this);
             appIndexLayout = FindViewById<LinearLayout>(Resource.Id.appIndexLayout);
 
-            desktopView = ((Android.App.Activity)mainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
+            desktopView = mainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop);
 
             InitializePinnedAppsView();
             mainActivity.LauncherSettings.TilesColorChanged += LauncherSettings_TilesColorChanged;
@@ -252,8 +252,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             await BaseUtilities.ShowPressEffectAsync(sender as View);
             // True when the list is currently shown, so each press flips the list between shown
             // and hidden.
-            var visibilityChange = appListLayout.Visibility == ViewStates.Visible;
-            ExpandOrContractLeftPanel(visibilityChange);
+            var isAppListVisible = appListLayout.Visibility == ViewStates.Visible;
+            ExpandOrContractLeftPanel(isAppListVisible);
         }
 
         public void ExpandOrContractLeftPanel(bool expand)

@@ -373,12 +373,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                             {
                                 try
                                 {
-                                    resultList.ForEach(y =>
+                                    resultList.ForEach(pinnedAppControl =>
                                     {
                                         // The badge count is read inside the UI callback, so it
                                         // reflects the list as it stands when the callback runs,
                                         // not when the event was raised.
-                                        y.BadgeCount = MainActivity.NotificationDataList.GetBadgeCount(y.PackageName);
+                                        pinnedAppControl.BadgeCount = MainActivity.NotificationDataList.GetBadgeCount(pinnedAppControl.PackageName);
                                     });
                                 }
                                 catch (Exception ex)
@@ -847,8 +847,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
-                var iconText = mainActivity.TelephoneService.GetIconTextForCellSignal();
-                cellSignalButton.Text = iconText;
+                cellSignalButton.Text = mainActivity.TelephoneService.GetIconTextForCellSignal();
             }
             catch { }
         }
@@ -872,8 +871,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             try
             {
-                var iconText = Utilities.GetIconTextForVolumeButton(mainActivity);
-                volumeButton.Text = iconText;
+                volumeButton.Text = Utilities.GetIconTextForVolumeButton(mainActivity);
             }
             catch { }
         }
@@ -1056,7 +1054,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     break;
                 case GestureAction.Personalize:
                     // This is not awaited. Errors from window creation are not observed here.
-                    MainActivity.WindowsManagerBase.CreateNewWindowAsync("Personalize", "Personalize", default(DesktopAffiliation), 8);
+                    MainActivity.WindowsManagerBase.CreateNewWindowAsync(Services.WindowsManagerBase.PersonalizeWindow, Services.WindowsManagerBase.PersonalizeWindow, default(DesktopAffiliation), 8);
                     break;
             }
         }
