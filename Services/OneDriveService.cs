@@ -7,7 +7,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 {
     /// <summary>
     /// The user's OneDrive, for backups and the file explorer. OneDrive sign-in is not available
-    /// here (the stand-in is never signed in), so every call answers as for a user who is not
+    /// here, so every call answers as for a user who is not
     /// signed in: checks give no answer (null), reads give nothing, writes fail, and opening or
     /// renaming a file tells the user the action failed.
     /// </summary>
