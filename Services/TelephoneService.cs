@@ -307,24 +307,24 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     {
                         hasRegiseredSim = true;
                         CellStrength cellStrengthEntity = null;
-                        if (cell is CellInfoWcdma w )
+                        if (cell is CellInfoWcdma wcdma )
                         {
-                            var ss = w.CellSignalStrength;
+                            var ss = wcdma.CellSignalStrength;
                             cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
                         }
-                        else if (cell is CellInfoGsm g )
+                        else if (cell is CellInfoGsm gsm )
                         {
-                            var ss = g.CellSignalStrength;
+                            var ss = gsm.CellSignalStrength;
                             cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
                         }
-                        else if (cell is CellInfoLte l )
+                        else if (cell is CellInfoLte lte )
                         {
-                            var ss = l.CellSignalStrength;
+                            var ss = lte.CellSignalStrength;
                             cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
                         }
-                        else if (cell is CellInfoCdma c1 )
+                        else if (cell is CellInfoCdma cdma )
                         {
-                            var ss = c1.CellSignalStrength;
+                            var ss = cdma.CellSignalStrength;
                             cellStrengthEntity = new CellStrength { AsuLevel = ss.AsuLevel, Dbm = ss.Dbm };
                         }
                         strengthList.Add(cellStrengthEntity);
