@@ -285,10 +285,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 List<WifiNetwork> wifiNetworks = new List<WifiNetwork>();
                 var connectedNetwork = WifiService.GetCurrentNetWork();
-                IList<ScanResult> scanResultsLst = new List<ScanResult>();
+                IList<ScanResult> scanResults = new List<ScanResult>();
                 try
                 {
-                    scanResultsLst = WifiService.GetWifiScanResults();
+                    scanResults = WifiService.GetWifiScanResults();
                 }
                 catch (Exception)
                 {
@@ -301,46 +301,46 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                         activity.PermissionsManager.CheckLocationPermission(102);
                     }
                 }
-                foreach (var scanResults in scanResultsLst)
+                foreach (var scanResult in scanResults)
                 {
                     // Networks with an empty SSID, such as hidden ones, are skipped.
-                    if (string.IsNullOrEmpty(scanResults.Ssid)) continue;
+                    if (string.IsNullOrEmpty(scanResult.Ssid)) continue;
 
-                    var signalStrength = scanResults.Level.GetSignalStrength();
-                    bool bIsCurrentNetWork = scanResults.Ssid.Equals(connectedNetwork?.Ssid);
+                    var signalStrength = scanResult.Level.GetSignalStrength();
+                    bool bIsCurrentNetWork = scanResult.Ssid.Equals(connectedNetwork?.Ssid);
                     // Several access points can share one SSID. They are merged into one entry
                     // that keeps the strongest level, and its Rank follows that level.
-                    var foundNetwork = wifiNetworks.Find(t => t.Ssid == scanResults.Ssid);
+                    var foundNetwork = wifiNetworks.Find(t => t.Ssid == scanResult.Ssid);
 
                     if (foundNetwork != null)
                     {
                         foundNetwork.WifiConnected = bIsCurrentNetWork;
                         //Find the strongest signal 
-                        if (foundNetwork.SignalLevel < scanResults.Level) //higher meaning stronger (dBm values are negative, so strongest signal is closer to zero)
+                        if (foundNetwork.SignalLevel < scanResult.Level) //higher meaning stronger (dBm values are negative, so strongest signal is closer to zero)
                         {
-                            foundNetwork.SignalLevel = scanResults.Level;
+                            foundNetwork.SignalLevel = scanResult.Level;
                             foundNetwork.SignalStrength = signalStrength;
-                            foundNetwork.Rank = bIsCurrentNetWork ? 0 : scanResults.Level;
+                            foundNetwork.Rank = bIsCurrentNetWork ? 0 : scanResult.Level;
                         }
                     }
                     else
                     {
                         wifiNetworks.Add(new WifiNetwork()
                         {
-                            Ssid = scanResults.Ssid,
-                            Rank = bIsCurrentNetWork ? 0 : scanResults.Level,
-                            SignalLevel = scanResults.Level,
+                            Ssid = scanResult.Ssid,
+                            Rank = bIsCurrentNetWork ? 0 : scanResult.Level,
+                            SignalLevel = scanResult.Level,
                             WifiConnected = bIsCurrentNetWork,
                             SignalStrength = signalStrength,
-                            Security = BaseUtilities.IsSecure(scanResults.Capabilities)
+                            Security = BaseUtilities.IsSecure(scanResult.Capabilities)
                         });
                     }
                 }
 
 
-                var myList = wifiNetworks.OrderByDescending(t => t.Rank).ToList();
+                var sortedNetworks = wifiNetworks.OrderByDescending(t => t.Rank).ToList();
 
-                WifiService.SetWifiNetworks(myList);
+                WifiService.SetWifiNetworks(sortedNetworks);
             }
             catch
             { }
