@@ -229,9 +229,9 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             OnWifiConnectionsRefreshed(WiFiNetworks);
         }
 
-        private void OnWifiConnectionsRefreshed(List<WifiNetwork> WiFiNetworks)
+        private void OnWifiConnectionsRefreshed(List<WifiNetwork> wifiNetworks)
         {
-            WifiConnectionsRefreshed?.Invoke(this, new WifiNetworksPopulatedEventArgs(WiFiNetworks));
+            WifiConnectionsRefreshed?.Invoke(this, new WifiNetworksPopulatedEventArgs(wifiNetworks));
         }
 
         protected virtual void Dispose(bool disposing)
