@@ -158,7 +158,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             // On API 23 and above the transport is read from NetworkCapabilities, while older
             // versions use the NetworkInfo type. Either way, null is returned unless the active
             // network is Wi-Fi.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 Network activeNetwork = connectivityManager.ActiveNetwork;
 
@@ -298,7 +298,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     if (context is MainActivityBase activity)
                     {
                         BaseUtilities.ShowToast(context, Resource.String.Permission_justification_location_from_wifiView);
-                        activity.PermissionsManager.CheckLocationPermission(102);
+                        activity.PermissionsManager.CheckLocationPermission(PermissionsManager.LocationPermissionRequestIdFromWifiView);
                     }
                 }
                 foreach (var scanResult in scanResults)
