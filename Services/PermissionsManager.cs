@@ -143,7 +143,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         {
             // Below qualifiedVersion permissions are granted at install time, so no runtime check
             // is made.
-            if (Build.VERSION.SdkInt < (BuildVersionCodes)qualifiedVersion || (int)mainActivity.CheckSelfPermission(permissions[0]) == (int)Permission.Granted)
+            if (Build.VERSION.SdkInt < (BuildVersionCodes)qualifiedVersion || mainActivity.CheckSelfPermission(permissions[0]) == Permission.Granted)
             {
                 return true;
             }
@@ -170,7 +170,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         {
             // Unlike CheckPermission, both storage permissions must be granted, and no rationale
             // is shown.
-            if (Build.VERSION.SdkInt < BuildVersionCodes.M || (int)mainActivity.CheckSelfPermission(StoragePermissions[0]) == (int)Permission.Granted && (int)mainActivity.CheckSelfPermission(StoragePermissions[1]) == (int)Permission.Granted)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M || mainActivity.CheckSelfPermission(StoragePermissions[0]) == Permission.Granted && mainActivity.CheckSelfPermission(StoragePermissions[1]) == Permission.Granted)
             {
                 return true;
             }
