@@ -107,17 +107,17 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         {
             // The biometric permission exists from Android 9; before it, fingerprint access is
             // granted at install time.
-            return CheckPermission(FingerprintScanPermissions, (int)BuildVersionCodes.P, permisisonRequestId);
+            return CheckPermission(FingerprintScanPermissions, BuildVersionCodes.P, permisisonRequestId);
         }
 
         internal bool CheckPhoneCallPermission(int permisisonRequestId)
         {
-            return CheckPermission(CallPermissions, (int)BuildVersionCodes.M, permisisonRequestId);
+            return CheckPermission(CallPermissions, BuildVersionCodes.M, permisisonRequestId);
         }
 
         public bool CheckLocationPermission(int permisisonRequestId)
         {
-            return CheckPermission(LocationPermissions, (int)BuildVersionCodes.M, permisisonRequestId);
+            return CheckPermission(LocationPermissions, BuildVersionCodes.M, permisisonRequestId);
         }
 
         /// <summary>
@@ -139,11 +139,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// Only permissions[0] is checked and used for the rationale, so the first entry of each
         /// array must be the one that decides access.
         /// </summary>
-        private bool CheckPermission(string[] permissions, int qualifiedVersion, int permisisonRequestId)
+        private bool CheckPermission(string[] permissions, BuildVersionCodes qualifiedVersion, int permisisonRequestId)
         {
             // Below qualifiedVersion permissions are granted at install time, so no runtime check
             // is made.
-            if (Build.VERSION.SdkInt < (BuildVersionCodes)qualifiedVersion || mainActivity.CheckSelfPermission(permissions[0]) == Permission.Granted)
+            if (Build.VERSION.SdkInt < qualifiedVersion || mainActivity.CheckSelfPermission(permissions[0]) == Permission.Granted)
             {
                 return true;
             }
