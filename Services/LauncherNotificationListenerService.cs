@@ -311,7 +311,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     // Notifications from a secondary user get the suffix ":userId", for example
                     // "com.whatsapp:10" for user 10. User 0 keeps the bare package name, so the
                     // same app under two users gives two distinct keys.
-                    packageName += $"{':'}{userId}";
+                    packageName += $":{userId}";
                 }
 
                 return packageName;
