@@ -74,7 +74,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
            {
                try
                {
-                   List<NotificationDataAndAction> tempList;
+                   List<NotificationDataAndAction> batch;
 
                    lock (lockObject)
                    {
@@ -83,7 +83,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                        // The copy is taken and the shared list emptied inside the lock, so events
                        // that arrive while the batch is being processed go into the next batch.
-                       tempList = notificationDataActionList.ToList(); //clone							
+                       batch = notificationDataActionList.ToList(); //clone							
                        notificationDataActionList.Clear();
                        // Clearing the flag under the same lock as the swap means the next posted
                        // or removed notification schedules a fresh batch instead of joining one
@@ -94,10 +94,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                    var mainActivity = MainActivityBase.MainActivityInstance;
 
-                   if (mainActivity != null && mainActivity.NotificationDataList != null && tempList.Count > 0)
+                   if (mainActivity != null && mainActivity.NotificationDataList != null && batch.Count > 0)
                    {
-                       Log.Debug(TAG, "DelayedCallback Count:" + tempList.Count);
-                       mainActivity.NotificationDataList.ProcessNotificationDataInBackground(tempList, false);
+                       Log.Debug(TAG, "DelayedCallback Count:" + batch.Count);
+                       mainActivity.NotificationDataList.ProcessNotificationDataInBackground(batch, false);
                    }
                }
                catch (System.Exception ex)
@@ -112,12 +112,12 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         {
             try
             {
-                var flist = GetActiveNotifications();
+                var activeNotifications = GetActiveNotifications();
 
-                if (flist == null)
+                if (activeNotifications == null)
                     return;
 
-                foreach (var sbn in flist)
+                foreach (var sbn in activeNotifications)
                 {
                     OnNotificationPosted(sbn);
                 }
