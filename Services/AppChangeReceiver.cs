@@ -27,14 +27,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             MainActivity mainActivity = (MainActivity)context;
             mainActivity.AppService.LoadApps();
             // The scheme-specific part is the package name.
-            var data = intent.Data.SchemeSpecificPart;
+            var packageName = intent.Data.SchemeSpecificPart;
             if (intent.Action == Intent.ActionPackageAdded)
             {
-                mainActivity.AppService.AppInstalled(data);
+                mainActivity.AppService.AppInstalled(packageName);
             }
             else if (intent.Action == Intent.ActionPackageRemoved)
             {
-                mainActivity.AppService.AppUnstalled(data);
+                mainActivity.AppService.AppUnstalled(packageName);
             }
             // The taskbar (MainActivity.WindowsTaskBarLayout) and the desktop follow the
             // AppService events that AppInstalled and AppUnstalled raise.
