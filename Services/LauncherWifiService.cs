@@ -158,7 +158,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             // On API 23 and above the transport is read from NetworkCapabilities, while older
             // versions use the NetworkInfo type. Either way, null is returned unless the active
             // network is Wi-Fi.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 Network activeNetwork = connectivityManager.ActiveNetwork;
 
@@ -229,9 +229,9 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             OnWifiConnectionsRefreshed(WiFiNetworks);
         }
 
-        private void OnWifiConnectionsRefreshed(List<WifiNetwork> WiFiNetworks)
+        private void OnWifiConnectionsRefreshed(List<WifiNetwork> wifiNetworks)
         {
-            WifiConnectionsRefreshed?.Invoke(this, new WifiNetworksPopulatedEventArgs(WiFiNetworks));
+            WifiConnectionsRefreshed?.Invoke(this, new WifiNetworksPopulatedEventArgs(wifiNetworks));
         }
 
         protected virtual void Dispose(bool disposing)
@@ -285,10 +285,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 List<WifiNetwork> wifiNetworks = new List<WifiNetwork>();
                 var connectedNetwork = WifiService.GetCurrentNetWork();
-                IList<ScanResult> scanResultsLst = new List<ScanResult>();
+                IList<ScanResult> scanResults = new List<ScanResult>();
                 try
                 {
-                    scanResultsLst = WifiService.GetWifiScanResults();
+                    scanResults = WifiService.GetWifiScanResults();
                 }
                 catch (Exception)
                 {
@@ -298,49 +298,49 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     if (context is MainActivityBase activity)
                     {
                         BaseUtilities.ShowToast(context, Resource.String.Permission_justification_location_from_wifiView);
-                        activity.PermissionsManager.CheckLocationPermission(102);
+                        activity.PermissionsManager.CheckLocationPermission(PermissionsManager.LocationPermissionRequestIdFromWifiView);
                     }
                 }
-                foreach (var scanResults in scanResultsLst)
+                foreach (var scanResult in scanResults)
                 {
                     // Networks with an empty SSID, such as hidden ones, are skipped.
-                    if (string.IsNullOrEmpty(scanResults.Ssid)) continue;
+                    if (string.IsNullOrEmpty(scanResult.Ssid)) continue;
 
-                    var signalStrength = scanResults.Level.GetSignalStrength();
-                    bool bIsCurrentNetWork = scanResults.Ssid.Equals(connectedNetwork?.Ssid);
+                    var signalStrength = scanResult.Level.GetSignalStrength();
+                    bool bIsCurrentNetWork = scanResult.Ssid.Equals(connectedNetwork?.Ssid);
                     // Several access points can share one SSID. They are merged into one entry
                     // that keeps the strongest level, and its Rank follows that level.
-                    var foundNetwork = wifiNetworks.Find(t => t.Ssid == scanResults.Ssid);
+                    var foundNetwork = wifiNetworks.Find(t => t.Ssid == scanResult.Ssid);
 
                     if (foundNetwork != null)
                     {
                         foundNetwork.WifiConnected = bIsCurrentNetWork;
                         //Find the strongest signal 
-                        if (foundNetwork.SignalLevel < scanResults.Level) //higher meaning stronger (dBm values are negative, so strongest signal is closer to zero)
+                        if (foundNetwork.SignalLevel < scanResult.Level) //higher meaning stronger (dBm values are negative, so strongest signal is closer to zero)
                         {
-                            foundNetwork.SignalLevel = scanResults.Level;
+                            foundNetwork.SignalLevel = scanResult.Level;
                             foundNetwork.SignalStrength = signalStrength;
-                            foundNetwork.Rank = bIsCurrentNetWork ? 0 : scanResults.Level;
+                            foundNetwork.Rank = bIsCurrentNetWork ? 0 : scanResult.Level;
                         }
                     }
                     else
                     {
                         wifiNetworks.Add(new WifiNetwork()
                         {
-                            Ssid = scanResults.Ssid,
-                            Rank = bIsCurrentNetWork ? 0 : scanResults.Level,
-                            SignalLevel = scanResults.Level,
+                            Ssid = scanResult.Ssid,
+                            Rank = bIsCurrentNetWork ? 0 : scanResult.Level,
+                            SignalLevel = scanResult.Level,
                             WifiConnected = bIsCurrentNetWork,
                             SignalStrength = signalStrength,
-                            Security = BaseUtilities.IsSecure(scanResults.Capabilities)
+                            Security = BaseUtilities.IsSecure(scanResult.Capabilities)
                         });
                     }
                 }
 
 
-                var myList = wifiNetworks.OrderByDescending(t => t.Rank).ToList();
+                var sortedNetworks = wifiNetworks.OrderByDescending(t => t.Rank).ToList();
 
-                WifiService.SetWifiNetworks(myList);
+                WifiService.SetWifiNetworks(sortedNetworks);
             }
             catch
             { }
