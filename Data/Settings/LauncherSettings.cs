@@ -572,24 +572,24 @@ namespace Com.TalmeRex.Launcher.WinX.Data.Settings
         /// Choosing a colour also switches the background type to Color, so one event covers both
         /// changes.
         /// </summary>
-        public void SetDesktopColor(string colorPosition)
+        public void SetDesktopColor(string color)
         {
             DesktopBackgroundType = DesktopBackgroundType.Color;
-            DesktopColor = colorPosition;
+            DesktopColor = color;
             localStorageService.SaveSettings(this);
             DesktopBackgroundChanged?.Invoke(this, new EventArgs());
         }
 
-        public void SetThemeColor(string colorPosition)
+        public void SetThemeColor(string color)
         {
-            ThemeColor = colorPosition;
+            ThemeColor = color;
             localStorageService.SaveSettings(this);
             ThemeColorChanged?.Invoke(this, new EventArgs());
         }
 
-        public void SetTilesColor(string colorPosition)
+        public void SetTilesColor(string color)
         {
-            TilesColor = colorPosition;
+            TilesColor = color;
             localStorageService.SaveSettings(this);
             TilesColorChanged?.Invoke(this, new EventArgs());
         }
