@@ -8,8 +8,8 @@ using System.Collections.Generic;
 namespace Com.TalmeRex.Launcher.WinX.Utility
 {
     /// <summary>
-    /// The older helpers: the ids of the taskbar panels (dynamic views) and the glyphs of the
-    /// taskbar's Wi-Fi, battery and volume buttons. Signal and security forward to BaseUtilities.
+    /// The ids of the taskbar panels (dynamic views) and the glyphs of the taskbar's Wi-Fi,
+    /// battery and volume buttons.
     /// </summary>
     public static class Utilities
     {
