@@ -10,9 +10,9 @@ namespace Com.TalmeRex.Launcher.WinX.Data.App
     {
         public IEnumerable<IAppUniqueInfo> AppUniqueInfoList { get; private set; }
 
-        public AppUniqueInfoListEventArgs(IEnumerable<IAppUniqueInfo> AppUniqueInfo)
+        public AppUniqueInfoListEventArgs(IEnumerable<IAppUniqueInfo> appUniqueInfoList)
         {
-            AppUniqueInfoList = AppUniqueInfo;
+            AppUniqueInfoList = appUniqueInfoList;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Com.TalmeRex.Launcher.WinX.Api.Views.Interfaces
         /// <summary>
         /// Called once with the shell, the window id and a caller-defined input.
         /// </summary>
-        Task InitializeWindowAsync(IWindowView Shell, string windowId, object input);
+        Task InitializeWindowAsync(IWindowView shell, string windowId, object input);
 
         Task UpdateWindowInputAsync(object input);
 
