@@ -93,7 +93,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
 
             intent.PutExtra(AppWidgetManager.ExtraAppwidgetId, widgetId);
             intent.PutExtra(AppWidgetManager.ExtraAppwidgetProvider, widgetInfo.AppWidgetProviderInfo.Provider);
-            MainActivity.TryStartActivityForResult(intent, 1300, Resource.String.quick_action_errorMessage, string.Empty, false);
+            MainActivity.TryStartActivityForResult(intent, ActivityRequestCodes.REQUEST_BIND_APPWIDGET, Resource.String.quick_action_errorMessage, string.Empty, false);
         }
 
         public AppWidgetProviderInfo GetAppWidgetInfo(int widgetId)
@@ -111,7 +111,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             pickIntent.PutExtra(AppWidgetManager.ExtraAppwidgetId, pickWidgetId);
             //This fixes Exception related to samsung bixby widget selection bug.
             AddEmptyData(pickIntent);
-            MainActivity.TryStartActivityForResult(pickIntent, 600, Resource.String.quick_action_errorMessage, string.Empty, false);
+            MainActivity.TryStartActivityForResult(pickIntent, ActivityRequestCodes.PICK_APPWIDGET, Resource.String.quick_action_errorMessage, string.Empty, false);
         }
 
         private void AddEmptyData(Intent pickIntent)
@@ -185,7 +185,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
                     pendingWidgetId = widgetId;
                     // The intent built above is not used. The platform helper launches the
                     // provider's configure activity itself, with request code 900.
-                    StartAppWidgetConfigureActivityForResult(MainActivity, widgetId, 0, 900, null);
+                    StartAppWidgetConfigureActivityForResult(MainActivity, widgetId, 0, ActivityRequestCodes.CONFIGURE_APPWIDGET, null);
                 }
                 catch (Exception ex)
                 {
