@@ -189,13 +189,13 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             LinearLayout linearLayout = FindViewById<LinearLayout>(Resource.Id.searchViewLayout);
             // Legacy Windows 10 mode uses square corners, so both radii are zero. Otherwise the
             // inner content uses the narrow radius and the outer window uses the wide one.
-            int outerRadius = launcherSettings.IsLegacyWindows10Mode ? 0 : MainActivityBase.DeviceConstants.NarrowRadius;
-            int innerRadius = launcherSettings.IsLegacyWindows10Mode ? 0 : MainActivityBase.DeviceConstants.WideRadius;
+            int narrowRadius = launcherSettings.IsLegacyWindows10Mode ? 0 : MainActivityBase.DeviceConstants.NarrowRadius;
+            int wideRadius = launcherSettings.IsLegacyWindows10Mode ? 0 : MainActivityBase.DeviceConstants.WideRadius;
 
-            this.SetRoundedViewColorAndRadius(ThemeUtilities.WindowColor, innerRadius, ThemeUtilities.OutlineColor1);
+            this.SetRoundedViewColorAndRadius(ThemeUtilities.WindowColor, wideRadius, ThemeUtilities.OutlineColor1);
             // In normal dark mode the content has no outline (null colour). In super dark mode and
             // in light mode the outline colour is used.
-            linearLayout.SetRoundedViewColorAndRadius(ThemeUtilities.WindowContentColor, outerRadius, (!launcherSettings.IsSuperDarkModeActive && launcherSettings.IsDarkMode) ? (Android.Graphics.Color?)null : ThemeUtilities.OutlineColor1);
+            linearLayout.SetRoundedViewColorAndRadius(ThemeUtilities.WindowContentColor, narrowRadius, (!launcherSettings.IsSuperDarkModeActive && launcherSettings.IsDarkMode) ? (Android.Graphics.Color?)null : ThemeUtilities.OutlineColor1);
         }
 
         private async void OnResizeButtonClicked(object sender, EventArgs e)
