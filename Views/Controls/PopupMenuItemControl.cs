@@ -104,8 +104,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         private void DrawViews(MainActivityBase context)
         {
-            var layout = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
-            layout.Inflate(Resource.Layout.popup_menu_item, this);
+            var inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
+            inflater.Inflate(Resource.Layout.popup_menu_item, this);
             menuIcon = FindViewById<CustomFontTextView>(Resource.Id.menu_item_icon);
             menuLabel = FindViewById<TextView>(Resource.Id.menu_item_label);
             BaseUtilities.ConfigureAsyncButtonHandlers(this, OnPopupMenuItemControlClickAsync);
@@ -116,11 +116,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         private string GetLabelText()
         {
-            var l = !string.IsNullOrEmpty(label) ? label : string.Empty;
+            var labelText = !string.IsNullOrEmpty(label) ? label : string.Empty;
             // A single space separates the shortcut from the label. For example, "Copy" and
             // "Ctrl+C" give "Copy Ctrl+C", and "Ctrl+C" alone gives " Ctrl+C".
-            var s = !string.IsNullOrEmpty(shortcut) ? " " + shortcut : string.Empty;
-            return l + s;
+            var shortcutText = !string.IsNullOrEmpty(shortcut) ? " " + shortcut : string.Empty;
+            return labelText + shortcutText;
         }
         #endregion
 
