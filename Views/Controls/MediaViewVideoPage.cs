@@ -172,9 +172,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 BaseUtilities.UpdateDynamicViewsVisibility(mainActivity, null, out bool isAnyVisible, false);
 
                 var currLocation = locationDuringMove;
-                var tempLocation = locationBeforeMove;
-                var diffX = currLocation.X - tempLocation.X;
-                var diffY = currLocation.Y - tempLocation.Y;
+                var startLocation = locationBeforeMove;
+                var diffX = currLocation.X - startLocation.X;
+                var diffY = currLocation.Y - startLocation.Y;
 
                 var minSwipeTriggerDistance = mainActivity.DeviceConstants.MinDistanceToTriggerMove;
                 // A movement smaller than the threshold on both axes counts as a tap. For example,
