@@ -338,11 +338,11 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     int currentMs = playbackControlData.GetCurrentMediaPosition();
                     int currentPercent = currentMs * 100 / totalMs;
                     // Target position, e.g. a thumb at 40 on 200,000 ms seeks to 80,000 ms.
-                    int updateAboutMs = totalMs * thumbProgress / 100;
+                    int targetMs = totalMs * thumbProgress / 100;
 
                     if (System.Math.Abs(currentPercent - thumbProgress) > 5)
                     {
-                        playbackControlData.SeekMediaPositionTo(updateAboutMs);
+                        playbackControlData.SeekMediaPositionTo(targetMs);
                         TryToUpdateTimestampsAndSeekbarPosition();
                     }
                 }
