@@ -70,7 +70,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     break;
                 case HeightMinusButtonId:
                     // Floor is four button heights; with ButtonSize 48 it is 192.
-                    minHeightSize = (int)(MainActivity.DeviceConstants.ButtonSize * 4);
+                    minHeightSize = MainActivity.DeviceConstants.ButtonSize * 4;
                     launcherSettings.SetStartViewHeight(Math.Max(launcherSettings.StartViewHeight - resizeStep, minHeightSize));
                     break;
                 case TileWidthMinusButtonId:

@@ -50,7 +50,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     break;
                 case HeightMinusButtonId:
                     // Floor of four button sizes, e.g. 4 × 48 = 192.
-                    minHeightSize = (int)(MainActivity.DeviceConstants.ButtonSize * 4);
+                    minHeightSize = MainActivity.DeviceConstants.ButtonSize * 4;
                     launcherSettings.SetStartViewWin11Height(Math.Max(launcherSettings.StartViewWin11Height - resizeStep, minHeightSize));
                     break;
                 case WidthMinusButtonId:
