@@ -11,12 +11,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
     /// </summary>
     public class StartViewWin10ResizeControl : StartViewResizeControlBase
     {
-        private const int HeightPlusButtonId = 1;
-        private const int HeightMinusButtonId = 2;
-        private const int WidthMinusButtonId = 5;
-        private const int WidthPlusButtonId = 6;
-        private const int TileWidthMinusButtonId = 7;
-        private const int TileWidthPlusButtonId = 8;
+        private const int HeightPlusButtonId = UpButtonId;
+        private const int HeightMinusButtonId = DownButtonId;
+        private const int WidthMinusButtonId = LeftButtonId;
+        private const int WidthPlusButtonId = RightButtonId;
+        private const int TileWidthMinusButtonId = TileLeftButtonId;
+        private const int TileWidthPlusButtonId = TileRightButtonId;
 
         public StartViewWin10ResizeControl(Context context) : base(context)
         {
