@@ -47,7 +47,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 // bitmap.
                 if (MimeHelper.IsGifImageFile(fileName))
                 {
-                    var fileUriParsed = Android.Net.Uri.Parse(fileUri);
                     using (Stream fileStream = await FileExplorerService.LoadStreamAsync(mainActivity, fileUri, storageMediaType))
                     {
                         // An empty or null stream counts as a failure and no image view is

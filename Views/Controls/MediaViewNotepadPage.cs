@@ -76,7 +76,6 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             try
             {
                 mediaViewerProgressBar.Visibility = ViewStates.Visible;
-                var uri = Android.Net.Uri.Parse(fileUri);
                 using (var fileStream = await FileExplorerService.LoadStreamAsync(mainActivity, fileUri, storageMediaType))
                 {
                     // An empty or unreadable file leaves the editor hidden and returns false.
