@@ -6,7 +6,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     public enum TaskbarPosition
     {
         Bottom,
-        Top,
-        Left = Top
+        Top
     }
 }

@@ -1376,7 +1376,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         {
             if (MainActivity.LauncherSettings.CurrentTaskbarPosition != TaskbarPosition.Top)
             {
-                // Currently we are only supporting Taskbar on left side for artefacts due to complexity in navigation
+                // Currently we are only supporting Taskbar on top for artefacts due to complexity in navigation
                 return 0;
             }
             return GetTaskbarHeight();
