@@ -129,14 +129,14 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         private void ChangeIconButton_Click(object sender, EventArgs e)
         {
             // Record which control started the picker so that only this one handles request code
-            // 1200.
+            // PICK_IMAGE_FOR_CHANGE_ICON_SETTING.
             SelectedFolderId = DataId;
-            mainActivity.WinXWallpaperService.SelectImage(1200);
+            mainActivity.WinXWallpaperService.SelectImage(ActivityRequestCodes.PICK_IMAGE_FOR_CHANGE_ICON_SETTING);
         }
 
         private void MainActivity_ActivityResultCalled(System.Object sender, ActivityResultEventArgs e)
         {
-            if (e.RequestCode == 1200 && DataId == SelectedFolderId)
+            if (e.RequestCode == ActivityRequestCodes.PICK_IMAGE_FOR_CHANGE_ICON_SETTING && DataId == SelectedFolderId)
             {
                 // Data is null when the user backs out of the picker, so nothing changes.
                 if (e.Data != null)
