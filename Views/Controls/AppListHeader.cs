@@ -36,7 +36,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         public int GroupId { get; private set; }
         private IconizedButton dismissbutton;
 
-        private TextView labelId;
+        private TextView labelTextView;
 
         /// <summary>
         /// Expects the header layout to be inflated already and Context to be the MainActivity.
@@ -45,9 +45,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             var mainActivity = (MainActivity) Context;
 
-            labelId = FindViewById<TextView>(Resource.Id.textViewId);
-            labelId.Text = label;
-            labelId.ConfigureAsyncButtonHandlers(OnLabelClickAsync);
+            labelTextView = FindViewById<TextView>(Resource.Id.textViewId);
+            labelTextView.Text = label;
+            labelTextView.ConfigureAsyncButtonHandlers(OnLabelClickAsync);
 
             this.GroupId = groupId;
 
@@ -97,7 +97,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 Log.Debug(TAG, "Disposing");
 
-                labelId.RemoveButtonHandlers(OnLabelClickAsync);
+                labelTextView.RemoveButtonHandlers(OnLabelClickAsync);
                 dismissbutton.RemoveButtonHandlers(OnClearButtonClick);
 
                 dismissbutton?.Dispose();
