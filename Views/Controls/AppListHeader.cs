@@ -55,7 +55,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
             // Only group 0 gets a clear button and a handler for it; every other group hides the
             // button.
-            if (GroupId == 0)
+            if (GroupId == Adapters.AppExpandableListAdapter.UpdatedAppsGroupId)
             {
                 dismissbutton.Visibility = ViewStates.Visible;
 
