@@ -292,8 +292,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             try
             {
-                int itemd = ((PopupMenuItemControl)sender).ItemId;
-                switch (itemd)
+                int itemId = ((PopupMenuItemControl)sender).ItemId;
+                switch (itemId)
                 {
                     case Resource.Id.file_explorer_pinned_menu_cut:
                         this.FolderView.SaveSelectedItemsToClipboard(ClipboardExpectedAction.CUT, this);

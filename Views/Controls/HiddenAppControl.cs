@@ -58,9 +58,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         /// </summary>
         protected override void OnMenuItemClick(object sender, EventArgs e)
         {
-            int itemd = ((PopupMenuItemControl)sender).ItemId;
+            int itemId = ((PopupMenuItemControl)sender).ItemId;
 
-            if (itemd == Resource.Id.hidden_menu_unhide)
+            if (itemId == Resource.Id.hidden_menu_unhide)
             {
                 this.MainActivity.AppService.UnhideApp(this.PackageName);
             }

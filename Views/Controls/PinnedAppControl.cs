@@ -76,8 +76,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             this.menu = new IconizedMenu(this.MainActivity, this);
             this.menu.SetMenuItemClickedEventHandler((sender, e) => {
-                int itemd = ((PopupMenuItemControl)sender).ItemId;
-                switch (itemd)
+                int itemId = ((PopupMenuItemControl)sender).ItemId;
+                switch (itemId)
                 {
                     case Resource.Id.pinned_menu_move_up:
                         this.MainActivity.AppService.MovePinnedAppUp(this, true);
