@@ -383,8 +383,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             if (sender is PopupMenuItemControlDynamic)
             {
-                var madPopup = sender as PopupMenuItemControlDynamic;
-                mainActivity.AppService.LaunchShortcut(madPopup.ShortcutPackage, madPopup.ShortcutId);
+                var shortcutMenuItem = sender as PopupMenuItemControlDynamic;
+                mainActivity.AppService.LaunchShortcut(shortcutMenuItem.ShortcutPackage, shortcutMenuItem.ShortcutId);
             }
             else
             {
