@@ -361,12 +361,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 }
 
                 var launcher = (LauncherApps)mainActivity.GetSystemService(Context.LauncherAppsService);
-                var q = new LauncherApps.ShortcutQuery();
+                var query = new LauncherApps.ShortcutQuery();
                 // Covers both runtime-published and manifest-declared shortcuts for the app, for
                 // the current user only.
-                q.SetQueryFlags(LauncherAppsShortcutQueryFlags.MatchDynamic | LauncherAppsShortcutQueryFlags.MatchManifest);
-                q.SetPackage(appPackageName);
-                var list = launcher.GetShortcuts(q, Process.MyUserHandle());
+                query.SetQueryFlags(LauncherAppsShortcutQueryFlags.MatchDynamic | LauncherAppsShortcutQueryFlags.MatchManifest);
+                query.SetPackage(appPackageName);
+                var list = launcher.GetShortcuts(query, Process.MyUserHandle());
                 return list;
             }
             catch
