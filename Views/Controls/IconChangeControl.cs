@@ -351,8 +351,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             }
             else
             {
-                var iconPackBitmap = mainActivity.IconPackService.FetchBitmapFromIconPack(packageName, appUniqueInfo, launcherActivityInfo);
-                e.Result = iconPackBitmap;
+                e.Result = mainActivity.IconPackService.FetchBitmapFromIconPack(packageName, appUniqueInfo, launcherActivityInfo);
             }
         }
 

@@ -366,8 +366,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 // the current user only.
                 query.SetQueryFlags(LauncherAppsShortcutQueryFlags.MatchDynamic | LauncherAppsShortcutQueryFlags.MatchManifest);
                 query.SetPackage(appPackageName);
-                var list = launcher.GetShortcuts(query, Process.MyUserHandle());
-                return list;
+                return launcher.GetShortcuts(query, Process.MyUserHandle());
             }
             catch
             {

@@ -57,14 +57,13 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             var layoutParams = (LinearLayout.LayoutParams)this.LayoutParameters;
             layoutParams.Width = taskbarHeight;
             layoutParams.Height = taskbarHeight;
-            int loc = 0;
-            layoutParams.SetMargins(loc, loc, loc, loc);
+            layoutParams.SetMargins(0, 0, 0, 0);
             this.LayoutParameters = layoutParams;
 
             this.SetAppSize(popUpButtonSize);
 
             layoutParams = (LinearLayout.LayoutParams)this.AppControlLayout.LayoutParameters;
-            layoutParams.SetMargins(loc, loc, loc, loc);
+            layoutParams.SetMargins(0, 0, 0, 0);
             this.AppControlLayout.LayoutParameters = layoutParams;
         }
 

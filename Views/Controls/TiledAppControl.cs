@@ -84,11 +84,9 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
             RequestLayout();
 
-            var longClickListener = this;
-            SetOnLongClickListener(longClickListener);
+            SetOnLongClickListener(this);
 
-            var clickListener = this;
-            SetOnClickListener(clickListener);
+            SetOnClickListener(this);
 
             SetAppLabelSize(MainActivity.LauncherSettings.StartPanelAppLabelSize);
             SetAppSize(MainActivity.LauncherSettings.StartPanelAppSize);
