@@ -88,7 +88,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 if (app.Label != null && app.Label.Length >= 1)
                 {
                     TextIcon = app.Label.Substring(0, 1);
-                    TextIconView.TextSize = (float)MainActivity.DeviceConstants.LargeTextSize;
+                    TextIconView.TextSize = MainActivity.DeviceConstants.LargeTextSize;
                 }
 
                 IconView.SetBackgroundColor(BaseUtilities.GetColorForContactThumbnails(contactApp.contactId));

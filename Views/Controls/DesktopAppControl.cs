@@ -221,7 +221,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         public override bool OnDragEvent(DragEvent e)
         {
             // Drags over this control go to the desktop, so drop handling stays in one place.
-            return ((View)DesktopViewReference).OnDragEvent(e);
+            return DesktopViewReference.OnDragEvent(e);
         }
 
         protected override void SetCustomConfiguration()
@@ -404,7 +404,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         protected override void PersistToLocalStorage()
         {
-            MainActivity.AppService.UpdateDesktopAppLocationToLocalStorage(Label, (IAppUniqueInfo)this, GridX, GridY, SpanX, SpanY, DesktopId, ParentId, IsSecure);
+            MainActivity.AppService.UpdateDesktopAppLocationToLocalStorage(Label, this, GridX, GridY, SpanX, SpanY, DesktopId, ParentId, IsSecure);
             // A move can mark this control for disposal. The flag is cleared before disposing, and
             // disposal happens only after the location has been saved.
             if (disposeAppControlAfterMove)
@@ -416,7 +416,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         public override void SetAppSize(int size)
         {
-            var iconView = (View)IconView;
+            var iconView = IconView;
             var iconLayoutParams = (FrameLayout.LayoutParams)iconView.LayoutParameters;
             // The icon grows with the span, for example span 2 at size 48 gives a 96 px square.
             var desiredWidth = SpanX * size;
@@ -647,7 +647,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             else
             {
                 clickTime = DateTime.Now;
-                BaseUtilities.OnFocusChange((object)BaseUtilities.InFocusView, new View.FocusChangeEventArgs(false), true);
+                BaseUtilities.OnFocusChange(BaseUtilities.InFocusView, new View.FocusChangeEventArgs(false), true);
                 BaseUtilities.OnFocusChange(this, new View.FocusChangeEventArgs(true), true);
             }
         }
