@@ -564,7 +564,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             {
                 // Drag only starts above API 23, matching the API level at which the handler is
                 // created.
-                if ((int)Build.VERSION.SdkInt > 23)
+                if (Build.VERSION.SdkInt > BuildVersionCodes.M)
                 {
                     var clipData = ClipData.NewPlainText(string.Empty, string.Empty);
                     var shadowBuilder = new DragShadowBuilder(this);
@@ -578,7 +578,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         private void InitializeRunnablesIfNull()
         {
-            if (handler == null && (int)Build.VERSION.SdkInt > 23)
+            if (handler == null && Build.VERSION.SdkInt > BuildVersionCodes.M)
             {
                 Action action = () => DelayedCallback();
                 handler = new WeakHandler(action);
