@@ -51,7 +51,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         public void SetPinnedAppSize()
         {
             int taskbarHeight = this.MainActivity.LauncherSettings.TaskbarThickness;
-            int popUpButtonSize = (int)(((float)taskbarHeight / (float)this.MainActivity.DeviceConstants.ButtonSize) * this.MainActivity.DeviceConstants.PinnedAppSize);
+            int pinnedAppIconSize = (int)(((float)taskbarHeight / (float)this.MainActivity.DeviceConstants.ButtonSize) * this.MainActivity.DeviceConstants.PinnedAppSize);
 
             // This cast assumes the control already sits in a LinearLayout. Otherwise it throws.
             var layoutParams = (LinearLayout.LayoutParams)this.LayoutParameters;
@@ -60,7 +60,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             layoutParams.SetMargins(0, 0, 0, 0);
             this.LayoutParameters = layoutParams;
 
-            this.SetAppSize(popUpButtonSize);
+            this.SetAppSize(pinnedAppIconSize);
 
             layoutParams = (LinearLayout.LayoutParams)this.AppControlLayout.LayoutParameters;
             layoutParams.SetMargins(0, 0, 0, 0);
