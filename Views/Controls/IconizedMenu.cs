@@ -361,13 +361,12 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 }
 
                 var launcher = (LauncherApps)mainActivity.GetSystemService(Context.LauncherAppsService);
-                var q = new LauncherApps.ShortcutQuery();
+                var query = new LauncherApps.ShortcutQuery();
                 // Covers both runtime-published and manifest-declared shortcuts for the app, for
                 // the current user only.
-                q.SetQueryFlags(LauncherAppsShortcutQueryFlags.MatchDynamic | LauncherAppsShortcutQueryFlags.MatchManifest);
-                q.SetPackage(appPackageName);
-                var list = launcher.GetShortcuts(q, Process.MyUserHandle());
-                return list;
+                query.SetQueryFlags(LauncherAppsShortcutQueryFlags.MatchDynamic | LauncherAppsShortcutQueryFlags.MatchManifest);
+                query.SetPackage(appPackageName);
+                return launcher.GetShortcuts(query, Process.MyUserHandle());
             }
             catch
             {
@@ -383,8 +382,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             if (sender is PopupMenuItemControlDynamic)
             {
-                var madPopup = sender as PopupMenuItemControlDynamic;
-                mainActivity.AppService.LaunchShortcut(madPopup.ShortcutPackage, madPopup.ShortcutId);
+                var shortcutMenuItem = sender as PopupMenuItemControlDynamic;
+                mainActivity.AppService.LaunchShortcut(shortcutMenuItem.ShortcutPackage, shortcutMenuItem.ShortcutId);
             }
             else
             {

@@ -51,20 +51,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         public void SetPinnedAppSize()
         {
             int taskbarHeight = this.MainActivity.LauncherSettings.TaskbarThickness;
-            int popUpButtonSize = (int)(((float)taskbarHeight / (float)this.MainActivity.DeviceConstants.ButtonSize) * this.MainActivity.DeviceConstants.PinnedAppSize);
+            int pinnedAppIconSize = (int)(((float)taskbarHeight / (float)this.MainActivity.DeviceConstants.ButtonSize) * this.MainActivity.DeviceConstants.PinnedAppSize);
 
             // This cast assumes the control already sits in a LinearLayout. Otherwise it throws.
             var layoutParams = (LinearLayout.LayoutParams)this.LayoutParameters;
             layoutParams.Width = taskbarHeight;
             layoutParams.Height = taskbarHeight;
-            int loc = 0;
-            layoutParams.SetMargins(loc, loc, loc, loc);
+            layoutParams.SetMargins(0, 0, 0, 0);
             this.LayoutParameters = layoutParams;
 
-            this.SetAppSize(popUpButtonSize);
+            this.SetAppSize(pinnedAppIconSize);
 
             layoutParams = (LinearLayout.LayoutParams)this.AppControlLayout.LayoutParameters;
-            layoutParams.SetMargins(loc, loc, loc, loc);
+            layoutParams.SetMargins(0, 0, 0, 0);
             this.AppControlLayout.LayoutParameters = layoutParams;
         }
 
@@ -76,8 +75,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             this.menu = new IconizedMenu(this.MainActivity, this);
             this.menu.SetMenuItemClickedEventHandler((sender, e) => {
-                int itemd = ((PopupMenuItemControl)sender).ItemId;
-                switch (itemd)
+                int itemId = ((PopupMenuItemControl)sender).ItemId;
+                switch (itemId)
                 {
                     case Resource.Id.pinned_menu_move_up:
                         this.MainActivity.AppService.MovePinnedAppUp(this, true);
