@@ -33,14 +33,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         #endregion Constructors
 
-        public override int DesktopWidth => ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop).Width;
+        public override int DesktopWidth => this.MainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop).Width;
 
         public override int DesktopHeight
         {
             get
             {
-                var desktopView = ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
-                var windowsTaskBarLayout = ((Activity)this.MainActivity).FindViewById<WindowsTaskBarLayout>(Resource.Id.wintaskbar_layout);
+                var desktopView = this.MainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop);
+                var windowsTaskBarLayout = this.MainActivity.FindViewById<WindowsTaskBarLayout>(Resource.Id.wintaskbar_layout);
                 // A hidden task bar takes no room, so its height is only subtracted while it is
                 // shown.
                 var taskBarHeight = this.MainActivity.LauncherSettings.HideTaskBar ? 0 : windowsTaskBarLayout.Height;
@@ -68,8 +68,8 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
                 var windowViewLocation = this.MainActivity.LauncherSettings.GetWindowViewLocation(windowType);
 
-                windowView = (WindowsViewLayout)((Activity)this.MainActivity).LayoutInflater.Inflate(Resource.Layout.WindowsViewLayout, null);
-                var windowPegsTray = ((Activity)this.MainActivity).FindViewById<LinearLayout>(Resource.Id.windowPegsTray);
+                windowView = (WindowsViewLayout)this.MainActivity.LayoutInflater.Inflate(Resource.Layout.WindowsViewLayout, null);
+                var windowPegsTray = this.MainActivity.FindViewById<LinearLayout>(Resource.Id.windowPegsTray);
 
                 // The window is listed under its type before it is initialized or added to the
                 // desktop, so RemoveView can find it under that type.
@@ -78,7 +78,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 windowView.Initialize(this.MainActivity, windowType, desktopAffiliation);
                 windowView.SetLocation(windowViewLocation, false);
 
-                ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop).AddView(windowView);
+                this.MainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop).AddView(windowView);
 
                 // The scenario view is awaited before the peg is built, because the peg takes the
                 // window's Icon and Name, which may depend on the loaded scenario.
@@ -125,7 +125,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 var windowView = (WindowsViewLayout)windowsView;
                 this.windowsList[windowView.WindowType].Remove(windowView);
 
-                var desktopView = ((Activity)this.MainActivity).FindViewById<DesktopView>(Resource.Id.view_desktop);
+                var desktopView = this.MainActivity.FindViewById<DesktopView>(Resource.Id.view_desktop);
                 desktopView?.RemoveView(windowView);
 
                 var windowPegControl = windowView.PegView;
@@ -133,7 +133,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 if (windowPegControl is not null)
                 {
                     pegToWindowDictionary.Remove(windowPegControl);
-                    var windowPegsTray = ((Activity)this.MainActivity).FindViewById<LinearLayout>(Resource.Id.windowPegsTray);
+                    var windowPegsTray = this.MainActivity.FindViewById<LinearLayout>(Resource.Id.windowPegsTray);
                     windowPegsTray?.RemoveView(windowPegControl);
                     // The active peg is cleared before the peg is disposed so nothing keeps
                     // pointing at a disposed control.
