@@ -76,11 +76,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 
         public void ReorientWindows()
         {
-            foreach (var viewType in windowsList.Values)
+            foreach (var windowsOfType in windowsList.Values)
             {
                 // All with an always-true predicate is used here as a for-each loop that visits
                 // every element.
-                viewType.All(t =>
+                windowsOfType.All(t =>
                 {
                     t.ReOrientWindow();
                     return true;
@@ -96,14 +96,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// </summary>
         protected bool ShouldCreateNewInstance(string windowType, string windowId, DesktopAffiliation desktopAffiliation, out IWindowView view)
         {
-            var viewType = windowsList[windowType];
+            var windowsOfType = windowsList[windowType];
             view = null;
-            if (viewType == null || viewType.Count == 0)
+            if (windowsOfType == null || windowsOfType.Count == 0)
             {
                 return true;
             }
 
-            view = viewType.Find(t => t.ChildWindow.WindowViewId == windowId);
+            view = windowsOfType.Find(t => t.ChildWindow.WindowViewId == windowId);
             var useDesktopAffinityForNativeWindows = MainActivity.LauncherSettings.UseDesktopAffinityForNativeWindows && MainActivity.LauncherSettings.SplitDesktopView;
 
             return view == null || (useDesktopAffinityForNativeWindows && view.MyDesktopAffiliation != desktopAffiliation && desktopAffiliation != DesktopAffiliation.None);
@@ -215,10 +215,10 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         private List<IWindowView> GetWindowsWhichAreOpen()
         {
             List<IWindowView> result = new List<IWindowView>();
-            foreach (var viewType in windowsList.Values)
+            foreach (var windowsOfType in windowsList.Values)
             {
                 // ToList iterates over a snapshot, so the loop body cannot disturb the live list.
-                viewType.ToList().All(t =>
+                windowsOfType.ToList().All(t =>
                 {
                     if (t.Visibility == ViewStates.Visible)
                     {
@@ -280,11 +280,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                 }
                 else
                 {
-                    foreach (var viewType in windowsList.Values)
+                    foreach (var windowsOfType in windowsList.Values)
                     {
                         // Iterates over a snapshot because CloseView may remove the window from
                         // this list.
-                        viewType.ToList().All(t =>
+                        windowsOfType.ToList().All(t =>
                         {
                             if (closeOnHomeButtonPress)
                             {
