@@ -134,14 +134,14 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             }
         }
 
-        public bool IsActiveView(IWindowView shell)
+        public bool IsActiveView(IWindowView windowView)
         {
-            return shell == ActiveView;
+            return windowView == ActiveView;
         }
 
-        public bool IsViewMinimized(IWindowView shell)
+        public bool IsViewMinimized(IWindowView windowView)
         {
-            return shell.Visibility == ViewStates.Gone;
+            return windowView.Visibility == ViewStates.Gone;
         }
 
         public void MakeCorrespondingWindowViewVisible(WindowPegControl windowPegLayout)
