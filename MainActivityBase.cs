@@ -251,10 +251,10 @@ namespace Com.TalmeRex.Launcher.WinX
         /// </summary>
         public void AllStaticServicesNeedsDisposingBeforeRestartForAllScreens(bool disposeAppService = true, bool disposeIconPackService = true)
         {
-            foreach (var databaseID in appServiceBaseCache.Keys)
+            foreach (var deviceSize in appServiceBaseCache.Keys)
             {
-                appServiceNeedsDisposingBeforeRestart[databaseID] = disposeAppService;
-                iconPackServiceNeedsDisposingBeforeRestart[databaseID] = disposeIconPackService;
+                appServiceNeedsDisposingBeforeRestart[deviceSize] = disposeAppService;
+                iconPackServiceNeedsDisposingBeforeRestart[deviceSize] = disposeIconPackService;
             }
         }
 
@@ -319,11 +319,11 @@ namespace Com.TalmeRex.Launcher.WinX
         {
             if (AppServiceNeedsDisposingBeforeRestart)
             {
-                int currentDbId = DeviceConstants.DeviceSize;
-                if (appServiceBaseCache.ContainsKey(currentDbId))
+                int deviceSize = DeviceConstants.DeviceSize;
+                if (appServiceBaseCache.ContainsKey(deviceSize))
                 {
-                    AppServiceBase appServiceBase = appServiceBaseCache[currentDbId];
-                    appServiceBaseCache.Remove(currentDbId);
+                    AppServiceBase appServiceBase = appServiceBaseCache[deviceSize];
+                    appServiceBaseCache.Remove(deviceSize);
                     appServiceBase.Dispose();
                 }
                 AppServiceNeedsDisposingBeforeRestart = false;
@@ -338,11 +338,11 @@ namespace Com.TalmeRex.Launcher.WinX
         {
             if (IconPackServiceNeedsDisposingBeforeRestart)
             {
-                int currentDbId = DeviceConstants.DeviceSize;
-                if (iconPackServiceCache.ContainsKey(currentDbId))
+                int deviceSize = DeviceConstants.DeviceSize;
+                if (iconPackServiceCache.ContainsKey(deviceSize))
                 {
-                    IconPackService iconPackService = iconPackServiceCache[currentDbId];
-                    iconPackServiceCache.Remove(currentDbId);
+                    IconPackService iconPackService = iconPackServiceCache[deviceSize];
+                    iconPackServiceCache.Remove(deviceSize);
                     iconPackService.Dispose();
                 }
                 IconPackServiceNeedsDisposingBeforeRestart = false;
