@@ -526,7 +526,7 @@ namespace Com.TalmeRex.Launcher.WinX
                 // to be granted.
                 if (securityEx.Message.Contains("android.permission.CALL_PHONE"))
                 {
-                    bool permissionGranted = PermissionsManager.CheckPhoneCallPermission(108);
+                    bool permissionGranted = PermissionsManager.CheckPhoneCallPermission(PermissionsManager.CallPermissionRequestIdFromQuickActionView);
 
                     if (!permissionGranted)
                     {
