@@ -921,21 +921,21 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         public NotificationSerializableData LoadNotificationDataList()
         {
             string notificationDataString = this.GetString(settingKeys.NotificationDataKey);
-            NotificationSerializableData recycleBinMappingData;
+            NotificationSerializableData notificationData;
             try
             {
-                recycleBinMappingData = JsonConvert.DeserializeObject<NotificationSerializableData>(notificationDataString);
-                if (recycleBinMappingData == null)
+                notificationData = JsonConvert.DeserializeObject<NotificationSerializableData>(notificationDataString);
+                if (notificationData == null)
                 {
-                    recycleBinMappingData = NotificationSerializableData.Default;
+                    notificationData = NotificationSerializableData.Default;
                 }
             }
             catch (JsonReaderException)
             {
-                recycleBinMappingData = NotificationSerializableData.Default;
+                notificationData = NotificationSerializableData.Default;
             }
 
-            return recycleBinMappingData;
+            return notificationData;
         }
 
         public void SaveRecycleBinMappingData(RecycleBinSerializableData mappingData)
@@ -970,11 +970,11 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// </summary>
         public LauncherAgnosticSettings LoadLauncherAgnosticSettings()
         {
-            string launcherSettingsString = this.GetString(settingKeys.AgnosticSettingsKey);
+            string agnosticSettingsString = this.GetString(settingKeys.AgnosticSettingsKey);
             LauncherAgnosticSettings launcherAgnosticSettings;
             try
             {
-                launcherAgnosticSettings = JsonConvert.DeserializeObject<LauncherAgnosticSettings>(launcherSettingsString);
+                launcherAgnosticSettings = JsonConvert.DeserializeObject<LauncherAgnosticSettings>(agnosticSettingsString);
                 if (launcherAgnosticSettings == null)
                 {
                     launcherAgnosticSettings = this.DefaultLauncherAgnosticSettings;
