@@ -36,7 +36,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             // the list is saved only when the app is present.
             if (mainActivity.LocalStorageService.FeatureVersion < 8)
             {
-                var appUniqueInfo = new AppUniqueInfo("{F67CAE96-D637-4048-819C-34C51DED1E9F}", null);
+                var appUniqueInfo = new AppUniqueInfo(ThisPCShortcutPackageName, null);
                 var desktopApp = FindUniqueItem(desktopApps, appUniqueInfo);
 
                 if (desktopApp is not null)
@@ -54,7 +54,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             // Same upgrade step as for desktop apps, applied to the tiled apps list.
             if (mainActivity.LocalStorageService.FeatureVersion < 8)
             {
-                var appUniqueInfo = new AppUniqueInfo("{F67CAE96-D637-4048-819C-34C51DED1E9F}", null);
+                var appUniqueInfo = new AppUniqueInfo(ThisPCShortcutPackageName, null);
                 var tiledApp = FindUniqueItem(GetTiledApps(), appUniqueInfo);
 
                 if (tiledApp is not null)
@@ -72,7 +72,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             // Same upgrade step as for desktop apps, applied to the pinned apps list.
             if (mainActivity.LocalStorageService.FeatureVersion < 8)
             {
-                var appUniqueInfo = new AppUniqueInfo("{F67CAE96-D637-4048-819C-34C51DED1E9F}", null);
+                var appUniqueInfo = new AppUniqueInfo(ThisPCShortcutPackageName, null);
                 var pinnedApp = FindUniqueItem(GetPinnedApps(), appUniqueInfo);
 
                 if (pinnedApp is not null)

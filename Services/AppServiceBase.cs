@@ -35,7 +35,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// The key of the "This PC" desktop shortcut, which opens the ThisPC folder window.
         /// </summary>
-        private const string ThisPCShortcutPackageName = "{F67CAE96-D637-4048-819C-34C51DED1E9F}";
+        protected const string ThisPCShortcutPackageName = "{F67CAE96-D637-4048-819C-34C51DED1E9F}";
 
         /// <summary>
         /// Separates the package and the id of an app shortcut kept as a desktop item.
