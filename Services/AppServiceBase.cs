@@ -409,7 +409,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// The installed apps that are not in a secure folder.
         /// </summary>
-        public List<App> GetUnsecuredAppPackages()
+        public List<App> GetUnsecuredInstalledApps()
         {
             var securedPackages = GetSecuredAppPackages();
             return GetAllInstalledApps().Where(t => !securedPackages.Contains(t.PackageName)).ToList();

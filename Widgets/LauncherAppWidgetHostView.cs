@@ -111,7 +111,7 @@ namespace Com.TalmeRex.Launcher.WinX.Widgets
             {
                 // Looks up the owning app by package name alone, with no activity name, to borrow
                 // its icon.
-                var app = Services.AppServiceBase.FindUniqueItem(mainActivity.AppService.GetUnsecuredAppPackages(), new Data.App.AppUniqueInfo(PackageName, null));
+                var app = Services.AppServiceBase.FindUniqueItem(mainActivity.AppService.GetUnsecuredInstalledApps(), new Data.App.AppUniqueInfo(PackageName, null));
                 if (app != null)
                 {
                     return await mainActivity.AppService.LoadIcon(app);
