@@ -1511,7 +1511,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     Log.Error(TAG, $"LoadIcon. Exception: {exception}");
                 }
 
-                return (Drawable)null;
+                return null;
             });
         }
 
@@ -1561,7 +1561,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     Log.Error(TAG, $"GetFileMetadataAsync. Exception: {exception}");
                 }
 
-                return (FileMetadata)null;
+                return null;
             });
         }
 
