@@ -35,7 +35,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// The key of the "This PC" desktop shortcut, which opens the ThisPC folder window.
         /// </summary>
-        private const string ThisPCShortcutPackageName = "{F67CAE96-D637-4048-819C-34C51DED1E9F}";
+        protected const string ThisPCShortcutPackageName = "{F67CAE96-D637-4048-819C-34C51DED1E9F}";
 
         /// <summary>
         /// Separates the package and the id of an app shortcut kept as a desktop item.
@@ -409,7 +409,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
         /// <summary>
         /// The installed apps that are not in a secure folder.
         /// </summary>
-        public List<App> GetUnsecuredAppPackages()
+        public List<App> GetUnsecuredInstalledApps()
         {
             var securedPackages = GetSecuredAppPackages();
             return GetAllInstalledApps().Where(t => !securedPackages.Contains(t.PackageName)).ToList();
@@ -1511,7 +1511,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     Log.Error(TAG, $"LoadIcon. Exception: {exception}");
                 }
 
-                return (Drawable)null;
+                return null;
             });
         }
 
@@ -1561,7 +1561,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                     Log.Error(TAG, $"GetFileMetadataAsync. Exception: {exception}");
                 }
 
-                return (FileMetadata)null;
+                return null;
             });
         }
 
