@@ -44,7 +44,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             inflater.Inflate(Resource.Layout.personalizeSearchSettingsLayout, this);
 
             // The panel fills its parent and stacks its controls vertically.
-            LayoutParameters = new LinearLayout.LayoutParams((int)LayoutParams.MatchParent, (int)LayoutParams.MatchParent);
+            LayoutParameters = new LinearLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
             Orientation = Android.Widget.Orientation.Vertical;
         }
         protected override void InitializeView()

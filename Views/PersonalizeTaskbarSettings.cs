@@ -75,7 +75,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
       Android.Util.Log.Info(TAG, "Inside InitializeView");
 
       transarencyScoreView = FindViewById<TextView>(R.Id.transparency_text);
-      transparencyBar = (AppCompatSeekBar)FindViewById<AppCompatSeekBar>(R.Id.transparency_bar);
+      transparencyBar = FindViewById<AppCompatSeekBar>(R.Id.transparency_bar);
       SetTransparency(LauncherSettings.TaskbarTransparencyPercentage);
       // The seek bar counts steps, not percent: a stored 35% gives progress 7. Integer division
       // drops any remainder, so a stored 37% also shows as 7. Progress is set before the listener
@@ -169,7 +169,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
       // The resize dialog belongs to the start panel of the active mode: the Windows 11 panel or
       // the Windows 10 panel.
       int resId = MainActivity.LauncherSettings.IsWindows11Mode ? R.Id.startButtonWin11 : R.Id.startButtonWin10;
-      ((WindowsStartViewLayoutBase)(object)BaseUtilities.UpdateDynamicViewsVisibility(MainActivity, resId, out _, true)).OnResizeButtonClickAsync(resizeTaskBarButton, null);
+      ((WindowsStartViewLayoutBase)BaseUtilities.UpdateDynamicViewsVisibility(MainActivity, resId, out _, true)).OnResizeButtonClickAsync(resizeTaskBarButton, null);
     }
 
     private void CollapseSystemTraySwitch_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)

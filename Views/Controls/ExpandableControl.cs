@@ -131,7 +131,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             // Always assigned, so children declared in XML are hidden unless the expanded
             // attribute is true.
             Expand = expandedValueFromAttr;
-            View dividerLine = (View)FindViewById<LinearLayout>(Resource.Id.horizontalDivider3);
+            View dividerLine = FindViewById<LinearLayout>(Resource.Id.horizontalDivider3);
             dividerLine.SetBackgroundColor(ThemeUtilities.MyTextColor);
             dividerLine.Visibility = (dividerLineValueFromAttr ? ViewStates.Visible : ViewStates.Gone);
         }
