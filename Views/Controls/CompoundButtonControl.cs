@@ -206,19 +206,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         private void ReadAttributeValues(IAttributeSet attrs)
         {
-            Android.Content.Res.TypedArray a = Context.ObtainStyledAttributes(attrs, Resource.Styleable.compound_button, 0, 0);
+            Android.Content.Res.TypedArray typedArray = Context.ObtainStyledAttributes(attrs, Resource.Styleable.compound_button, 0, 0);
             try
             {
-                buttonIconValueFromAttr = a.GetString(Resource.Styleable.compound_button_button_icon);
-                buttonTextValueFromAttr = a.GetString(Resource.Styleable.compound_button_button_text);
+                buttonIconValueFromAttr = typedArray.GetString(Resource.Styleable.compound_button_button_icon);
+                buttonTextValueFromAttr = typedArray.GetString(Resource.Styleable.compound_button_button_text);
                 // A size of -1 means no size was given. OnFinishInflate applies only positive
                 // values, in pixels.
-                buttonTextSizeValueFromAttr = a.GetDimension(Resource.Styleable.compound_button_button_text_size, -1);
+                buttonTextSizeValueFromAttr = typedArray.GetDimension(Resource.Styleable.compound_button_button_text_size, -1);
             }
             finally
             {
                 // TypedArray must be recycled even if a read throws.
-                a.Recycle();
+                typedArray.Recycle();
             }
         }
 
