@@ -60,8 +60,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                CustomFontTextView buttonIconView = this.FindViewById<CustomFontTextView>(Resource.Id.iconTextViewId1);
-                return buttonIconView;
+                return this.FindViewById<CustomFontTextView>(Resource.Id.iconTextViewId1);
             }
         }
 
@@ -69,8 +68,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                CustomFontTextView unselectButtonIconView = this.FindViewById<CustomFontTextView>(Resource.Id.unselectButton);
-                return unselectButtonIconView;
+                return this.FindViewById<CustomFontTextView>(Resource.Id.unselectButton);
             }
         }
 
@@ -103,8 +101,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                LinearLayout rootLayout = this.FindViewById<LinearLayout>(Resource.Id.rootLayout);
-                return rootLayout;
+                return this.FindViewById<LinearLayout>(Resource.Id.rootLayout);
             }
         }
 
@@ -112,8 +109,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                TextView buttonTextView = this.FindViewById<TextView>(Resource.Id.textViewId1);
-                return buttonTextView;
+                return this.FindViewById<TextView>(Resource.Id.textViewId1);
             }
         }
 
