@@ -53,7 +53,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
             appsNotificationSettings = FindViewById<CompoundButtonControl>(Resource.Id.cb_appsNotificationSettings);
             BaseUtilities.ConfigureAsyncButtonHandlers(appsNotificationSettings, AppsNotificationsSettings_Click);
-            appsNotificationSettings.SetWidth(-1);
+            appsNotificationSettings.SetWidth(ViewGroup.LayoutParams.MatchParent);
         }
 
         private async void NotificationListerSettings_Click(object sender, EventArgs e)

@@ -190,10 +190,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         }
 
         /// <summary>
-        /// The default of -1 equals ViewGroup.LayoutParams.MatchParent. It throws if no layout
+        /// The default is ViewGroup.LayoutParams.MatchParent. It throws if no layout
         /// parameters have been given yet.
         /// </summary>
-        public void SetWidth(int width = -1)
+        public void SetWidth(int width = ViewGroup.LayoutParams.MatchParent)
         {
             ViewGroup.LayoutParams layoutParams = this.LayoutParameters;
             layoutParams.Width = width;
