@@ -182,31 +182,31 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             try
             {
-                Color color1 = Color.ParseColor(colorString);
-                this.selectedColorPalatte.SetBackgroundColor(color1);
+                Color color = Color.ParseColor(colorString);
+                this.selectedColorPalatte.SetBackgroundColor(color);
 
                 // Progress is only assigned when it differs. Each assignment fires
                 // OnProgressChanged, which calls back into this method, and without the check the
                 // calls could go on without end.
-                if (this.redColorBar.Progress != color1.R)
+                if (this.redColorBar.Progress != color.R)
                 {
-                    this.redColorBar.Progress = color1.R;
+                    this.redColorBar.Progress = color.R;
                 }
 
-                if (this.greenColorBar.Progress != color1.G)
+                if (this.greenColorBar.Progress != color.G)
                 {
-                    this.greenColorBar.Progress = color1.G;
+                    this.greenColorBar.Progress = color.G;
                 }
 
-                if (this.blueColorBar.Progress != color1.B)
+                if (this.blueColorBar.Progress != color.B)
                 {
-                    this.blueColorBar.Progress = color1.B;
+                    this.blueColorBar.Progress = color.B;
                 }
 
                 // Each channel is shown as two uppercase hex digits, so 10 becomes "0A".
-                this.redColorView.Text = string.Format(mainActivity.GetString(Resource.String.colorPickerDialog_redTintFormat), string.Format("{0:X2}", (int)color1.R));
-                this.greenColorView.Text = string.Format(mainActivity.GetString(Resource.String.colorPickerDialog_greenTintFormat), string.Format("{0:X2}", (int)color1.G));
-                this.blueColorView.Text = string.Format(mainActivity.GetString(Resource.String.colorPickerDialog_blueTintFormat), string.Format("{0:X2}", (int)color1.B));
+                this.redColorView.Text = string.Format(mainActivity.GetString(Resource.String.colorPickerDialog_redTintFormat), string.Format("{0:X2}", (int)color.R));
+                this.greenColorView.Text = string.Format(mainActivity.GetString(Resource.String.colorPickerDialog_greenTintFormat), string.Format("{0:X2}", (int)color.G));
+                this.blueColorView.Text = string.Format(mainActivity.GetString(Resource.String.colorPickerDialog_blueTintFormat), string.Format("{0:X2}", (int)color.B));
                 this.selectedColorTextView.Text = colorString;
 
                 if (editColorValue.Visibility == ViewStates.Visible)
@@ -406,8 +406,8 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             // All three bars are read, not only the one that moved. While
             // InitializeCustomColorSection sets them one at a time, the color built here mixes the
             // new and old channels.
-            Color themeColor1 = Color.Rgb(this.redColorBar.Progress, this.greenColorBar.Progress, this.blueColorBar.Progress);
-            this.SelectedColor = BaseUtilities.GetHexString(themeColor1, true);
+            Color color = Color.Rgb(this.redColorBar.Progress, this.greenColorBar.Progress, this.blueColorBar.Progress);
+            this.SelectedColor = BaseUtilities.GetHexString(color, true);
             this.InitializeCustomColorSection(this.SelectedColor);
         }
 
