@@ -343,7 +343,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     editValueText = $"#{editValueText}";
                 }
 
-                Color c1 = Color.ParseColor(editValueText);
+                Color.ParseColor(editValueText);
                 // The views show the typed code, and the code as typed is the selected color.
                 InitializeCustomColorSection(editValueText);
                 SelectedColor = editValueText;
