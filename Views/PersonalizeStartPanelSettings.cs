@@ -297,36 +297,36 @@ namespace Com.TalmeRex.Launcher.WinX.Views
         private void DecreaseAppLabelSizeButton_Click(object sender, EventArgs e)
         {
             // Label sizes use the same AppSizeIncrement step as icon sizes.
-            int newAppSize = MainActivity.LauncherSettings.StartPanelAppLabelSize - MainActivity.DeviceConstants.AppSizeIncrement;
-            MainActivity.LauncherSettings.SetStartPanelAppLabelSize(newAppSize);
+            int newLabelSize = MainActivity.LauncherSettings.StartPanelAppLabelSize - MainActivity.DeviceConstants.AppSizeIncrement;
+            MainActivity.LauncherSettings.SetStartPanelAppLabelSize(newLabelSize);
 
             UpdateAppLabelSizeButtonsVisibility();
         }
 
         private void IncreaseAppLabelSizeButton_Click(object sender, EventArgs e)
         {
-            int newAppSize = MainActivity.LauncherSettings.StartPanelAppLabelSize + MainActivity.DeviceConstants.AppSizeIncrement;
-            MainActivity.LauncherSettings.SetStartPanelAppLabelSize(newAppSize);
+            int newLabelSize = MainActivity.LauncherSettings.StartPanelAppLabelSize + MainActivity.DeviceConstants.AppSizeIncrement;
+            MainActivity.LauncherSettings.SetStartPanelAppLabelSize(newLabelSize);
 
             UpdateAppLabelSizeButtonsVisibility();
         }
 
         private void StartAppLabelSizeReset_Click(object sender, EventArgs e)
         {
-            int newAppSize = MainActivity.DeviceConstants.AppLabelDefaultSize;
-            MainActivity.LauncherSettings.SetStartPanelAppLabelSize(newAppSize);
+            int newLabelSize = MainActivity.DeviceConstants.AppLabelDefaultSize;
+            MainActivity.LauncherSettings.SetStartPanelAppLabelSize(newLabelSize);
 
             UpdateAppLabelSizeButtonsVisibility();
         }
 
         private void UpdateAppLabelSizeButtonsVisibility()
         {
-            var iconSize = MainActivity.LauncherSettings.StartPanelAppLabelSize;
-            startAppLabelSizeTextView.Text = string.Format(Context.GetString(Resource.String.text_appLabelSize_WithField), iconSize);
+            var labelSize = MainActivity.LauncherSettings.StartPanelAppLabelSize;
+            startAppLabelSizeTextView.Text = string.Format(Context.GetString(Resource.String.text_appLabelSize_WithField), labelSize);
             // The label size is compared with the label-specific bounds, not the icon-size bounds.
-            startAppLabelSizeDecrease.Enabled = (iconSize > MainActivity.DeviceConstants.AppLabelMinSize);
-            startAppLabelSizeIncrease.Enabled = (iconSize < MainActivity.DeviceConstants.AppLabelMaxSize);
-            startAppLabelSizeReset.Enabled = (iconSize != MainActivity.DeviceConstants.AppLabelDefaultSize);
+            startAppLabelSizeDecrease.Enabled = (labelSize > MainActivity.DeviceConstants.AppLabelMinSize);
+            startAppLabelSizeIncrease.Enabled = (labelSize < MainActivity.DeviceConstants.AppLabelMaxSize);
+            startAppLabelSizeReset.Enabled = (labelSize != MainActivity.DeviceConstants.AppLabelDefaultSize);
         }
 
         private void ResizeStartPannelButton_Click(object sender, EventArgs e)
