@@ -541,17 +541,17 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             {
                 // This reverses the shift applied at setup. Progress 3 plus a minimum of 2 saves 5
                 // columns.
-                int appSizeBase = progress + pinnedAppsColumnsCountMin;
-                LauncherSettings.SetPinnedAppsColumnsCount(appSizeBase);
-                SetPinnedAppsColumnsCount(appSizeBase);
+                int columnsCount = progress + pinnedAppsColumnsCountMin;
+                LauncherSettings.SetPinnedAppsColumnsCount(columnsCount);
+                SetPinnedAppsColumnsCount(columnsCount);
             }
             else if (tag == RecentviewAppsCountBarTag)
             {
                 // The minimum is 0, so the saved count equals the progress. The offset is kept so
                 // this matches the column bar.
-                int appSizeBase = progress + recentViewAppsCountMin;
-                LauncherSettings.SetRecentViewAppsCount(appSizeBase);
-                SetRecentViewAppsCount(appSizeBase);
+                int appsCount = progress + recentViewAppsCountMin;
+                LauncherSettings.SetRecentViewAppsCount(appsCount);
+                SetRecentViewAppsCount(appsCount);
             }
         }
 
