@@ -79,19 +79,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             // The Tag is the spinner's slot in SelectedGestures and is cast to GestureMotion when
             // an item is picked, so the numbers 0 to 3 must stay in step with both; two spinners
             // sharing a tag would write to the same slot.
-            leftSwipeUpGestureSpinner.Tag = 0;
+            leftSwipeUpGestureSpinner.Tag = (int)Utility.GestureMotion.SwipeUpFromLeft;
             InitializeSpinner(leftSwipeUpGestureSpinner);
 
             rightSwipeUpGestureSpinner = FindViewById<Spinner>(Resource.Id.rightSwipeUpGestureSpinner)!;
-            rightSwipeUpGestureSpinner.Tag = 1;
+            rightSwipeUpGestureSpinner.Tag = (int)Utility.GestureMotion.SwipeUpFromRight;
             InitializeSpinner(rightSwipeUpGestureSpinner);
 
             leftSwipeDownGestureSpinner = FindViewById<Spinner>(Resource.Id.leftSwipeDownGestureSpinner)!;
-            leftSwipeDownGestureSpinner.Tag = 2;
+            leftSwipeDownGestureSpinner.Tag = (int)Utility.GestureMotion.SwipeDownFromLeft;
             InitializeSpinner(leftSwipeDownGestureSpinner);
 
             rightSwipeDownGestureSpinner = FindViewById<Spinner>(Resource.Id.rightSwipeDownGestureSpinner)!;
-            rightSwipeDownGestureSpinner.Tag = 3;
+            rightSwipeDownGestureSpinner.Tag = (int)Utility.GestureMotion.SwipeDownFromRight;
             InitializeSpinner(rightSwipeDownGestureSpinner);
         }
 
