@@ -78,7 +78,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 IconView.Text = Context.GetString(expanded ? Resource.String.icon_cheveronDown : (mainActivity.DeviceConstants.IsRtl ? Resource.String.icon_chevronLeft : Resource.String.icon_chevronRight));
                 // Starts at index 1 to skip the inflated header; with 3 children, indices 1 and 2
                 // are toggled.
-                for (int i = ChildCount, j = 1; j < i; j++)
+                for (int childCount = ChildCount, j = 1; j < childCount; j++)
                 {
                     GetChildAt(j).Visibility = expanded ? ViewStates.Visible : ViewStates.Gone;
                 }
