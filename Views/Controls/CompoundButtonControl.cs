@@ -60,8 +60,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                CustomFontTextView buttonIconView = this.FindViewById<CustomFontTextView>(Resource.Id.iconTextViewId1);
-                return buttonIconView;
+                return this.FindViewById<CustomFontTextView>(Resource.Id.iconTextViewId1);
             }
         }
 
@@ -69,8 +68,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                CustomFontTextView unselectButtonIconView = this.FindViewById<CustomFontTextView>(Resource.Id.unselectButton);
-                return unselectButtonIconView;
+                return this.FindViewById<CustomFontTextView>(Resource.Id.unselectButton);
             }
         }
 
@@ -103,8 +101,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                LinearLayout rootLayout = this.FindViewById<LinearLayout>(Resource.Id.rootLayout);
-                return rootLayout;
+                return this.FindViewById<LinearLayout>(Resource.Id.rootLayout);
             }
         }
 
@@ -112,8 +109,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         {
             get
             {
-                TextView buttonTextView = this.FindViewById<TextView>(Resource.Id.textViewId1);
-                return buttonTextView;
+                return this.FindViewById<TextView>(Resource.Id.textViewId1);
             }
         }
 
@@ -194,10 +190,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         }
 
         /// <summary>
-        /// The default of -1 equals ViewGroup.LayoutParams.MatchParent. It throws if no layout
+        /// The default is ViewGroup.LayoutParams.MatchParent. It throws if no layout
         /// parameters have been given yet.
         /// </summary>
-        public void SetWidth(int width = -1)
+        public void SetWidth(int width = ViewGroup.LayoutParams.MatchParent)
         {
             ViewGroup.LayoutParams layoutParams = this.LayoutParameters;
             layoutParams.Width = width;
@@ -206,19 +202,19 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
 
         private void ReadAttributeValues(IAttributeSet attrs)
         {
-            Android.Content.Res.TypedArray a = Context.ObtainStyledAttributes(attrs, Resource.Styleable.compound_button, 0, 0);
+            Android.Content.Res.TypedArray typedArray = Context.ObtainStyledAttributes(attrs, Resource.Styleable.compound_button, 0, 0);
             try
             {
-                buttonIconValueFromAttr = a.GetString(Resource.Styleable.compound_button_button_icon);
-                buttonTextValueFromAttr = a.GetString(Resource.Styleable.compound_button_button_text);
+                buttonIconValueFromAttr = typedArray.GetString(Resource.Styleable.compound_button_button_icon);
+                buttonTextValueFromAttr = typedArray.GetString(Resource.Styleable.compound_button_button_text);
                 // A size of -1 means no size was given. OnFinishInflate applies only positive
                 // values, in pixels.
-                buttonTextSizeValueFromAttr = a.GetDimension(Resource.Styleable.compound_button_button_text_size, -1);
+                buttonTextSizeValueFromAttr = typedArray.GetDimension(Resource.Styleable.compound_button_button_text_size, -1);
             }
             finally
             {
                 // TypedArray must be recycled even if a read throws.
-                a.Recycle();
+                typedArray.Recycle();
             }
         }
 
