@@ -332,7 +332,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
                             SignalLevel = scanResult.Level,
                             WifiConnected = bIsCurrentNetWork,
                             SignalStrength = signalStrength,
-                            Security = BaseUtilities.IsSecure(scanResult.Capabilities)
+                            Security = BaseUtilities.GetWifiSecurity(scanResult.Capabilities)
                         });
                     }
                 }
