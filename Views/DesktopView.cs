@@ -1918,7 +1918,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
             public DesktopPagerAdapter() 
             {
-                DesktopPagerAdapterPrivate();
+                Initialize();
             }
 
             protected DesktopPagerAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
@@ -1926,7 +1926,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
             }
 
-            private void DesktopPagerAdapterPrivate()
+            private void Initialize()
             {
                 positionSet = new HashSet<int>();
                 // The adapter finds the DesktopView through the activity's static instance and

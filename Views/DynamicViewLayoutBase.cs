@@ -127,7 +127,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             var success = await this.RecurringPopulationWorkAsync();
             if (!IsDisposed)
             {
-                if (this.Visibility == ViewStates.Visible && success != false)
+                if (this.Visibility == ViewStates.Visible && success)
                 {
                     handler.PostDelayed(this.RecurringIntervalInMilliSeconds);
                 }
