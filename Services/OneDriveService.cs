@@ -7,9 +7,9 @@ namespace Com.TalmeRex.Launcher.WinX.Services
 {
     /// <summary>
     /// The user's OneDrive, for backups and the file explorer. OneDrive sign-in is not available
-    /// here, so every call answers as for a user who is not
-    /// signed in: checks give no answer (null), reads give nothing, writes fail, and opening or
-    /// renaming a file tells the user the action failed.
+    /// here, so every call answers as for a user who is not signed in: checks give no answer
+    /// (null), reads give nothing, writes fail, and opening or renaming a file tells the user the
+    /// action failed.
     /// </summary>
     public class OneDriveService : IDisposable
     {
