@@ -657,10 +657,10 @@ namespace Com.TalmeRex.Launcher.WinX.FileExplorer
                         MainActivity.FileExplorerService.InvokeConventionalFolderUpdated();
                         break;
                     case Resource.Id.file_explorer_pinned_menu_cut:
-                        SaveSelectedItemsToClipboard(ClipboardExpectedAction.CUT, null);
+                        SaveSelectedItemsToClipboard(ClipboardExpectedAction.Cut, null);
                         break;
                     case Resource.Id.file_explorer_pinned_menu_copy:
-                        SaveSelectedItemsToClipboard(ClipboardExpectedAction.COPY, null);
+                        SaveSelectedItemsToClipboard(ClipboardExpectedAction.Copy, null);
                         break;
                     case Resource.Id.file_explorer_pinned_menu_paste:
                         await MainActivity.LauncherClipboardService.ExecuteDesktopAppPasteAsync(CurrentDirectory, StorageMediaType.Local);

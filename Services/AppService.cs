@@ -23,7 +23,7 @@ namespace Com.TalmeRex.Launcher.WinX.Services
             {
                 if (mainActivity.LauncherSettings.IsLegacyWindows10Mode)
                 {
-                    mainActivity.LauncherSettings.UpdateLauncherStyleSetting(LauncherStyle.Modern);
+                    mainActivity.LauncherSettings.UpdateLauncherStyleSetting(LauncherStyle.Win10Modern);
                 }
             }
         }

@@ -22,7 +22,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         UWP,
         Web,
         WebShortcut,
-        Window,
-        WebLink = Web
+        Window
     }
 }

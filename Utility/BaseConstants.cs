@@ -17,7 +17,7 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
             AppType.SystemFolderShortcut,
             AppType.NetworkLocationShortcut,
             AppType.WebShortcut,
-            AppType.WebLink,
+            AppType.Web,
         };
     }
 }

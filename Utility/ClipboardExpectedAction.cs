@@ -8,7 +8,5 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         None,
         Cut,
         Copy,
-        CUT = Cut,
-        COPY = Copy,
     }
 }

@@ -7,8 +7,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     {
         None,
         Left,
-        Right,
-        StandardDesktop = None,
-        End = Right
+        Right
     }
 }

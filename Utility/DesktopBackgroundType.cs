@@ -9,8 +9,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         SystemWallpaper,
         Color,
         BingWallPaper,
-        Theme,
-        WinX = WinXWallpaper,
-        Bing = BingWallPaper
+        Theme
     }
 }

@@ -10,7 +10,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         Failed,
         EmptyFile,
         NoOp,
-        Canceled,
-        Completed = Succeeded
+        Canceled
     }
 }

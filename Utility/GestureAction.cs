@@ -10,12 +10,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
         ShowQuickAction,
         ShowSearchView,
         ShowAndroidStatusBar,
-        ShowHiddenApps,
-        None = NoAction,
-        StartMenu = ShowStartPanel,
-        CortanaButton = ShowSearchView,
-        ActionCenter = ShowAndroidStatusBar,
-        QuickActionOptionsButton = ShowQuickAction,
-        Personalize = ShowHiddenApps
+        ShowHiddenApps
     }
 }

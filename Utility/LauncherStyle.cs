@@ -7,7 +7,6 @@ namespace Com.TalmeRex.Launcher.WinX.Utility
     {
         Win10Legacy,
         Win10Modern,
-        Win11,
-        Modern = Win10Modern
+        Win11
     }
 }

@@ -792,7 +792,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             {
                 return;
             }
-            if (launcherSettings.DesktopBackgroundType == DesktopBackgroundType.WinX && launcherSettings.StartSlideshow)
+            if (launcherSettings.DesktopBackgroundType == DesktopBackgroundType.WinXWallpaper && launcherSettings.StartSlideshow)
             {
                 // Check if it is time to change the wallpaper
                 int slideShowTimeoutMillis = 60 * 60 * 1000 * launcherSettings.SlideshowTimerHours;
@@ -824,7 +824,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 }
 
             }
-            else if (launcherSettings.DesktopBackgroundType == DesktopBackgroundType.Bing && launcherSettings.ChangeBingWallpaperDaily)
+            else if (launcherSettings.DesktopBackgroundType == DesktopBackgroundType.BingWallPaper && launcherSettings.ChangeBingWallpaperDaily)
             {
                 // Check if it is time to change the wallpaper
                 if (launcherSettings.DebugWallpaperIssue)
@@ -861,7 +861,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             Com.TalmeRex.Launcher.WinX.Data.Settings.LauncherSettings launcherSettings = MainActivity.LauncherSettings;
             switch (launcherSettings.DesktopBackgroundType)
             {
-                case DesktopBackgroundType.WinX:
+                case DesktopBackgroundType.WinXWallpaper:
                     SetBackgroundAsColor();
                     int newWallPaperIndex;
                     if (launcherSettings.StartSlideshow)
@@ -884,7 +884,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                     SetBackgroundAsColor();
                     await MainActivity.WinXWallpaperService.SetThemeColorAsPrimaryColorOfWallpaperAsync();
                     break;
-                case DesktopBackgroundType.Bing:
+                case DesktopBackgroundType.BingWallPaper:
                     if (launcherSettings.DebugWallpaperIssue)
                     {
                         BaseUtilities.SendEmailForInfo(MainActivity, "Wallpaper update",

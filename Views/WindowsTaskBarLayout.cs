@@ -1024,7 +1024,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
             GestureAction selectedGestureAction = MainActivity.LauncherSettings.SelectedGestures[(int)gestureMotion];
             // With no action assigned, a vertical swipe still shows the hidden taskbar for a
             // while.
-            if (selectedGestureAction == GestureAction.None)
+            if (selectedGestureAction == GestureAction.NoAction)
             {
                 if (gestureMotion == GestureMotion.Down || gestureMotion == GestureMotion.Up)
                 {
@@ -1035,24 +1035,24 @@ namespace Com.TalmeRex.Launcher.WinX.Views
 
             switch (selectedGestureAction)
             {
-                case GestureAction.StartMenu:
+                case GestureAction.ShowStartPanel:
                     ShowTaskbarTemporarily();
                     // This is not awaited. The handler returns right away and the call logs its
                     // own exceptions.
                     OnButtonClickAsync(MainActivity.LauncherSettings.IsWindows11Mode ? Resource.Id.startButtonWin11 : Resource.Id.startButtonWin10);
                     break;
-                case GestureAction.CortanaButton:
+                case GestureAction.ShowSearchView:
                     ShowTaskbarTemporarily();
                     OnButtonClickAsync(Resource.Id.cortanaView);
                     break;
-                case GestureAction.ActionCenter:
+                case GestureAction.ShowAndroidStatusBar:
                     QuickActionViewLayout.ExpandAndroidStatusBar(MainActivity);
                     break;
-                case GestureAction.QuickActionOptionsButton:
+                case GestureAction.ShowQuickAction:
                     ShowTaskbarTemporarily();
                     OnButtonClickAsync(Resource.Id.quickActionOptionsView);
                     break;
-                case GestureAction.Personalize:
+                case GestureAction.ShowHiddenApps:
                     // This is not awaited. Errors from window creation are not observed here.
                     MainActivity.WindowsManagerBase.CreateNewWindowAsync(Services.WindowsManagerBase.PersonalizeWindow, Services.WindowsManagerBase.PersonalizeWindow, default(DesktopAffiliation), 8);
                     break;

@@ -205,7 +205,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
             using var phone = new Launcher();
             Phone.Run(() =>
             {
-                phone.Activity.LauncherSettings.DesktopBackgroundType = DesktopBackgroundType.Bing;
+                phone.Activity.LauncherSettings.DesktopBackgroundType = DesktopBackgroundType.BingWallPaper;
                 phone.Activity.LocalStorageService.SaveSettings(phone.Activity.LauncherSettings);
             });
             phone.Restart();

@@ -17,7 +17,7 @@ namespace Com.TalmeRex.Launcher.WinX.Tests
     {
         private static void OpenWindow(Launcher phone, string windowType, string windowId, object input)
         {
-            Phone.Run(() => phone.Activity.WindowsManagerBase.CreateNewWindowAsync(windowType, windowId, DesktopAffiliation.End, input));
+            Phone.Run(() => phone.Activity.WindowsManagerBase.CreateNewWindowAsync(windowType, windowId, DesktopAffiliation.Right, input));
             Phone.Idle();
         }
 

@@ -353,7 +353,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     case AppType.Folder:
                         OpenFolder();
                         break;
-                    case AppType.WebLink:
+                    case AppType.Web:
                         OpenWebLink();
                         break;
                 }
@@ -473,7 +473,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         /// </summary>
         protected virtual DesktopAffiliation GetDesktopAffiliation()
         {
-            return DesktopAffiliation.StandardDesktop;
+            return DesktopAffiliation.None;
         }
 
         private void OpenWebLink()
@@ -548,7 +548,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                         menu.UnhideMenuItem(Resource.Id.menuitem_removesecurity);
                 }
 
-                if (AppType == AppType.WebLink)
+                if (AppType == AppType.Web)
                 {
                     menu.HideMenuItem(Resource.Id.menuitem_removetile);
                     menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);

@@ -278,7 +278,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
         private async Task ExecuteDesktopAppPasteAsync(string packageName, StorageMediaType storageMediaType)
         {
             FileActionState fileActionState = await this.MainActivity.LauncherClipboardService.ExecuteDesktopAppPasteAsync(packageName, storageMediaType);
-            if (fileActionState == FileActionState.Completed)
+            if (fileActionState == FileActionState.Succeeded)
             {
                 this.MainActivity.FileExplorerService.InvokeConventionalFolderUpdated();
             }
@@ -296,10 +296,10 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 switch (itemId)
                 {
                     case Resource.Id.file_explorer_pinned_menu_cut:
-                        this.FolderView.SaveSelectedItemsToClipboard(ClipboardExpectedAction.CUT, this);
+                        this.FolderView.SaveSelectedItemsToClipboard(ClipboardExpectedAction.Cut, this);
                         break;
                     case Resource.Id.file_explorer_pinned_menu_copy:
-                        this.FolderView.SaveSelectedItemsToClipboard(ClipboardExpectedAction.COPY, this);
+                        this.FolderView.SaveSelectedItemsToClipboard(ClipboardExpectedAction.Copy, this);
                         break;
                     case Resource.Id.file_explorer_pinned_menu_paste:
                         ExecuteDesktopAppPasteAsync(this.PackageName, this.StorageMediaType);

@@ -143,7 +143,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     menu.HideMenuItem(Resource.Id.menuitem_pinnedtotaskbar);
 
 
-                if (AppType == AppType.WebLink)
+                if (AppType == AppType.Web)
                 {
                     menu.HideMenuItem(Resource.Id.menuitem_pintostartmenu);
                     menu.HideMenuItem(Resource.Id.menuitem_pintotaskbar);
