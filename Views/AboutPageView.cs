@@ -149,7 +149,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views
                 MainActivityBase activity = MainActivityBase.MainActivityInstance;
                 // The dynamic views are updated before the help page opens as a new window.
                 BaseUtilities.UpdateDynamicViewsVisibility(activity, null, out _, false);
-                await activity.WindowsManagerBase.CreateNewWindowAsync("HelpPage", "HelpPage", default(DesktopAffiliation), null);
+                await activity.WindowsManagerBase.CreateNewWindowAsync(Services.WindowsManagerBase.HelpPageWindow, Services.WindowsManagerBase.HelpPageWindow, default(DesktopAffiliation), null);
             }
             catch
             {

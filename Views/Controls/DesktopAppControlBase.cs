@@ -281,7 +281,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             var storageMedia = StorageMediaType.StandardView;
             var windowId = FolderView.GetWindowViewId(PackageName, storageMedia.ToString(), currentPath);
             var navigationStep = new NavigationStep(storageMedia, windowId, breadCrumbPath, currentPath);
-            MainActivity.WindowsManagerBase.CreateNewWindowAsync("FolderView", windowId, GetDesktopAffiliation(), navigationStep);
+            MainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.FolderWindow, windowId, GetDesktopAffiliation(), navigationStep);
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 var breadCrumbPath = MainActivity.FileExplorerService.GetBreadCrumbPathForSystemFolder(storageMedia, folder);
                 var windowId = FolderView.GetWindowViewId(folder, storageMedia.ToString(), System.IO.Path.GetFileName(folder));
                 var navigationStep = new NavigationStep(storageMedia, windowId, breadCrumbPath, folder);
-                MainActivity.WindowsManagerBase.CreateNewWindowAsync("FolderView", windowId, GetDesktopAffiliation(), navigationStep);
+                MainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.FolderWindow, windowId, GetDesktopAffiliation(), navigationStep);
             }
             catch (Exception exception)
             {
@@ -378,7 +378,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                 if (PackageName == "{F67CAE96-D637-4048-819C-34C51DED1E9F}")
                 {
                     var navigationStep = new NavigationStep(StorageMediaType.None, string.Empty, string.Empty, MainActivity.FileExplorerService.ThisPCFolderName);
-                    MainActivity.WindowsManagerBase.CreateNewWindowAsync("FolderView", string.Empty, GetDesktopAffiliation(), navigationStep);
+                    MainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.FolderWindow, string.Empty, GetDesktopAffiliation(), navigationStep);
                     return;
                 }
 
@@ -393,7 +393,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     var breadCrumbPath = MainActivity.FileExplorerService.GetBreadCrumbPathForSystemFolder(fileExplorerMediaType, PackageName);
                     var windowId = FolderView.GetWindowViewId(PackageName, Name, Label);
                     var navigationStep = new NavigationStep(fileExplorerMediaType, windowId, breadCrumbPath, PackageName);
-                    MainActivity.WindowsManagerBase.CreateNewWindowAsync("FolderView", windowId, GetDesktopAffiliation(), navigationStep);
+                    MainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.FolderWindow, windowId, GetDesktopAffiliation(), navigationStep);
                     return;
                 }
 
@@ -460,7 +460,7 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
                     FolderFiles = desktopApps.GetRange(0, desktopApps.Count),
                 };
 
-                MainActivity.WindowsManagerBase.CreateNewWindowAsync("ImageViewer", fileUri, GetDesktopAffiliation(), mediaViewerInput);
+                MainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.MediaViewerWindow, fileUri, GetDesktopAffiliation(), mediaViewerInput);
                 return true;
             }
 

@@ -161,13 +161,13 @@ namespace Com.TalmeRex.Launcher.WinX.Views.Controls
             iconChangeDialog.Dismiss();
             // The trailing number picks a page of the settings window: 8 for apps customization
             // and 17 for icon packs.
-            mainActivity.WindowsManagerBase.CreateNewWindowAsync("Personalize", "Personalize", DesktopAffiliation.Right, 8);
+            mainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow, DesktopAffiliation.Right, 8);
         }
 
         private void IconPackSettingsButton_Click(object sender, System.EventArgs e)
         {
             iconChangeDialog.Dismiss();
-            mainActivity.WindowsManagerBase.CreateNewWindowAsync("Personalize", "Personalize", DesktopAffiliation.Right, 17);
+            mainActivity.WindowsManagerBase.CreateNewWindowAsync(WindowsManagerBase.PersonalizeWindow, WindowsManagerBase.PersonalizeWindow, DesktopAffiliation.Right, 17);
         }
 
         void InitializeTopRadioButtons()
