@@ -22,7 +22,6 @@ using Com.TalmeRex.Launcher.WinX.Services;
 using Com.TalmeRex.Launcher.WinX.Utility;
 using Com.TalmeRex.Launcher.WinX.Views;
 using Com.TalmeRex.Launcher.WinX.Views.Controls;
-using WindowManager = Com.TalmeRex.Launcher.WinX.Services.WindowsManager;
 using Environment = Android.OS.Environment;
 using R = Com.TalmeRex.Launcher.WinX.Resource.Id;
 using Layout = Com.TalmeRex.Launcher.WinX.Resource.Layout;
@@ -253,7 +252,7 @@ namespace Com.TalmeRex.Launcher.WinX
         
         protected override void InitializeLayouts()
         {
-            // The desktop view is initialised before the taskbar, and WindowManager is created
+            // The desktop view is initialised before the taskbar, and WindowsManager is created
             // only after both exist. base.InitializeLayouts runs last so the base class sees
             // completed views.
             this.mainLayout = this.FindViewById<MainLayout>(R.main_layout);
@@ -264,7 +263,7 @@ namespace Com.TalmeRex.Launcher.WinX
             this.WindowsTaskBarLayout = this.FindViewById<WindowsTaskBarLayout>(R.wintaskbar_layout);
             this.WindowsTaskBarLayout.Initialize(this);
 
-            this.WindowsManagerBase = new WindowManager(this);
+            this.WindowsManagerBase = new WindowsManager(this);
 
             base.InitializeLayouts();
         }
